@@ -129,11 +129,14 @@ namespace Ticket_Termico {
             // Page state is reset at the start of every print job, so the same instance can print
             // more than once.
             this._NoPagina = 0;
-            double height = this.DocumentoAImprimir.DefaultPageSettings.PrintableArea.Height;
+            // Mono reports an empty PrintableArea: the page's own bounds stand in for it then.
+            RectangleF area = this.DocumentoAImprimir.DefaultPageSettings.PrintableArea;
+            if (area.IsEmpty) { area = this.DocumentoAImprimir.DefaultPageSettings.Bounds; }
+            double height = area.Height;
             // PrintableArea is in hundredths of an inch, and this converts it to millimetres. For
             // example, 283 gives 283 * 25.4 / 100 = 71.88 mm.
             this._HeightPage = (height * 25.4) / 100.0;
-            double width = this.DocumentoAImprimir.DefaultPageSettings.PrintableArea.Width;
+            double width = area.Width;
             this._WidthPage = (width * 25.4) / 100.0;
             this._SeparadorDeTotalesImpreso = false;
             // Pages narrower than 50 mm use 25 characters per line. Through the MaximoCaracter

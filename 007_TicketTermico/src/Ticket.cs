@@ -18,8 +18,10 @@ namespace Ticket_Termico
             MuyGrande = 10,
             Grande = 9,
             Predeterminado = 8,
+            Normal = Predeterminado,
             Mediana = 7,
             Pequena = 6,
+            Pequeño = Pequena,
             Diminuta = 5,
             SuperChica = 4
         }
@@ -27,6 +29,7 @@ namespace Ticket_Termico
         {
             Izquierda,
             Centrada,
+            Centro = Centrada,
             Derecha
         }
 
@@ -350,8 +353,7 @@ namespace Ticket_Termico
                         // rows give two printed rows, the second blank in the last two columns.
                         try
                         {
-                            if (j < temporal2[j][i].Length)
-                                TextoACapturar = TextoACapturar + temporal2[j][i] + " ";
+                            TextoACapturar = TextoACapturar + temporal2[j][i] + " ";
                         }
                         catch
                         {
@@ -388,6 +390,11 @@ namespace Ticket_Termico
             if (!ImpresoraExistente(impresora)) return;
             this.DocumentoAImprimir.PrinterSettings.PrinterName = impresora;
             this.DocumentoAImprimir.PrintController = new StandardPrintController();
+            using (PrintPreviewDialog vistaPrevia = new PrintPreviewDialog())
+            {
+                vistaPrevia.Document = this.DocumentoAImprimir;
+                vistaPrevia.ShowDialog();
+            }
         }
 
         private void AgregaRenglon(string cadena_texto, int tamano_de_letra, System.Drawing.FontStyle estilo_texto)        
@@ -427,13 +434,17 @@ namespace Ticket_Termico
         }
         private void DocumentoAImprimir_BeginPrint(object sender, System.Drawing.Printing.PrintEventArgs e)
         {
-            
-            this.DocumentoAImprimir.PrintController = new StandardPrintController();
+            // Mono takes the controller after BeginPrint: the preview's own one must stay.
+            if (!this.DocumentoAImprimir.PrintController.IsPreview)
+                this.DocumentoAImprimir.PrintController = new StandardPrintController();
             _NoPagina = 0;
             // PrintableArea is in hundredths of an inch, and this converts it to millimetres, so
             // 283 becomes 71.88.
-            _HeightPage = this.DocumentoAImprimir.DefaultPageSettings.PrintableArea.Height * 25.4 / 100;
-            _WidthPage = this.DocumentoAImprimir.DefaultPageSettings.PrintableArea.Width * 25.4 / 100;
+            // Mono reports an empty PrintableArea: the page's own bounds stand in for it then.
+            RectangleF area = this.DocumentoAImprimir.DefaultPageSettings.PrintableArea;
+            if (area.IsEmpty) area = this.DocumentoAImprimir.DefaultPageSettings.Bounds;
+            _HeightPage = area.Height * 25.4 / 100;
+            _WidthPage = area.Width * 25.4 / 100;
             // Wrapping happens when lines are added, so this reset affects only lines added after
             // printing starts.
             if (_WidthPage < 50) Letras_por_Linea = 25;

@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+
+namespace Ejemplo
+{
+    /// <summary>
+    /// The host's part: the ERP that calls the components late-bound is not here, so this console
+    /// program creates each component and runs its jobs on the files and arguments it is given.
+    /// Each part's verbs stand in a file of their own (Ejemplo.&lt;parte&gt;.cs).
+    /// </summary>
+    public static partial class Programa
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.Error.WriteLine("Uso: mono Ejemplo.exe VERBO argumentos… (véase README.md)");
+                return 1;
+            }
+            string[] resto = args.Skip(1).ToArray();
+            switch (args[0].ToLowerInvariant())
+            {
+                case "descarga": return Descarga(resto);
+                case "ticket003": return Ticket003(resto);
+                case "ticket007": return Ticket007(resto);
+                default:
+                    Console.Error.WriteLine("Verbo desconocido: " + args[0] + " (véase README.md)");
+                    return 1;
+            }
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Linq;
+using System.Windows.Forms;
+using Ticket_Termico;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>T1 (003 clsTicket), T2 and T3 (007 Ticket) on the cups-pdf printer "PDF".</summary>
+    public class TicketTests
+    {
+        static Bitmap Imagen(int lado)
+        {
+            var imagen = new Bitmap(lado, lado);
+            imagen.SetResolution(96, 96); // Mono leaves a new Bitmap at 0 dpi; a scanned logo or a QR PNG has one
+            using (var g = Graphics.FromImage(imagen)) { g.Clear(Color.Black); }
+            return imagen;
+        }
+
+        [Fact]
+        public void ClsTicket_imprime_lineas_logo_y_qr_en_una_pagina()
+        {
+            string pdf = ImpresoraPDF.Imprimir(() =>
+            {
+                var ticket = new clsTicket();
+                ticket.HeaderImage = Imagen(60);
+                ticket.AgregarLinea("TIENDA DE PRUEBA");
+                ticket.AgregarLinea("Total: 123.45", clsTicket.TamanoDeLetra.Grande, FontStyle.Bold);
+                ticket.QrCode = Imagen(80);
+                ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
+            });
+
+            string texto = ImpresoraPDF.Texto(pdf);
+            Assert.Contains("TIENDA", texto);
+            Assert.Contains("123.45", texto);
+            Assert.Equal(1, ImpresoraPDF.Paginas(pdf));
+            Assert.Equal(2, ImpresoraPDF.Imagenes(pdf));
+        }
+
+        [Fact]
+        public void Ticket_imprime_alineado_y_en_columnas_con_celdas_cortas()
+        {
+            string pdf = ImpresoraPDF.Imprimir(() =>
+            {
+                var ticket = new Ticket();
+                ticket.Logotipo = Imagen(60);
+                ticket.QrCode = Imagen(80);
+                ticket.Margen_Izquierdo = 2;
+                ticket.Letras_por_Linea = 30;
+                ticket.AgregarLinea("TIENDA DE PRUEBA", Ticket.AlineacionLetra.Centrada);
+                ticket.AgregarLinea("Gracias por su compra", Ticket.TamanoDeLetra.Pequena);
+                ticket.Alineacion = Ticket.AlineacionLetra.Izquierda;
+                // The last cell is shorter than its column's index: it must not be dropped.
+                ticket.AgregarConcepto(new[] { "Cafe americano", "7", "35.00", "A" }, new[] { 10, 1, 6, 1 }, Ticket.TamanoDeLetra.Predeterminado, FontStyle.Regular);
+                ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
+            });
+
+            string[] lineas = ImpresoraPDF.Texto(pdf, true).Split('\n').Select(l => l.Trim()).ToArray();
+            Assert.Contains("TIENDA DE PRUEBA", lineas);
+            Assert.Contains("Gracias por su compra", lineas);
+            Assert.Contains(lineas, l => l.StartsWith("Cafe") && l.EndsWith("7 35.00 A"));
+            Assert.Contains("americano", lineas);
+            Assert.Equal(1, ImpresoraPDF.Paginas(pdf));
+            Assert.Equal(2, ImpresoraPDF.Imagenes(pdf));
+        }
+
+        [Fact]
+        public void Ticket_muestra_la_vista_previa_del_documento()
+        {
+            var ticket = new Ticket();
+            ticket.AgregarLinea("VISTA PREVIA", Ticket.AlineacionLetra.Centrada);
+            int paginas = 0;
+            PrintController controlador = null;
+            ticket.DocumentoAImprimir.PrintPage += (s, e) => { paginas++; controlador = ticket.DocumentoAImprimir.PrintController; };
+            PrintPreviewDialog vista = null;
+            var cerrar = new Timer { Interval = 200 };
+            cerrar.Tick += (s, e) =>
+            {
+                vista = Application.OpenForms.OfType<PrintPreviewDialog>().FirstOrDefault();
+                if (vista != null && paginas > 0) { cerrar.Stop(); vista.Close(); }
+            };
+            cerrar.Start();
+
+            ticket.VistaPreviaTicketTermico(ImpresoraPDF.Nombre);
+
+            Assert.NotNull(vista);
+            Assert.Same(ticket.DocumentoAImprimir, vista.Document);
+            Assert.Equal(1, paginas);
+            Assert.True(controlador.IsPreview); // drawn into the preview, not sent to the printer
+        }
+    }
+}

@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Builds the solution and runs every test on a clean checkout, starting what the tests need:
+# cupsd with the cups-pdf queue "PDF" (the printer's stand-in).
+set -euo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+lpstat -r >/dev/null 2>&1 || { cupsd; sleep 2; }
+lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
+dotnet build Enterprise.sln
+xvfb-run -a dotnet test tests/Tests.csproj --no-build
