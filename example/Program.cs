@@ -20,6 +20,9 @@ namespace Ejemplo
             string[] resto = args.Skip(1).ToArray();
             switch (args[0].ToLowerInvariant())
             {
+                case "catalogo": return Catalogo(resto);
+                case "balanza": return Balanza(resto);
+                case "polizas": return Polizas(resto);
                 case "descarga": return Descarga(resto);
                 case "ticket003": return Ticket003(resto);
                 case "ticket007": return Ticket007(resto);

@@ -645,7 +645,7 @@ namespace Contabilidad
         {
             // Overload for callers that take no return value: failures are reported only through
             // MensajeError. It builds the same document as the parameterless overload, behind the
-            // same two gates.
+            // same two gates, and writes it to pathGuardado as the balance overload does.
             if (_complementoCargado == true)
             {
                 if (_catalogos._RFC != "" && _catalogos._Ctas.Count >= 1)
@@ -731,7 +731,7 @@ namespace Contabilidad
 
                         XmlDocument xdoc = new XmlDocument();
                         xdoc.Load(ms);
-                        xdoc.InnerXml.ToString();
+                        File.WriteAllText(pathGuardado, xdoc.InnerXml + Environment.NewLine, new System.Text.UTF8Encoding(false));
                     }
                     catch (Exception ex)
                     {
@@ -1168,7 +1168,8 @@ namespace Contabilidad
                         balanza._Anio = validaCadena(parametros[3]);
 
                         // For C, FechaModBal must be non-empty, but its shape is not checked. For
-                        // N, the date goes through ValidaFecha, so an empty field fails with -14.
+                        // N, the date is optional, as in Agregar_Balanza; a non-empty one must
+                        // pass ValidaFecha or fails with -14.
                         // Any other TipoEnvio value is skipped without error and leaves TipoEnvio
                         // and FechaModBal unset.
                         if (parametros[4] == "C")
@@ -1187,7 +1188,7 @@ namespace Contabilidad
                         else if (parametros[4] == "N")
                         {
                             balanza._TipoEnvio = validaCadena(parametros[4]);
-                            if (ValidaFecha(parametros[5]) == false)
+                            if (parametros[5] != "" && ValidaFecha(parametros[5]) == false)
                             {
                                 respuesta._codigoError = -14;
                                 respuesta._mensajeInterno = "El campo de fecha no es valido en la sección de [BALANZA], campo FechaModBal";
@@ -3413,8 +3414,8 @@ namespace Contabilidad
                             respuesta._codigoError = -10;
                             return respuesta;
                         }
-                        // The header values are stored exactly as read, with no validaCadena and
-                        // no reformatting, so a Mes of "3" is written as "3".
+                        // The header values are stored exactly as read, with no validaCadena; Mes
+                        // is stored with two digits, as in Agregar_Polizas, so "3" becomes "03".
                         polizas._RFC = parametros[1];
 
                         // Mes must be 1 to 12 as a number.
@@ -3425,7 +3426,7 @@ namespace Contabilidad
                             respuesta._codigoError = -11;
                             return respuesta;
                         }
-                        polizas._Mes = parametros[2];
+                        polizas._Mes = Convert.ToInt16(parametros[2]).ToString("00");
 
                         // Accepted years are 2015 to 2099.
                         if ((Convert.ToInt16(parametros[3]) < 2015) || (Convert.ToInt16(parametros[3]) > 2099))
@@ -3462,16 +3463,19 @@ namespace Contabilidad
                             polizas._NumOrden = parametros[5];
                         }
 
-                        // Field 6 must be exactly 10 characters whatever the TipoSolicitud, and it
-                        // is stored in every case.
-                        if (parametros[6].Length != 10)
+                        // NumTramite (field 6) is read only for DE and CO, as in Agregar_Polizas,
+                        // and must be exactly 10 characters.
+                        if ((parametros[4] == "DE") || (parametros[4] == "CO"))
                         {
-                            respuesta._xml = "";
-                            respuesta._mensajeInterno = "El campo de NumTramite no puede ser diferente de una longitud de 10 caracteres.";
-                            respuesta._codigoError = -14;
-                            return respuesta;
+                            if (parametros[6].Length != 10)
+                            {
+                                respuesta._xml = "";
+                                respuesta._mensajeInterno = "El campo de NumTramite no puede ser diferente de una longitud de 10 caracteres.";
+                                respuesta._codigoError = -14;
+                                return respuesta;
+                            }
+                            polizas._NumTramite = parametros[6];
                         }
-                        polizas._NumTramite = parametros[6];
                     }
 
                     if (parametros[0] == "[POLIZA]")
@@ -3597,9 +3601,9 @@ namespace Contabilidad
                     {
                         CompNal compNal = new CompNal();
                         // A child line attaches to the last transaction of the last poliza read. A
-                        // child line that comes before any [POLIZA] throws on _poliza[0] and ends
+                        // child line that comes before any [POLIZA] throws on _poliza[-1] and ends
                         // as -999.
-                        if (polizas._poliza[0]._transaccion.Count >= 1)
+                        if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
                             if (parametros.Count >= 6)
                             {
@@ -3672,9 +3676,9 @@ namespace Contabilidad
                     if (parametros[0] == "[COMPNALOTR]")
                     {
                         CompNalOtr comNalOtr = new CompNalOtr();
-                        if (polizas._poliza[0]._transaccion.Count >= 1)
+                        if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
-                            if (parametros.Count >= 6)
+                            if (parametros.Count >= 7)
                             {
                                 // The fields are
                                 // CFD_CBB_Serie|CFD_CBB_NumFol|RFC|MontoTotal|Moneda|TipCamb. The
@@ -3741,7 +3745,7 @@ namespace Contabilidad
                     if (parametros[0] == "[COMPEXT]")
                     {
                         CompExt compExt = new CompExt();
-                        if (polizas._poliza[0]._transaccion.Count >= 1)
+                        if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
                             if (parametros.Count >= 6)
                             {
@@ -3800,7 +3804,7 @@ namespace Contabilidad
                     if (parametros[0] == "[CHEQUE]")
                     {
                         Cheque cheque = new Cheque();
-                        if (polizas._poliza[0]._transaccion.Count >= 1)
+                        if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
                             if (parametros.Count >= 11)
                             {
@@ -3915,10 +3919,10 @@ namespace Contabilidad
 
                     if (parametros[0] == "[TRANSFERENCIA]")
                     {
-                        if (polizas._poliza[0]._transaccion.Count >= 1)
+                        if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
                             Transferencia transferencia = new Transferencia();
-                            if (parametros.Count >= 12)
+                            if (parametros.Count >= 13)
                             {
                                 // The fields are
                                 // CtaOri|BancoOriNal|BancoOriExt|CtaDest|BancoDestNal|BancoDestExt|Fecha|Benef|RFC|Monto|Moneda|TipCamb.
@@ -4049,10 +4053,10 @@ namespace Contabilidad
 
                     if (parametros[0] == "[OTRMETODOPAGO]")
                     {
-                        if (polizas._poliza[0]._transaccion.Count >= 1)
+                        if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
                             OtrMetodoPago otroMetopago = new OtrMetodoPago();
-                            if (parametros.Count >= 7)
+                            if (parametros.Count >= 8)
                             {
                                 // The fields are MetPagoPol|Fecha|Benef|RFC|Monto|Moneda|TipCamb.
                                 // MetPagoPol must be exactly two characters, e.g. "03", the form

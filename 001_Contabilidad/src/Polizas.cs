@@ -257,6 +257,20 @@ namespace Contabilidad
     }
     
     /// <summary>
+    /// Domestic voucher that is not a CFDI (CFD, CBB), identified by serie, folio and RFC. Amounts
+    /// are held as text, as in CompNal.
+    /// </summary>
+    class CompNalOtr
+    {
+        public String _CFD_CBB_Serie { get; set; } = "";
+        public String _CFD_CBB_NumFol { get; set; } = "";
+        public String _RFC { get; set; } = "";
+        public String _MontoTotal { get; set; } = "";
+        public String _Moneda { get; set; } = "";
+        public String _TipCamb { get; set; } = "";
+    }
+
+    /// <summary>
     /// Foreign invoice reference, identified by invoice number and tax ID. Amounts are held as
     /// text, as in CompNal.
     /// </summary>
