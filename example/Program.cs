@@ -26,6 +26,8 @@ namespace Ejemplo
                 case "descarga": return Descarga(resto);
                 case "ticket003": return Ticket003(resto);
                 case "ticket007": return Ticket007(resto);
+                case "timbrar": return TimbrarMelraNex(resto);
+                case "cancelar": return CancelarMelraNex(resto);
                 default:
                     Console.Error.WriteLine("Verbo desconocido: " + args[0] + " (véase README.md)");
                     return 1;

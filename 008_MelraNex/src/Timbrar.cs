@@ -16,7 +16,6 @@ namespace MelraNex
     using MelraNex.ConsultasCFD;
     using MelraNex.SellaVio;
     using MelraNex.Timbrar_RV;
-    using MelraNex.Timbrar_RVL;
 
     /// <version>1.1.0 28/08/2013</version>
     public class Timbrar
@@ -53,13 +52,13 @@ namespace MelraNex
         private TiposDeServicio _tipoServicio;
         private bool _autoConsultarTimbrePrevio = false;
         //estructuras
-        private static ConsultasCFD.datos_cliente_struct _structTimbresCliente;
+        private static SellaVio.datos_cliente_struct _structTimbresCliente;
         private DataTable _dtbFolios = null;
         private MelraNex.Timbrar_RV.StructCfd _structCfdiRV;
-        private MelraNex.Timbrar_RVL.StructCfd _structCfdiRVL;
-        private MelraNex.SellaVio.StructCfd _structCfdiLFE;
+        private MelraNex.Timbrar_RV.StructCfd _structCfdiRVL;
+        private MelraNex.Timbrar_RV.StructCfd _structCfdiLFE;
         private string _archivoXMLCancelacion = null;
-        private MelraNex.Timbrar_RV.StructCancel _structCancelacion = null;
+        private MelraNex.SellaVio.StructCancel _structCancelacion = null;
         //Hilos
         private IList<Thread> _hilos;
         private int _numTimbres;
@@ -205,7 +204,7 @@ namespace MelraNex
         }
 
         /// <version 1.0.0.0 07/12/2012>
-        public MelraNex.Timbrar_RV.StructCancel EstructuraSolicitudCancel
+        public MelraNex.SellaVio.StructCancel EstructuraSolicitudCancel
         {
             get
             {
@@ -413,7 +412,7 @@ namespace MelraNex
         }
 
         /// <version 1.1.0.0 28/08/2013>
-        private void TimbrarRVL()
+        private void TimbrarRV()
         {
             this._state = EstadosProceso.Procesando;
 
@@ -539,7 +538,7 @@ namespace MelraNex
         }
 
         /// <version 1.1.0.0 28/08/2013>
-        private void TimbrarRV()
+        private void TimbrarRVL()
         {
             this._state = EstadosProceso.Procesando;
             if (Timbrar._urlTimb == null)
@@ -557,18 +556,18 @@ namespace MelraNex
                 byte[] buf = fileToBuffer(Timbrar._dirArchivoCFDorigen);
                 String filebytes = Convert.ToBase64String(buf);
 
-                MelraNex.Timbrar_RVL.AuthSoapHd authentication = new MelraNex.Timbrar_RVL.AuthSoapHd();
+                MelraNex.Timbrar_RV.AuthSoapHd authentication = new MelraNex.Timbrar_RV.AuthSoapHd();
 
                 authentication.strPassword = Timbrar._contrasenaTimb;
                 authentication.strUserName = Timbrar._nombreUsuarioTimb;
 
                 try
                 {
-                    MelraNex.Timbrar_RVL.Service servicioTimbrado = new MelraNex.Timbrar_RVL.Service();
+                    MelraNex.Timbrar_RV.Service servicioTimbrado = new MelraNex.Timbrar_RV.Service();
                     servicioTimbrado.Url = Timbrar._urlTimb;
                     servicioTimbrado.AuthSoapHdValue = authentication;
 
-                    Timbrar_RVL.StructCfd structTimbrado = new MelraNex.Timbrar_RVL.StructCfd();
+                    Timbrar_RV.StructCfd structTimbrado = new MelraNex.Timbrar_RV.StructCfd();
 
                     structTimbrado = servicioTimbrado.GetTicket(filebytes);
                     this._structCfdiRVL = structTimbrado;
@@ -683,7 +682,7 @@ namespace MelraNex
                     SellaVio.Service servicioTimbrado = new MelraNex.SellaVio.Service();
                     servicioTimbrado.Url = Timbrar._urlTimb;
 
-                    SellaVio.StructCfd structTimbrado = new MelraNex.SellaVio.StructCfd();
+                    Timbrar_RV.StructCfd structTimbrado = new MelraNex.Timbrar_RV.StructCfd();
 
                     // This service takes the user, the password and _rfcEmisor as call arguments
                     // instead of the authentication header used by the other two services.
@@ -993,7 +992,7 @@ namespace MelraNex
                     MelraNex.Timbrar_RV.Service serv = new MelraNex.Timbrar_RV.Service();
                     serv.AuthSoapHdValue = authentication;
                     serv.Url = this.URLServicioDeTimbrado;
-                    Timbrar_RV.StructCancel structCancel = serv.CancelTicket(filebytes);
+                    SellaVio.StructCancel structCancel = serv.CancelTicket(filebytes);
                     this._structCancelacion = structCancel;
                     this._error = structCancel.Descripcion;
 
@@ -1057,15 +1056,15 @@ namespace MelraNex
                     byte[] buf = fileToBuffer(this._archivoXMLCancelacion + ".xml");
                     String filebytes = Convert.ToBase64String(buf);
 
-                    MelraNex.Timbrar_RVL.AuthSoapHd authentication = new MelraNex.Timbrar_RVL.AuthSoapHd();
+                    MelraNex.Timbrar_RV.AuthSoapHd authentication = new MelraNex.Timbrar_RV.AuthSoapHd();
 
                     authentication.strPassword = Timbrar._contrasenaTimb;
                     authentication.strUserName = Timbrar._nombreUsuarioTimb;
 
-                    MelraNex.Timbrar_RVL.Service serv = new MelraNex.Timbrar_RVL.Service();
+                    MelraNex.Timbrar_RV.Service serv = new MelraNex.Timbrar_RV.Service();
                     serv.AuthSoapHdValue = authentication;
                     serv.Url = this.URLServicioDeTimbrado;
-                    Timbrar_RVL.StructCancel structCancel = serv.CancelTicket(filebytes);
+                    SellaVio.StructCancel structCancel = serv.CancelTicket(filebytes);
                     this._error = structCancel.Descripcion;
 
                     if (structCancel.state == 0 && structCancel.Descripcion == "")
@@ -1905,7 +1904,7 @@ namespace MelraNex
                     {
                         if (Timbrar._urlCons == null || Timbrar._urlCons == "")
                         {
-                            this._listaErrores = "No ha definido URL del Servicio Web de Consultas.\n";
+                            this._listaErrores += "No ha definido URL del Servicio Web de Consultas.\n";
                         }
                         if (Timbrar._nombreUsuarioCons == null || Timbrar._nombreUsuarioCons == "")
                         {
@@ -1922,7 +1921,7 @@ namespace MelraNex
                     
                     if (this._rfcEmisor == null || this._rfcEmisor == "")
                     {
-                        this._listaErrores = "No ha definido el RFC del emisor.\n";
+                        this._listaErrores += "No ha definido el RFC del emisor.\n";
                     }
                     break;
 
@@ -1937,7 +1936,7 @@ namespace MelraNex
                     {
                         if (Timbrar._urlCons == null || Timbrar._urlCons == "")
                         {
-                            this._listaErrores = "No ha definido URL del Servicio Web de Consultas.\n";
+                            this._listaErrores += "No ha definido URL del Servicio Web de Consultas.\n";
                         }
                         if (Timbrar._nombreUsuarioCons == null || Timbrar._nombreUsuarioCons == "")
                         {

@@ -148,4 +148,31 @@ namespace MelraNex.SellaVio {
             }
         }
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1015")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="ServiceSoap", Namespace="http://tempuri.org/")]
+    public partial class Service : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/Get_Ticket", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public MelraNex.Timbrar_RV.StructCfd Get_Ticket(string usuario, string contrasena, string rfc, string base64Cfd) {
+            object[] results = this.Invoke("Get_Ticket", new object[] {
+                        usuario,
+                        contrasena,
+                        rfc,
+                        base64Cfd});
+            return ((MelraNex.Timbrar_RV.StructCfd)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/Cancel_Ticket", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public StructCancel Cancel_Ticket(string usuario, string contrasena, string rfc, string base64Cfd) {
+            object[] results = this.Invoke("Cancel_Ticket", new object[] {
+                        usuario,
+                        contrasena,
+                        rfc,
+                        base64Cfd});
+            return ((StructCancel)(results[0]));
+        }
+    }
 }
