@@ -26,6 +26,7 @@ namespace Ejemplo
                 case "descarga": return Descarga(resto);
                 case "ticket003": return Ticket003(resto);
                 case "ticket007": return Ticket007(resto);
+                case "cfdi32": return Cfdi32(resto);
                 case "timbrar": return TimbrarMelraNex(resto);
                 case "cancelar": return CancelarMelraNex(resto);
                 default:

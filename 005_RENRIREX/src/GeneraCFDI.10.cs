@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 
 using System.Security.Cryptography.X509Certificates;
 
-using XSDTraductor.clsObjetos;
+using static XSDTraductor.clsObjetos;
 
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
@@ -313,7 +313,7 @@ namespace RENRIREX
 
 		private void RaiseSampleEvent(int id)
 		{
-			Esquema.Errores.Agregar(id);
+			Esquema.Errores.Agregar(id, null);
 		}
 		
 		private bool RegexValido(string valor, string patron)
@@ -369,9 +369,7 @@ namespace RENRIREX
             ListaCatalogos.Add("c_TipoHoras", TipoHorasXml);
             ListaCatalogos.Add("c_TipoIncapacidad", TipoIncapacidadXml);
             ListaCatalogos.Add("c_TipoJornada", TipoJornadaXml);
-            // This key is "c_TipoNominaX", so buscarClaveCatalogo("c_TipoNomina", ...) finds
-            // nothing and returns an empty string.
-            ListaCatalogos.Add("c_TipoNominaX", TipoNominaXml);
+            ListaCatalogos.Add("c_TipoNomina", TipoNominaXml);
             ListaCatalogos.Add("c_TipoOtroPago", TipoOtroPagoXml);
             ListaCatalogos.Add("c_TipoPercepcion", TipoPercepcionXml);
             ListaCatalogos.Add("c_TipoRegimen", TipoRegimenXml);

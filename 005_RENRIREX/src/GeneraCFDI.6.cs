@@ -12,7 +12,7 @@ using CrystalDecisions.Shared;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using Gma.QrCodeNet.Encoding;
 using RENRIREX.Properties;
-using DalviNia;
+using RVCertificados;
 
 namespace RENRIREX
 {
@@ -447,6 +447,7 @@ namespace RENRIREX
             {
                 if (Esquema.Errores.Mensajes.Count > 0)
                 {
+                    _codigoError = 50;
                     _mensajeError = Esquema.Errores.Mensajes[0].ToString();
                     return;
                 }
@@ -456,8 +457,9 @@ namespace RENRIREX
 
                 if (_agregadoComplemento)
                 {
-                    xDoc.ReplaceChild(xDoc.SelectSingleNode("cfdi:Complemento", new XmlNamespaceManager(xDoc.NameTable)).AppendChild(nNodo),
-                        xDoc.SelectSingleNode("cfdi:Complemento", new XmlNamespaceManager(xDoc.NameTable)));
+                    XmlNamespaceManager nsCfdi = new XmlNamespaceManager(xDoc.NameTable);
+                    nsCfdi.AddNamespace("cfdi", xDoc.DocumentElement.NamespaceURI);
+                    xDoc.DocumentElement.SelectSingleNode("cfdi:Complemento", nsCfdi).AppendChild(nNodo);
                 }
                 else
                 {

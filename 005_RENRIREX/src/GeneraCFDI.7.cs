@@ -7,7 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Data;
-using XSDTraductor.clsObjetos;
+using static XSDTraductor.clsObjetos;
 
 
 
@@ -55,7 +55,7 @@ namespace RENRIREX
 			    agregarCertificadoBase64(CertificadoBase64);
 
 			    //SE QUITAN LOS ESPACIOS EN BLANCO Y SE QUITAN LOS SIGNOS SEPARADORES
-			    TextoLayout = Regex.Replace(TextoLayout, "", " ");
+			    TextoLayout = Regex.Replace(TextoLayout, @"[\r\n]", " ");
 			    TextoLayout = Regex.Replace(TextoLayout, @"\s+", " ");
 			
 			
@@ -349,6 +349,7 @@ namespace RENRIREX
 								    _agregadoImpuestos = true;
 								    agregarNomina12("1.2", parametros[1], parametros[2], parametros[3],
 									parametros[4], parametros[5], parametros[6], parametros[7], parametros[8]);
+								    if (Esquema.Errores.Mensajes.Count > 0) { _codigoError = 50; _mensajeError = Esquema.Errores.Mensajes[0]; }
 								    if(_codigoError == 0) {
 									    _agregadoNomina12 = true;
 									    Esquema.AgregarEsquema("http://www.sat.gob.mx/nomina12 http://www.sat.gob.mx/sitio_internet/cfd/nomina/nomina12.xsd", true, null);

@@ -324,20 +324,20 @@ namespace RENRIREX
             //Concepto
             //"Concepto|cantidad|unidad|noIdentificacion|descripcion|valorUnitario|importe|InformacionAduanera|"
                 double cantidad = Double.Parse(ConceptosTable.Tables["Concepto"].Rows[itemCount]["cantidad"].ToString());
-                string unidad = "";
+                string noIdentificacion = "";
 
                 if (ConceptosTable.Tables["Concepto"].Columns.Contains("noIdentificacion"))
-                    unidad = ConceptosTable.Tables["Concepto"].Rows[itemCount]["unidad"].ToString();
-                //noIdentificacion
-                string noIdentificacion = ConceptosTable.Tables["Concepto"].Rows[itemCount]["unidad"].ToString();
+                    noIdentificacion = ConceptosTable.Tables["Concepto"].Rows[itemCount]["noIdentificacion"].ToString();
+                //unidad
+                string unidad = ConceptosTable.Tables["Concepto"].Rows[itemCount]["unidad"].ToString();
                 string descripcion = ConceptosTable.Tables["Concepto"].Rows[itemCount]["descripcion"].ToString();
                 double valorUnitario = Double.Parse(ConceptosTable.Tables["Concepto"].Rows[itemCount]["valorUnitario"].ToString());
                 double importe = Double.Parse(ConceptosTable.Tables["Concepto"].Rows[itemCount]["importe"].ToString());
 
                 agregarConcepto(
                     cantidad,
-                    noIdentificacion,
                     unidad,
+                    noIdentificacion,
                     descripcion,
                     valorUnitario,
                     importe,
@@ -559,8 +559,8 @@ namespace RENRIREX
 
         private bool validaCertKey(string CertB64 , string KeyB64 , string ClaveLlave)
         {
-            DalviNia.Certificado certificado = new DalviNia.Certificado();
-            DalviNia.LlavePrivada llave = new DalviNia.LlavePrivada();
+            RVCertificados.Certificado certificado = new RVCertificados.Certificado();
+            RVCertificados.LlavePrivada llave = new RVCertificados.LlavePrivada();
 
             // Errors from loading the certificate are not checked on their own. They only show up
             // through the pairing step below.

@@ -5,10 +5,8 @@ using System.Xml;
 using System.Text;
 using System.IO;
 using System.Security.Cryptography;
-using RENRIREX.Utilerias;
-using RENRIREX.Utilerias.CadenasOriginales;
 
-using XSDTraductor.clsObjetos;
+using static XSDTraductor.clsObjetos;
 using CFDI_GenCodigo;
 
 using System.Runtime.InteropServices;
@@ -16,8 +14,6 @@ using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using System.Drawing.Imaging;
 using System.IO.Compression;
-using RENRIREX.Utilerias.Efirma;
-using RENRIREX.Utilerias.Webservice;
 
 
 
