@@ -27,6 +27,7 @@ namespace Ejemplo
                 case "ticket003": return Ticket003(resto);
                 case "ticket007": return Ticket007(resto);
                 case "cfdi32": return Cfdi32(resto);
+                case "cfdi33": return Cfdi33(resto);
                 case "timbrar": return TimbrarMelraNex(resto);
                 case "cancelar": return CancelarMelraNex(resto);
                 default:

@@ -103,8 +103,8 @@ namespace CYVEVIK
 
     private bool validaCertKey(string CertB64, string KeyB64, string ClaveLlave)
     {
-      DalviNia.Certificado cert = new DalviNia.Certificado();
-      DalviNia.LlavePrivada llave = new DalviNia.LlavePrivada();
+      RVCertificados.Certificado cert = new RVCertificados.Certificado();
+      RVCertificados.LlavePrivada llave = new RVCertificados.LlavePrivada();
 
       cert.cargarCertificadoDeB64(CertB64);
       llave.cargarLlaveDeB64(KeyB64, ClaveLlave);
@@ -612,9 +612,13 @@ namespace CYVEVIK
 
     private void CerrarNodosComplemento()
     {
-      // The complement can only be closed when the last node written was a concept, a tax entry or
-      // Impuestos. Any other previous node only sets error 512 and leaves every element open.
+      // Once cfdi:Complemento is open, this closes the complement written before: by its last node
+      // (CerrarNodosComprobante) and by its flags (nodosComplemento).
+      if (_agregadoComplemento) { CerrarNodosComprobante(); cerrarNodo("nodosComplemento"); _nodoAnterior = "Complemento"; return; }
+      // Before it, the Conceptos/Impuestos of the CFDI can only be closed when the last node written
+      // was a concept, a tax entry or Impuestos. Any other previous node only sets error 512.
       if (_nodoAnterior != "Concepto" &&
+          _nodoAnterior != "CuentaPredial" &&
           _nodoAnterior != "ImpuestoConceptoTraslado" &&
           _nodoAnterior != "ImpuestoConceptoRetencion" &&
           _nodoAnterior != "Retencion" &&
@@ -626,8 +630,8 @@ namespace CYVEVIK
       }
       else
       {
-        // After a Concepto, both the concept and Conceptos are still open.
-        if (_nodoAnterior == "Concepto") { _xmlWrite.WriteEndElement(); _xmlWrite.WriteEndElement(); }
+        // After a Concepto or its CuentaPredial, both the concept and Conceptos are still open.
+        if (_nodoAnterior == "Concepto" || _nodoAnterior == "CuentaPredial") { _xmlWrite.WriteEndElement(); _xmlWrite.WriteEndElement(); }
 
         // A concept tax entry sits four levels deep: the entry, its list, the concept's Impuestos,
         // the concept and Conceptos. Four end calls leave the writer on Conceptos' parent only

@@ -11,7 +11,7 @@ namespace CYVEVIK
     using System.Security;
     using System.Globalization;
     using System.Linq;
-    using XSDTraductor.clsObjetos;
+    using static XSDTraductor.clsObjetos;
     using CYVEVIK.WSGeneraCFDI;
 
     /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using XSDTraductor.clsObjetos;
+using static XSDTraductor.clsObjetos;
 using System.IO;
 using System.Xml;
 using System.Text;

@@ -31,9 +31,8 @@ namespace CYVEVIK
             }
 
             // XmlWriter makes any still-open element the parent of the next start element, so
-            // these two calls come before cfdi:Complemento is opened.
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            // this call comes before cfdi:Complemento is opened.
+            CerrarNodosComplemento();
             // cfdi:Complemento is written once per invoice and every complement section shares it.
             // This flag is what stops a second wrapper when several sections are added.
             if (!_agregadoComplemento)
@@ -140,8 +139,7 @@ namespace CYVEVIK
                 return;
             }
 
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
             if (!_agregadoComplemento)
             {
                 _xmlWrite.WriteStartElement("cfdi:Complemento");
@@ -239,8 +237,7 @@ namespace CYVEVIK
                 _mensajeError = "Parámetros incorrectos Nodo Divisas: El campo Tipo Operación debe ser 'compra' o 'venta'.";
                 return;
             }
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
             if (!_agregadoComplemento)
             {
                 _xmlWrite.WriteStartElement("cfdi:Complemento");
@@ -288,8 +285,7 @@ namespace CYVEVIK
                 _mensajeError = "Parámetros incorrectos Nodo ConsumoDeCombustibles: El campo Total no puede ser 0.";
                 return;
             }
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
             if (!_agregadoComplemento)
             {
                 _xmlWrite.WriteStartElement("cfdi:Complemento");
@@ -492,8 +488,7 @@ namespace CYVEVIK
                 leyenda = "Este comprobante ampara un donativo, el cual será destinado por la donataria a los fines propios de su objeto social. En el caso de que los bienes donados hayan sido deducidos previamente para los efectos del impuesto sobre la renta, este donativo no es deducible. La reproducción no autorizada de este comprobante constituye un delito en los términos de las disposiciones fiscales.";
             }
 
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
             if (!_agregadoComplemento)
             {
                 _xmlWrite.WriteStartElement("cfdi:Complemento");
@@ -525,8 +520,7 @@ namespace CYVEVIK
                 return;
             }
 
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
             if (!_agregadoComplemento)
             {
                 _xmlWrite.WriteStartElement("cfdi:Complemento");
@@ -614,8 +608,7 @@ namespace CYVEVIK
                 _mensajeError = "Parámetros incorrectos Nodo ValesDeDespensa: El campo Total no puede ser 0";
                 return;
             }
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
             if (!_agregadoComplemento)
             {
                 _xmlWrite.WriteStartElement("cfdi:Complemento");
@@ -746,8 +739,7 @@ namespace CYVEVIK
                 return;
             }
 
-            if (_agregadoImpuestos) cerrarNodo("impuestos");
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
             if (!_agregadoComplemento)
             {
                 _xmlWrite.WriteStartElement("cfdi:Complemento");

@@ -457,10 +457,7 @@ namespace CYVEVIK
 
             // Open impuestos nodes are closed before Complemento starts. The writer emits elements
             // in call order and cannot go back into a parent once a sibling has started.
-            if (_agregadoImpuestos)
-                cerrarNodo("impuestos"); //Cierra los nodos que estan abiertos dentro de impuestos;
-
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
 
             // cfdi:Complemento is opened once and shared by every complement. Later complements
             // reuse the open element.
@@ -551,10 +548,7 @@ namespace CYVEVIK
 
             }
 
-            if (_agregadoImpuestos)
-                cerrarNodo("impuestos"); //Cierra los nodos que estan abiertos dentro de impuestos;
-
-            cerrarNodo("nodosComplemento");
+            CerrarNodosComplemento();
 
             if (!_agregadoComplemento)
             {
@@ -617,10 +611,7 @@ namespace CYVEVIK
                 return;
             }
 
-            if (_agregadoImpuestos)
-                cerrarNodo("impuestos"); //Cierra los nodos que estan abiertos dentro de impuestos;
-
-            cerrarNodo("nodosComplemento"); //cierra los demas complementos, sobre este complemento no puede haber otro
+            CerrarNodosComplemento(); //cierra los demas complementos, sobre este complemento no puede haber otro
 
             if (!_agregadoComplemento)
             {

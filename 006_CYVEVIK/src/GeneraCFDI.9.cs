@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using System.Xml.Xsl;
 
 using CYVEVIK.WSGeneraCFDI;
-using CYVEVIK.RVCertificados;
+using RVCertificados;
 using System.IO;
 using System.Text.RegularExpressions;
 
@@ -170,7 +170,7 @@ namespace CYVEVIK
 
 			if(_agregadoComplemento)
 			{
-				CerrarNodosComprobante();
+				CerrarNodosComplemento();
 				_xmlWrite.WriteEndElement();
 			}
 			else
@@ -207,8 +207,7 @@ namespace CYVEVIK
 				xfrag.InnerXml = GenerarXML();
 
 				if (_agregadoComplemento)
-					elDoc.ReplaceChild(elDoc.SelectSingleNode("cfdi:Complemento", new XmlNamespaceManager(elDoc.NameTable)).AppendChild(xfrag),
-							elDoc.SelectSingleNode("cfdi:Complemento", new XmlNamespaceManager(elDoc.NameTable)));
+					elDoc.DocumentElement["cfdi:Complemento"].AppendChild(xfrag);
 				else
 				{
 					XmlNode newElem = elDoc.CreateNode(XmlNodeType.Element,
@@ -300,9 +299,9 @@ namespace CYVEVIK
 		{
 			if (_mensajeError != "") return;
 
-			_serie = leerValorXML(xml, "serie", "Comprobante", "");
-			_folio = leerValorXML(xml, "folio", "Comprobante", "");
-			_fechaEmision = leerValorXML(xml, "fecha", "Comprobante", "");
+			_serie = leerValorXML(xml, "Serie", "Comprobante", "");
+			_folio = leerValorXML(xml, "Folio", "Comprobante", "");
+			_fechaEmision = leerValorXML(xml, "Fecha", "Comprobante", "");
 
 			MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(xml));
 
@@ -322,7 +321,7 @@ namespace CYVEVIK
 
 			if (_mensajeError == "")
             {
-				_xml = remplazaValorXML(_xml, "sello", "", _sello);
+				_xml = remplazaValorXML(_xml, "Sello", "", _sello);
             }
 			else
             {
@@ -384,6 +383,7 @@ namespace CYVEVIK
 			_cadenaTimbre = "||" + LeerValorXML(xmlTmbrado, "Version", "TimbreFiscalDigital");
 			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "UUID", "");
 			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "FechaTimbrado", "");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "RfcProvCertif", "");
 			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "SelloCFD", "");
 			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "NoCertificadoSAT", "") + "||";
 		}
@@ -501,7 +501,7 @@ namespace CYVEVIK
 			if (_mensajeError != "") return;
 			agregarCertificadoBase64(CertificadoBase64);
 
-			TextoLayout = Regex.Replace(TextoLayout, "", " ");
+			TextoLayout = Regex.Replace(TextoLayout, @"[\r\n]", " ");
 			TextoLayout = Regex.Replace(TextoLayout, @"\s+", " ");
 
 			#region Divide en registros por "["

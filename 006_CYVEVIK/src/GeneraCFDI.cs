@@ -69,7 +69,7 @@ namespace CYVEVIK
         private string _usuarioPayPal;
         private string _cadenaOriginal;
         private string _sello;
-        private string _base64Cert;
+        private string _base64Cert = "";
         private string _noCert;        
         private MemoryStream _memory;
         private XmlTextWriter _xmlWrite;
@@ -226,7 +226,7 @@ namespace CYVEVIK
             ListaCatalogos.Add("c_TipoHoras", TipoHorasXml);
             ListaCatalogos.Add("c_TipoIncapacidad", TipoIncapacidadXml);
             ListaCatalogos.Add("c_TipoJornada", TipoJornadaXml);
-            ListaCatalogos.Add("c_TipoNominaX", TipoNominaXml);
+            ListaCatalogos.Add("c_TipoNomina", TipoNominaXml);
             ListaCatalogos.Add("c_TipoOtroPago", TipoOtroPagoXml);
             ListaCatalogos.Add("c_TipoPercepcion", TipoPercepcionXml);
             ListaCatalogos.Add("c_TipoRegimen", TipoRegimenXml);
