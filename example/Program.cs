@@ -26,6 +26,11 @@ namespace Ejemplo
                 case "descarga": return Descarga(resto);
                 case "ticket003": return Ticket003(resto);
                 case "ticket007": return Ticket007(resto);
+                case "pdf": return Pdf(resto);
+                case "imprimir": return Imprimir(resto);
+                case "ticket": return Ticket(resto);
+                case "qr": return Qr(resto);
+                case "letras": return Letras(resto);
                 case "cfdi32": return Cfdi32(resto);
                 case "cfdi33": return Cfdi33(resto);
                 case "timbrar": return TimbrarMelraNex(resto);

@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
 using Contabilidad;
+using Bancos = GeneraPDF.Bancos;
 using Xunit;
 
 namespace Enterprise.Tests

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using RVCertificados;
+using GeneraPDF;
 using System.Security.Cryptography;
 
 namespace Contabilidad

@@ -86,7 +86,7 @@ namespace GeneraPDF
         {
             // The temporary copy goes in the user's Personal folder. The name differs only by the
             // current millisecond (0 to 999), so two calls in the same millisecond share a file.
-            string archivo_temporal = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\" + "strX39273ytmp" + System.DateTime.Now.Millisecond + ".xml";
+            string archivo_temporal = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "strX39273ytmp" + System.DateTime.Now.Millisecond + ".xml");
             guardar_archivo_xml(cadenaString, archivo_temporal);
 
 
@@ -100,6 +100,7 @@ namespace GeneraPDF
                 if (strMensajeDeError == "")
                 {
                     Leer_XML(archivo_temporal);
+                    AgregarXML(cadenaString);
                 }
 
                 // The temporary file is deleted only when every step succeeded. After an error it
@@ -373,7 +374,7 @@ namespace GeneraPDF
                                 nodo = "Parte";
                             if (nodo == "CuentaPredial")
                                 nodo = "CuentaPredialTerceros";
-                            if (nodo == "InformacionAduanera")
+                            if (nodo == "InformacionAduanera" && lector.Name.Contains("terceros:"))
                                 nodo = "InformacionAduaneraTerceros";
                             if (nodo == "Concepto")
                             {
@@ -555,7 +556,8 @@ namespace GeneraPDF
             // for the reader.
             dtsCFD.Clear();
 
-            QuitarAddenda(rutaXML);
+            QuitarAddendaString(rutaXML);
+            AgregarXML(rutaXML);
             borrar_rows(dtsCFD);
             // A UTF-8 byte order mark is not added, so the reader detects the encoding from the
             // bytes and the declaration.
@@ -721,7 +723,7 @@ namespace GeneraPDF
                                 nodo = "Parte";
                             if (nodo == "CuentaPredial")
                                 nodo = "CuentaPredialTerceros";
-                            if (nodo == "InformacionAduanera")
+                            if (nodo == "InformacionAduanera" && lector.Name.Contains("terceros:"))
                                 nodo = "InformacionAduaneraTerceros";
                             if (nodo == "Concepto")
                             {

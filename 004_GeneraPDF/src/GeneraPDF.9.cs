@@ -564,7 +564,8 @@ namespace GeneraPDF
 
                 string texto = null;
 
-                string cadena = System.IO.File.ReadAllText(strXML);
+                // strXML is a path or the XML text itself (LeerString, Carga_xml).
+                string cadena = System.IO.File.Exists(strXML) ? System.IO.File.ReadAllText(strXML) : strXML;
                 int indice_ini_atributo = 0;
                 int indice_fin_atributo = 0;
                 int indice_del_nodo = 0;

@@ -304,10 +304,10 @@ namespace GeneraPDF
             Configurardetallista();
             ConfiguraRegimen();
             ConfiguraConceptos();
-            ConfiguraConceptosLuvi();
+            ConfiguraConceptosJalnovex();
             ConfiguraImpuesto();
             PaginaWebPdf = "";
-            ConfiguraLuvi();
+            ConfiguraJalnovex();
             ConfiguraDonataria();
             ConfiguraConceptoiedu();
             ConfiguraTimbrado();

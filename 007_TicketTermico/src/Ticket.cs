@@ -71,10 +71,12 @@ namespace Ticket_Termico
                 }
             }
         }
+        // Mono leaves an image made in memory at 0 dpi where .NET gives it the screen's 96, and the
+        // page layout divides by the resolution: such an image is given 96 dpi.
         public Image Logotipo
         {
             get { return this._HeaderImage; }
-            set { this._HeaderImage = value; }
+            set { this._HeaderImage = value; if (value is Bitmap && value.HorizontalResolution == 0) ((Bitmap)value).SetResolution(96, 96); }
         }
         public int Letras_por_Linea
         {
@@ -89,7 +91,7 @@ namespace Ticket_Termico
         public Image QrCode
         {
             get { return this._QRCode; }
-            set { this._QRCode = value; }
+            set { this._QRCode = value; if (value is Bitmap && value.HorizontalResolution == 0) ((Bitmap)value).SetResolution(96, 96); }
         }
         public int Tamano_Letra
         {
