@@ -7,7 +7,7 @@ using System.Xml.Schema;
 using System.Security.Cryptography;
 using System.Xml.Xsl;
 
-using CYVEVIK.WSGeneraCFDI;
+using RENRIREX.WSGeneraCFDI;
 using RVCertificados;
 using System.IO;
 using System.Text.RegularExpressions;

@@ -1,7 +1,7 @@
 // Stand-in for the PAC's SOAP servers (stamping, cancellation and queries), which can't be had
 // here. It answers each web method that the project's proxies call: MelraNex.Timbrar_RV,
-// MelraNex.SellaVio and MelraNex.ConsultasCFD (008), RENRIREX.WSGeneraCFDI (005),
-// CYVEVIK.WSGeneraCFDI.Service and WRCfdiServer33 (006). A console program on HttpListener bound
+// MelraNex.SellaVio and MelraNex.ConsultasCFD (008), RENRIREX.WSGeneraCFDI (005, and 006 for its
+// GetTicket and TestCfd33), WRCfdiServer33 (006). A console program on HttpListener bound
 // to 127.0.0.1:  mono PAC.exe PUERTO [USUARIO CLAVE [TIMBRES_CONTRATADOS]]
 // It does the work: it checks the credentials and the CFDI's seal (made with the key of the
 // certificate the CFDI carries), stamps it with a new UUID and a TimbreFiscalDigital (1.1 for CFDI

@@ -64,6 +64,15 @@ namespace RENRIREX.WSGeneraCFDI {
                         base64Cfd});
             return ((StructCancel)(results[0]));
         }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapHeaderAttribute("AuthSoapHdValue")]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/TestCfd33", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public StructCfd TestCfd33(string base64Cfd) {
+            object[] results = this.Invoke("TestCfd33", new object[] {
+                        base64Cfd});
+            return ((StructCfd)(results[0]));
+        }
     }
     
     /// <remarks/>
