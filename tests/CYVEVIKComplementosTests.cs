@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using System.Xml;
 using Xunit;
 
@@ -13,7 +11,6 @@ namespace Enterprise.Tests
     /// 006 CYVEVIK: Y3 complements, Y4 Nómina 1.2, Y5 text layout, Y9 payroll rule checks, through
     /// CYVEVIK.GeneraCFDI with the test CSD; each seal is checked (SHA-256) against the original string.
     /// </summary>
-    [Collection("nomina12.xsd")]
     public class CYVEVIKComplementosTests
     {
         const string Clave = "12345678a";
@@ -47,13 +44,7 @@ namespace Enterprise.Tests
         {
             g.GeneraXML(Archivo("csd.key"), Clave);
             Assert.True(g.MensajeError == "", g.CodigoError + " " + g.MensajeError);
-            var doc = new XmlDocument();
-            doc.LoadXml(g.Xml);
-            var raiz = doc.DocumentElement;
-            var cert = new X509Certificate2(Convert.FromBase64String(raiz.GetAttribute("Certificado")));
-            var rsa = (RSACryptoServiceProvider)cert.PublicKey.Key;
-            Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes(g.CadenaOriginal), "SHA256", Convert.FromBase64String(raiz.GetAttribute("Sello"))));
-            return raiz;
+            return Sello.Verificar(g.Xml, g.CadenaOriginal, HashAlgorithmName.SHA256);
         }
 
         /// <summary>The names of the complements under cfdi:Complemento, in order.</summary>

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using System.Xml;
 using Xunit;
 
@@ -11,10 +9,7 @@ namespace Enterprise.Tests
     /// <summary>
     /// 006 CYVEVIK: Y1, Y2, Y7, Y8, Y10 through CYVEVIK.GeneraCFDI with the test CSD; each seal is
     /// checked (RSA-SHA256) against the original string with the certificate's public key.
-    /// Each generator's constructor (005 and 006) tries to download nomina12.xsd into the current
-    /// folder, so the classes that create them share one collection and do not run in parallel.
     /// </summary>
-    [Collection("nomina12.xsd")]
     public class CYVEVIKTests
     {
         const string Clave = "12345678a";
@@ -37,13 +32,7 @@ namespace Enterprise.Tests
         /// <summary>The seal must verify (RSA-SHA256) over the original string with the CSD's public key.</summary>
         static void SelloValido(string xml, string cadena)
         {
-            var raiz = new XmlDocument();
-            raiz.LoadXml(xml);
-            var e = raiz.DocumentElement;
-            Assert.Equal("30001000000500003416", e.GetAttribute("NoCertificado"));
-            Assert.Equal(B64("csd.cer"), e.GetAttribute("Certificado"));
-            var rsa = (RSA)new X509Certificate2(Convert.FromBase64String(e.GetAttribute("Certificado"))).PublicKey.Key;
-            Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes(cadena), Convert.FromBase64String(e.GetAttribute("Sello")), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            Sello.Verificar(xml, cadena, HashAlgorithmName.SHA256);
         }
 
         [Fact]

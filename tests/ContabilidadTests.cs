@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using System.Xml;
 using Contabilidad;
 using Bancos = GeneraPDF.Bancos;
@@ -37,13 +35,7 @@ namespace Enterprise.Tests
         /// <summary>The XML carries the certificate number and a seal of the cadena made with the CSD's key.</summary>
         static void VerificaSello(string xml, string cadena)
         {
-            var raiz = new XmlDocument();
-            raiz.LoadXml(xml);
-            var e = raiz.DocumentElement;
-            Assert.Equal("30001000000500003416", e.GetAttribute("noCertificado"));
-            Assert.Equal(Cer, e.GetAttribute("Certificado"));
-            var rsa = (RSA)new X509Certificate2(Convert.FromBase64String(Cer)).PublicKey.Key;
-            Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes(cadena), Convert.FromBase64String(e.GetAttribute("Sello")), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+            Sello.Verificar(xml, cadena, HashAlgorithmName.SHA1);
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using System.Xml;
 using RENRIREX;
 using Xunit;
@@ -12,10 +10,8 @@ namespace Enterprise.Tests
 {
     /// <summary>
     /// R4 (Nómina 1.2 with its catalog rules) and R7 (text layout, INE and Comercio Exterior
-    /// included) of RENRIREX.GeneraCFDI, sealed with the test CSD. The constructor tries to
-    /// download nomina12.xsd into the current folder, hence the shared collection.
+    /// included) of RENRIREX.GeneraCFDI, sealed with the test CSD.
     /// </summary>
-    [Collection("nomina12.xsd")]
     public class RENRIREXLayoutTests
     {
         static readonly string Datos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
@@ -52,12 +48,7 @@ namespace Enterprise.Tests
         {
             g.generaXMLBase64(Key, "12345678a");
             Assert.True(g.CodigoError == 0 && g.MensajeError == "", g.CodigoError + " " + g.MensajeError);
-            var doc = new XmlDocument();
-            doc.LoadXml(g.Xml);
-            var rsa = (RSA)new X509Certificate2(Convert.FromBase64String(Cer)).PublicKey.Key;
-            Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes(g.CadenaOriginal), Convert.FromBase64String(doc.DocumentElement.GetAttribute("sello")),
-                HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
-            return doc;
+            return Sello.Verificar(g.Xml, g.CadenaOriginal, HashAlgorithmName.SHA1).OwnerDocument;
         }
 
         /// <summary>The payroll of nomina12.txt through the typed calls (descuento = deducciones).</summary>

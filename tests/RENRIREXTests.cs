@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
 using Xunit;
@@ -44,13 +43,7 @@ namespace Enterprise.Tests
         /// <summary>The seal must verify (RSA-SHA1) over the original string with the CSD's public key.</summary>
         static void SelloValido(string xml, string cadena)
         {
-            var doc = new XmlDocument();
-            doc.LoadXml(xml);
-            var raiz = doc.DocumentElement;
-            var cert = new X509Certificate2(Convert.FromBase64String(raiz.GetAttribute("certificado")));
-            Assert.Equal("30001000000500003416", raiz.GetAttribute("noCertificado"));
-            var rsa = (RSACryptoServiceProvider)cert.PublicKey.Key;
-            Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes(cadena), "SHA1", Convert.FromBase64String(raiz.GetAttribute("sello"))));
+            Sello.Verificar(xml, cadena, HashAlgorithmName.SHA1);
         }
 
         [Fact]
