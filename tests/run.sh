@@ -4,9 +4,9 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
-if ! lpstat -r 2>/dev/null | grep -q 'is running'; then
+if ! LC_ALL=C lpstat -r 2>/dev/null | grep -q 'is running'; then
   cupsd
-  for i in $(seq 30); do lpstat -r 2>/dev/null | grep -q 'is running' && break; sleep 1; done
+  for i in $(seq 30); do LC_ALL=C lpstat -r 2>/dev/null | grep -q 'is running' && break; sleep 1; done
 fi
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
 dotnet build Enterprise.sln
