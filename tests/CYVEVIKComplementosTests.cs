@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Xml;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -13,9 +14,6 @@ namespace Enterprise.Tests
     /// </summary>
     public class CYVEVIKComplementosTests
     {
-        const string Clave = "12345678a";
-        static readonly string Datos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-        static string Archivo(string nombre) { return Path.Combine(Datos, nombre); }
 
         /// <summary>Comprobante, emisor, receptor and one concept of a CFDI 3.3 of the given type.</summary>
         static CYVEVIK.GeneraCFDI Cfdi(string tipo, double subTotal, double descuento, double total, string uso, string clave, string descripcion)

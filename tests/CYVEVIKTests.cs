@@ -3,6 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Xml;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -12,10 +13,6 @@ namespace Enterprise.Tests
     /// </summary>
     public class CYVEVIKTests
     {
-        const string Clave = "12345678a";
-        static readonly string Datos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-        static string Archivo(string nombre) { return Path.Combine(Datos, nombre); }
-        static string B64(string nombre) { return Convert.ToBase64String(File.ReadAllBytes(Archivo(nombre))); }
 
         /// <summary>Comprobante, emisor, receptor y un concepto de un CFDI 3.3 de ingreso.</summary>
         static CYVEVIK.GeneraCFDI Cfdi(string certificado = "csd.cer")

@@ -6,6 +6,7 @@ using System.Xml;
 using Contabilidad;
 using Bancos = GeneraPDF.Bancos;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -15,9 +16,7 @@ namespace Enterprise.Tests
     /// </summary>
     public class ContabilidadTests
     {
-        static readonly string Datos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
         static readonly string Cer = B64("csd.cer"), Key = B64("csd.key");
-        static string B64(string archivo) => Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Datos, archivo)));
 
         /// <summary>
         /// The licence gate (CargarClave) stays closed for tests: they open it for themselves by

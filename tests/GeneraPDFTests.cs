@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using QRCoder;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -25,7 +26,7 @@ namespace Enterprise.Tests
             carpeta = Path.Combine(Path.GetTempPath(), "generapdf" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(carpeta);
             string ruta = Path.Combine(carpeta, "cfdi32.xml");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "generapdf", "cfdi32.xml"), ruta);
+            File.Copy(Path.Combine(Datos, "generapdf", "cfdi32.xml"), ruta);
             return ruta;
         }
 

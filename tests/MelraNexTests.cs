@@ -11,6 +11,7 @@ using System.Threading;
 using System.Xml;
 using MelraNex;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -24,7 +25,6 @@ namespace Enterprise.Tests
     {
         const string Rfc = "EKU9003173C9", ClaveCsd = "12345678a";
         static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
-        static readonly string Datos = Path.Combine(Base, "data");
         static readonly string Mipfx = Path.GetFullPath(Path.Combine(Base, "../../../../stubs/MIPFX/MIPFX"));
         static readonly Lazy<string> Pfx = new Lazy<string>(() =>
         {

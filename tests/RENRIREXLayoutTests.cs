@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Xml;
 using RENRIREX;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -14,9 +15,8 @@ namespace Enterprise.Tests
     /// </summary>
     public class RENRIREXLayoutTests
     {
-        static readonly string Datos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-        static readonly string Cer = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Datos, "csd.cer")));
-        static readonly string Key = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Datos, "csd.key")));
+        static readonly string Cer = B64("csd.cer");
+        static readonly string Key = B64("csd.key");
         static readonly string Fecha = DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-ddTHH:mm:ss");
 
         /// <summary>

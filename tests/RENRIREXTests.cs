@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -15,9 +16,6 @@ namespace Enterprise.Tests
     /// </summary>
     public class RENRIREXTests
     {
-        const string Clave = "12345678a";
-        static readonly string Datos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-        static string Archivo(string nombre) { return Path.Combine(Datos, nombre); }
 
         /// <summary>Comprobante, emisor y receptor de un CFDI 3.2 de ingreso con un concepto.</summary>
         static RENRIREX.GeneraCFDI Cfdi(string tipo = "ingreso", string certificado = "csd.cer")

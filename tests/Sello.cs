@@ -5,6 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -22,7 +23,7 @@ namespace Enterprise.Tests
             // CFDI 3.2 and the accounting XML write some of these names in lower case, CFDI 3.3 capitalised.
             Assert.Equal("30001000000500003416", raiz.GetAttribute("NoCertificado") + raiz.GetAttribute("noCertificado"));
             string certificado = raiz.GetAttribute("Certificado") + raiz.GetAttribute("certificado");
-            Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "csd.cer"))), certificado);
+            Assert.Equal(B64("csd.cer"), certificado);
             var rsa = (RSA)new X509Certificate2(Convert.FromBase64String(certificado)).PublicKey.Key;
             Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes(cadena), Convert.FromBase64String(raiz.GetAttribute("Sello") + raiz.GetAttribute("sello")), algoritmo, RSASignaturePadding.Pkcs1));
             return raiz;

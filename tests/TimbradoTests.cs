@@ -8,6 +8,7 @@ using System.Xml;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
 using Xunit;
+using static Enterprise.Tests.DatosPrueba;
 
 namespace Enterprise.Tests
 {
@@ -19,9 +20,7 @@ namespace Enterprise.Tests
     /// </summary>
     public class TimbradoTests : IClassFixture<PacFixture>
     {
-        const string Rfc = "EKU9003173C9", Clave = "12345678a", U = PacFixture.Usuario, C = PacFixture.Clave;
-        static readonly string Datos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-        static string Archivo(string nombre) { return Path.Combine(Datos, nombre); }
+        const string Rfc = "EKU9003173C9", U = PacFixture.Usuario, C = PacFixture.Clave;
 
         // One folder per run: other runs of the suite may share the machine.
         static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "timbrado_" + Guid.NewGuid().ToString("N"))).FullName;
