@@ -457,9 +457,7 @@ namespace RENRIREX
 
                 if (_agregadoComplemento)
                 {
-                    XmlNamespaceManager nsCfdi = new XmlNamespaceManager(xDoc.NameTable);
-                    nsCfdi.AddNamespace("cfdi", xDoc.DocumentElement.NamespaceURI);
-                    xDoc.DocumentElement.SelectSingleNode("cfdi:Complemento", nsCfdi).AppendChild(nNodo);
+                    xDoc.DocumentElement["cfdi:Complemento"].AppendChild(nNodo);
                 }
                 else
                 {

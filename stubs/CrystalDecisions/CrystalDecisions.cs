@@ -40,16 +40,15 @@ namespace CrystalDecisions.Shared
 
 namespace CrystalDecisions.CrystalReports.Engine
 {
-    /// <summary>Reporte: recuerda el archivo y los datos, y los exporta o imprime.</summary>
+    /// <summary>Reporte: recuerda los datos, y los exporta o imprime.</summary>
     public class ReportDocument : IDisposable
     {
         private DataSet datos;
-        /// <summary>Archivo .rpt que nombró el llamador (no se lee).</summary>
-        private string archivo;
 
         public ReportDefinition ReportDefinition { get; } = new ReportDefinition();
 
-        public void Load(string filename) { archivo = filename; }
+        /// <summary>El stand-in no lee el .rpt: el nombre no se usa.</summary>
+        public void Load(string filename) { }
         public void SetDataSource(DataSet dataSet) { datos = dataSet; }
         /// <summary>El stand-in no dibuja el reporte: el valor no se usa.</summary>
         public void SetParameterValue(string name, object val) { }
