@@ -6,23 +6,10 @@ namespace Ejemplo
 {
     public static partial class Programa
     {
-        /// <summary>catalogo CLAVE LAYOUT CER KEY PASSWORD SALIDA: 001 builds the chart of accounts
-        /// from a layout ([CATALOGO]|RFC|Mes|Anio, [CTAS]|CodAgrup|NumCta|Desc|SubCtaDe|Nivel|Natur)
-        /// through its typed calls, seals it and writes it.</summary>
+        /// <summary>catalogo CLAVE LAYOUT CER KEY PASSWORD SALIDA: 001 loads the chart of accounts layout text, seals it and writes it.</summary>
         static int Catalogo(string[] args)
         {
-            return Contabilidad001(args, (c, layout) =>
-            {
-                RespuestaInterna r = null;
-                foreach (string linea in layout.Split('\n'))
-                {
-                    string[] p = linea.TrimEnd('\r').Split('|');
-                    if (p[0] == "[CATALOGO]") r = c.Agregar_Catalogo(p[1], (Mes)int.Parse(p[2]), int.Parse(p[3]));
-                    else if (p[0] == "[CTAS]") r = c.Agregar_CtasCatalogo(p[1], p[2], p[3], p[4], int.Parse(p[5]), (Natur)Enum.Parse(typeof(Natur), p[6]));
-                    if (r != null && r._codigoError != 0) break;
-                }
-                return r;
-            }, c => c.SellaXmlCatalogos, (c, salida) => c.GenerarXmlCatalogos(salida));
+            return Contabilidad001(args, (c, layout) => c.Agregar_Catalogos(layout), c => c.SellaXmlCatalogos, (c, salida) => c.GenerarXmlCatalogos(salida));
         }
 
         /// <summary>balanza CLAVE LAYOUT CER KEY PASSWORD SALIDA: 001 reads the trial balance layout file, seals it and writes it.</summary>

@@ -38,7 +38,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C1_catalogo_sellado_como_texto_y_archivo()
+        public void C1_catalogo_sellado_por_llamadas_y_por_layout_como_texto_y_archivo()
         {
             var c = Abierto();
             Ok(c.Agregar_Catalogo("EKU9003173C9", Mes.Marzo, 2015));
@@ -50,6 +50,9 @@ namespace Enterprise.Tests
             Assert.Contains("<catalogocuentas:Ctas CodAgrup=\"100.01\" NumCta=\"1001-01\" Desc=\"Caja chica\" SubCtaDe=\"1001\" Nivel=\"2\" Natur=\"D\" />", r._xml);
             VerificaSello(r._xml, "||1.1|EKU9003173C9|03|2015|100|1001|Caja|1|D|100.01|1001-01|Caja chica|1001|2|D||");
 
+            // The layout text (Mes "3") gives the same document.
+            Ok(c.Agregar_Catalogos(File.ReadAllText(Path.Combine(Datos, "contabilidad", "catalogo.txt"))));
+            Ok(c.SellaXmlCatalogos(Cer, Key, "12345678a"));
             string archivo = Path.GetTempFileName();
             c.GenerarXmlCatalogos(archivo);
             Assert.Equal("", c.MensajeError);

@@ -499,7 +499,7 @@ namespace Contabilidad
         /// Agrega las propiedades del Catalogo de un layOut especificado
         /// </summary>
         /// <param name="layout">El layout cargado en memoria </param>
-        private RespuestaInterna Agregar_Catalogos(string layout)
+        public RespuestaInterna Agregar_Catalogos(string layout)
         {
             // Loads the chart from layout text with one record per line: "[CATALOGO]|RFC|Mes|Anio"
             // and "[CTAS]|CodAgrup|NumCta|Desc|SubCtaDe|Nivel|Natur". Lines whose first field is
