@@ -7,16 +7,24 @@ namespace Ejemplo
 {
     public static partial class Programa
     {
-        /// <summary>descarga RFC CLAVE AAAA-MM-DD AAAA-MM-DD CARPETA: 002 starts a mass download and prints its log.</summary>
+        /// <summary>descarga RFC CLAVE AAAA-MM-DD AAAA-MM-DD CARPETA [SEGUNDOS]: 002 starts a mass download, pumps the
+        /// WinForms messages its browser's events run in until ProcesoTerminado or SEGUNDOS (30) pass, and prints its log.</summary>
         static int Descarga(string[] args)
         {
             var descarga = new DescargaMasivaXML.DescargaMasivaXML();
             descarga.RecuperarXML(args[0], args[1], false, DateTime.Parse(args[2], CultureInfo.InvariantCulture), DateTime.Parse(args[3], CultureInfo.InvariantCulture), new DataTable(), args[4], true);
+            DateTime limite = DateTime.Now.AddSeconds(args.Length > 5 ? int.Parse(args[5]) : 30);
+            while (!descarga.ProcesoTerminado && DateTime.Now < limite)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
             foreach (DataRow fila in descarga.TablaLog.Rows)
             {
                 Console.WriteLine("{0} {1} {2}", fila["Fecha"], fila["ID"], fila["Descripcion"]);
             }
-            return 0;
+            if (!descarga.ProcesoTerminado) Console.Error.WriteLine("Sin terminar al cabo del límite.");
+            return descarga.ProcesoTerminado ? 0 : 1;
         }
 
         /// <summary>ticket003 IMPRESORA LINEA…: 003's clsTicket prints the lines.</summary>
