@@ -51,7 +51,7 @@ namespace Enterprise.Tests
             Impuestos(g);
             g.generaXML(Archivo("csd.key"), Clave);
             Assert.Equal("", g.MensajeError);
-            Assert.Equal("||3.2|A|17|2026-12-13T10:00:00|ingreso|PAGO EN UNA SOLA EXHIBICION|1000|1|MXN|1160|01|64000|EKU9003173C9|ESCUELA KEMPER URGATE|Av. Juárez|10|Centro|Monterrey|Nuevo León|México|64000|601|XAXX010101000|PUBLICO EN GENERAL|2|PIEZA|ART-1|Artículo|500|1000|IVA|16|160|160||", g.CadenaOriginal);
+            Assert.Equal("||3.2|2026-12-13T10:00:00|ingreso|PAGO EN UNA SOLA EXHIBICION|1000|1|MXN|1160|01|64000|EKU9003173C9|ESCUELA KEMPER URGATE|Av. Juárez|10|Centro|Monterrey|Nuevo León|México|64000|601|XAXX010101000|PUBLICO EN GENERAL|2|PIEZA|ART-1|Artículo|500|1000|IVA|16|160|160||", g.CadenaOriginal);
             SelloValido(g.Xml, g.CadenaOriginal);
 
             // Base64 forms: certificate and key given as Base64; the same original string comes back.
@@ -62,13 +62,13 @@ namespace Enterprise.Tests
             otro.generaXMLBase64(Convert.ToBase64String(File.ReadAllBytes(Archivo("csd.key"))), Clave);
             Assert.Equal(g.CadenaOriginal, otro.CadenaOriginal);
 
-            // Re-seal: a changed folio gives a new original string and a new valid seal.
+            // Re-seal: a changed folio gives a new valid seal over the same original string (SAT's has no serie nor folio).
             var r = new RENRIREX.GeneraCFDI();
             r.resellarXMLBase64(g.Xml.Replace("folio=\"17\"", "folio=\"18\""), Convert.ToBase64String(File.ReadAllBytes(Archivo("csd.cer"))),
                 Convert.ToBase64String(File.ReadAllBytes(Archivo("csd.key"))), Clave, "");
             Assert.Equal("", r.MensajeError);
             Assert.Equal("18", r.Folio);
-            Assert.Contains("|A|18|", r.CadenaOriginal);
+            Assert.Equal(g.CadenaOriginal, r.CadenaOriginal);
             SelloValido(r.Xml, r.CadenaOriginal);
 
             // GenerarCO from a stream gives the same original string.
@@ -124,9 +124,10 @@ namespace Enterprise.Tests
             g.agregarOrderIdentification("ON", "PO-77", "2026-12-01");
             g.agregarAdditionalInformation("ATZ", "REF-1");
             g.agregarBuyer("0007504000003", "Compras");
+            g.agregarSeller("0007504000010", "SELLER_ASSIGNED_IDENTIFIER_FOR_A_PARTY", "PROV-9");
             g.agregarLineItem("SimpleInvoiceLineItemType", 1, "7501234567890");
             Sellar(g);
-            Assert.EndsWith("|160|SimpleInvoiceType|1.3.1|AMC8.1|ORIGINAL|INVOICE|ON|PO-77|2026-12-01|ATZ|REF-1|0007504000003|Compras|SimpleInvoiceLineItemType|1|7501234567890||", g.CadenaOriginal);
+            Assert.EndsWith("|160|AMC8.1|PO-77|2026-12-01|0007504000003|0007504000010|PROV-9|||", g.CadenaOriginal);
         }
 
         [Fact]

@@ -6,11 +6,8 @@
   <xsl:output method="text" version="1.0" encoding="UTF-8" indent="no"/>
   <xsl:template match="/">|<xsl:apply-templates select="/cfdi:Comprobante"/>||</xsl:template>
   <xsl:template match="@*">|<xsl:value-of select="normalize-space(.)"/></xsl:template>
-  <xsl:template match="detallista:*"><xsl:apply-templates select="@*[namespace-uri()='']"/><xsl:for-each select="text()[normalize-space()]">|<xsl:value-of select="normalize-space(.)"/></xsl:for-each><xsl:apply-templates select="*"/></xsl:template>
   <xsl:template match="cfdi:Comprobante">
     <xsl:value-of select="concat('|', normalize-space(@version))"/>
-    <xsl:apply-templates select="@serie"/>
-    <xsl:apply-templates select="@folio"/>
     <xsl:value-of select="concat('|', normalize-space(@fecha))"/>
     <xsl:value-of select="concat('|', normalize-space(@tipoDeComprobante))"/>
     <xsl:value-of select="concat('|', normalize-space(@formaDePago))"/>
@@ -489,6 +486,17 @@
   <xsl:template match="registrofiscal:CFDIRegistroFiscal">
     <xsl:value-of select="concat('|', normalize-space(@Version))"/>
     <xsl:value-of select="concat('|', normalize-space(@Folio))"/>
+  </xsl:template>
+  <xsl:template match="detallista:detallista">
+    <xsl:value-of select="concat('|', normalize-space(@documentStructureVersion))"/>
+    <xsl:for-each select="detallista:orderIdentification/detallista:referenceIdentification">|<xsl:value-of select="normalize-space(.)"/></xsl:for-each>
+    <xsl:for-each select="detallista:orderIdentification/detallista:ReferenceDate">|<xsl:value-of select="normalize-space(.)"/></xsl:for-each>
+    <xsl:value-of select="concat('|', normalize-space(detallista:buyer/detallista:gln))"/>
+    <xsl:value-of select="concat('|', normalize-space(detallista:seller/detallista:gln))"/>
+    <xsl:value-of select="concat('|', normalize-space(detallista:seller/detallista:alternatePartyIdentification))"/>
+    <xsl:value-of select="concat('|', normalize-space(detallista:totalAmount/detallista:Amount))"/>
+    <xsl:for-each select="detallista:TotalAllowanceCharge/detallista:specialServicesType">|<xsl:value-of select="normalize-space(.)"/></xsl:for-each>
+    <xsl:for-each select="detallista:TotalAllowanceCharge/detallista:Amount">|<xsl:value-of select="normalize-space(.)"/></xsl:for-each>
   </xsl:template>
   <xsl:template match="ine:INE">
     <xsl:value-of select="concat('|', normalize-space(@Version))"/>
