@@ -139,12 +139,14 @@ namespace Enterprise.Tests
             Assert.Contains("|1.1|Ordinario|Ejecutivo Estatal|NLE|123|1.0|10|20|Cedular|1|10|ISH|2|20||", l.CadenaOriginal);
 
             // In place of INE 1.1, each block of complementos.txt: Comercio Exterior 1.0, INE 1.0,
-            // Donatarias 1.1, Nómina 1.1 with its Percepcion, Deduccion, Incapacidad and HoraExtra.
+            // INE 1.0 of a campaign in two [INE] rows (two entities), Donatarias 1.1, Nómina 1.1 with
+            // its Percepcion, Deduccion, Incapacidad and HoraExtra.
             string factura = Texto("factura_ine.txt"), encabezado = factura.Substring(0, factura.IndexOf("[INE11]"));
             string[] bloques = Texto("complementos.txt").Replace("\r", "").Split(new[] { "\n\n" }, StringSplitOptions.None);
             string[] esperado = {
                 "|1.0|2|A1|0|0|18.5|54.05|123456789|987654321|BUYER INC|Main St|100|TX|USA|78040|P1|84099199|2|06|10|21.62|ACME|X1|SN-1|",
-                "|1.0|Ordinario|Ejecutivo Nacional|10|", "|1.1|0123|2026-01-15|Este comprobante ampara un donativo|",
+                "|1.0|Ordinario|Ejecutivo Nacional|10|", "|1.0|Campaña|JAL|Local|NLE|Local|",
+                "|1.1|0123|2026-01-15|Este comprobante ampara un donativo|",
                 "|1.1|B5510768108|120|XOJI740919HJCXXX09|2|" };
             for (int i = 0; i < bloques.Length; i++)
             {

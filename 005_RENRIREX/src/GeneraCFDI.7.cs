@@ -415,10 +415,10 @@ namespace RENRIREX
 							    break;
 							
                             case "[INE]":
-								    if (totalImpuestosTrasladados == 0 && totalImpuestosRetenidos == 0) {
+								    if (!_agregadoIne && totalImpuestosTrasladados == 0 && totalImpuestosRetenidos == 0) {
 									    cerrarNodo("conceptos");
 								    }
-								    else {
+								    else if (!_agregadoIne) {
 									    agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
 									    for(int y6 =0; y6 < impuestosTraslado.Rows.Count;y6++) {
 										    if (impuestosTraslado.Rows[y6]["Tipo"].ToString() == "retenido" ||
@@ -455,7 +455,7 @@ namespace RENRIREX
 								    }
 								    else if (parametros[1].ToString() == "Precampaña" || parametros[1].ToString() == "Campaña") {
 									    if(_agregadoIne == false ) { agregarIne("1.0", parametros[1].ToString(), "", 0); }
-									    if(parametros[4].ToString() != numEntidFed && parametros[5].ToString() != numEntidPMora) {
+									    if(parametros[4].ToString() != numEntidFed || parametros[5].ToString() != numEntidPMora) {
 										    agregarEntidad(parametros[4].ToString(), parametros[5].ToString());
 										    numEntidFed = parametros[4].ToString();
 										    numEntidPMora = parametros[5].ToString();
