@@ -217,7 +217,7 @@ namespace Enterprise.Tests
             g.agregarLeyenda("", "", "Recibo de nómina");
             var raiz = Sellado(g);
             Assert.Equal("leyendasFisc:LeyendasFiscales nomina12:Nomina", Complementos(raiz));
-            Assert.Contains("|1.2|O|2026-12-15|2026-12-01|2026-12-15|15|5000.00|500.00|B5510768108|PEPJ800101HNLRRN09|", g.CadenaOriginal);
+            Assert.Contains("|1.2|O|2026-12-15|2026-12-01|2026-12-15|15|5000.00|500.00|B5510768108|PEPJ800101HNLRRN09|12345678901|2020-01-06|", g.CadenaOriginal);
 
             var v = new CYVEVIK.GeneraCFDI();
             Assert.True(v.ValidacionesAdicionales(raiz));

@@ -84,7 +84,7 @@ namespace CFDI_GenCodigo
         public string Curp { get; set; }
         [XmlAttribute]
         public string NumSeguridadSocial { get; set; }
-        [XmlAttribute]
+        [XmlAttribute(DataType = "date")]
         public System.DateTime FechaInicioRelLaboral { get; set; }
         [XmlIgnore]
         public bool FechaInicioRelLaboralSpecified { get; set; }
