@@ -14,19 +14,21 @@ namespace Ejemplo
             return 0;
         }
 
-        /// <summary>pdf XML CARPETA NOMBRE REPORTE.rpt: 004 writes the CFDI's report as CARPETA/NOMBRE.pdf.</summary>
+        /// <summary>pdf XML CARPETA NOMBRE REPORTE.rpt: the host reads the CFDI, then 004 writes its report as CARPETA/NOMBRE.pdf.</summary>
         static int Pdf(string[] args)
         {
             var pdf = new GeneraPDF.GeneraPDF();
+            pdf.Leer_XML(args[0]);
             pdf.genera_PDF(args[0], args[1], args[2], args[3]);
             return Resultado(pdf, args[1] + "/" + args[2] + ".pdf");
         }
 
-        /// <summary>imprimir IMPRESORA XML REPORTE.rpt: 004 prints the CFDI's report.</summary>
+        /// <summary>imprimir IMPRESORA XML REPORTE.rpt: the host reads the CFDI, then 004 prints its report.</summary>
         static int Imprimir(string[] args)
         {
             var pdf = new GeneraPDF.GeneraPDF();
             var impresora = new PrinterSettings { PrinterName = args[0] };
+            pdf.Leer_XML(args[1]);
             pdf.Imprimiendo_genera_PDF(impresora, impresora.DefaultPageSettings, args[1], args[2]);
             return Resultado(pdf, "impreso en " + args[0]);
         }

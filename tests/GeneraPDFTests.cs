@@ -42,10 +42,11 @@ namespace Enterprise.Tests
         {
             string ruta = Cfdi(out string carpeta);
             var pdf = new GeneraPDF.GeneraPDF();
+            pdf.Leer_XML(ruta); // the host reads the CFDI first; genera_PDF keeps the taxes it read
             pdf.agregar_informacionAdicional("Entrega en almacén", "8180000000", "ventas@kemper.mx", "", "", "BANAMEX", "", "", "FACTURA", "", false);
             pdf.agrega_constructor("CT-1", "OB-2", "Monterrey", "Escuela", DateTime.Today, DateTime.Today, DateTime.Today, DateTime.Today, DateTime.Today, 100, "", "", "", "", "", "", "", "", 5000, 500);
             pdf.agregar_CartaPorte_Enc("EKU9003173C9", "Fletes", "", "", "", "", "", "", "", "Juan", "", "Saltillo", "");
-            pdf.agregar_CartaPorte_Det("1", "Caja", "Cafe", "20", "1", "");
+            pdf.agregar_CartaPorte_Det("1", "Caja", "Cafe", "20", "1", "18");
             pdf.agregar_cfdi_gastos("Casetas", 150);
             pdf.agregar_cfdi_gastos("Diesel", 350);
 
@@ -65,7 +66,8 @@ namespace Enterprise.Tests
             Assert.Equal("500", datos.Tables["constructor"].Rows[0]["Sumagastos"]);
             Assert.Equal("100", datos.Tables["constructor"].Rows[0]["Sumadeducciones"]);
             Assert.Equal("Saltillo", datos.Tables["CartaPorte_Encabezado"].Rows[0]["Destino"]);
-            Assert.Equal("Caja", datos.Tables["CartaPorte_Detalle"].Rows[0]["Embalaje"]);
+            Assert.Equal(("Caja", "18"), ((string)datos.Tables["CartaPorte_Detalle"].Rows[0]["Embalaje"], (string)datos.Tables["CartaPorte_Detalle"].Rows[0]["Peso_Est"]));
+            Assert.Equal(new[] { "1|IVA|16|176" }, datos.Tables["Impuestos"].Rows.Cast<DataRow>().Select(i => $"{i["tipo"]}|{i["impuesto"]}|{i["tasa"]}|{i["importeImpuesto"]}"));
             Assert.Equal(2, datos.Tables["cfdi_gastos"].Rows.Count);
         }
 
@@ -154,6 +156,7 @@ namespace Enterprise.Tests
                 Assert.Equal("c2VsbG9TQVQ=", pdf._selloSAT);
                 Assert.Equal("Cafe americano", pdf._Archivo_dataset.Tables["Conceptos"].Rows[0]["descripcion"]);
                 Assert.Equal("Nuevo Laredo", pdf._Archivo_dataset.Tables["CinfoAduanera"].Rows[0]["aduana"]);
+                Assert.Equal(1, pdf._Archivo_dataset.Tables["Impuestos"].Rows[0]["tipo"]); // trasladado
             }
         }
 
@@ -209,6 +212,7 @@ namespace Enterprise.Tests
             Assert.Equal("(UN MIL DOSCIENTOS SETENTA Y SEIS DOLARES AMERICANOS 50/100 USD.)", pdf.Numero_a_Letras(1276.5, 2));
             Assert.Equal("(UN MIL DOSCIENTOS SETENTA Y SEIS EUROS 50/100 EUROS.)", pdf.Numero_a_Letras(1276.5, 3));
             Assert.Equal("(ONE THOUSAND TWO HUNDRED SEVENTY SIX AMERICAN DOLLARS 50/100 U.S.DOLLARS.)", pdf.ConversionLetrasUSD(1276.5));
+            Assert.Equal("(ONE HUNDRED FIFTEEN AMERICAN DOLLARS 35/100 U.S.DOLLARS.)", pdf.ConversionLetrasUSD(115.35));
         }
     }
 }

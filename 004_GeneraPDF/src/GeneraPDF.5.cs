@@ -99,8 +99,8 @@ namespace GeneraPDF
                 NewRowConstructor["Embalaje"] = Embalaje;
                 NewRowConstructor["Contenido"] = Contenido;
                 NewRowConstructor["Peso"] = Peso;
-                // Peso_Est is accepted but never written to the row.
                 NewRowConstructor["M3"] = M3;
+                NewRowConstructor["Peso_Est"] = Peso_Est;
             
                 dtsCFD.Tables["CartaPorte_Detalle"].Rows.Add(NewRowConstructor);
             }

@@ -630,8 +630,20 @@ namespace GeneraPDF
                         case XmlNodeType.Element:
                             nodo = lector.Name.Replace("cfdi:", "").Replace("detallista:", "").Replace("donat:", "").Replace("tfd:", "").Replace("implocal:", "").Replace("nomina:", "").Replace("aerolineas:", "").Replace("consumodecombustibles:", "").Replace("divisas:", "").Replace("ecc:", "").Replace("leyendasFisc:", "").Replace("tpe:", "").Replace("registrofiscal:", "").Replace("pagoenespecie:", "").Replace("spei:", "").Replace("valesdedespensa:", "").Replace("terceros:", "");
                             DataTable dt = dtsCFD.Tables[nodo];
-                            // In this method the skip list runs before the Retenciones and
-                            // Traslados tests below.
+                            // As in Leer_XML, Retenciones and Traslados set the flags before the
+                            // skip list, which also lists Traslados.
+                            if (nodo == "Retenciones")
+                            {
+                                retencion = true;
+                                traslado = false;
+                                continue;
+                            }
+                            if (nodo == "Traslados")
+                            {
+                                traslado = true;
+                                retencion = false;
+                                continue;
+                            }
                             if (nodo == "Complemento" || (nodo == "Conceptos" && !lector.Name.Contains("valesdedespensa:")) || nodo == "ImpuestosLocales" || nodo == "Incapacidades" || nodo == "HorasExtras" || nodo == "Percepciones" || nodo == "Deducciones" || nodo == "OtrosCargos" || nodo == "Traslados")
                                 continue;
 
@@ -762,18 +774,6 @@ namespace GeneraPDF
                                 }
                                 VerificaNotaDeDebitio = true;
                                 nodo = "Impuestos";
-                            }
-                            if (nodo == "Retenciones")
-                            {
-                                retencion = true;
-                                traslado = false;
-                                continue;
-                            }
-                            if (nodo == "Traslados")
-                            {
-                                traslado = true;
-                                retencion = false;
-                                continue;
                             }
                             if (nodo == "ComplementoConcepto")
                             {

@@ -232,8 +232,7 @@ namespace GeneraPDF
 
         /// <summary>
         /// This is the English form of Numero_a_Letras and uses the same group splitting. It always
-        /// names US dollars and has no rounding, no try/catch and no special case for 100
-        /// (Centena[1] is "HUNDRED" alone).
+        /// names US dollars and has no rounding and no try/catch.
         /// </summary>
         public string ConversionLetrasUSD(Double Importe)
         {
@@ -283,7 +282,7 @@ namespace GeneraPDF
             Decena[8] = "EIGHTY";
             Decena[9] = "NINETY";
 
-            Centena[1] = "HUNDRED";
+            Centena[1] = "ONE HUNDRED";
             Centena[2] = "TWO HUNDRED";
             Centena[3] = "THREE HUNDRED";
             Centena[4] = "FOUR HUNDRED";
