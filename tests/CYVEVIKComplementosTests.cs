@@ -134,6 +134,7 @@ namespace Enterprise.Tests
             l.LeerLayoutArchivo(Archivo("cyvevik_layout/layout.txt"), Archivo("csd.cer"));
             var raiz = Sellado(l);
             Assert.Equal("implocal:ImpuestosLocales pago10:Pagos ine:INE cce11:ComercioExterior nomina12:Nomina", Complementos(raiz));
+            Assert.Equal("cliente@example.com", l.Correo);
 
             var t = new CYVEVIK.GeneraCFDI();
             t.agregarCertificado(Archivo("csd.cer"));
@@ -216,6 +217,7 @@ namespace Enterprise.Tests
             g.agregarLeyendasFiscales("1.0");
             g.agregarLeyenda("", "", "Recibo de nómina");
             var raiz = Sellado(g);
+            Assert.True(g.EsNomina);
             Assert.Equal("leyendasFisc:LeyendasFiscales nomina12:Nomina", Complementos(raiz));
             Assert.Contains("|1.2|O|2026-12-15|2026-12-01|2026-12-15|15|5000.00|500.00|B5510768108|PEPJ800101HNLRRN09|12345678901|2020-01-06|", g.CadenaOriginal);
 
@@ -240,6 +242,14 @@ namespace Enterprise.Tests
             Assert.Contains("(091, regla 45): Revisar Nómina: Receptor Banco.", errores);
             Assert.Contains("(103, regla 53): Revisar Nómina: Percepciones Total Gravado.", errores);
             Assert.Equal("", v.buscarClaveCatalogo("c_Banco", "NO EXISTE"));
+
+            // A payroll node out of order stops the CFDI with 50, as the other rule failures.
+            var o = Cfdi("N", 5000, 500, 4500, "P01", "84111505", "Pago de nómina");
+            o.agregarNomina12("1.2", "O", "2026-12-15", "2026-12-01", "2026-12-15", "15", "5000.00", "500.00", "");
+            o.agregarNominaPercepcionesPercepcion12("001", "001", "Sueldo", "3000.00", "0.00");
+            o.GeneraXML(Archivo("csd.key"), Clave);
+            Assert.Equal(50, o.CodigoError);
+            Assert.Equal("Antes de agregar un elemento 'Percepcion' primero debe agregar un elemento 'Nomina.Percepciones'.", o.MensajeError);
         }
     }
 }

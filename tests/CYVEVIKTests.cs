@@ -101,6 +101,13 @@ namespace Enterprise.Tests
             Assert.Equal(502, k.CodigoError);
             Assert.Equal("", k.Xml);
 
+            // A key that is not the certificate's: 508 and no seal.
+            var o = Cfdi();
+            o.GeneraXML(Archivo("otra.key"), Clave);
+            Assert.Equal(508, o.CodigoError);
+            Assert.Equal("Error al validar la correspondencia entre Cert y Key: No hay correspondencia entre la llave privada y el certificado", o.MensajeError);
+            Assert.Equal("", o.Xml + o.SelloEmisor);
+
             // A CFDI tax line straight after the receptor is out of sequence.
             var s = new CYVEVIK.GeneraCFDI();
             s.agregarCertificado(Archivo("csd.cer"));

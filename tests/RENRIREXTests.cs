@@ -99,6 +99,11 @@ namespace Enterprise.Tests
             g.agregarDeduccion(1, "001", "IMSS", 100, 0);
             Sellar(g);
             Assert.EndsWith("|1.1|B5510768108|120|XEXX010101HNEXXXA4|2|12345678901|2026-12-15|2026-12-01|2026-12-15|15|Ventas|2020-01-01|309|Vendedor|Base|quincenal|500|1|520|1000|0|001|001|Sueldo|1000|0|100|0|001|001|IMSS|100|0||", g.CadenaOriginal);
+
+            // A CFDI with Nómina 1.2 (read from its layout) is a payroll one too.
+            var n = new RENRIREX.GeneraCFDI();
+            n.leerLayout(File.ReadAllText(Archivo("renrirex_layout/nomina12.txt")).Replace("{FECHA}", "2026-12-13T10:00:00"), B64("csd.cer"));
+            Assert.True(Sellar(n).EsNomina);
         }
 
         [Fact]
@@ -135,14 +140,22 @@ namespace Enterprise.Tests
         {
             var g = Cfdi();
             Impuestos(g);
-            g.AgregarAddenda("<cfdi:Addenda><Pedido numero=\"77\"/></cfdi:Addenda>");
+            // The stored addenda is the element followed by the closing tag of the CFDI.
+            const string addenda = "<cfdi:Addenda><Pedido numero=\"77\"/></cfdi:Addenda></cfdi:Comprobante>";
+            g.AgregarAddenda(addenda);
             Sellar(g);
-            Assert.Contains("<cfdi:Addenda><Pedido numero=\"77\"/></cfdi:Addenda></cfdi:Comprobante>", g.Xml);
+            Assert.EndsWith("</cfdi:Impuestos>" + addenda, g.Xml);
             Assert.DoesNotContain("77", g.CadenaOriginal);
 
             string sinAddenda = g.QuitarAddenda(g.Xml);
             Assert.DoesNotContain("Addenda", sinAddenda);
             Assert.Equal(g.Xml, g.PegarAddenda(Convert.ToBase64String(Encoding.UTF8.GetBytes(sinAddenda))));
+
+            // Re-sealing the CFDI without its addenda puts the stored one back once.
+            var r = new RENRIREX.GeneraCFDI();
+            r.AgregarAddenda(addenda);
+            r.resellarXMLBase64(sinAddenda, B64("csd.cer"), B64("csd.key"), Clave, "");
+            Assert.Equal(g.Xml, r.Xml);
         }
 
         [Fact]
@@ -238,6 +251,14 @@ namespace Enterprise.Tests
             llave.generaXML(Archivo("csd.key"), "otra clave");
             Assert.Equal(502, llave.CodigoError);
             Assert.Equal("", llave.Xml);
+
+            // A key that is not the certificate's: 508 and no seal.
+            var otra = Cfdi();
+            Impuestos(otra);
+            otra.generaXML(Archivo("otra.key"), Clave);
+            Assert.Equal(508, otra.CodigoError);
+            Assert.Equal("Error al validar la correspondencia entre Cert y Key: No hay correspondencia entre la llave privada y el certificado", otra.MensajeError);
+            Assert.Equal("", otra.Xml + otra.SelloEmisor);
 
             var sinRfc = new RENRIREX.GeneraCFDI();
             sinRfc.agregarCertificado(Archivo("csd.cer"));

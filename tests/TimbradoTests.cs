@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -21,6 +22,8 @@ namespace Enterprise.Tests
     public class TimbradoTests : IClassFixture<PacFixture>
     {
         const string Rfc = "EKU9003173C9", U = PacFixture.Usuario, C = PacFixture.Clave;
+        // The stored addenda: the element followed by the CFDI's closing tag (AgregarAddenda).
+        const string Addenda = "<cfdi:Addenda><Pedido numero=\"77\"/></cfdi:Addenda></cfdi:Comprobante>";
 
         // One folder per run: other runs of the suite may share the machine.
         static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "timbrado_" + Guid.NewGuid().ToString("N"))).FullName;
@@ -28,10 +31,11 @@ namespace Enterprise.Tests
 
         public TimbradoTests(PacFixture pac) { _pac = pac; }
 
-        /// <summary>A sealed CFDI 3.2 with this folio, built by 005.</summary>
+        /// <summary>A sealed CFDI 3.2 with this folio and an addenda, built by 005.</summary>
         static RENRIREX.GeneraCFDI Cfdi32(string folio)
         {
             var g = new RENRIREX.GeneraCFDI();
+            g.AgregarAddenda(Addenda);
             g.agregarCertificado(Archivo("csd.cer"));
             g.agregarComprobante("3.2", "T", folio, "2026-12-13T10:00:00", "PAGO EN UNA SOLA EXHIBICION", "", 100, 0, "", "1", "MXN", 100, "ingreso", "01", "64000", "");
             g.agregarEmisor(Rfc, "ESCUELA KEMPER URGATE");
@@ -44,12 +48,16 @@ namespace Enterprise.Tests
             return g;
         }
 
-        /// <summary>A sealed CFDI 3.3 with this folio, built by 006.</summary>
+        /// <summary>A sealed CFDI 3.3 with this folio, a related CFDI and an addenda, built by 006.</summary>
         static CYVEVIK.GeneraCFDI Cfdi33(string folio)
         {
             var g = new CYVEVIK.GeneraCFDI();
+            // 006 has no public call that stores an addenda (its AgregarAddenda is private): reached by reflection.
+            typeof(CYVEVIK.GeneraCFDI).GetMethod("AgregarAddenda", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { Addenda });
             g.agregarCertificado(Archivo("csd.cer"));
             g.agregarComprobante33("T", folio, "2026-12-13T10:00:00", "01", "", 100, 0, "MXN", "", 100, "I", "PUE", "64000", "");
+            g.agregarCfdiRelacionados("04");
+            g.agregarCfdiRelacionado("5FB2822E-396D-4725-8521-CDC4BDD20CCF");
             g.agregarEmisor(Rfc, "ESCUELA KEMPER URGATE", "601");
             g.agregarReceptor("XAXX010101000", "PUBLICO EN GENERAL", "", "", "G03");
             g.agregarConcepto("01010101", "ART-1", 1, "H87", "Pieza", "Artículo", 100, 100, 0);
@@ -107,6 +115,8 @@ namespace Enterprise.Tests
                     g.timbrarCfdiAU(U, C, _pac.Url, g.Xml, Rfc, U, C);
                 Assert.Equal("", g.MensajeError);
                 Assert.Equal(g.UUID, Timbre(g.Xml, g.CadenaTimbre, g.SelloSat));
+                // The addenda that the PAC leaves out is put back once, after the stamp.
+                Assert.EndsWith("</cfdi:Complemento>" + Addenda, g.Xml);
                 Assert.Equal(_pac.Pac.NoCertificado, g.NoCertificadoPac);
             }
 
@@ -127,11 +137,16 @@ namespace Enterprise.Tests
         {
             // The test mode stamps without the PAC keeping it: production stamps the CFDI anew.
             var g = Cfdi33("Y1");
+            // Re-sealed without its addenda, the CFDI gets the stored one back once.
+            string sellado = g.Xml;
+            g.ResellarXMLBase64(sellado.Replace(Addenda, "</cfdi:Comprobante>"), B64("csd.cer"), B64("csd.key"), Clave, "");
+            Assert.Equal(sellado, g.Xml);
             g.TimbrarCfdi(U, C, _pac.Url, false);
             string prueba = Timbre(g.XmlTimbrado);
             g.TimbrarCfdi(U, C, _pac.Url, true);
             string uuid = Timbre(g.XmlTimbrado, g.CadenaTimbre, g.SelloSat);
             Assert.Equal("", g.MensajeError);
+            Assert.EndsWith("</cfdi:Complemento>" + Addenda, g.XmlTimbrado);
             Assert.NotEqual(prueba, uuid);
             Assert.Equal(uuid, g.UUID);
 

@@ -479,7 +479,7 @@ namespace RENRIREX
             }
 
             _xml = xDoc.InnerXml;
-            _xml = _xml.Replace("</cfdi:Comprobante>", _Addenda+"</cfdi:Comprobante>");
+            if (!string.IsNullOrEmpty(_Addenda)) _xml = _xml.Replace("</cfdi:Comprobante>", _Addenda);
 
             _xml = _xml.Replace("<nomina12:OtrosPagos />", "");
             _xml = _xml.Replace("<nomina12:Incapacidades />", "");
@@ -568,7 +568,7 @@ namespace RENRIREX
             xml = System.Text.RegularExpressions.Regex.Replace(xml, @"\s+", " ");
             xml = System.Text.RegularExpressions.Regex.Replace(xml, @"(>\s)|(\s<)", ">");
             _xml = xml;
-            _xml = _xml.Replace("</cfdi:Comprobante>", _Addenda+ "</cfdi:Comprobante>");
+            if (!string.IsNullOrEmpty(_Addenda)) _xml = _xml.Replace("</cfdi:Comprobante>", _Addenda);
 
             // Se valida el certificado, y se lee el número de serie
             validaCertificado(certificadoBase64);
@@ -692,7 +692,7 @@ namespace RENRIREX
                     _codigoError = 502;
                     _mensajeError = key.MensajeDeError;
                 }
-                else
+                else if (validaCertKey(_base64Cert, llave64, password))
                 {
                     _sello = key.sellarCadenaSha1(_cadenaOriginal); // cadenaOriginal
                     if (key.MensajeDeError != "")

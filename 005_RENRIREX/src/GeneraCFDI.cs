@@ -284,7 +284,7 @@ namespace RENRIREX
         {
             // This is true only once a Nomina complement has been added. The property does not
             // look at the voucher type.
-            get { return this._agregadoNomina; }
+            get { return this._agregadoNomina || this._agregadoNomina12; }
         }
         public String NumEmpleado
         {

@@ -710,7 +710,7 @@ namespace CYVEVIK
         /// </summary>
         public bool EsNomina
         {
-            get { return _agregadoNomina; }
+            get { return _agregadoNomina12; }
         }
         /// <summary>
         /// Obtiene el nombre completo de la persona a la que se le facturó.

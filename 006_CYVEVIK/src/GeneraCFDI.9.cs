@@ -200,6 +200,7 @@ namespace CYVEVIK
 			{
 				if (Esquema.Errores.Mensajes.Count > 0)
 				{
+					_codigoError = 50;
 					_mensajeError = Esquema.Errores.Mensajes[0].ToString();
 					return;
 				}
@@ -244,7 +245,7 @@ namespace CYVEVIK
 			{
 				#endregion
 
-				_xml = _xml.Replace("</cfdi:Comprobante>", _Addenda + "</cfdi:Comprobante>");
+				if (!string.IsNullOrEmpty(_Addenda)) _xml = _xml.Replace("</cfdi:Comprobante>", _Addenda);
 				_xml = _xml.Replace("<nomina12:OtrosPagos />", "");
 				_xml = _xml.Replace("<nomina12:Incapacidades />", "");
 				_xml = _xml.Replace("<nomina12:Deducciones />", "");
@@ -312,7 +313,7 @@ namespace CYVEVIK
 			xml = System.Text.RegularExpressions.Regex.Replace(xml, @"", "");
 
 			_xml = xml;
-			_xml = _xml.Replace("</cfdi:Comprobante>", _Addenda + "</cfdi:Comprobante>");
+			if (!string.IsNullOrEmpty(_Addenda)) _xml = _xml.Replace("</cfdi:Comprobante>", _Addenda);
 
 			validaCertificado(certificadoBase64);
 			if (_mensajeError != "") return;
@@ -381,19 +382,19 @@ namespace CYVEVIK
 		private void generaCadenaTimbre33(string xmlTmbrado)
 		{
 			_cadenaTimbre = "||" + LeerValorXML(xmlTmbrado, "Version", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "UUID", "");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "FechaTimbrado", "");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "RfcProvCertif", "");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "SelloCFD", "");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "NoCertificadoSAT", "") + "||";
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "UUID", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "FechaTimbrado", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "RfcProvCertif", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "SelloCFD", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "NoCertificadoSAT", "TimbreFiscalDigital") + "||";
 		}
 		private void generaCadenaTimbre(string xmlTmbrado)
 		{
 			_cadenaTimbre = "||" + LeerValorXML(xmlTmbrado, "version", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "UUID", "");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "FechaTimbrado", "");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "selloCFD", "");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "noCertificadoSAT", "") + "||";
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "UUID", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "FechaTimbrado", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "selloCFD", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "noCertificadoSAT", "TimbreFiscalDigital") + "||";
 		}
 
 		/// <summary>Genera el sello digital de un CFDI o documento que requiera sello del SAT</summary>
@@ -426,6 +427,8 @@ namespace CYVEVIK
 				_mensajeError = llave.MensajeDeError;
 				return;
 			}
+
+			if (!validaCertKey(_base64Cert, llave64, password)) return;
 
 			_sello = llave.sellarCadenaSha256(_cadenaOriginal);
 
@@ -544,7 +547,7 @@ namespace CYVEVIK
 						case "[Receptor]":
 							//En la versión web v2 no llega correo.
 							agregarReceptor(campos[1], campos[2], campos[3], campos[4], campos[5]);
-							if (campos.Length == 7) { _correo = campos[6]; }
+							if (campos.Length > 6) { _correo = campos[6]; }
 							break;
 
 						case "[Concepto]":
@@ -788,7 +791,7 @@ namespace CYVEVIK
 			
 			if (result.state == 0 || result.state == -82)
 			{ 
-				_xmlTimbrado = DecodeBase64(result.Cfdi);
+				_xmlTimbrado = PegarAddenda(result.Cfdi);
 				if (Cfdi.Contains("Version=\"3.3\""))
 				{
 					generaCadenaTimbre33(_xmlTimbrado);

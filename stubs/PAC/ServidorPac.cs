@@ -359,7 +359,8 @@ namespace PAC
 
         /// <summary>
         /// Timbra el CFDI (o devuelve el timbre previo con estado -82). Null con el estado de error
-        /// si el CFDI no es XML, no está sellado con su certificado o no es del RFC dado.
+        /// si el CFDI no es XML, no está sellado con su certificado o no es del RFC dado. El CFDI
+        /// timbrado vuelve sin su cfdi:Addenda, que el cliente vuelve a pegar.
         /// </summary>
         Timbre Timbrar(string xml, bool guardar, string rfc, out int estado, out string descripcion)
         {
@@ -412,9 +413,11 @@ namespace PAC
                 for (int i = 0; i < tfd.Length; i += 2)
                     timbre.SetAttribute(tfd[i], tfd[i + 1]);
                 timbre.SetAttribute(v33 ? "SelloSAT" : "selloSAT", t.SelloSAT);
+                if (Hijo(c, "Addenda") != null)
+                    c.RemoveChild(Hijo(c, "Addenda"));
                 XmlElement complemento = Hijo(c, "Complemento");
                 if (complemento == null)
-                    complemento = (XmlElement)c.InsertBefore(doc.CreateElement(c.Prefix, "Complemento", c.NamespaceURI), Hijo(c, "Addenda"));
+                    complemento = (XmlElement)c.AppendChild(doc.CreateElement(c.Prefix, "Complemento", c.NamespaceURI));
                 complemento.AppendChild(timbre);
                 t.Xml = doc.OuterXml;
                 if (guardar)
