@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -52,8 +51,7 @@ namespace Enterprise.Tests
         static CYVEVIK.GeneraCFDI Cfdi33(string folio)
         {
             var g = new CYVEVIK.GeneraCFDI();
-            // 006 has no public call that stores an addenda (its AgregarAddenda is private): reached by reflection.
-            typeof(CYVEVIK.GeneraCFDI).GetMethod("AgregarAddenda", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { Addenda });
+            g.AgregarAddenda(Addenda);
             g.agregarCertificado(Archivo("csd.cer"));
             g.agregarComprobante33("T", folio, "2026-12-13T10:00:00", "01", "", 100, 0, "MXN", "", 100, "I", "PUE", "64000", "");
             g.agregarCfdiRelacionados("04");

@@ -786,7 +786,7 @@ namespace CYVEVIK
       else
         return b64;
     }
-    private void AgregarAddenda(string addenda)
+    public void AgregarAddenda(string addenda)
     {
       // The value replaces the closing Comprobante tag in PegarAddenda, so it has to end with
       // "</cfdi:Comprobante>" itself.
