@@ -100,6 +100,7 @@ namespace Enterprise.Tests
             string texto = ImpresoraPDF.Texto(impreso);
             Assert.Contains("<UUID>" + UUID + "</UUID>", texto);
             Assert.Contains("Molino Aduana: Nuevo Laredo", texto);
+            Assert.Equal("</NewDataSet>", ImpresoraPDF.Renglones(impreso, 8).Last());
         }
 
         [Fact]
@@ -113,7 +114,8 @@ namespace Enterprise.Tests
             string texto = ImpresoraPDF.Texto(impreso);
             Assert.Contains("Cafe americano", texto);
             Assert.Contains(UUID, texto.Replace("\n", ""));
-            Assert.Equal(1, ImpresoraPDF.Imagenes(impreso));
+            Assert.Equal("un CFDI", ImpresoraPDF.Renglones(impreso, 8).Last()); // "*Este documento es una representación impresa de un CFDI"
+            Assert.Equal(1, ImpresoraPDF.Imagenes(impreso, 96));
         }
 
         [Fact]

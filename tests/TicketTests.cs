@@ -32,11 +32,9 @@ namespace Enterprise.Tests
                 ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
             });
 
-            string texto = ImpresoraPDF.Texto(pdf);
-            Assert.Contains("TIENDA", texto);
-            Assert.Contains("123.45", texto);
+            Assert.Equal(new[] { "TIENDA DE PRUEBA", "Total: 123.45" }, ImpresoraPDF.Renglones(pdf, 8));
             Assert.Equal(1, ImpresoraPDF.Paginas(pdf));
-            Assert.Equal(2, ImpresoraPDF.Imagenes(pdf));
+            Assert.Equal(2, ImpresoraPDF.Imagenes(pdf, 96)); // each at its own size
         }
 
         [Fact]
@@ -54,16 +52,28 @@ namespace Enterprise.Tests
                 ticket.Alineacion = Ticket.AlineacionLetra.Izquierda;
                 // The last cell is shorter than its column's index: it must not be dropped.
                 ticket.AgregarConcepto(new[] { "Cafe americano", "7", "35.00", "A" }, new[] { 10, 1, 6, 1 }, Ticket.TamanoDeLetra.Predeterminado, FontStyle.Regular);
+                ticket.AgregarConcepto(new[] { "Te", "1", "8.50", "B" }, new[] { 10, 1, 6, 1 }, Ticket.TamanoDeLetra.Predeterminado, FontStyle.Regular);
                 ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
             });
 
-            string[] lineas = ImpresoraPDF.Texto(pdf, true).Split('\n').Select(l => l.Trim()).ToArray();
-            Assert.Contains("TIENDA DE PRUEBA", lineas);
-            Assert.Contains("Gracias por su compra", lineas);
-            Assert.Contains(lineas, l => l.StartsWith("Cafe") && l.EndsWith("7 35.00 A"));
-            Assert.Contains("americano", lineas);
+            Assert.Equal(new[] { "TIENDA DE PRUEBA", "Gracias por su compra", "Cafe 7 35.00 A", "americano", "Te 1 8.50 B" }, ImpresoraPDF.Renglones(pdf, 8));
+            var palabras = ImpresoraPDF.Palabras(pdf);
+            Assert.Equal(palabras.Single(p => p.Texto == "7").Izquierda, palabras.Single(p => p.Texto == "1").Izquierda, 1); // a monospace font lines the columns up
             Assert.Equal(1, ImpresoraPDF.Paginas(pdf));
-            Assert.Equal(2, ImpresoraPDF.Imagenes(pdf));
+            Assert.Equal(2, ImpresoraPDF.Imagenes(pdf, 96));
+        }
+
+        [Fact]
+        public void Ticket_largo_sigue_en_la_pagina_siguiente()
+        {
+            string pdf = ImpresoraPDF.Imprimir(() =>
+            {
+                var ticket = new Ticket();
+                for (int i = 1; i <= 100; i++) { ticket.AgregarLinea("Renglon " + i, Ticket.AlineacionLetra.Izquierda); }
+                ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
+            });
+
+            Assert.Equal(Enumerable.Range(1, 100).Select(i => "Renglon " + i), ImpresoraPDF.Renglones(pdf, 8));
         }
 
         [Fact]

@@ -167,7 +167,9 @@ namespace Ticket_Termico {
                         Graphics graphics = e.Graphics;
                         Image headerImage = this.HeaderImage;
                         point = new Point((int) Math.Round(this._MargenIzquierdo), (int) Math.Round(this.Renglon(ref e)));
-                        graphics.DrawImage(headerImage, point);
+                        // Drawn at its own size (pixels / dpi): given only a point, Mono draws an
+                        // image one pixel to a page unit.
+                        graphics.DrawImage(headerImage, new RectangleF(point, new SizeF(headerImage.Width / headerImage.HorizontalResolution * 25.4f, headerImage.Height / headerImage.VerticalResolution * 25.4f)));
                         double num2 = (this.HeaderImage.Height / this.HeaderImage.HorizontalResolution) * 25.4;
                         // The logo height in millimetres is rounded and gets 3 mm of extra space,
                         // so Renglon starts the first text line below the logo.
@@ -247,7 +249,7 @@ namespace Ticket_Termico {
                         Graphics graphics2 = e.Graphics;
                         Image qrCode = this.QrCode;
                         point = new Point((int) Math.Round(this._MargenIzquierdo), (int) Math.Round(this.Renglon(ref e)));
-                        graphics2.DrawImage(qrCode, point);
+                        graphics2.DrawImage(qrCode, new RectangleF(point, new SizeF(qrCode.Width / qrCode.HorizontalResolution * 25.4f, qrCode.Height / qrCode.VerticalResolution * 25.4f)));
                         // This adds to _ImageHeight instead of replacing it, so a later blank line
                         // on the same page is placed below the QR with a 3 mm gap.
                         this._ImageHeight += (int) Math.Round((double) (Math.Round(num) + 3.0));
@@ -312,19 +314,24 @@ namespace Ticket_Termico {
                 this._Contador = 0;
                 return false;
             }
+            // Mono's print Graphics places text in points whatever the page unit, so the row is drawn
+            // in points (72 to 25.4 mm) on both runtimes, then the unit goes back to millimetres.
+            gfx.Graphics.PageUnit = GraphicsUnit.Point;
+            float x = (float) (this._MargenIzquierdo * 72.0 / 25.4), y = (float) (num * 72.0 / 25.4);
             // Only a non-default size or style needs a temporary font. The default case uses
             // _FuenteImpresa, which is built in ImprimeTicketTermico.
             if ((Tamano_De_Letra != TamanoDeLetra.Predeterminado) || (Estilo_Texto != FontStyle.Regular))
             {
                 Font font = new Font(this.NombreLetra, (float) Tamano_De_Letra, Estilo_Texto);
-                gfx.Graphics.DrawString(CadenaPorEscribir, font, this._ColorDeLaFuente, (float) this._MargenIzquierdo, (float) num, new StringFormat());
+                gfx.Graphics.DrawString(CadenaPorEscribir, font, this._ColorDeLaFuente, x, y, new StringFormat());
                 font.Dispose();
                 GC.Collect();
             }
             else
             {
-                gfx.Graphics.DrawString(CadenaPorEscribir, this._FuenteImpresa, this._ColorDeLaFuente, (float) this._MargenIzquierdo, (float) num, new StringFormat());
+                gfx.Graphics.DrawString(CadenaPorEscribir, this._FuenteImpresa, this._ColorDeLaFuente, x, y, new StringFormat());
             }
+            gfx.Graphics.PageUnit = GraphicsUnit.Millimeter;
             return true;
         }
 

@@ -463,7 +463,9 @@ namespace Ticket_Termico
                 {
                     try
                     {
-                        e.Graphics.DrawImage(Logotipo, new Point((int)Margen_Izq_Logo, (int)Renglon(e)));
+                        // Drawn at its own size (pixels / dpi): given only a point, Mono draws an
+                        // image one pixel to a page unit.
+                        e.Graphics.DrawImage(Logotipo, new RectangleF((int)Margen_Izq_Logo, (int)Renglon(e), Logotipo.Width / Logotipo.HorizontalResolution * 100, Logotipo.Height / Logotipo.VerticalResolution * 100));
                         // Pixels divided by dots per inch give inches, and multiplying by 100
                         // matches the Display page unit, which is hundredths of an inch on
                         // printers. For example, 150 px at 96 dpi gives 156.25, which rounds to
@@ -536,7 +538,7 @@ namespace Ticket_Termico
                             _Contador = 0;
                             return;
                         }
-                        e.Graphics.DrawImage(QrCode, new Point(Margen_Izq_QRCode, Convert.ToInt32(Renglon(e))));
+                        e.Graphics.DrawImage(QrCode, new RectangleF(Margen_Izq_QRCode, Convert.ToInt32(Renglon(e)), QrCode.Width / QrCode.HorizontalResolution * 100, QrCode.Height / QrCode.VerticalResolution * 100));
 
 
                         _ImageHeight = _ImageHeight + Convert.ToInt32(System.Math.Round(alto) + 3);
@@ -571,20 +573,25 @@ namespace Ticket_Termico
                 _Contador = 0;
                 return false;
             }
+            // Mono's print Graphics places text in points whatever the page unit, so the row is drawn
+            // in points (72 to 100 hundredths of an inch) on both runtimes, then the unit goes back.
+            gfx.Graphics.PageUnit = GraphicsUnit.Point;
+            float x = (float)_MargenIzquierdo * 0.72f, y = ((float)Renglon_Y + 1) * 0.72f;
             // Rows at the Predeterminado size and Regular style use _FuenteImpresa, which is built
             // from Tamano_Letra, so changing Tamano_Letra changes those rows. Other rows use the
             // enum value itself as the point size.
             if (Tamano_De_Letra != TamanoDeLetra.Predeterminado || Estilo_Texto != System.Drawing.FontStyle.Regular)
             {
                 Font _FuenteImpresaTemporal = new Font(this.Nombre_Letra, (float)Tamano_De_Letra, Estilo_Texto);
-                gfx.Graphics.DrawString(CadenaPorEscribir, _FuenteImpresaTemporal, this._ColorDeLaFuente, (float)_MargenIzquierdo, (float)Renglon_Y + 1, new System.Drawing.StringFormat());
+                gfx.Graphics.DrawString(CadenaPorEscribir, _FuenteImpresaTemporal, this._ColorDeLaFuente, x, y, new System.Drawing.StringFormat());
                 _FuenteImpresaTemporal.Dispose();
                 GC.Collect();
             }
             else
             {
-                gfx.Graphics.DrawString(CadenaPorEscribir, _FuenteImpresa, this._ColorDeLaFuente, (float)_MargenIzquierdo, (float)Renglon_Y + 1, new System.Drawing.StringFormat());
+                gfx.Graphics.DrawString(CadenaPorEscribir, _FuenteImpresa, this._ColorDeLaFuente, x, y, new System.Drawing.StringFormat());
             }
+            gfx.Graphics.PageUnit = GraphicsUnit.Display;
             return true;
         }
 

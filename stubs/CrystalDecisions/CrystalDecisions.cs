@@ -85,12 +85,15 @@ namespace CrystalDecisions.CrystalReports.Engine
                 documento.DefaultPageSettings = pageSettings;
                 documento.PrintPage += (s, e) =>
                 {
-                    float alto = fuente.GetHeight(e.Graphics), y = e.MarginBounds.Top;
+                    // Mono's print Graphics places text in points whatever the page unit: the lines
+                    // are laid out in points, the margins (hundredths of an inch) turned into them.
+                    e.Graphics.PageUnit = GraphicsUnit.Point;
+                    float alto = fuente.GetHeight(e.Graphics), y = e.MarginBounds.Top * 0.72f;
                     do
                     {
-                        e.Graphics.DrawString(lineas[siguiente++], fuente, Brushes.Black, e.MarginBounds.Left, y);
+                        e.Graphics.DrawString(lineas[siguiente++], fuente, Brushes.Black, e.MarginBounds.Left * 0.72f, y);
                         y += alto;
-                    } while (siguiente < lineas.Length && y + alto <= e.MarginBounds.Bottom);
+                    } while (siguiente < lineas.Length && y + alto <= e.MarginBounds.Bottom * 0.72f);
                     e.HasMorePages = siguiente < lineas.Length;
                 };
                 documento.Print();
