@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -100,7 +99,7 @@ namespace Enterprise.Tests
 
         static void VerificarFirma(string ruta, X509Certificate2 certificado)
         {
-            var doc = new XmlDocument();
+            var doc = new XmlDocument { PreserveWhitespace = true };
             doc.Load(ruta);
             var firma = new SignedXml(doc);
             firma.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
@@ -138,22 +137,35 @@ namespace Enterprise.Tests
         [Fact]
         public void M2_timbrado_masivo_de_una_carpeta()
         {
+            // A thread per row, all on the one table: enough rows and runs for a race to show.
             string origen = Path.Combine(_dir, "masivo"), destino = Path.Combine(_dir, "timbrados");
             Directory.CreateDirectory(origen);
             Directory.CreateDirectory(destino);
-            File.WriteAllText(Path.Combine(origen, "m1.xml"), Cfdi("M1"));
-            File.WriteAllText(Path.Combine(origen, "m2.xml"), Cfdi("M2"));
-            var t = Nuevo(TiposDeServicio.Timbrado_Masivo_RV);
-            t.DirCFDsTimbMasivo = origen;
-            t.DirDestinoCFDsTimbMasivo = destino;
-            t.consumirServicio();
+            File.WriteAllText(Path.Combine(origen, "s1.xml"), Cfdi("M1"));
+            File.WriteAllText(Path.Combine(origen, "s2.xml"), Cfdi("M2"));
+            File.WriteAllText(Path.Combine(origen, "mal.xml"), "<cfdi:Comprobante");
+            for (int corrida = 0; corrida < 6; corrida++)
+            {
+                var t = Nuevo(TiposDeServicio.Timbrado_Masivo_RV);
+                for (int n = 0; n < 60; n++)
+                    t.agregar_timbre_TimbradoMasivo(Archivo("falta" + n), Archivo("falta" + n + "_t"));
+                t.DirCFDsTimbMasivo = origen;
+                t.DirDestinoCFDsTimbMasivo = destino;
+                t.consumirServicio();
 
-            var filas = t.TablaDeTimbres.Rows.Cast<DataRow>().ToList();
-            Assert.Equal(2, filas.Count);
-            for (int i = 0; i < 600 && filas.Any(f => f["timbrado"] is DBNull); i++)
-                Thread.Sleep(50);
-            Assert.All(filas, f => Assert.True((bool)f["timbrado"], f["error"].ToString()));
-            Assert.NotEqual(LeerTimbre(Path.Combine(destino, "m1.xml")), LeerTimbre(Path.Combine(destino, "m2.xml")));
+                var filas = t.TablaDeTimbres.Rows.Cast<DataRow>().ToList();
+                Assert.Equal(63, filas.Count);
+                for (int i = 0; i < 600 && filas.Any(f => f["timbrado"] is DBNull); i++)
+                    Thread.Sleep(10);
+                foreach (DataRow f in filas)
+                {
+                    string nombre = Path.GetFileName(f["cfd"].ToString()), esperado = nombre.StartsWith("s") ? ""
+                        : nombre == "mal.xml" ? "XML mal formado" : "El archivo no esta disponible o no existe.";
+                    Assert.True((esperado == "") == (bool)f["timbrado"], nombre + ": " + f["error"]);
+                    Assert.Equal(esperado, f["error"].ToString().Split(':')[0]);
+                }
+                Assert.NotEqual(LeerTimbre(Path.Combine(destino, "s1.xml")), LeerTimbre(Path.Combine(destino, "s2.xml")));
+            }
         }
 
         [Fact]
@@ -186,6 +198,11 @@ namespace Enterprise.Tests
             var llave = (RSA)cer.PrivateKey;
             byte[] firma = llave.SignData(new byte[] { 1, 2, 3 }, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             Assert.True(((RSA)cer.PublicKey.Key).VerifyData(new byte[] { 1, 2, 3 }, firma, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+
+            // A tool that can't be started: its message reaches the host.
+            var sinHerramienta = new Timbrar();
+            sinHerramienta.crear_Archivo_PFX_Consola(Path.Combine(_dir, "MIPFX"), Path.Combine(Datos, "csd.cer"), Path.Combine(Datos, "csd.key"), ClaveCsd, Path.Combine(_dir, "otro.pfx"));
+            Assert.NotEqual("", sinHerramienta.MensajeDeError);
         }
 
         [Fact]
@@ -228,8 +245,7 @@ namespace Enterprise.Tests
 
             t.consultarTimbres(Rfc);
             Assert.Equal(EstadosProceso.Terminado, t.EstadoActual);
-            // The balance is kept in a private static field; nothing public shows it.
-            var saldo = (MelraNex.SellaVio.datos_cliente_struct)typeof(Timbrar).GetField("_structTimbresCliente", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var saldo = t.EstructuraTimbresCliente;
             Assert.True(saldo.emitidos >= 1 && saldo.cancelados >= 1 && saldo.disponibles == saldo.contratados - saldo.emitidos);
         }
 

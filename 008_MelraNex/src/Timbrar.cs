@@ -37,6 +37,7 @@ namespace MelraNex
         private static Consulta_timbre_struct _structConsultaTimbre = null;
         private static bool _autoGuardarAcuseCancelacion = false;
         private static DataTable _dtbTimbres = null;
+        private static readonly object _candadoTimbres = new object();
         private static string _carpetaOrigenCFD = null;
         private static string _carpetaDestinoCFD = null;
 
@@ -812,8 +813,8 @@ namespace MelraNex
             }
             else
             {
-                // One thread per row. The row index is passed as the thread argument, and each
-                // thread writes only its own row.
+                // One thread per row. The row index is passed as the thread argument; the threads
+                // read and write the shared table one at a time (_candadoTimbres).
                 this._numTimbres = Timbrar._dtbTimbres.Rows.Count;
                 for (int f = 0; f < this._numTimbres; f++)
                 {
@@ -877,8 +878,11 @@ namespace MelraNex
             String filDestino, fil;
             // A DBNull cell converts to an empty string through ToString, so fil is never null
             // here. An empty path fails the File.Exists check instead.
-            fil = Timbrar._dtbTimbres.Rows[(int)i]["cfd"].ToString();
-            filDestino = Timbrar._dtbTimbres.Rows[(int)i]["cfd2"].ToString();
+            lock (Timbrar._candadoTimbres)
+            {
+                fil = Timbrar._dtbTimbres.Rows[(int)i]["cfd"].ToString();
+                filDestino = Timbrar._dtbTimbres.Rows[(int)i]["cfd2"].ToString();
+            }
 
             String error = null;
             bool timbrado = false;
@@ -948,8 +952,11 @@ namespace MelraNex
 
             // A row that failed keeps timbrado false and gets the message in error. A stamped row
             // gets timbrado true and a null error.
-            Timbrar._dtbTimbres.Rows[(int)i]["timbrado"] = timbrado;
-            Timbrar._dtbTimbres.Rows[(int)i]["error"] = error;
+            lock (Timbrar._candadoTimbres)
+            {
+                Timbrar._dtbTimbres.Rows[(int)i]["timbrado"] = timbrado;
+                Timbrar._dtbTimbres.Rows[(int)i]["error"] = error;
+            }
 
             GC.Collect();
         }
@@ -1195,6 +1202,7 @@ namespace MelraNex
             catch (Exception e)
             {
                 this._error = e.Message;
+                return;
             }
             // This blocks the calling thread until the external program ends.
             consolaPFX.WaitForExit();
@@ -1360,6 +1368,8 @@ namespace MelraNex
             // Without a resolver, loading does not fetch DTDs or other external resources named in
             // the text. Text that is not well-formed XML throws here, before the try block.
             xmlDoc.XmlResolver = null;
+            // Saved as it was signed: whitespace is part of what an XML signature covers.
+            xmlDoc.PreserveWhitespace = true;
             xmlDoc.Load(memStream);
             // The ".xml" is removed and then added again, so "a" and "a.xml" both end up saved as
             // "a.xml".
@@ -2052,5 +2062,14 @@ namespace MelraNex
             this._estaLiberandoMemoria = true;
         }
         #endregion
+
+        /// <summary>Stamps bought, used, cancelled and available, as the PAC answered consultarTimbres.</summary>
+        public MelraNex.SellaVio.datos_cliente_struct EstructuraTimbresCliente
+        {
+            get
+            {
+                return Timbrar._structTimbresCliente;
+            }
+        }
     }
 }

@@ -459,8 +459,7 @@ namespace PAC
         /// </summary>
         string CancelarFirmado(string xml, string rfc, out int estado, out string descripcion)
         {
-            // Sin los espacios que el cliente haya agregado al guardarla: no son parte de lo firmado.
-            XmlDocument solicitud = Cargar(xml, false, out estado, out descripcion);
+            XmlDocument solicitud = Cargar(xml, true, out estado, out descripcion);
             if (solicitud == null)
                 return null;
             string solicitante = solicitud.DocumentElement.GetAttribute("RfcEmisor");
