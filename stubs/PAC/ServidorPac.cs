@@ -296,9 +296,9 @@ namespace PAC
             return e.HasAttribute(nombre) ? e.GetAttribute(nombre) : e.GetAttribute(char.ToLower(nombre[0]) + nombre.Substring(1));
         }
 
-        static XmlDocument Cargar(string xml, bool conEspacios, out int estado, out string descripcion)
+        static XmlDocument Cargar(string xml, out int estado, out string descripcion)
         {
-            XmlDocument doc = new XmlDocument { PreserveWhitespace = conEspacios };
+            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
             estado = 0;
             descripcion = "";
             try
@@ -364,7 +364,7 @@ namespace PAC
         /// </summary>
         Timbre Timbrar(string xml, bool guardar, string rfc, out int estado, out string descripcion)
         {
-            XmlDocument doc = Cargar(xml, true, out estado, out descripcion);
+            XmlDocument doc = Cargar(xml, out estado, out descripcion);
             if (doc == null)
                 return null;
             XmlElement c = doc.DocumentElement, emisor = Hijo(c, "Emisor");
@@ -459,7 +459,7 @@ namespace PAC
         /// </summary>
         string CancelarFirmado(string xml, string rfc, out int estado, out string descripcion)
         {
-            XmlDocument solicitud = Cargar(xml, true, out estado, out descripcion);
+            XmlDocument solicitud = Cargar(xml, out estado, out descripcion);
             if (solicitud == null)
                 return null;
             string solicitante = solicitud.DocumentElement.GetAttribute("RfcEmisor");
