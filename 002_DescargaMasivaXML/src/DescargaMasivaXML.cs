@@ -302,9 +302,9 @@ namespace DescargaMasivaXML
 
             try
             {
-                // The account is trimmed and uppercased, and the password only trimmed, before
-                // both are placed in the login query string.
-                url = string.Format("https://cfdiau.sat.gob.mx/nidp/app/login?id=SATUPCFDiCon&sid=0&option=credential&sid=0&Ecom_User_ID={0}&Ecom_Password={1}", this.cuenta.Trim().ToUpper(), this.clave.Trim());
+                // The account is trimmed and uppercased, and the password trimmed and escaped,
+                // before both are placed in the login query string.
+                url = string.Format("https://cfdiau.sat.gob.mx/nidp/app/login?id=SATUPCFDiCon&sid=0&option=credential&sid=0&Ecom_User_ID={0}&Ecom_Password={1}", this.cuenta.Trim().ToUpper(), Uri.EscapeDataString(this.clave.Trim()));
                 uri = new Uri(url);
                 
                 Message(4, string.Format("Iniciando sesion del usuario {0}.", this.cuenta.Trim().ToUpper()));
@@ -712,6 +712,41 @@ namespace DescargaMasivaXML
 
                     // This waits until the popup is hidden again, so the next control is not used
                     // while the calendar is still open.
+                    while (true)
+                    {
+                        //Tiempo de espera
+                        Application.DoEvents();
+                        ej = _wbSat.Document.GetElementById("datepicker");
+                        if (ej != null &&
+                            !ej.Style.Contains("visibility: visible"))
+                            break;
+                    }
+
+                    var calTxtFin = _wbSat.Document.GetElementById("ctl00_MainContent_CldFechaFinal2_Calendario_text");
+                    if (calTxtFin != null)
+                    {
+                        calTxtFin.SetAttribute("value", datetime.ToString("dd/MM/yyyy"));
+                    }
+
+                    var calFin = _wbSat.Document.GetElementById("ctl00_MainContent_CldFechaFinal2_BtnFecha2");
+                    if (calFin != null)
+                    {
+                        calFin.InvokeMember("click");
+                    }
+
+                    while (true)
+                    {
+                        //Tiempo de espera
+                        Application.DoEvents();
+                        ej = _wbSat.Document.GetElementById("datepicker");
+                        if (ej != null &&
+                            ej.Style.Contains("visibility: visible"))
+                            break;
+                    }
+
+                    element = ElementsByClass(_wbSat.Document, "dpDayHighlightTD");
+                    if (element != null) element.First().InvokeMember("click");
+
                     while (true)
                     {
                         //Tiempo de espera
