@@ -201,9 +201,13 @@ namespace GeneraPDF
         {
             // Finds the first occurrence of dato and skips it plus two characters, so dato is
             // expected to end just before an '="' pair. Example: for dato "Rfc" in 'Rfc="ABC"',
-            // index lands on 'A'. If dato is absent, IndexOf gives -1 and the scan starts at
-            // dato.Length + 1 instead of failing.
-            int index = xml.IndexOf(dato) + dato.Length + 2;
+            // index lands on 'A'. If dato is absent, an empty string is returned.
+            int posicion = xml.IndexOf(dato);
+            if (posicion < 0)
+            {
+                return "";
+            }
+            int index = posicion + dato.Length + 2;
             Boolean TerminarCiclo = true;
             string valor = "";
 
@@ -237,8 +241,13 @@ namespace GeneraPDF
         public string[] obtener_datoTxt(string dato, string xml, bool rfc)
         {
             // Same start rule as the single-value overload: dato must be followed by two
-            // characters such as '="' before the value.
-            int index = xml.IndexOf(dato) + dato.Length + 2;
+            // characters such as '="' before the value. If dato is absent, both values are empty.
+            int posicion = xml.IndexOf(dato);
+            if (posicion < 0)
+            {
+                return new string[] { "", "" };
+            }
+            int index = posicion + dato.Length + 2;
             Boolean TerminarCiclo = true;
             string valor = "";
             string[] Resultado = new string[2];
@@ -262,9 +271,15 @@ namespace GeneraPDF
 
 
             // The second search starts at the closing quote of the first value, so it returns the
-            // next occurrence of dato after it. If no second occurrence exists, IndexOf gives -1
-            // and indexEmisor points near the start of xml instead of at a value.
-            int indexEmisor = xml.IndexOf(dato, index) + dato.Length + 2;
+            // next occurrence of dato after it. If no second occurrence exists, the second value
+            // is empty.
+            int posicionEmisor = xml.IndexOf(dato, index);
+            if (posicionEmisor < 0)
+            {
+                Resultado[1] = "";
+                return Resultado;
+            }
+            int indexEmisor = posicionEmisor + dato.Length + 2;
             TerminarCiclo = true;
             valor = "";
              
