@@ -817,7 +817,7 @@ namespace GeneraPDF
                 }
 
                 // Later assignments win. The English text is written first, and a Propina value
-                // other than "1" then replaces it with Spanish words for total plus tip.
+                // other than "1" then replaces it with words for total plus tip in the same language.
                 if (aux.Tables["Observaciones"].Rows.Count > 0)
                 {
                     if (aux.Tables["Observaciones"].Rows[0]["Idioma"].ToString() == true.ToString())
@@ -825,9 +825,14 @@ namespace GeneraPDF
                         aux.Tables["Comprobante"].Rows[0]["Letras"] = ConversionLetrasUSD((Double)aux.Tables["Comprobante"].Rows[0]["total"]);
                     }
 
-                    if (aux.Tables["Observaciones"].Rows[0]["Propina"].ToString() != "1")
+                    if (aux.Tables["Observaciones"].Rows[0]["Propina"].ToString() != "1" &&
+                        aux.Tables["Observaciones"].Rows[0]["Propina"].ToString() != "")
                     {
-                        aux.Tables["Comprobante"].Rows[0]["Letras"] = Numero_a_Letras(((Double)aux.Tables["Comprobante"].Rows[0]["total"] + (double)aux.Tables["Observaciones"].Rows[0]["Propina"]), intMoneda);
+                        double totalPropina = (Double)aux.Tables["Comprobante"].Rows[0]["total"] + (double)aux.Tables["Observaciones"].Rows[0]["Propina"];
+                        if (aux.Tables["Observaciones"].Rows[0]["Idioma"].ToString() == true.ToString())
+                            aux.Tables["Comprobante"].Rows[0]["Letras"] = ConversionLetrasUSD(totalPropina);
+                        else
+                            aux.Tables["Comprobante"].Rows[0]["Letras"] = Numero_a_Letras(totalPropina, intMoneda);
                     }
                 }
 

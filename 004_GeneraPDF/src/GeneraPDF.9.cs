@@ -406,13 +406,16 @@ namespace GeneraPDF
                     responsedts.Tables["Comprobante"].Rows[0]["Letras"] = ConversionLetrasUSD((double)responsedts.Tables["Comprobante"].Rows[0]["total"]);
                 }
 
-                // When Propina is not "1", Letras is rebuilt in Spanish from total plus tip. This
-                // overwrites the English text set just above, and the parentheses are not removed
-                // here.
-                if (responsedts.Tables["Observaciones"].Rows[0]["Propina"].ToString() != "1")
+                // When Propina has a value other than "1", Letras is rebuilt from total plus tip in
+                // the same language chosen above, and the parentheses are not removed here.
+                if (responsedts.Tables["Observaciones"].Rows[0]["Propina"].ToString() != "1" &&
+                    responsedts.Tables["Observaciones"].Rows[0]["Propina"].ToString() != "")
                 {
-                    responsedts.Tables["Comprobante"].Rows[0]["Letras"] = Numero_a_Letras(
-                        (double)responsedts.Tables["Comprobante"].Rows[0]["total"] + (double)responsedts.Tables["Observaciones"].Rows[0]["Propina"], pesos);
+                    double totalPropina = (double)responsedts.Tables["Comprobante"].Rows[0]["total"] + (double)responsedts.Tables["Observaciones"].Rows[0]["Propina"];
+                    if (responsedts.Tables["Observaciones"].Rows[0]["Idioma"].ToString() == true.ToString())
+                        responsedts.Tables["Comprobante"].Rows[0]["Letras"] = ConversionLetrasUSD(totalPropina);
+                    else
+                        responsedts.Tables["Comprobante"].Rows[0]["Letras"] = Numero_a_Letras(totalPropina, pesos);
                 }
             }
 
@@ -582,19 +585,20 @@ namespace GeneraPDF
                 if (indice_del_nodo < 0)
                     return "";
 
-                // When the attribute is missing, IndexOf gives -1, so the start becomes the
-                // pattern length minus 1. For "total" the pattern is total=" (7 characters),
-                // giving 6, and the check below returns "". A substring with a negative length
-                // throws instead, and the catch also returns "".
-                indice_ini_atributo = cadena.IndexOf(atributo_fin, indice_del_nodo) + atributo_fin.Length;
+                // Only a whole attribute name preceded by whitespace matches. When the attribute
+                // is missing, or lies past the end of the given node's tag, "" is returned. A
+                // substring with a negative length throws instead, and the catch also returns "".
+                int indice_atributo = cadena.IndexOf(atributo_fin, indice_del_nodo);
+                while (indice_atributo > 0 && !char.IsWhiteSpace(cadena[indice_atributo - 1]))
+                    indice_atributo = cadena.IndexOf(atributo_fin, indice_atributo + 1);
+                int indice_fin_nodo = String.IsNullOrEmpty(strNodo) ? -1 : cadena.IndexOf(">", indice_del_nodo);
+                if (indice_atributo < 0 || (indice_fin_nodo >= 0 && indice_atributo > indice_fin_nodo))
+                    return "";
+                indice_ini_atributo = indice_atributo + atributo_fin.Length;
                 indice_fin_atributo = cadena.IndexOf("\"", indice_ini_atributo);
                 texto = cadena.Substring(indice_ini_atributo, indice_fin_atributo - indice_ini_atributo);
                 GC.Collect();
 
-                if (indice_ini_atributo == atributo_fin.Length - 1)
-                {
-                    return "";
-                }
                 return texto;
 
             }
