@@ -509,9 +509,9 @@ namespace GeneraPDF
         {
             Addenda = "";
             int inicia = -1;
-            // Any occurrence of "3.2" in the string selects the cfdi-prefixed tag, not just the
-            // version attribute. For example, an amount like "13.25" also matches.
-            if (xml_string.IndexOf("3.2") != -1)
+            // The cfdi-prefixed tag is used when it is present in the string; otherwise the
+            // unprefixed tag is searched.
+            if (xml_string.IndexOf("<cfdi:Addenda>") != -1)
             {
                 inicia = xml_string.IndexOf("<cfdi:Addenda>");
             }
@@ -524,7 +524,7 @@ namespace GeneraPDF
             {
                 int termina = -1;
 
-                if (xml_string.IndexOf("3.2") != -1)
+                if (xml_string.IndexOf("<cfdi:Addenda>") != -1)
                 {
                     // The same missing-closing-tag rule applies as in QuitarAddenda: a closing tag
                     // that is absent makes Substring throw.
