@@ -800,9 +800,9 @@ namespace RENRIREX
 			private void cfdi_32_descuento()
 			{
 				var ErrorAtributoDescuentoInvalidoNomina = 7; //'        Error 69008,Validación 69008 'El atributo descuento no tiene el valor esperado', Revisar los descuentos. Puede que exista un descuento sin expresarse en el atributo del cfdi:Comprobante, o que el monto asentado del descuento no sea el correcto"
-				// The path is relative to Complemento, not to each Nomina, so it finds only
-				// Deducciones placed directly under Complemento.
-				var deducciones = nodeComple.SelectNodes("nomina12:Deducciones/nomina12:Deduccion",cfdiNS);
+				// The path is relative to Complemento and goes through each Nomina, so it finds
+				// Deducciones in every Nomina complement.
+				var deducciones = nodeComple.SelectNodes("nomina12:Nomina/nomina12:Deducciones/nomina12:Deduccion",cfdiNS);
 				if (deducciones.Count > 0) {
 					if (cfdi.Attributes["descuento"] == null) RaiseSampleEvent(ErrorAtributoDescuentoInvalidoNomina);
 					if (decDescuento != decTotalDeducciones) RaiseSampleEvent(ErrorAtributoDescuentoInvalidoNomina);

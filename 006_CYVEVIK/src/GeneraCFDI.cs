@@ -723,7 +723,7 @@ namespace CYVEVIK
         private void cfdi_32_descuento()
         {
             int miError = 7;
-            XmlNodeList nodes = nodeComple.SelectNodes("nomina12:Deducciones/nomina12:Deduccion", cfdiNS);
+            XmlNodeList nodes = nodeComple.SelectNodes("nomina12:Nomina/nomina12:Deducciones/nomina12:Deduccion", cfdiNS);
 
             // When deductions exist, descuento is required and must equal TotalDeducciones. When
             // none exist, it is optional, but if present it must still match. A missing descuento
