@@ -365,6 +365,21 @@ namespace RENRIREX
                 }
                 else
                 {
+                    DateTime fechaInicioRelLaboralAux = DateTime.MinValue;
+                    if (fechaInicioRelLaboral.Trim() != "")
+                    {
+                        try
+                        {
+                            fechaInicioRelLaboralAux = DateTime.Parse(fechaInicioRelLaboral);
+                        }
+                        catch
+                        {
+                            _codigoError = 211;
+                            _mensajeError = "Parámetros incorrectos Nodo Nomina: El formato de la Fecha Inicio Relación Laboral es incorrecto";
+                            return;
+                        }
+                    }
+
                     _numEmpleado = numEmpleado;
 
                     // cfdi:Complemento is opened once and shared with the other add-ons, which
@@ -424,10 +439,7 @@ namespace RENRIREX
 
                     if (fechaInicioRelLaboral.Trim() != "")
                     {
-                        // Unlike the other dates, this parse has no try/catch. A malformed value
-                        // throws out of the method after some attributes have already been
-                        // written.
-                        DateTime fechaInicioRelLaboralAux = DateTime.Parse(fechaInicioRelLaboral);
+                        // This date was parsed above, before any element was written.
                         _xmlWrite.WriteAttributeString("FechaInicioRelLaboral",
                             fechaInicioRelLaboralAux.ToString("yyyy-MM-ddK"));
                     }
