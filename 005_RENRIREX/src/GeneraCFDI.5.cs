@@ -147,6 +147,17 @@ namespace RENRIREX
                     _mensajeError = "Parámetros incorrectos Nodo  paymentTerms: El campo Percentage debe tener una longitud de entre 1 y 5 caracteres.";
                     return;
                 }
+
+                try
+                {
+                    System.Xml.XmlConvert.VerifyNMTOKEN(percentage);
+                }
+                catch (System.Xml.XmlException)
+                {
+                    _codigoError = 262;
+                    _mensajeError = "Parámetros incorrectos Nodo  paymentTerms: El campo Percentage no tiene un formato válido.";
+                    return;
+                }
             }
 
             _xmlWrite.WriteStartElement("detallista:paymentTerms");
