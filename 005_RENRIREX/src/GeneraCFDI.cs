@@ -787,6 +787,8 @@ namespace RENRIREX
         {
             if (this._mensajeError != "")
                 return;
+            if (this._agregadoReceptor)
+                return;
 
             // This is where the still-open Emisor element is closed. Calling this method before
             // RegimenFiscal fails with code 302 and writes nothing.
@@ -809,11 +811,6 @@ namespace RENRIREX
                 this._mensajeError = "Debe agregar el nodo de Emisor  antes de empezar con Receptor";
                 return;
             }
-
-            // This check comes after the Emisor end tag has been written. A repeated call would
-            // write that end tag again before being ignored.
-            if (this._agregadoReceptor)
-                return;
 
             if (rfc == "")
             {
