@@ -253,7 +253,8 @@ namespace XSDTraductor
                             break;
                         //Si el XSD importa otro esquema entonces manda a agregarlo
                         case "import":
-                            AgregarEsquema(node.Attributes["schemaLocation"].Value, false, null);
+                            if (node.Attributes["schemaLocation"] != null)
+                                AgregarEsquema(node.Attributes["schemaLocation"].Value, false, null);
                             break;
                         case "complexType":
                             TipoNodo TipoComplejo = new TipoNodo();
@@ -306,7 +307,7 @@ namespace XSDTraductor
                 if (string.IsNullOrEmpty(esquema.Prefijo))
                     esquema.Prefijo = esquema.Namespaces.Cast<TipoNamespace>()
                                                         .Where(ns => ns.Namespace == esquema.TargetNamespace)
-                                                        .Select(ns => ns.Prefijo).First();
+                                                        .Select(ns => ns.Prefijo).FirstOrDefault();
 
                 //Agrega el esquema al administrador para el uso de sus tipos en los nodos
                 esquema.EsquemasImportados = EsquemasCompartidos;
@@ -637,6 +638,9 @@ namespace XSDTraductor
                             atrib.ValoresPermitidos = tipoSimple.ValoresPermitidos;
                             atrib.ValorMax = tipoSimple.ValorMax;
                             atrib.ValorMin = tipoSimple.ValorMin;
+                            atrib.TamañoMin = tipoSimple.TamañoMin;
+                            atrib.TamañoMax = tipoSimple.TamañoMax;
+                            atrib.DigitosFracc = tipoSimple.DigitosFracc;
                             atrib.Anotaciones.AddRange(tipoSimple.Anotaciones);
                         }
                     }
@@ -802,7 +806,13 @@ namespace XSDTraductor
                 int Tick1 = System.Environment.TickCount;
 
                 //Define el administrador de nodos del nuevo XML
+                System.Xml.XmlNamespaceManager nsAnterior = nsMan;
                 nsMan = new System.Xml.XmlNamespaceManager(xmlDoc.NameTable);
+                //Conserva los prefijos obtenidos de los esquemas
+                if (nsAnterior != null)
+                    foreach (string prefijo in nsAnterior)
+                        if (!string.IsNullOrEmpty(prefijo) && prefijo != "xml" && prefijo != "xmlns")
+                            nsMan.AddNamespace(prefijo, nsAnterior.LookupNamespace(prefijo));
 
                 //Inicia por el nodo raíz la validación
                 ValidarNodoDescendente(xmlDoc);
@@ -844,8 +854,8 @@ namespace XSDTraductor
                         {
                             importarEsquemasTarjetNamespace(node, locSchm);
                         }
-                        //Si el nodo no es de comentarios entonces envía el error en el que no se identificó un esquema
-                        else if (node.Name != "xml" && node.Name != "#comment")
+                        //Si no hay esquema y el nodo no es de comentarios ni de texto entonces envía el error en el que no se identificó un esquema
+                        else if (tipoEsq == null && node.NodeType != System.Xml.XmlNodeType.Text && node.Name != "xml" && node.Name != "#comment")
                         {
                             Errores.Mensajes.Add("No se encontró un esquema para el nodo " + node.Name);
                         }
@@ -1097,7 +1107,7 @@ namespace XSDTraductor
                     {
                         //De la conversión Siguiendo un separador de punto el fragmento al final deberá de ser igual a los 
                         //dígitos fraccionales definidos en el Esquema
-                        if (valor.Split('.').Last().Length > atrib.DigitosFracc)
+                        if (valor.Contains(".") && valor.Split('.').Last().Length > atrib.DigitosFracc)
                         {
                             Errores.Agregar(8, atrib, atrib.DigitosFracc.ToString());
                         }
@@ -1414,6 +1424,8 @@ namespace XSDTraductor
                 {
                     Anotaciones = this.Anotaciones,
                     DigitosFracc = this.DigitosFracc,
+                    TamañoMin = this.TamañoMin,
+                    TamañoMax = this.TamañoMax,
                     ID = this.ID,
                     Nombre = this.Nombre,
                     Padre = this.Padre,
