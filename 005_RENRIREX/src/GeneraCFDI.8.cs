@@ -1103,17 +1103,16 @@ namespace RENRIREX
                 // the cfdi prefix, to the last Addenda closing tag that is followed by the root
                 // closing tag. The stored text therefore always ends with "</cfdi:Comprobante>".
                 // PegarAddenda relies on that when it swaps the root closing tag for this text.
-                _Addenda = System.Text.RegularExpressions.Regex.Match(cadena_xml, @"<(cfdi:)?Addenda>(.|\s)*<(/cfdi:)?Addenda>\s*</cfdi:Comprobante>", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Value;
+                string encontrada = System.Text.RegularExpressions.Regex.Match(cadena_xml, @"<(cfdi:)?Addenda>(.|\s)*</(cfdi:)?Addenda>\s*</cfdi:Comprobante>", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Value;
                 // Unprefixed Addenda tags are rewritten with the cfdi prefix so the stored text
-                // matches what PegarAddenda re-inserts. After this rewrite, the stored text no
-                // longer occurs verbatim in a source that used unprefixed tags.
-                _Addenda = _Addenda.Replace("<Addenda>", "<cfdi:Addenda>");
+                // matches what PegarAddenda re-inserts. The text removed below is the one found.
+                _Addenda = encontrada.Replace("<Addenda>", "<cfdi:Addenda>");
                 _Addenda = _Addenda.Replace("</Addenda>", "</cfdi:Addenda>");
                 // The matched text includes the root closing tag, so that tag is appended again
-                // after the removal. With no match, _Addenda is empty, String.Replace throws on an
+                // after the removal. With no match, the text is empty, String.Replace throws on an
                 // empty old value, and the catch returns the input unchanged. This way a document
                 // without an addenda never gets a second closing tag.
-                return cadena_xml.Replace(_Addenda, "") + "</cfdi:Comprobante>";
+                return cadena_xml.Replace(encontrada, "") + "</cfdi:Comprobante>";
             }
             catch
             {

@@ -756,14 +756,14 @@ namespace CYVEVIK
         // The match runs greedily from the first Addenda tag through the closing Comprobante tag,
         // so the captured text always ends with "</cfdi:Comprobante>". That closing tag is removed
         // along with the addenda and appended again on the return.
-        _Addenda = System.Text.RegularExpressions.Regex.Match(cadena_xml, @"<(cfdi:)?Addenda>(.|\s)*<(/cfdi:)?Addenda>\s*</cfdi:Comprobante>", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Value;
+        string encontrada = System.Text.RegularExpressions.Regex.Match(cadena_xml, @"<(cfdi:)?Addenda>(.|\s)*</(cfdi:)?Addenda>\s*</cfdi:Comprobante>", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Value;
         // Tags without a prefix are rewritten with the cfdi prefix. The stored text is later put
         // back by PegarAddenda, which needs it in that form.
-        _Addenda = _Addenda.Replace("<Addenda>", "<cfdi:Addenda>");
+        _Addenda = encontrada.Replace("<Addenda>", "<cfdi:Addenda>");
         _Addenda = _Addenda.Replace("</Addenda>", "</cfdi:Addenda>");
-        // If nothing matched, _Addenda is empty and Replace throws on an empty search string. The
-        // catch then returns the input unchanged, and _Addenda stays empty.
-        return cadena_xml.Replace(_Addenda,"")+"</cfdi:Comprobante>";
+        // If nothing matched, the text found is empty and Replace throws on an empty search
+        // string. The catch then returns the input unchanged, and _Addenda stays empty.
+        return cadena_xml.Replace(encontrada,"")+"</cfdi:Comprobante>";
       }
       catch { return cadena_xml; }
     }
