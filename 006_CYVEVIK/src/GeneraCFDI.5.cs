@@ -108,7 +108,7 @@ namespace CYVEVIK
             // Conceptos is opened once, by the first Concepto after Receptor. Each Concepto is
             // left open so that its taxes, customs data or property account can nest inside it,
             // and the next call closes it.
-            if (_nodoAnterior != "Receptor" && _nodoAnterior != "Concepto" && _nodoAnterior != "ImpuestoConceptoTraslado" && _nodoAnterior != "ImpuestoConceptoRetencion")
+            if (_nodoAnterior != "Receptor" && _nodoAnterior != "Concepto" && _nodoAnterior != "ImpuestoConceptoTraslado" && _nodoAnterior != "ImpuestoConceptoRetencion" && _nodoAnterior != "CuentaPredial")
             {
                 _codigoError = 512;
                 _mensajeError = "Error de secuencia: El nodo Concepto sólo va debajo del nodo Receptor o de otro nodo Concepto";
@@ -126,8 +126,8 @@ namespace CYVEVIK
                 _xmlWrite.WriteEndElement();
                 _xmlWrite.WriteEndElement();
             }
-            // A Concepto with no taxes still has only itself open, so one close is enough.
-            if (_nodoAnterior == "Concepto")
+            // A Concepto with no taxes, or one ending with its CuentaPredial, still has only itself open, so one close is enough.
+            if (_nodoAnterior == "Concepto" || _nodoAnterior == "CuentaPredial")
                 _xmlWrite.WriteEndElement();
                 //----------------------- atributos --------------------------------
                 _xmlWrite.WriteStartElement("cfdi:Concepto");
@@ -181,7 +181,7 @@ namespace CYVEVIK
 
             // This follows the same sequence rules as agregarConcepto. The only difference is the
             // InformacionAduanera child.
-            if (_nodoAnterior != "Receptor" && _nodoAnterior != "Concepto" && _nodoAnterior != "ImpuestoConceptoTraslado" && _nodoAnterior != "ImpuestoConceptoRetencion")
+            if (_nodoAnterior != "Receptor" && _nodoAnterior != "Concepto" && _nodoAnterior != "ImpuestoConceptoTraslado" && _nodoAnterior != "ImpuestoConceptoRetencion" && _nodoAnterior != "CuentaPredial")
             {
                 _codigoError = 512;
                 _mensajeError = "Error de secuencia: Este nodo sólo va debajo del nodo Receptor o de otro nodo Concepto";
@@ -198,7 +198,7 @@ namespace CYVEVIK
                 _xmlWrite.WriteEndElement();
                 
             }
-            if (_nodoAnterior == "Concepto")
+            if (_nodoAnterior == "Concepto" || _nodoAnterior == "CuentaPredial")
                 _xmlWrite.WriteEndElement();
                 //----------------------- atributos --------------------------------
                 _xmlWrite.WriteStartElement("cfdi:Concepto");
