@@ -553,6 +553,17 @@ namespace RENRIREX
             }
             else
             {
+              try
+              {
+                System.Xml.XmlConvert.VerifyNMTOKEN(numeroCompra);
+              }
+              catch
+              {
+                _codigoError = 256;
+                _mensajeError = "Parámetros incorrectos Nodo orderIdentification: El campo Número de Compra tiene un formato no válido.";
+                return;
+              }
+
               // The reference date is optional. DateTime.Parse uses the current culture, and a
               // parse failure stops before any XML is written.
               if (referenceDate != "")
@@ -573,8 +584,7 @@ namespace RENRIREX
               _xmlWrite.WriteStartElement("detallista:referenceIdentification");
               _xmlWrite.WriteAttributeString("type", type);
               // WriteNmToken throws on spaces or characters outside the name-token set, so a
-              // purchase number such as "PO 123" raises an exception instead of setting an error
-              // code.
+              // purchase number such as "PO 123" is turned into an error code above.
               _xmlWrite.WriteNmToken(numeroCompra);
               _xmlWrite.WriteEndElement();
               // A reference date of only spaces is not empty, so it reaches DateTime.Parse above

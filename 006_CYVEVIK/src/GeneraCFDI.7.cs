@@ -723,6 +723,17 @@ namespace CYVEVIK
                 return;
             }
 
+            try
+            {
+                System.Xml.XmlConvert.VerifyNMTOKEN(numeroCompra);
+            }
+            catch
+            {
+                _codigoError = 256;
+                _mensajeError = "Parámetros incorrectos Nodo orderIdentification: El campo Número de Compra tiene un formato no válido.";
+                return;
+            }
+
             if (referenceDate != "")
             {
                 try
@@ -743,8 +754,7 @@ namespace CYVEVIK
             _xmlWrite.WriteStartElement("detallista:referenceIdentification");
             _xmlWrite.WriteAttributeString("type", type);
             // WriteNmToken throws ArgumentException when numeroCompra holds characters outside
-            // NMTOKEN, such as a space. That exception propagates instead of becoming an error
-            // code.
+            // NMTOKEN, such as a space. Such values are turned into an error code above.
             _xmlWrite.WriteNmToken(numeroCompra);
             _xmlWrite.WriteEndElement(); // cierra referenceIdentification
 
