@@ -495,8 +495,8 @@ namespace CYVEVIK
                 dsDatos.Tables["Concepto"].Columns.Add("Impuesto", Type.GetType("System.String"));
 
                 // For each item, the Impuesto of its first matching transfer is taken. If there is
-                // none, its first matching withholding is used. Only the transfer match is written
-                // to the Impuesto column; the withholding value stays in the local variable.
+                // none, its first matching withholding is used. The match found is written to the
+                // Impuesto column.
                 for (int i = 0; i < dsDatos.Tables["Concepto"].Rows.Count; i++)
                 {
                     string ConceptoID = dsDatos.Tables["Concepto"].Rows[i]["Concepto_Id"].ToString();
@@ -531,6 +531,8 @@ namespace CYVEVIK
                                     if (dsDatos.Tables["RetencionConcepto"].Rows[j]["RetencionesConcepto_Id"].ToString() == ConceptoID)
                                     {
                                         Impuesto = dsDatos.Tables["RetencionConcepto"].Rows[j]["Impuesto"].ToString();
+
+                                        dsDatos.Tables["Concepto"].Rows[i]["Impuesto"] = Impuesto;
                                     }
                                 }
                             }
