@@ -124,6 +124,22 @@ namespace Enterprise.Tests
             Assert.Equal("", p.MensajeError);
             Assert.EndsWith("|1000.00|123456||", p.CadenaOriginal);
             SelloValido(p.Xml, p.CadenaOriginal);
+
+            // A concept after one that ends with its CuentaPredial closes that concept first.
+            var d = Cfdi();
+            d.agregarCuentaPredial("123456");
+            d.agregarConcepto("01010101", "ART-2", 1, "H87", "Pieza", "Otro", 500, 500, 0);
+            d.GeneraXML(Archivo("csd.key"), Clave);
+            Assert.Equal("", d.MensajeError);
+            Assert.EndsWith("|1000.00|123456|01010101|ART-2|1.00|H87|Pieza|Otro|500.00|500.00||", d.CadenaOriginal);
+            SelloValido(d.Xml, d.CadenaOriginal);
+
+            // A Detallista purchase number that is not a name token is refused with 256.
+            var n = Cfdi();
+            n.agregarDetallista("", "", "AMC8.1", "ORIGINAL");
+            n.agregarRequestForPaymentIdentification("INVOICE");
+            n.agregarOrderIdentification("ON", "PO 77", "");
+            Assert.Equal(256, n.CodigoError);
         }
 
         [Fact]

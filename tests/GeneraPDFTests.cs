@@ -69,6 +69,12 @@ namespace Enterprise.Tests
             Assert.Equal(("Caja", "18"), ((string)datos.Tables["CartaPorte_Detalle"].Rows[0]["Embalaje"], (string)datos.Tables["CartaPorte_Detalle"].Rows[0]["Peso_Est"]));
             Assert.Equal(new[] { "1|IVA|16|176" }, datos.Tables["Impuestos"].Rows.Cast<DataRow>().Select(i => $"{i["tipo"]}|{i["impuesto"]}|{i["tasa"]}|{i["importeImpuesto"]}"));
             Assert.Equal(2, datos.Tables["cfdi_gastos"].Rows.Count);
+
+            // In English with a tip, the amount in words is the total plus the tip, in English.
+            pdf.Leer_XML(ruta);
+            pdf.agregar_informacionAdicional("", "", "", "", "", "", "", "", "", "", "", "FACTURA", "", 100, true);
+            pdf.genera_PDF(ruta, carpeta, "ingles", "Factura.rpt");
+            Assert.Equal("(ONE THOUSAND THREE HUNDRED SEVENTY SIX AMERICAN DOLLARS 00/100 U.S.DOLLARS.)", Leer(Path.Combine(carpeta, "ingles.pdf")).Tables["Comprobante"].Rows[0]["Letras"]);
         }
 
         [Fact]
@@ -173,6 +179,7 @@ namespace Enterprise.Tests
             Assert.Equal(addenda, pdf._Addenda);
             Assert.Equal(addenda, pdf.QuitarAddendaString(File.ReadAllText(ruta)));
             Assert.Equal("", pdf.QuitarAddendaString("<cfdi:Comprobante version=\"3.2\" />"));
+            Assert.Equal("<Addenda><Pedido /></Addenda>", pdf.QuitarAddendaString("<Comprobante total=\"13.25\"><Addenda><Pedido /></Addenda></Comprobante>"));
 
             pdf.QuitarAddenda(Path.Combine(carpeta, "no.xml"));
             Assert.Equal("", pdf._Addenda);

@@ -174,6 +174,12 @@ namespace Enterprise.Tests
             Assert.Contains("(009)", g.MensajeError);
             Assert.Equal("", g.buscarClaveCatalogo("c_TipoNomina", "Nómina semanal"));
 
+            // Deductions with no descuento in the Comprobante break rule 69008.
+            g = Layout(Texto("nomina12.txt").Replace("|8230|600|||MXN|", "|8230|0|||MXN|"));
+            g.generaXMLBase64(Key, "12345678a");
+            Assert.Equal(50, g.CodigoError);
+            Assert.Contains("(007)", g.MensajeError);
+
             // A Percepcion with no Percepciones before it stops the payroll builders.
             g = Layout(Texto("nomina12.txt").Replace("[Nomina12_Percepciones]", "[Observacion]"));
             g.generaXMLBase64(Key, "12345678a");

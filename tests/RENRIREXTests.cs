@@ -75,6 +75,13 @@ namespace Enterprise.Tests
             var c = new RENRIREX.GeneraCFDI();
             c.GenerarCO(new MemoryStream(Encoding.UTF8.GetBytes(r.Xml)), "");
             Assert.Equal(r.CadenaOriginal, c.CadenaOriginal);
+
+            // A second receptor is ignored and leaves the document as it was.
+            var dos = Cfdi();
+            dos.agregarReceptor("XAXX010101000", "OTRO");
+            Impuestos(dos);
+            dos.generaXML(Archivo("csd.key"), Clave);
+            Assert.Equal(g.CadenaOriginal, dos.CadenaOriginal);
         }
 
         /// <summary>Builds, seals and checks; returns the generator.</summary>
@@ -99,6 +106,13 @@ namespace Enterprise.Tests
             g.agregarDeduccion(1, "001", "IMSS", 100, 0);
             Sellar(g);
             Assert.EndsWith("|1.1|B5510768108|120|XEXX010101HNEXXXA4|2|12345678901|2026-12-15|2026-12-01|2026-12-15|15|Ventas|2020-01-01|309|Vendedor|Base|quincenal|500|1|520|1000|0|001|001|Sueldo|1000|0|100|0|001|001|IMSS|100|0||", g.CadenaOriginal);
+
+            // A start date that is not a date is refused with 211.
+            var f = Cfdi("egreso");
+            Impuestos(f);
+            f.agregarNomina("1.1", "B5510768108", "120", "XEXX010101HNEXXXA4", 2, "12345678901", "2026-12-15", "2026-12-01", "2026-12-15", 15,
+                "Ventas", "", "", "2020-13-45", 309, "Vendedor", "Base", "", "quincenal", 500, "1", 520);
+            Assert.Equal(211, f.CodigoError);
 
             // A CFDI with Nómina 1.2 (read from its layout) is a payroll one too.
             var n = new RENRIREX.GeneraCFDI();
@@ -133,6 +147,15 @@ namespace Enterprise.Tests
             g.agregarLineItem("SimpleInvoiceLineItemType", 1, "7501234567890");
             Sellar(g);
             Assert.EndsWith("|160|AMC8.1|PO-77|2026-12-01|0007504000003|0007504000010|PROV-9|||", g.CadenaOriginal);
+
+            // A discount percentage that is not a name token is refused with 262.
+            var p = Cfdi();
+            p.agregarDetallista("SimpleInvoiceType", "1.3.1", "AMC8.1", "ORIGINAL");
+            p.agregarRequestForPaymentIdentification("INVOICE");
+            p.agregarAdditionalInformation("ATZ", "REF-1");
+            p.agregarBuyer("0007504000003", "Compras");
+            p.agregarPaymentTerms("DATE_OF_INVOICE", "", "", "", "", "SANCTION", "5 %");
+            Assert.Equal(262, p.CodigoError);
         }
 
         [Fact]
@@ -150,6 +173,11 @@ namespace Enterprise.Tests
             string sinAddenda = g.QuitarAddenda(g.Xml);
             Assert.DoesNotContain("Addenda", sinAddenda);
             Assert.Equal(g.Xml, g.PegarAddenda(Convert.ToBase64String(Encoding.UTF8.GetBytes(sinAddenda))));
+
+            // An addenda with unprefixed tags is taken out the same way and put back with the prefix.
+            var u = new RENRIREX.GeneraCFDI();
+            Assert.Equal(sinAddenda, u.QuitarAddenda(g.Xml.Replace("cfdi:Addenda>", "Addenda>")));
+            Assert.Equal(g.Xml, u.PegarAddenda(Convert.ToBase64String(Encoding.UTF8.GetBytes(sinAddenda))));
 
             // Re-sealing the CFDI without its addenda puts the stored one back once.
             var r = new RENRIREX.GeneraCFDI();
@@ -225,6 +253,12 @@ namespace Enterprise.Tests
             valores.AgregarEsquema(xsd);
             valores.validarValorAtributo("EUR", "ped:Pedido[@moneda]");
             Assert.Single(valores.Errores.Mensajes);
+
+            // ValidarXml after AgregarEsquema keeps the schema's prefixes.
+            var cargado = new XSDTraductor.clsObjetos.XSDAdmin();
+            cargado.AgregarEsquema(xsd);
+            cargado.ValidarXml(lector.LeerXml(Archivo("renrirex/pedido.xml")));
+            Assert.Empty(cargado.Errores.Mensajes);
 
             string clase = Path.Combine(Path.GetTempPath(), "Pedido.cs");
             admin.GenerarAutoClaseEsquema(new[] { xsd }, clase);
