@@ -32,7 +32,7 @@ namespace GeneraPDF
         /// Adds a single string column. Keeping the value as a string preserves any leading zeros
         /// it has.
         /// </summary>
-        private void ConfigureCuentaPredial()
+        private void ConfiguraCuentaPredialTerceros()
         {
             dtsCFD.Tables.Add("CuentaPredialTerceros");
             dtsCFD.Tables["CuentaPredialTerceros"].Columns.Add(new DataColumn("numero", typeof(String)));
@@ -222,7 +222,7 @@ namespace GeneraPDF
         /// Creates ten tables in this fixed order. A throw partway through leaves the earlier
         /// tables in place, and a second call then fails on "NotariosPublicos".
         /// </summary>
-        private void ContructorNotatiosPublicos()
+        private void ConfiguraNotariosPublicos()
         {
             NotariosPublicos();
             NotariosPublicosDescInmuebles();

@@ -61,26 +61,26 @@ namespace GeneraPDF
         /// </summary>
         public void agregar_CartaPorte_Enc(string rfc, string nombre, string Domicilio, string Telefono, string Servicio, string Frac_tiempo, string Clase, string Cuota_Tonelada, string Valor_desc, string Operador, string SICOFI, string Destino, string Observacion)
         {
-            DataRow NewRowConstructor = null;
-            NewRowConstructor = dtsCFD.Tables["CartaPorte_Encabezado"].NewRow();
+            DataRow filaEncabezado = null;
+            filaEncabezado = dtsCFD.Tables["CartaPorte_Encabezado"].NewRow();
             try
             {
-                NewRowConstructor["rfc"] = rfc;
-                NewRowConstructor["nombre"] = nombre;
-                NewRowConstructor["Domicilio"] = Domicilio;
-                NewRowConstructor["Telefono"] = Telefono;
-                NewRowConstructor["Servicio"] = Servicio;
-                NewRowConstructor["Frac_Tiempo"] = Frac_tiempo;
-                NewRowConstructor["Clase"] = Clase;
-                NewRowConstructor["CuotaTonelada"] = Cuota_Tonelada;
-                NewRowConstructor["ValorDesc"] = Valor_desc;
-                NewRowConstructor["Operador"] = Operador;
-                NewRowConstructor["SICOFI"] = SICOFI;
-                NewRowConstructor["Destino"] = Destino;
-                NewRowConstructor["Observacion"] = Observacion;
+                filaEncabezado["rfc"] = rfc;
+                filaEncabezado["nombre"] = nombre;
+                filaEncabezado["Domicilio"] = Domicilio;
+                filaEncabezado["Telefono"] = Telefono;
+                filaEncabezado["Servicio"] = Servicio;
+                filaEncabezado["Frac_Tiempo"] = Frac_tiempo;
+                filaEncabezado["Clase"] = Clase;
+                filaEncabezado["CuotaTonelada"] = Cuota_Tonelada;
+                filaEncabezado["ValorDesc"] = Valor_desc;
+                filaEncabezado["Operador"] = Operador;
+                filaEncabezado["SICOFI"] = SICOFI;
+                filaEncabezado["Destino"] = Destino;
+                filaEncabezado["Observacion"] = Observacion;
 
 
-                dtsCFD.Tables["CartaPorte_Encabezado"].Rows.Add(NewRowConstructor);
+                dtsCFD.Tables["CartaPorte_Encabezado"].Rows.Add(filaEncabezado);
             }
             catch (Exception f)
             {
@@ -91,18 +91,18 @@ namespace GeneraPDF
 
         public void agregar_CartaPorte_Det(string Numero, string Embalaje, string Contenido, string Peso,  string M3, string Peso_Est)
         {
-            DataRow NewRowConstructor = null;
-            NewRowConstructor = dtsCFD.Tables["CartaPorte_Detalle"].NewRow();
+            DataRow filaDetalle = null;
+            filaDetalle = dtsCFD.Tables["CartaPorte_Detalle"].NewRow();
             try
             {
-                NewRowConstructor["Numero"] = Numero;
-                NewRowConstructor["Embalaje"] = Embalaje;
-                NewRowConstructor["Contenido"] = Contenido;
-                NewRowConstructor["Peso"] = Peso;
-                NewRowConstructor["M3"] = M3;
-                NewRowConstructor["Peso_Est"] = Peso_Est;
+                filaDetalle["Numero"] = Numero;
+                filaDetalle["Embalaje"] = Embalaje;
+                filaDetalle["Contenido"] = Contenido;
+                filaDetalle["Peso"] = Peso;
+                filaDetalle["M3"] = M3;
+                filaDetalle["Peso_Est"] = Peso_Est;
             
-                dtsCFD.Tables["CartaPorte_Detalle"].Rows.Add(NewRowConstructor);
+                dtsCFD.Tables["CartaPorte_Detalle"].Rows.Add(filaDetalle);
             }
             catch (Exception f)
             {
@@ -149,27 +149,27 @@ namespace GeneraPDF
                                                  bool Idioma)
         {
             // Each call appends one more row to Observaciones.
-            DataRow NewRowConstructor = dtsCFD.Tables["Observaciones"].NewRow();
+            DataRow filaObservaciones = dtsCFD.Tables["Observaciones"].NewRow();
             try
             {
-                NewRowConstructor["Observacion"] = Observacion;
-                NewRowConstructor["NombreComercial"] = NombreComercial;
-                NewRowConstructor["CURP"] = CURPEmpresa;
-                NewRowConstructor["Eslogan"] = EsloganEmpresa;
-                NewRowConstructor["TelEmpresa"] = TelEmpresa;
-                NewRowConstructor["EMailEmpresa"] = EMailEmpresa;
-                NewRowConstructor["TelCliente"] = TelCliente;
-                NewRowConstructor["EMailCliente"] = EMailCliente;
-                NewRowConstructor["BancoPago"] = BancoPago;
-                NewRowConstructor["Leyenda"] = Leyenda;
-                NewRowConstructor["PagWebEmpresa"] = PagWebEmpresa;
-                NewRowConstructor["TipoComprobante"] = TipoComprobante;
-                NewRowConstructor["LeyendaPagare"] = LeyendaPagare;
+                filaObservaciones["Observacion"] = Observacion;
+                filaObservaciones["NombreComercial"] = NombreComercial;
+                filaObservaciones["CURP"] = CURPEmpresa;
+                filaObservaciones["Eslogan"] = EsloganEmpresa;
+                filaObservaciones["TelEmpresa"] = TelEmpresa;
+                filaObservaciones["EMailEmpresa"] = EMailEmpresa;
+                filaObservaciones["TelCliente"] = TelCliente;
+                filaObservaciones["EMailCliente"] = EMailCliente;
+                filaObservaciones["BancoPago"] = BancoPago;
+                filaObservaciones["Leyenda"] = Leyenda;
+                filaObservaciones["PagWebEmpresa"] = PagWebEmpresa;
+                filaObservaciones["TipoComprobante"] = TipoComprobante;
+                filaObservaciones["LeyendaPagare"] = LeyendaPagare;
                 // Idioma and Propina are stored as bool and double. The column types must accept
                 // these values, or Add is skipped and the error is recorded.
-                NewRowConstructor["Idioma"] = Idioma;
-                NewRowConstructor["Propina"] = Propina;
-                dtsCFD.Tables["Observaciones"].Rows.Add(NewRowConstructor);
+                filaObservaciones["Idioma"] = Idioma;
+                filaObservaciones["Propina"] = Propina;
+                dtsCFD.Tables["Observaciones"].Rows.Add(filaObservaciones);
             }
             catch (Exception f)
             {
@@ -215,11 +215,11 @@ namespace GeneraPDF
             // past the end of xml and throws IndexOutOfRangeException.
             while (TerminarCiclo) 
             {
-                string comillas = xml[index].ToString();
+                string caracter = xml[index].ToString();
                 // Character code 34 is the double quote that closes the attribute value.
-                string lfchar = char.ConvertFromUtf32(34);
+                string comillaDoble = char.ConvertFromUtf32(34);
 
-                if (comillas == lfchar)
+                if (caracter == comillaDoble)
                 {
                     TerminarCiclo = false;
                 }
@@ -254,10 +254,10 @@ namespace GeneraPDF
 
             while (TerminarCiclo)
             {
-                string comillas = xml[index].ToString();
-                string lfchar = char.ConvertFromUtf32(34);
+                string caracter = xml[index].ToString();
+                string comillaDoble = char.ConvertFromUtf32(34);
 
-                if (comillas == lfchar)
+                if (caracter == comillaDoble)
                 {
                     TerminarCiclo = false;
                 }
@@ -273,29 +273,29 @@ namespace GeneraPDF
             // The second search starts at the closing quote of the first value, so it returns the
             // next occurrence of dato after it. If no second occurrence exists, the second value
             // is empty.
-            int posicionEmisor = xml.IndexOf(dato, index);
-            if (posicionEmisor < 0)
+            int posicionSegunda = xml.IndexOf(dato, index);
+            if (posicionSegunda < 0)
             {
                 Resultado[1] = "";
                 return Resultado;
             }
-            int indexEmisor = posicionEmisor + dato.Length + 2;
+            int indexSegundo = posicionSegunda + dato.Length + 2;
             TerminarCiclo = true;
             valor = "";
              
             while (TerminarCiclo)
             {
-                string comillas = xml[indexEmisor].ToString();
-                string lfchar = char.ConvertFromUtf32(34);
+                string caracter = xml[indexSegundo].ToString();
+                string comillaDoble = char.ConvertFromUtf32(34);
 
-                if (comillas == lfchar)
+                if (caracter == comillaDoble)
                 {
                     TerminarCiclo = false;
                 }
                 else
                 {
-                    valor = valor + xml[indexEmisor];
-                    indexEmisor = indexEmisor + 1;
+                    valor = valor + xml[indexSegundo];
+                    indexSegundo = indexSegundo + 1;
                 }
             }
             // Both slots are always filled when the method returns normally. An unterminated value

@@ -230,7 +230,7 @@ namespace GeneraPDF
                 Filas(dtsCFD, "InformacionAduaneraTerceros");
                 Filas(dtsCFD, "VehiculoUsado");
                 string nodo = "";
-                bool VerificaNotaDeDebitio = false;
+                bool filaSemillaUsada = false;
                 bool traslado = false;
                 bool retencion = false;
                 bool vehiculoUsado = false;
@@ -303,43 +303,43 @@ namespace GeneraPDF
                                 nodo = "NominaHoraExtra";
                             if (nodo == "Cargo")
                                 nodo = "OtrosCargos";
-                            // VerificaNotaDeDebitio is a single flag shared by every repeating
+                            // filaSemillaUsada is a single flag shared by every repeating
                             // section. Once any of them has filled its seed row, the next element
                             // of any repeating kind appends a new row. For example, the first
                             // Concepto fills the seed Conceptos row from Filas above, and the
                             // second Concepto adds row 1.
                             if (nodo == "OtrosCargos")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "OtrosCargos");
                                     indice = dtsCFD.Tables["OtrosCargos"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "OtrosCargos";
                             }
                             if (nodo == "Determinado")
                                 nodo = "Determinados";
                             if (nodo == "Determinados")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "Determinados");
                                     indice = dtsCFD.Tables["Determinados"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "Determinados";
                             }
                             if (nodo == "Traslado")
                                 nodo = "TrasladosEstadoDeCuentaCombustible";
                             if (nodo == "TrasladosEstadoDeCuentaCombustible")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "TrasladosEstadoDeCuentaCombustible");
                                     indice = dtsCFD.Tables["TrasladosEstadoDeCuentaCombustible"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "TrasladosEstadoDeCuentaCombustible";
                             }
                             if (nodo == "Leyenda")
@@ -378,27 +378,27 @@ namespace GeneraPDF
                                 nodo = "InformacionAduaneraTerceros";
                             if (nodo == "Concepto")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "Conceptos");
                                     indice = dtsCFD.Tables["Conceptos"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "Conceptos";
                             }
                             if (nodo == "regimen")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "regimen");
                                     indice = dtsCFD.Tables["regimen"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "regimen";
                             }
                             if (nodo == "Deduccion" || nodo == "Percepcion" || nodo == "NominaIncapacidad" || nodo == "NominaHoraExtra" || nodo == "RetencionesLocales" || nodo == "TrasladosLocales")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, nodo);
                                     indice = dtsCFD.Tables[nodo].Rows.Count - 1; // buscando el ultimo index
@@ -406,12 +406,12 @@ namespace GeneraPDF
                             }
                             if (nodo == "Impuestos")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "Impuestos");
                                     indice = dtsCFD.Tables["Impuestos"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "Impuestos";
                             }
                             // The attributes of the preceding Concepto have already been stored as
@@ -617,7 +617,7 @@ namespace GeneraPDF
                 Filas(dtsCFD, "CuentaPredialTerceros");
                 Filas(dtsCFD, "InformacionAduaneraTerceros");
                 string nodo = "";
-                bool VerificaNotaDeDebitio = false;
+                bool filaSemillaUsada = false;
                 bool traslado = false;
                 bool retencion = false;
                 bool finLectura = false;
@@ -681,36 +681,36 @@ namespace GeneraPDF
                                 nodo = "OtrosCargos";
                             if (nodo == "OtrosCargos")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "OtrosCargos");
                                     indice = dtsCFD.Tables["OtrosCargos"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "OtrosCargos";
                             }
                             if (nodo == "Determinado")
                                 nodo = "Determinados";
                             if (nodo == "Determinados")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "Determinados");
                                     indice = dtsCFD.Tables["Determinados"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "Determinados";
                             }
                             if (nodo == "Traslado")
                                 nodo = "TrasladosEstadoDeCuentaCombustible";
                             if (nodo == "TrasladosEstadoDeCuentaCombustible")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "TrasladosEstadoDeCuentaCombustible");
                                     indice = dtsCFD.Tables["TrasladosEstadoDeCuentaCombustible"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "TrasladosEstadoDeCuentaCombustible";
                             }
                             if (nodo == "Leyenda")
@@ -739,27 +739,27 @@ namespace GeneraPDF
                                 nodo = "InformacionAduaneraTerceros";
                             if (nodo == "Concepto")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "Conceptos");
                                     indice = dtsCFD.Tables["Conceptos"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "Conceptos";
                             }
                             if (nodo == "regimen")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "regimen");
                                     indice = dtsCFD.Tables["regimen"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "regimen";
                             }
                             if (nodo == "Deduccion" || nodo == "Percepcion" || nodo == "NominaIncapacidad" || nodo == "NominaHoraExtra" || nodo == "RetencionesLocales" || nodo == "TrasladosLocales")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, nodo);
                                     indice = dtsCFD.Tables[nodo].Rows.Count - 1; // buscando el ultimo index
@@ -767,12 +767,12 @@ namespace GeneraPDF
                             }
                             if (nodo == "Impuestos")
                             {
-                                if (VerificaNotaDeDebitio)
+                                if (filaSemillaUsada)
                                 {
                                     Filas(dtsCFD, "Impuestos");
                                     indice = dtsCFD.Tables["Impuestos"].Rows.Count - 1; // buscando el ultimo index
                                 }
-                                VerificaNotaDeDebitio = true;
+                                filaSemillaUsada = true;
                                 nodo = "Impuestos";
                             }
                             if (nodo == "ComplementoConcepto")

@@ -99,13 +99,13 @@ namespace GeneraPDF
                 double lnCentavos;
                 double lnValMiles;
 
-                int lnMiles;
-                int lnConversion;
+                int lnUnidades;
+                int lnDosDigitos;
                 int lnCent;
                 int lnFila;
-                int lnBandera;
+                int lnDecenas;
 
-                double[] laMiles = { 0, 0, 0, 0, 0 };
+                double[] laGrupos = { 0, 0, 0, 0, 0 };
 
                 // The amount is formatted with six decimals and the two digits after the "." are
                 // kept as cents. For example, 1234.5 gives "1234.500000", so the cents are "50".
@@ -126,15 +126,15 @@ namespace GeneraPDF
                 if (Importe != 0)
                 {
                     // The amount is split into groups of three digits, filled from the right. For
-                    // example, 1234567.89 gives laMiles[4] = 567.89, [3] = 234, [2] = 1 and [1] =
+                    // example, 1234567.89 gives laGrupos[4] = 567.89, [3] = 234, [2] = 1 and [1] =
                     // 0. The fraction stays in the units group and is dropped by the int casts
                     // below.
                     for (lnFila = 4; lnFila > 0; lnFila--)
                     {
                         // The cast to int overflows for very large amounts. That exception lands
                         // in the catch and yields an empty string.
-                        laMiles[lnFila] = lnValMiles - ((int)(lnValMiles / 1000) * 1000);
-                        lnValMiles = (lnValMiles - laMiles[lnFila]) / 1000;
+                        laGrupos[lnFila] = lnValMiles - ((int)(lnValMiles / 1000) * 1000);
+                        lnValMiles = (lnValMiles - laGrupos[lnFila]) / 1000;
                     }
 
                     for (lnFila = 1; lnFila <= 4; lnFila++)
@@ -142,22 +142,22 @@ namespace GeneraPDF
 
                         // Groups that are zero write nothing, not even their MIL or MILLON word.
                         // So 1000000 reads "UN MILLON" with no trailing "MIL".
-                        if (laMiles[lnFila] > 0)
+                        if (laGrupos[lnFila] > 0)
                         {
                             // Each group is broken into hundreds (lnCent), the last two digits
-                            // (lnConversion), the units digit (lnMiles) and the tens digit
-                            // (lnBandera). For example, 567 gives 5, 67, 7 and 6, which reads
+                            // (lnDosDigitos), the units digit (lnUnidades) and the tens digit
+                            // (lnDecenas). For example, 567 gives 5, 67, 7 and 6, which reads
                             // "QUINIENTOS SESENTA Y SIETE".
-                            lnCent = (int)(laMiles[lnFila] / 100);
-                            lnConversion = (int)(laMiles[lnFila]) - lnCent * 100;
-                            lnMiles = lnConversion - (lnConversion / 10) * 10;
-                            lnBandera = lnConversion / 10;
+                            lnCent = (int)(laGrupos[lnFila] / 100);
+                            lnDosDigitos = (int)(laGrupos[lnFila]) - lnCent * 100;
+                            lnUnidades = lnDosDigitos - (lnDosDigitos / 10) * 10;
+                            lnDecenas = lnDosDigitos / 10;
 
                             if (lnCent > 0)
                             {
                                 lcADevolver += Centena[lnCent];
 
-                                if (lnCent == 1 & lnConversion > 0)
+                                if (lnCent == 1 & lnDosDigitos > 0)
                                 {
                                     lcADevolver += "TO";
                                 }
@@ -165,15 +165,15 @@ namespace GeneraPDF
                                 lcADevolver += " ";
                             }
 
-                            if (lnConversion < 30)
+                            if (lnDosDigitos < 30)
                             {
-                                lcADevolver += Unidad[lnConversion + 1];
+                                lcADevolver += Unidad[lnDosDigitos + 1];
                             }
                             else
                             {
-                                lcADevolver += Decena[lnBandera];
-                                if (lnMiles > 0)
-                                    lcADevolver = lcADevolver + " Y " + Unidad[lnMiles + 1];
+                                lcADevolver += Decena[lnDecenas];
+                                if (lnUnidades > 0)
+                                    lcADevolver = lcADevolver + " Y " + Unidad[lnUnidades + 1];
                             }
 
                             lcADevolver += Mil[lnFila];
@@ -181,7 +181,7 @@ namespace GeneraPDF
                             // value gives "MILLONES ".
                             if (lnFila == 2)
                             {
-                                if (laMiles[lnFila] == 1) //Comparo si es MILLON
+                                if (laGrupos[lnFila] == 1) //Comparo si es MILLON
                                 {
                                     lcADevolver += " ";
                                 }
@@ -199,21 +199,21 @@ namespace GeneraPDF
                 }
 
 
-                string lcConvertir;
-                lcConvertir = string.Format("{0:00}", lnCentavos);
+                string lcCentavosTexto;
+                lcCentavosTexto = string.Format("{0:00}", lnCentavos);
 
                 // 1 is pesos, 2 is US dollars and 3 is euros, each followed by cents as NN/100.
                 // Any other code returns only the words, with no currency or cents.
                 switch (TipoMoneda)
                 {
                     case 2:
-                        return "(" + lcADevolver + " DOLARES AMERICANOS " + lcConvertir + "/100 USD.)";
+                        return "(" + lcADevolver + " DOLARES AMERICANOS " + lcCentavosTexto + "/100 USD.)";
 
                     case 1:
-                        return "(" + lcADevolver + " PESOS " + lcConvertir + "/100 M.N.)";
+                        return "(" + lcADevolver + " PESOS " + lcCentavosTexto + "/100 M.N.)";
 
                     case 3:
-                        return "(" + lcADevolver + " EUROS " + lcConvertir + "/100 EUROS.)";
+                        return "(" + lcADevolver + " EUROS " + lcCentavosTexto + "/100 EUROS.)";
 
                     default:
                         return lcADevolver;
@@ -302,13 +302,13 @@ namespace GeneraPDF
             double lnCentavos;
             double lnValMiles;
 
-            int lnMiles;
-            int lnConversion;
+            int lnUnidades;
+            int lnDosDigitos;
             int lnCent;
             int lnFila;
-            int lnBandera;
+            int lnDecenas;
 
-            double[] laMiles = { 0, 0, 0, 0, 0 };
+            double[] laGrupos = { 0, 0, 0, 0, 0 };
 
             // Only two decimals are formatted here, so the formatting itself rounds the cents.
             lcCentavos = string.Format("{0:0.00}", Importe);
@@ -327,19 +327,19 @@ namespace GeneraPDF
             {
                 for (lnFila = 4; lnFila > 0; lnFila--)
                 {
-                    laMiles[lnFila] = lnValMiles - ((int)(lnValMiles / 1000) * 1000);
-                    lnValMiles = (lnValMiles - laMiles[lnFila]) / 1000;
+                    laGrupos[lnFila] = lnValMiles - ((int)(lnValMiles / 1000) * 1000);
+                    lnValMiles = (lnValMiles - laGrupos[lnFila]) / 1000;
                 }
 
                 for (lnFila = 1; lnFila <= 4; lnFila++)
                 {
 
-                    if (laMiles[lnFila] > 0)
+                    if (laGrupos[lnFila] > 0)
                     {
-                        lnCent = (int)(laMiles[lnFila] / 100);
-                        lnConversion = (int)(laMiles[lnFila]) - lnCent * 100;
-                        lnMiles = lnConversion - (lnConversion / 10) * 10;
-                        lnBandera = lnConversion / 10;
+                        lnCent = (int)(laGrupos[lnFila] / 100);
+                        lnDosDigitos = (int)(laGrupos[lnFila]) - lnCent * 100;
+                        lnUnidades = lnDosDigitos - (lnDosDigitos / 10) * 10;
+                        lnDecenas = lnDosDigitos / 10;
 
                         if (lnCent > 0)
                         {
@@ -348,15 +348,15 @@ namespace GeneraPDF
                             lcADevolver += " ";
                         }
 
-                        if (lnConversion < 30)
+                        if (lnDosDigitos < 30)
                         {
-                            lcADevolver += Unidad[lnConversion + 1];
+                            lcADevolver += Unidad[lnDosDigitos + 1];
                         }
                         else
                         {
-                            lcADevolver += Decena[lnBandera];
-                            if (lnMiles > 0)
-                                lcADevolver = lcADevolver + " " + Unidad[lnMiles + 1];
+                            lcADevolver += Decena[lnDecenas];
+                            if (lnUnidades > 0)
+                                lcADevolver = lcADevolver + " " + Unidad[lnUnidades + 1];
                         }
 
                         lcADevolver += Mil[lnFila];
@@ -364,7 +364,7 @@ namespace GeneraPDF
                         // English.
                         if (lnFila == 2)
                         {
-                            if (laMiles[lnFila] == 1) //Comparo si es MILLON
+                            if (laGrupos[lnFila] == 1) //Comparo si es MILLON
                             {
                                 lcADevolver += " ";
                             }
@@ -381,10 +381,10 @@ namespace GeneraPDF
                 lcADevolver = "ZERO";
             }
 
-            string lcConvertir;
-            lcConvertir = string.Format("{0:00}", lnCentavos);
+            string lcCentavosTexto;
+            lcCentavosTexto = string.Format("{0:00}", lnCentavos);
 
-            return "(" + lcADevolver + " AMERICAN DOLLARS " + lcConvertir + "/100 U.S.DOLLARS.)";
+            return "(" + lcADevolver + " AMERICAN DOLLARS " + lcCentavosTexto + "/100 U.S.DOLLARS.)";
         }
 
 
@@ -614,8 +614,8 @@ namespace GeneraPDF
             {
                 // dtsCFD is copied before it is cleared and reloaded from ruta_xml, so its extra
                 // tables can be merged back in below.
-                dtsHopedaje = dtsCFD.Copy();
-                DataSet _dtsHopedaje = dtsCFD.Copy();
+                dtsRespaldo = dtsCFD.Copy();
+                DataSet _dtsRespaldo = dtsCFD.Copy();
                 DataSet _dtsCFD = dtsCFD.Copy();
 
                 DataSet dts = new DataSet();
@@ -689,11 +689,11 @@ namespace GeneraPDF
                 aux.Tables["TimbreFiscal"].Rows[0]["sellocfd"] = _selloSAT;
                 aux.Tables["TimbreFiscal"].Rows[0]["nocertificadosat"] = _noCertificadoSAT;
 
-                aux.Merge(dtsHopedaje.Tables["Inmobiliaria"].Copy());
-                aux.Merge(dtsHopedaje.Tables["Observaciones"].Copy());
+                aux.Merge(dtsRespaldo.Tables["Inmobiliaria"].Copy());
+                aux.Merge(dtsRespaldo.Tables["Observaciones"].Copy());
                 aux.Merge(_dtsCFD.Tables["CartaPorte_Encabezado"].Copy());
                 aux.Merge(_dtsCFD.Tables["CartaPorte_Detalle"].Copy());
-                aux.Merge(_dtsHopedaje.Tables["constructor"].Copy());
+                aux.Merge(_dtsRespaldo.Tables["constructor"].Copy());
                 // The first Observacion value, if any, is copied into a new Observaciones row.
                 if (aux.Tables["Observacion"].Rows.Count > 0)
                 {
@@ -701,21 +701,21 @@ namespace GeneraPDF
                     aux.Tables["Observaciones"].Rows[0][0] = aux.Tables["Observacion"].Rows[0][0];
                 }
 
-                aux.Merge(_dtsHopedaje.Tables["cfdi_gastos"].Copy());
+                aux.Merge(_dtsRespaldo.Tables["cfdi_gastos"].Copy());
 
                 //Sumando para constructoras
-                double constructora_deducc = 0;
+                double amortizacion = 0;
                 double constructora_gastos = 0;
                 // Sumadeducciones is the amortizacion of the first constructor row plus the total
                 // of the local withholdings. For example, 1000 + 150 = 1150.
                 if (aux.Tables["constructor"].Rows.Count > 0)
                 {
-                    constructora_deducc = (double)aux.Tables["constructor"].Rows[0]["amortizacion"];
+                    amortizacion = (double)aux.Tables["constructor"].Rows[0]["amortizacion"];
                     if (aux.Tables["RetencionesLocales"].Rows.Count > 0)
                     {
                         constructora_gastos = (double)aux.Tables["RetencionesLocales"].Compute("Sum(importe)", "");
                     }
-                    aux.Tables["constructor"].Rows[0]["Sumadeducciones"] = constructora_gastos + constructora_deducc;
+                    aux.Tables["constructor"].Rows[0]["Sumadeducciones"] = constructora_gastos + amortizacion;
                 }
 
 

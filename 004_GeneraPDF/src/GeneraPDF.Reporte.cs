@@ -250,25 +250,25 @@ namespace GeneraPDF
 
             // The currency code passed to Numero_a_Letras is 1 by default, 2 for the dollar
             // spellings listed and 3 for euro. Any other currency is written as 1.
-            int pesos = 1;
+            int tipoMoneda = 1;
             if (responsedts.Tables["Comprobante"].Rows[0]["Moneda"].ToString() == "USD" ||
                 responsedts.Tables["Comprobante"].Rows[0]["Moneda"].ToString().ToUpper() == "DOLAR" ||
                 responsedts.Tables["Comprobante"].Rows[0]["Moneda"].ToString().ToUpper() == "DLL" ||
                 responsedts.Tables["Comprobante"].Rows[0]["Moneda"].ToString().ToUpper() == "Dólar" ||
                 responsedts.Tables["Comprobante"].Rows[0]["Moneda"].ToString().ToUpper() == "DÓLAR")
             {
-                pesos = 2;
+                tipoMoneda = 2;
             }
             if (responsedts.Tables["Comprobante"].Rows[0]["Moneda"].ToString().ToUpper() == "EURO" ||
                 responsedts.Tables["Comprobante"].Rows[0]["Moneda"].ToString().ToUpper() == "EUR")
             {
-                pesos = 3;
+                tipoMoneda = 3;
             }
 
             // The total column must hold a double, because the unboxing cast throws on any other
             // type.
             responsedts.Tables["Comprobante"].Rows[0]["Letras"] = Numero_a_Letras(
-             (double)responsedts.Tables["Comprobante"].Rows[0]["total"], pesos).Replace(
+             (double)responsedts.Tables["Comprobante"].Rows[0]["total"], tipoMoneda).Replace(
              "(", "").Replace(")", "");
 
             DataRow dr = responsedts.Tables["TimbreFiscal"].NewRow();
@@ -367,7 +367,7 @@ namespace GeneraPDF
             }
 
 
-            double sumaPercepcion = 0;
+            double amortizacion = 0;
             double sumaDeduccion = 0;
 
             // Sumadeducciones is the amortization plus all local retentions. For example, 1000 +
@@ -375,13 +375,13 @@ namespace GeneraPDF
             // here.
             if (responsedts.Tables["constructor"].Rows.Count > 0)
             {
-                sumaPercepcion = (double)responsedts.Tables["constructor"].Rows[0]["amortizacion"];
+                amortizacion = (double)responsedts.Tables["constructor"].Rows[0]["amortizacion"];
 
                 if (responsedts.Tables["RetencionesLocales"].Rows.Count > 0)
                 {
                     sumaDeduccion = (double)responsedts.Tables["RetencionesLocales"].Compute("Sum(importe)", "");
                 }
-                responsedts.Tables["constructor"].Rows[0]["Sumadeducciones"] = sumaDeduccion + sumaPercepcion;
+                responsedts.Tables["constructor"].Rows[0]["Sumadeducciones"] = sumaDeduccion + amortizacion;
             }
 
 
@@ -415,7 +415,7 @@ namespace GeneraPDF
                     if (responsedts.Tables["Observaciones"].Rows[0]["Idioma"].ToString() == true.ToString())
                         responsedts.Tables["Comprobante"].Rows[0]["Letras"] = ConversionLetrasUSD(totalPropina);
                     else
-                        responsedts.Tables["Comprobante"].Rows[0]["Letras"] = Numero_a_Letras(totalPropina, pesos);
+                        responsedts.Tables["Comprobante"].Rows[0]["Letras"] = Numero_a_Letras(totalPropina, tipoMoneda);
                 }
             }
 
@@ -560,15 +560,15 @@ namespace GeneraPDF
 
         }
 
-        private String LeerAtributoXML(string strXML, string strNodo, string strAtributo, string strValorDefault)
+        private String LeerAtributoXML(string rutaOXml, string strNodo, string strAtributo, string strValorDefault)
         {
             try
             {
 
                 string texto = null;
 
-                // strXML is a path or the XML text itself (LeerString, Carga_xml).
-                string cadena = System.IO.File.Exists(strXML) ? System.IO.File.ReadAllText(strXML) : strXML;
+                // rutaOXml is a path or the XML text itself (LeerString, Carga_xml).
+                string cadena = System.IO.File.Exists(rutaOXml) ? System.IO.File.ReadAllText(rutaOXml) : rutaOXml;
                 int indice_ini_atributo = 0;
                 int indice_fin_atributo = 0;
                 int indice_del_nodo = 0;
@@ -612,14 +612,14 @@ namespace GeneraPDF
 
         private string validaNumero(double numero, int digitos)
         {
-            string redondeo = "";
+            string ceros = "";
             for (int r = 0; r < digitos; r++)
             {
-                redondeo += "0";
+                ceros += "0";
             }
             // The format has exactly digitos zeros after the point. With 2 digits, 3.14159 becomes
             // "3.14", using the current culture's decimal separator.
-            string result = String.Format("{0:0." + redondeo + "}", numero);
+            string result = String.Format("{0:0." + ceros + "}", numero);
 
             return result;
         }
@@ -631,9 +631,9 @@ namespace GeneraPDF
                 DateTime timefecha = Convert.ToDateTime(_fecha);
                 // Only dates from four days ago up to now are accepted. Anything else, or text
                 // that cannot be parsed, gives "".
-                DateTime fecha72horas = DateTime.Now.AddDays(-4);
+                DateTime fechaMinima = DateTime.Now.AddDays(-4);
 
-                if (timefecha <= Convert.ToDateTime(DateTime.Now) && timefecha >= Convert.ToDateTime(fecha72horas))
+                if (timefecha <= Convert.ToDateTime(DateTime.Now) && timefecha >= Convert.ToDateTime(fechaMinima))
                 {
                     string time = timefecha.ToString(string.Format("{0:yyyy-MM-ddTHH:mm:ss}", timefecha));
                     return time;

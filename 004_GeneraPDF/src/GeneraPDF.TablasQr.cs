@@ -579,8 +579,8 @@ namespace GeneraPDF
         }
         /// <summary>
         /// This appends one expense row to the cfdi_gastos table. That table, with columns
-        /// gto_descripcion and gto_monto, is not created by any method here. It must already exist
-        /// in dtsCFD, otherwise the table lookup returns null and Rows throws.
+        /// gto_descripcion and gto_monto, is created in dtsCFD by Configura_CFDIGastos, called from
+        /// the constructor.
         /// </summary>
         public void agregar_cfdi_gastos(String descripcion, double monto)
         {

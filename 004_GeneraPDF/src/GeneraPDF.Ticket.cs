@@ -26,10 +26,10 @@ namespace GeneraPDF
             // bitmap assigned later in this method is placed with these offsets.
             Ticket.Margen_Izq_Logo = _MargenIzqLogo;
             Ticket.Margen_Izq_QRCode = _MargenIzqQRCode;
-            // dtsHopedaje keeps a copy of dtsCFD taken before the clear below, so the Inmobiliaria
+            // dtsRespaldo keeps a copy of dtsCFD taken before the clear below, so the Inmobiliaria
             // and Observaciones tables filled earlier survive and can be merged back in after the
             // XML is reloaded.
-            dtsHopedaje = dtsCFD.Copy();
+            dtsRespaldo = dtsCFD.Copy();
             DataSet ds0 = new DataSet();
             // dtsCFD is cleared before the reload so rows from a previously processed file do not
             // mix with the rows of this one.
@@ -162,17 +162,17 @@ namespace GeneraPDF
             ds.Tables["TimbreFiscal"].Rows[0]["sellocfd"] = _selloSAT;
             ds.Tables["TimbreFiscal"].Rows[0]["nocertificadosat"] = _noCertificadoSAT;
             //----------------------------------------------------------------------------------------
-            //Copiar la informacion de dtsHopedaje a ds si se da el caso
-            ds.Merge(dtsHopedaje.Tables["Inmobiliaria"].Copy());
+            //Copiar la informacion de dtsRespaldo a ds si se da el caso
+            ds.Merge(dtsRespaldo.Tables["Inmobiliaria"].Copy());
             // Inmobiliaria and Observaciones are merged back from the snapshot taken before the
             // reload, so any values set before this method ran are kept.
-            ds.Merge(dtsHopedaje.Tables["Observaciones"].Copy());
-            double Amortizacino = 0, dbl_importe_local_retenido = 0;
+            ds.Merge(dtsRespaldo.Tables["Observaciones"].Copy());
+            double amortizacion = 0, dbl_importe_local_retenido = 0;
             if (ds.Tables["constructor"].Rows.Count > 0)
             {
                 // The amortization is cast directly to double, so the constructor column has to be
                 // typed double.
-                Amortizacino = (double)ds.Tables["constructor"].Rows[0]["amortizacion"];
+                amortizacion = (double)ds.Tables["constructor"].Rows[0]["amortizacion"];
                 //Suma de deducciones
                 if (ds.Tables["RetencionesLocales"].Rows.Count > 0)
                 {
@@ -182,7 +182,7 @@ namespace GeneraPDF
                 }
                 // Sumadeducciones is the local withholdings plus the amortization. For example,
                 // 150 withheld and 50 amortized gives 200.
-                ds.Tables["constructor"].Rows[0]["Sumadeducciones"] = dbl_importe_local_retenido + Amortizacino;
+                ds.Tables["constructor"].Rows[0]["Sumadeducciones"] = dbl_importe_local_retenido + amortizacion;
             }
             //dinamismo gastos
             if (ds.Tables["cfdi_gastos"].Rows.Count > 0)
@@ -209,72 +209,72 @@ namespace GeneraPDF
                 ds.Tables["Observaciones"].Rows[0][0] = ds.Tables["Observacion"].Rows[0][0];
             }
             //----------------------------------------------------------------------------------------
-            object impborrar;
+            object valorImpuesto;
             //Apartir de la 3.3 agregar los campos al timbrado
             #region
             //Impuestos
-            impborrar = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = 1");
+            valorImpuesto = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = 1");
             // IVATrasladado sums importeImpuesto over the rows with tipo = 1. If no row matches,
             // Compute returns DBNull, so the column gets DBNull.
-            ds.Tables["TimbreFiscal"].Rows[0]["IVATrasladado"] = impborrar;
+            ds.Tables["TimbreFiscal"].Rows[0]["IVATrasladado"] = valorImpuesto;
             //IVA Tasa xml 3.3
-            impborrar = ValidarAtributoImpuesto(ruta_xml, "Traslado", "tasa", "IVA");
+            valorImpuesto = ValidarAtributoImpuesto(ruta_xml, "Traslado", "tasa", "IVA");
             // Tasa and importe are read directly from the XML node through
             // ValidarAtributoImpuesto. An empty string means the attribute was not found, and the
             // column is then left untouched.
-            if (impborrar.ToString() != "")
+            if (valorImpuesto.ToString() != "")
             {
-                ds.Tables["TimbreFiscal"].Rows[0]["tasaIVATrasladado"] = impborrar;
+                ds.Tables["TimbreFiscal"].Rows[0]["tasaIVATrasladado"] = valorImpuesto;
             }
             //IVA Importe
-            impborrar = ValidarAtributoImpuesto(ruta_xml, "Traslado", "importe", "IVA");
-            if (impborrar.ToString() != "")
+            valorImpuesto = ValidarAtributoImpuesto(ruta_xml, "Traslado", "importe", "IVA");
+            if (valorImpuesto.ToString() != "")
             {
                 // A missing IVA amount is stored as 0, so the IVA total line further down is
                 // skipped on "0".
-                ds.Tables["TimbreFiscal"].Rows[0]["importeIVATrasladado"] = impborrar;
+                ds.Tables["TimbreFiscal"].Rows[0]["importeIVATrasladado"] = valorImpuesto;
             }
             else { ds.Tables["TimbreFiscal"].Rows[0]["importeIVATrasladado"] = 0; }
             //-----------------------------------------------------------
-            impborrar = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = 2");
+            valorImpuesto = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = 2");
             // Rows with tipo = 2 are summed as IVARetenido. DBNull from an empty match prints as
             // "", and that case stores 0 instead.
-            if (impborrar.ToString() != "")
+            if (valorImpuesto.ToString() != "")
             {
-                ds.Tables["TimbreFiscal"].Rows[0]["IVARetenido"] = impborrar;
+                ds.Tables["TimbreFiscal"].Rows[0]["IVARetenido"] = valorImpuesto;
             }
             else { ds.Tables["TimbreFiscal"].Rows[0]["IVARetenido"] = 0; }
-            impborrar = ValidarAtributoImpuesto(ruta_xml, "Retencion", "importe", "IVA");
-            if (impborrar.ToString() != "")
+            valorImpuesto = ValidarAtributoImpuesto(ruta_xml, "Retencion", "importe", "IVA");
+            if (valorImpuesto.ToString() != "")
             {
-                ds.Tables["TimbreFiscal"].Rows[0]["importeIVARetenido"] = impborrar;
+                ds.Tables["TimbreFiscal"].Rows[0]["importeIVARetenido"] = valorImpuesto;
             }
             else { ds.Tables["TimbreFiscal"].Rows[0]["importeIVARetenido"] = 0; }
             //Impuestos Locales
-            string impborrarLocal = ValidarImpuestoLocal(ruta_xml, "TrasladosLocales", "importe", "ISH");
+            string valorImpLocal = ValidarImpuestoLocal(ruta_xml, "TrasladosLocales", "importe", "ISH");
             // ISH is looked up in TrasladosLocales and IC in RetencionesLocales. When no importe
             // is found, the column keeps its previous value, but a missing ISH rate is stored as
             // 0.
-            if (impborrarLocal != "")
+            if (valorImpLocal != "")
             {
-                ds.Tables["TimbreFiscal"].Rows[0]["importeHotelero"] = impborrarLocal;
+                ds.Tables["TimbreFiscal"].Rows[0]["importeHotelero"] = valorImpLocal;
             }
-            impborrarLocal = ValidarImpuestoLocal(ruta_xml, "TrasladosLocales", "TasadeTraslado", "ISH");
-            if (impborrarLocal != "")
+            valorImpLocal = ValidarImpuestoLocal(ruta_xml, "TrasladosLocales", "TasadeTraslado", "ISH");
+            if (valorImpLocal != "")
             {
-                ds.Tables["TimbreFiscal"].Rows[0]["tasaHotelero"] = impborrarLocal;
+                ds.Tables["TimbreFiscal"].Rows[0]["tasaHotelero"] = valorImpLocal;
             }
             else { ds.Tables["TimbreFiscal"].Rows[0]["tasaHotelero"] = 0; }
             //Impuestos Locales Cedular
-            string impborrarCedular = ValidarImpuestoLocal(ruta_xml, "RetencionesLocales", "importe", "IC");
-            if (impborrarCedular != "")
+            string valorCedular = ValidarImpuestoLocal(ruta_xml, "RetencionesLocales", "importe", "IC");
+            if (valorCedular != "")
             {
-                ds.Tables["TimbreFiscal"].Rows[0]["importeCedular"] = impborrarCedular;
+                ds.Tables["TimbreFiscal"].Rows[0]["importeCedular"] = valorCedular;
             }
-            impborrarCedular = ValidarImpuestoLocal(ruta_xml, "RetencionesLocales", "TasadeRetencion", "IC");
-            if (impborrarCedular != "")
+            valorCedular = ValidarImpuestoLocal(ruta_xml, "RetencionesLocales", "TasadeRetencion", "IC");
+            if (valorCedular != "")
             {
-                ds.Tables["TimbreFiscal"].Rows[0]["tasaCedular"] = impborrarCedular;
+                ds.Tables["TimbreFiscal"].Rows[0]["tasaCedular"] = valorCedular;
             }
 
             //----------------------------------------------------------------------------

@@ -30,7 +30,7 @@ namespace GeneraPDF
         private string PaginaWebPdf;
         private string Addenda;
         private string strMensajeDeError;
-        private DataSet dtsHopedaje = new DataSet();
+        private DataSet dtsRespaldo = new DataSet();
         private DataSet dtsImpresora = new DataSet();
         private bool bolDisposed = false;
         private List<string> informacion_CFD = new List<string>();
@@ -290,7 +290,7 @@ namespace GeneraPDF
             // instance, and a method that also creates child tables must not be called again
             // separately.
             ConfigurarVentaVehiculosUsados();
-            ContructorNotatiosPublicos();
+            ConfiguraNotariosPublicos();
             //contruye estructuras basicas 
             strMensajeDeError = "";
             ConfiguraConstructor();
@@ -877,7 +877,7 @@ namespace GeneraPDF
             ConfiguraInformacionFiscalTercero();
             ConfiguraAduanaTerceros();
             ConfiguraParte_CuentaDeTerceros();
-            ConfigureCuentaPredial();
+            ConfiguraCuentaPredialTerceros();
             ConfiguraImpuestoRetenido();
             ConfiguraImpuestoTrasladado();
             ConfiguraConceptosTerceros();
