@@ -9,7 +9,7 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// 006 CYVEVIK: Y3 complements, Y4 Nómina 1.2, Y5 text layout, Y9 payroll rule checks, through
+    /// 006 CYVEVIK: complements, Nómina 1.2, text layout, payroll rule checks, through
     /// CYVEVIK.GeneraCFDI with the test CSD; each seal is checked (SHA-256) against the original string.
     /// </summary>
     public class CYVEVIKComplementosTests
@@ -66,7 +66,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y3_cada_complemento_tras_otro_cierra_y_sella()
+        public void Cada_complemento_tras_otro_cierra_y_sella()
         {
             var g = Ingreso();
             g.agregarImpuestosLocales("1.0", 10, 20);
@@ -110,7 +110,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y3_pagos_solo_y_un_complemento_solo_cierran_y_sellan()
+        public void Pagos_solo_y_un_complemento_solo_cierran_y_sellan()
         {
             var p = Cfdi("P", 0, 0, 0, "P01", "84111506", "Pago");
             p.agregarPago10("2026-12-14T09:00:00", "03", "MXN", 0, 1160, "", "", "", "", "", "", "", "", "", "");
@@ -128,7 +128,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y5_layout_con_cada_seccion_da_el_xml_de_las_llamadas()
+        public void Layout_con_cada_seccion_da_el_xml_de_las_llamadas()
         {
             var l = new CYVEVIK.GeneraCFDI();
             l.LeerLayoutArchivo(Archivo("cyvevik_layout/layout.txt"), Archivo("csd.cer"));
@@ -211,7 +211,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y4_Y9_nomina12_con_otro_complemento_sellada_y_validada()
+        public void Nomina12_con_otro_complemento_sellada_y_validada()
         {
             var g = Nomina();
             g.agregarLeyendasFiscales("1.0");
@@ -228,7 +228,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y9_reglas_de_nomina_catalogo_y_totales()
+        public void Reglas_de_nomina_catalogo_y_totales()
         {
             // A bank not in c_Banco, and perceptions whose taxed amounts do not add up to TotalGravado.
             var raiz = Sellado(Nomina());

@@ -8,7 +8,7 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// 006 CYVEVIK: Y1, Y2, Y7, Y8, Y10 through CYVEVIK.GeneraCFDI with the test CSD; each seal is
+    /// 006 CYVEVIK: certificate, CFDI 3.3, PDF, QR and saved XML through CYVEVIK.GeneraCFDI with the test CSD; each seal is
     /// checked (RSA-SHA256) against the original string with the certificate's public key.
     /// </summary>
     public class CYVEVIKTests
@@ -33,7 +33,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y1_Y2_cfdi33_construido_y_sellado_y_resellado()
+        public void Cfdi33_construido_y_sellado_y_resellado()
         {
             var g = new CYVEVIK.GeneraCFDI();
             g.agregarCertificadoBase64(B64("csd.cer"));
@@ -73,7 +73,7 @@ namespace Enterprise.Tests
             Assert.Equal(g.CadenaOriginal.Replace("|A|17|", "|A|18|"), r.CadenaOriginal);
             SelloValido(r.Xml, r.CadenaOriginal);
 
-            // GenerarCO + GenerarSello on the saved XML (Y10) give the same original string and seal.
+            // GenerarCO + GenerarSello on the saved XML give the same original string and seal.
             string carpeta = Path.Combine(Path.GetTempPath(), "cyvevik");
             Directory.CreateDirectory(carpeta);
             g.EscribirXML(g.Xml, carpeta, "Y10");
@@ -86,7 +86,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y2_errores_certificado_llave_y_secuencia()
+        public void Errores_certificado_llave_y_secuencia()
         {
             // Without a certificate the comprobante is refused with 311.
             var g = Cfdi(null);
@@ -143,7 +143,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y7_Y8_pdf_qr_importe_en_letras_y_valor()
+        public void Pdf_qr_importe_en_letras_y_valor()
         {
             var g = Cfdi();
             g.GeneraXML(Archivo("csd.key"), Clave);

@@ -11,7 +11,7 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// C1–C4: chart of accounts, trial balance and journal entries, sealed with the test CSD
+    /// Chart of accounts, trial balance and journal entries, sealed with the test CSD
     /// (the seal is checked with the certificate's public key), and the licence gate.
     /// </summary>
     public class ContabilidadTests
@@ -20,7 +20,7 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// The licence gate (CargarClave) stays closed for tests: they open it for themselves by
-        /// setting the private flag through reflection, as the plan says.
+        /// setting the private flag through reflection, since the product's key is not here.
         /// </summary>
         static Contabilidad.Contabilidad Abierto()
         {
@@ -38,7 +38,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C1_catalogo_sellado_por_llamadas_y_por_layout_como_texto_y_archivo()
+        public void Catalogo_sellado_por_llamadas_y_por_layout_como_texto_y_archivo()
         {
             var c = Abierto();
             Ok(c.Agregar_Catalogo("EKU9003173C9", Mes.Marzo, 2015));
@@ -60,7 +60,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C2_balanza_por_llamadas_y_por_archivo_de_layout()
+        public void Balanza_por_llamadas_y_por_archivo_de_layout()
         {
             var c = Abierto();
             Ok(c.Agregar_Balanza("EKU9003173C9", Mes.Marzo, 2015, TipoEnvio.N, ""));
@@ -79,7 +79,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C3_polizas_con_comprobantes_y_pagos_por_llamadas_y_por_layout()
+        public void Polizas_con_comprobantes_y_pagos_por_llamadas_y_por_layout()
         {
             var c = Abierto();
             Ok(c.Agregar_Polizas("EKU9003173C9", Mes.Marzo, 2015, TipoSolicitud.AF, "ABC6912345/12", ""));
@@ -107,7 +107,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C4_CargarClave_rechaza_una_clave_erronea_y_no_se_genera_nada()
+        public void CargarClave_rechaza_una_clave_erronea_y_no_se_genera_nada()
         {
             var c = new Contabilidad.Contabilidad();
             Assert.False(c.CargarClave("clave erronea"));

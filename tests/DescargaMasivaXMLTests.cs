@@ -6,7 +6,7 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// D1: the mass download runs here only up to the browser (the SAT portal is not reachable and
+    /// The mass download runs here only up to the browser (the SAT portal is not reachable and
     /// Mono's WebBrowser has no engine): the session is started and logged, a range across two
     /// months is refused before any navigation.
     /// </summary>

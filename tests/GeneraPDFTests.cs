@@ -11,7 +11,7 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// P1–P9 (004 GeneraPDF) on a small stamped CFDI 3.2 (data/generapdf/cfdi32.xml, with a
+    /// 004 GeneraPDF on a small stamped CFDI 3.2 (data/generapdf/cfdi32.xml, with a
     /// customs entry and an addenda). The report stand-in writes the report's DataSet where the PDF
     /// would go and prints its lines; the ticket goes through 007 to the cups-pdf printer "PDF".
     /// </summary>

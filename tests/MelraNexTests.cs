@@ -15,7 +15,7 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// 008 MelraNex (M1–M7) against the PAC stand-in: each stamped CFDI is read back (UUID,
+    /// 008 MelraNex against the PAC stand-in: each stamped CFDI is read back (UUID,
     /// TimbreFiscalDigital, SelloCFD equal to the CFDI's Sello, SelloSAT verified with the PAC's
     /// certificate). The CFDIs are sealed here with tests/data/csd.key through a PFX made by
     /// stubs/MIPFX. Timbrar keeps URLs, users and paths in static fields: each test sets its own.
@@ -107,7 +107,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void M1_timbra_por_RV_RVL_y_SellaVio_y_recupera_el_timbre_previo()
+        public void Timbra_por_RV_RVL_y_SellaVio_y_recupera_el_timbre_previo()
         {
             string uuidRV = null;
             foreach (var tipo in new[] { TiposDeServicio.Timbrar_RV, TiposDeServicio.Timbrar_RVL, TiposDeServicio.SellaVio })
@@ -135,7 +135,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void M2_timbrado_masivo_de_una_carpeta()
+        public void Timbrado_masivo_de_una_carpeta()
         {
             // A thread per row, all on the one table: enough rows and runs for a race to show.
             string origen = Path.Combine(_dir, "masivo"), destino = Path.Combine(_dir, "timbrados");
@@ -169,7 +169,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void M3_solicitud_de_cancelacion_firmada_desde_archivo_y_desde_memoria()
+        public void Solicitud_de_cancelacion_firmada_desde_archivo_y_desde_memoria()
         {
             var t = new Timbrar();
             t.agregar_folio_cancelacion("11111111-2222-3333-4444-555555555555");
@@ -188,7 +188,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void M4_PFX_con_la_herramienta_de_consola()
+        public void PFX_con_la_herramienta_de_consola()
         {
             string pfx = Path.Combine(_dir, "csd.pfx");
             new Timbrar().crear_Archivo_PFX_Consola(Mipfx, Path.Combine(Datos, "csd.cer"), Path.Combine(Datos, "csd.key"), ClaveCsd, pfx);
@@ -206,7 +206,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void M5_cancela_por_RV_RVL_y_LFE_y_guarda_el_acuse()
+        public void Cancela_por_RV_RVL_y_LFE_y_guarda_el_acuse()
         {
             foreach (var tipo in new[] { TiposDeServicio.Cancelar_RV, TiposDeServicio.Cancelar_RVL, TiposDeServicio.Cancelar_LFE })
             {
@@ -225,7 +225,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void M6_consultas_de_CFDI_acuses_y_timbres()
+        public void Consultas_de_CFDI_acuses_y_timbres()
         {
             string uuid = Timbrado("Q1");
             var t = Nuevo(TiposDeServicio.Cancelar_RV);
@@ -250,7 +250,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void M7_el_log_registra_el_resultado_con_todos_los_datos_faltantes()
+        public void El_log_registra_el_resultado_con_todos_los_datos_faltantes()
         {
             string log = Path.GetFullPath("logMelraNex.txt");
             File.Delete(log);

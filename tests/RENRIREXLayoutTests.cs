@@ -10,7 +10,7 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// R4 (Nómina 1.2 with its catalog rules) and R7 (text layout, INE and Comercio Exterior
+    /// Nómina 1.2 with its catalog rules and the text layout (INE and Comercio Exterior
     /// included) of RENRIREX.GeneraCFDI, sealed with the test CSD.
     /// </summary>
     public class RENRIREXLayoutTests
@@ -21,7 +21,7 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// The licence gate (saltarValidacion) stays closed for tests: they open it for themselves
-        /// by setting the private flag through reflection, as the plan says.
+        /// by setting the private flag through reflection, since the product's key is not here.
         /// </summary>
         static GeneraCFDI Nuevo()
         {
@@ -88,7 +88,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R4_nomina12_con_otro_complemento_en_el_mismo_Complemento()
+        public void Nomina12_con_otro_complemento_en_el_mismo_Complemento()
         {
             var g = Nomina();
             g.agregarIne("1.0", "Ordinario", "Ejecutivo Nacional", 10);
@@ -107,7 +107,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R7_layout_da_el_mismo_XML_que_las_llamadas()
+        public void Layout_da_el_mismo_XML_que_las_llamadas()
         {
             // INE 1.1 with an entity, local taxes, a concept with customs data, the receptor's e-mail.
             var l = Layout(Texto("factura_ine.txt"));

@@ -11,7 +11,7 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// 005 RENRIREX: R1–R3, R5, R6, R9–R13 through RENRIREX.GeneraCFDI with the test CSD; each seal is
+    /// 005 RENRIREX through RENRIREX.GeneraCFDI with the test CSD; each seal is
     /// checked against the original string with the certificate's public key.
     /// </summary>
     public class RENRIREXTests
@@ -45,7 +45,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R1_R2_cfdi32_construido_y_sellado_en_sus_formas()
+        public void Cfdi32_construido_y_sellado_en_sus_formas()
         {
             var g = Cfdi();
             Impuestos(g);
@@ -94,7 +94,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R3_nomina11()
+        public void Nomina11()
         {
             var g = Cfdi("egreso");
             Impuestos(g);
@@ -121,7 +121,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R5_otros_complementos_en_la_cadena_original()
+        public void Otros_complementos_en_la_cadena_original()
         {
             var g = Cfdi();
             Impuestos(g);
@@ -134,7 +134,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R6_detallista()
+        public void Detallista()
         {
             var g = Cfdi();
             Impuestos(g);
@@ -159,7 +159,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R9_addenda_fuera_del_sello_y_de_vuelta_tras_el_timbre()
+        public void Addenda_fuera_del_sello_y_de_vuelta_tras_el_timbre()
         {
             var g = Cfdi();
             Impuestos(g);
@@ -187,7 +187,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R10_R11_cfdi22_reconstruido_como_32_y_guardado()
+        public void Cfdi22_reconstruido_como_32_y_guardado()
         {
             string cer = Convert.ToBase64String(File.ReadAllBytes(Archivo("csd.cer")));
             string cfdi22 = "<Comprobante version=\"2.2\" serie=\"B\" folio=\"5\" fecha=\"2026-12-13T09:00:00\" formaDePago=\"PAGO EN UNA SOLA EXHIBICION\" certificado=\"" + cer +
@@ -211,7 +211,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R12_qr_e_importe_en_letras()
+        public void Qr_e_importe_en_letras()
         {
             var g = new RENRIREX.GeneraCFDI();
             byte[] png = g.GeneraQrCode("EKU9003173C9", "XAXX010101000", 1160, "ad662d33-6934-459c-a128-bdf0393e0f44");
@@ -221,7 +221,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R13_xsd_valida_genera_clases_y_lee_xml()
+        public void Xsd_valida_genera_clases_y_lee_xml()
         {
             string xsd = Archivo("renrirex/pedido.xsd");
             var lector = new XSDTraductor.clsObjetos.clsLectorXML();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Enterprise.Tests
 {
-    /// <summary>T1 (003 clsTicket), T2 and T3 (007 Ticket) on the cups-pdf printer "PDF".</summary>
+    /// <summary>003 clsTicket and 007 Ticket on the cups-pdf printer "PDF".</summary>
     public class TicketTests
     {
         static Bitmap Imagen(int lado)

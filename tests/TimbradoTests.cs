@@ -13,8 +13,8 @@ using static Enterprise.Tests.DatosPrueba;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Stamping at the PAC stand-in from 005 RENRIREX (R8, CFDI 3.2) and 006 CYVEVIK (Y6, Y11,
-    /// CFDI 3.3): each stamped CFDI is read back (UUID, TimbreFiscalDigital, SelloCFD equal to the
+    /// Stamping at the PAC stand-in from 005 RENRIREX (CFDI 3.2) and 006 CYVEVIK (CFDI 3.3,
+    /// with its WRCfdiServer33 client): each stamped CFDI is read back (UUID, TimbreFiscalDigital, SelloCFD equal to the
     /// CFDI's seal, the PAC's certificate number; the generator's stamp string and SelloSAT verify
     /// with the PAC's certificate).
     /// </summary>
@@ -101,7 +101,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R8_timbra_con_y_sin_candado_por_AU_y_con_timbrar_y_cancela()
+        public void Timbra_con_y_sin_candado_por_AU_y_con_timbrar_y_cancela()
         {
             // timbrarCfdi (GetTicket, then GetTicketCSF with Candado) and timbrarCfdiAU.
             for (int i = 0; i < 3; i++)
@@ -131,7 +131,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y6_timbra_en_prueba_y_en_produccion_desde_el_xml_la_cadena_y_el_archivo()
+        public void Timbra_en_prueba_y_en_produccion_desde_el_xml_la_cadena_y_el_archivo()
         {
             // The test mode stamps without the PAC keeping it: production stamps the CFDI anew.
             var g = Cfdi33("Y1");
@@ -162,7 +162,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Y11_cliente_WRCfdiServer33_genera_da_el_PDF_y_cancela()
+        public void Cliente_WRCfdiServer33_genera_da_el_PDF_y_cancela()
         {
             var ws = new CYVEVIK.WSGeneraCFDI.WRCfdiServer33 { Url = _pac.Url };
             string configuracion = "<Configuracion UsuarioPAC=\"" + U + "\" PasswordPAC=\"" + C + "\"/>";
