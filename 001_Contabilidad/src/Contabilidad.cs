@@ -1905,14 +1905,14 @@ namespace Contabilidad
             int valorBancoNacional = ((int)BanEmisNal);
             cheque._BanEmisNal = valorBancoNacional.ToString("000");
 
-            int valorbancoExt = ((int)BanEmisExt);
-            if (valorbancoExt == 1)
+            int valorBancoExt = ((int)BanEmisExt);
+            if (valorBancoExt == 1)
             {
                 cheque._BanEmisExt = "";
             }
             else
             {
-                cheque._BanEmisExt = valorbancoExt.ToString("000");
+                cheque._BanEmisExt = valorBancoExt.ToString("000");
             }
             // The length is read before the empty test, so CtaOri must not be null.
             if ((CtaOri.Length > 50) || (CtaOri == ""))
@@ -2014,18 +2014,18 @@ namespace Contabilidad
                 transferencia._CtaOri = validaCadena(CtaOri);
             }
 
-            int varBancoOriNal = ((int)BancoOriNal);
+            int valorBancoOriNal = ((int)BancoOriNal);
             // For example, an enum value of 12 becomes "012".
-            transferencia._BancoOriNal = varBancoOriNal.ToString("000");
+            transferencia._BancoOriNal = valorBancoOriNal.ToString("000");
 
-            int valorBanExt = ((int)BancoOriExt);
-            if (valorBanExt == 1)
+            int valorBancoOriExt = ((int)BancoOriExt);
+            if (valorBancoOriExt == 1)
             {
                 transferencia._BancoOriExt = "";
             }
             else
             {
-                transferencia._BancoOriExt = valorBanExt.ToString("000");
+                transferencia._BancoOriExt = valorBancoOriExt.ToString("000");
             }
 
             if (CtaDest == "")
@@ -3676,7 +3676,7 @@ namespace Contabilidad
 
                     if (parametros[0] == "[COMPNALOTR]")
                     {
-                        CompNalOtr comNalOtr = new CompNalOtr();
+                        CompNalOtr compNalOtr = new CompNalOtr();
                         if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
                             if (parametros.Count >= 7)
@@ -3686,7 +3686,7 @@ namespace Contabilidad
                                 // serie is optional and the folio is required.
                                 if (parametros[1] != "")
                                 {
-                                    comNalOtr._CFD_CBB_Serie = validaCadena(parametros[1]);
+                                    compNalOtr._CFD_CBB_Serie = validaCadena(parametros[1]);
                                 }
 
                                 if ((parametros[2] == ""))
@@ -3696,7 +3696,7 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                comNalOtr._CFD_CBB_NumFol = validaCadena(parametros[2]);
+                                compNalOtr._CFD_CBB_NumFol = validaCadena(parametros[2]);
 
                                 if (valida_rfc(parametros[3]) == false)
                                 {
@@ -3705,7 +3705,7 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                comNalOtr._RFC = validaCadena(parametros[3]);
+                                compNalOtr._RFC = validaCadena(parametros[3]);
 
                                 if ((parametros[4] == ""))
                                 {
@@ -3714,17 +3714,17 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                comNalOtr._MontoTotal = AgregaCeros(Convert.ToDouble(parametros[4]), 2);
+                                compNalOtr._MontoTotal = AgregaCeros(Convert.ToDouble(parametros[4]), 2);
 
                                 if (parametros[5] != "")
                                 {
-                                    comNalOtr._Moneda = validaCadena(parametros[5]);
+                                    compNalOtr._Moneda = validaCadena(parametros[5]);
                                 }
                                 if (parametros[6] != "")
                                 {
-                                    comNalOtr._TipCamb = validaCadena(parametros[6]);
+                                    compNalOtr._TipCamb = validaCadena(parametros[6]);
                                 }
-                                polizas._poliza[posPoliza - 1]._transaccion[posTransaccion - 1]._compNalOtr.Add(comNalOtr);
+                                polizas._poliza[posPoliza - 1]._transaccion[posTransaccion - 1]._compNalOtr.Add(compNalOtr);
                             }
                             else
                             {
@@ -4056,7 +4056,7 @@ namespace Contabilidad
                     {
                         if (polizas._poliza[posPoliza - 1]._transaccion.Count >= 1)
                         {
-                            OtrMetodoPago otroMetopago = new OtrMetodoPago();
+                            OtrMetodoPago otroMetodoPago = new OtrMetodoPago();
                             if (parametros.Count >= 8)
                             {
                                 // The fields are MetPagoPol|Fecha|Benef|RFC|Monto|Moneda|TipCamb.
@@ -4069,7 +4069,7 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                otroMetopago._MetPagoPol = validaCadena(parametros[1]);
+                                otroMetodoPago._MetPagoPol = validaCadena(parametros[1]);
 
                                 if (ValidaFecha(parametros[2]) == false)
                                 {
@@ -4078,7 +4078,7 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                otroMetopago._Fecha = validaCadena(parametros[2]);
+                                otroMetodoPago._Fecha = validaCadena(parametros[2]);
 
                                 if (parametros[3] == "")
                                 {
@@ -4087,7 +4087,7 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                otroMetopago._Benef = validaCadena(parametros[3]);
+                                otroMetodoPago._Benef = validaCadena(parametros[3]);
 
                                 if (valida_rfc(parametros[4]) == false)
                                 {
@@ -4096,7 +4096,7 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                otroMetopago._RFC = validaCadena(parametros[4]);
+                                otroMetodoPago._RFC = validaCadena(parametros[4]);
 
                                 if (parametros[5] == "")
                                 {
@@ -4105,18 +4105,18 @@ namespace Contabilidad
                                     respuesta._xml = "";
                                     return respuesta;
                                 }
-                                otroMetopago._Monto = AgregaCeros(Convert.ToDouble(parametros[5]), 2);
+                                otroMetodoPago._Monto = AgregaCeros(Convert.ToDouble(parametros[5]), 2);
 
                                 if (parametros[6] != "")
                                 {
-                                    otroMetopago._Moneda = validaCadena(parametros[6]);
+                                    otroMetodoPago._Moneda = validaCadena(parametros[6]);
                                 }
                                 if (parametros[7] != "")
                                 {
-                                    otroMetopago._TipCamb = validaCadena(parametros[7]);
+                                    otroMetodoPago._TipCamb = validaCadena(parametros[7]);
                                 }
 
-                                polizas._poliza[posPoliza - 1]._transaccion[posTransaccion - 1]._otrMetodoPago.Add(otroMetopago);
+                                polizas._poliza[posPoliza - 1]._transaccion[posTransaccion - 1]._otrMetodoPago.Add(otroMetodoPago);
                             }
                             else
                             {
@@ -4174,23 +4174,23 @@ namespace Contabilidad
             return false;
         }
         /// <summary>
-        /// Formats a number with exactly Decimales digits after the separator and at least one
+        /// Formats a number with exactly decimales digits after the separator and at least one
         /// before it, rounding as String.Format does. With 2: 1500 gives "1500.00", 12.5 gives
         /// "12.50", 0.456 gives "0.46", -3.2 gives "-3.20" and 0 gives "0.00". Because zero still
         /// yields text, amount attributes are always written. No thousands separator is added. The
         /// decimal separator comes from the current culture, so under a culture that uses ',' 12.5
         /// gives "12,50".
         /// </summary>
-        private string AgregaCeros(double numero, int Decimales)
+        private string AgregaCeros(double numero, int decimales)
         {
             string cantidad = "";
-            string numsprecion = "";
+            string ceros = "";
 
-            for (int i = 0; i < Decimales; i++)
+            for (int i = 0; i < decimales; i++)
             {
-                numsprecion += "0";
+                ceros += "0";
             }
-            cantidad = String.Format("{0:0." + numsprecion + "}", numero);
+            cantidad = String.Format("{0:0." + ceros + "}", numero);
             return cantidad;
         }
         /// <summary>

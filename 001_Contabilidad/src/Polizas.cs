@@ -12,7 +12,7 @@ namespace Contabilidad
         /// <summary>
         /// Guards Dispose so the clearing and the collection run only once.
         /// </summary>
-        private Boolean diposed=false;
+        private Boolean disposed=false;
        public String _Version {get; set;}
        public String _RFC { get; set; }
        public String _Mes { get; set; }
@@ -59,7 +59,7 @@ namespace Contabilidad
        /// </summary>
        protected virtual void Dispose(Boolean disposing)
        {
-           if (!diposed)
+           if (!disposed)
            {
                if (disposing)
                {
@@ -73,7 +73,7 @@ namespace Contabilidad
                    _noCertificado = null;
                    _Certificado = null;
                }
-               diposed = true;
+               disposed = true;
                GC.Collect();
            }
        }

@@ -480,7 +480,7 @@ namespace DescargaMasivaXML
                         radioBtn.InvokeMember("click");
                     }
 
-                    HtmlElement ej;
+                    HtmlElement elemento;
 
                     // Clicking the date radio button enables the year list. The loop pumps
                     // messages until that list exists and is no longer disabled.
@@ -489,9 +489,9 @@ namespace DescargaMasivaXML
                         //Tiempo de espera
                         Application.DoEvents();
 
-                        ej = _wbSat.Document.GetElementById("DdlAnio");
-                        if (ej != null &&
-                            ej.GetAttribute("disabled") != "disabled")
+                        elemento = _wbSat.Document.GetElementById("DdlAnio");
+                        if (elemento != null &&
+                            elemento.GetAttribute("disabled") != "disabled")
                             break;
                     }
 
@@ -525,7 +525,7 @@ namespace DescargaMasivaXML
                         element.InvokeMember("click");
                     }
 
-                    int intTimeOut = 0;
+                    int comprobaciones = 0;
                     while (true)
                     {
                         //Tiempo de espera
@@ -537,9 +537,9 @@ namespace DescargaMasivaXML
                             // The wait ends only when the progress panel is hidden and the counter
                             // has passed 100000. The counter grows only while the panel element
                             // exists, so this is a minimum number of checks of the panel.
-                            if (progress.Style == "display: none;" && intTimeOut > 100000)
+                            if (progress.Style == "display: none;" && comprobaciones > 100000)
                                 break;
-                            intTimeOut++;
+                            comprobaciones++;
                         }
                     }
                     //Consulta finalizada
@@ -574,16 +574,16 @@ namespace DescargaMasivaXML
                         radioBtn.InvokeMember("click");
                     }
 
-                    HtmlElement ej;
+                    HtmlElement elemento;
 
                     while (true)
                     {
                         //Tiempo de espera
                         Application.DoEvents();
 
-                        ej = _wbSat.Document.GetElementById("DdlAnio");
-                        if (ej != null &&
-                            ej.GetAttribute("disabled") != "disabled")
+                        elemento = _wbSat.Document.GetElementById("DdlAnio");
+                        if (elemento != null &&
+                            elemento.GetAttribute("disabled") != "disabled")
                             break;
                     }
 
@@ -607,7 +607,7 @@ namespace DescargaMasivaXML
                         element.InvokeMember("click");
                     }
 
-                    int intTimeOut = 0;
+                    int comprobaciones = 0;
                     while (true)
                     {
                         //Tiempo de espera
@@ -618,9 +618,9 @@ namespace DescargaMasivaXML
                         {
                             // This is the same exit rule as the daily search: the panel must be
                             // hidden and more than 100000 checks must have passed.
-                            if (progress.Style == "display: none;" && intTimeOut > 100000)
+                            if (progress.Style == "display: none;" && comprobaciones > 100000)
                                 break;
-                            intTimeOut++;
+                            comprobaciones++;
                         }
                     }
                     //Consulta finalizada
@@ -660,16 +660,16 @@ namespace DescargaMasivaXML
                         radioBtn.InvokeMember("click");
                     }
 
-                    HtmlElement ej = null;
+                    HtmlElement elemento = null;
                     while (true)
                     {
                         //Tiempo de espera
                         Application.DoEvents();
                         // For issued invoices, readiness is shown by the receiver RFC text box
                         // becoming enabled, not by the year list.
-                        ej = _wbSat.Document.GetElementById("ctl00_MainContent_TxtRfcReceptor");
-                        if (ej != null &&
-                            ej.GetAttribute("disabled") != "disabled")
+                        elemento = _wbSat.Document.GetElementById("ctl00_MainContent_TxtRfcReceptor");
+                        if (elemento != null &&
+                            elemento.GetAttribute("disabled") != "disabled")
                             break;
                     }
 
@@ -699,9 +699,9 @@ namespace DescargaMasivaXML
                         Application.DoEvents();
                         // This waits for the datepicker popup to become visible before its
                         // highlighted day is looked up.
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
@@ -716,9 +716,9 @@ namespace DescargaMasivaXML
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            !ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            !elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
@@ -738,9 +738,9 @@ namespace DescargaMasivaXML
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
@@ -751,20 +751,20 @@ namespace DescargaMasivaXML
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            !ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            !elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
                     //Realizar busqueda de documentos.
-                    var main = _wbSat.Document.GetElementById("ctl00_MainContent_BtnBusqueda");
-                    if (main != null)
+                    var botonBuscar = _wbSat.Document.GetElementById("ctl00_MainContent_BtnBusqueda");
+                    if (botonBuscar != null)
                     {
-                        main.InvokeMember("click");
+                        botonBuscar.InvokeMember("click");
                     }
 
-                    int intTimeOut = 0;
+                    int comprobaciones = 0;
                     while (true)
                     {
                         //Tiempo de espera
@@ -775,9 +775,9 @@ namespace DescargaMasivaXML
                         {
                             // This is the same exit rule as the other searches: the panel must be
                             // hidden and more than 100000 checks must have passed.
-                            if (progress.Style == "display: none;" && intTimeOut > 100000)
+                            if (progress.Style == "display: none;" && comprobaciones > 100000)
                                 break;
-                            intTimeOut++;
+                            comprobaciones++;
                         }
                     }
 
@@ -812,14 +812,14 @@ namespace DescargaMasivaXML
                         radioBtn.InvokeMember("click");
                     }
 
-                    HtmlElement ej= null;
+                    HtmlElement elemento= null;
                     while (true)
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("ctl00_MainContent_TxtRfcReceptor");
-                        if (ej != null &&
-                            ej.GetAttribute("disabled") != "disabled")
+                        elemento = _wbSat.Document.GetElementById("ctl00_MainContent_TxtRfcReceptor");
+                        if (elemento != null &&
+                            elemento.GetAttribute("disabled") != "disabled")
                             break;
                     }
 
@@ -843,9 +843,9 @@ namespace DescargaMasivaXML
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
@@ -856,9 +856,9 @@ namespace DescargaMasivaXML
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            !ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            !elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
@@ -883,9 +883,9 @@ namespace DescargaMasivaXML
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
@@ -896,20 +896,20 @@ namespace DescargaMasivaXML
                     {
                         //Tiempo de espera
                         Application.DoEvents();
-                        ej = _wbSat.Document.GetElementById("datepicker");
-                        if (ej != null &&
-                            !ej.Style.Contains("visibility: visible"))
+                        elemento = _wbSat.Document.GetElementById("datepicker");
+                        if (elemento != null &&
+                            !elemento.Style.Contains("visibility: visible"))
                             break;
                     }
 
                     //Realizar busqueda de documentos.
-                    var main = _wbSat.Document.GetElementById("ctl00_MainContent_BtnBusqueda");
-                    if (main != null)
+                    var botonBuscar = _wbSat.Document.GetElementById("ctl00_MainContent_BtnBusqueda");
+                    if (botonBuscar != null)
                     {
-                        main.InvokeMember("click");
+                        botonBuscar.InvokeMember("click");
                     }
 
-                    int intTimeOut = 0;
+                    int comprobaciones = 0;
                     while (true)
                     {
                         //Tiempo de espera
@@ -920,9 +920,9 @@ namespace DescargaMasivaXML
                         {
                             // This is the same exit rule as the other searches: the panel must be
                             // hidden and more than 100000 checks must have passed.
-                            if (progress.Style == "display: none;" && intTimeOut > 100000)
+                            if (progress.Style == "display: none;" && comprobaciones > 100000)
                                 break;
-                            intTimeOut++;
+                            comprobaciones++;
                         }
                     }
 
@@ -996,8 +996,8 @@ namespace DescargaMasivaXML
                             {
 
                                 //Formado url descarga.
-                                string ur = string.Format("https://portalcfdi.facturaelectronica.sat.gob.mx/{0}",
-                                                          reg.Match(images[0].OuterHtml).Value.Replace("'", ""));
+                                string urlDescarga = string.Format("https://portalcfdi.facturaelectronica.sat.gob.mx/{0}",
+                                                                   reg.Match(images[0].OuterHtml).Value.Replace("'", ""));
 
                                 //Extraemos los valores de los tag SPAN
                                 var spans = tr.GetElementsByTagName("span").Cast<HtmlElement>();
@@ -1009,14 +1009,15 @@ namespace DescargaMasivaXML
 
                                 //Dividimos en un arreglo los valores de span
                                 var values = readyvalues.Split('|');
-                                DateTime fe;
+                                DateTime fechaEmision;
                                 // values[5] is the sixth non-empty span of the row, parsed as the
-                                // invoice date. If TryParse fails, fe stays DateTime.MinValue, and
-                                // the organized path becomes year 0001, month 01, day 01.
-                                DateTime.TryParse(values[5], out fe);
+                                // invoice date. If TryParse fails, fechaEmision stays
+                                // DateTime.MinValue, and the organized path becomes year 0001,
+                                // month 01, day 01.
+                                DateTime.TryParse(values[5], out fechaEmision);
 
                                 //Obtenemos la ruta donde guardaremos el XML
-                                var path = new[] { rutaDeDescarga, fe.Year.ToString("0000"), fe.Month.ToString("00"), fe.Day.ToString("00") };
+                                var path = new[] { rutaDeDescarga, fechaEmision.Year.ToString("0000"), fechaEmision.Month.ToString("00"), fechaEmision.Day.ToString("00") };
                                 string folder = Path.Combine(path);
 
                                 // With organized folders off, every file goes straight into
@@ -1033,14 +1034,14 @@ namespace DescargaMasivaXML
                                 if (!Directory.Exists(folder)) Directory.CreateDirectory(folder);
 
                                 //RFC EMisor + UUId
-                                string path2 = Path.Combine(folder, string.Format("{0}_{1}.xml", values[3], values[0].ToLower()));
+                                string rutaArchivo = Path.Combine(folder, string.Format("{0}_{1}.xml", values[3], values[0].ToLower()));
 
                                 // Rows whose values[0] is already in the UUID table are neither
                                 // downloaded nor added to UUIDLeidos.
                                 var existe = VerificarExistencia(values[0]);
                                 
                                 if(!existe)
-                                    DownloadFile(ur, path2, values[0].ToLower());
+                                    DownloadFile(urlDescarga, rutaArchivo, values[0].ToLower());
                             }
                         }
                     }

@@ -41,14 +41,14 @@ namespace MelraNex
         private static string _carpetaOrigenCFD = null;
         private static string _carpetaDestinoCFD = null;
 
-        private bool _estaLiberandoMemoria = false;
+        private bool _liberado = false;
         private string _rfcEmisor = "";
         private string _error = null;
         private string _advertencia = null;
         private string _listaErrores = null;
         private bool _estaCreandoLog;
         private bool _estaAbiertoLog;
-        private StreamWriter sw;
+        private StreamWriter _escritorLog;
         private EstadosProceso _state;
         private TiposDeServicio _tipoServicio;
         private bool _autoConsultarTimbrePrevio = false;
@@ -850,11 +850,11 @@ namespace MelraNex
                         // Timbrados followed by today's date as yyyyMMdd. It is created if it does
                         // not exist, and it becomes the destination for later batches too, because
                         // the field is static.
-                        string fil = Timbrar._carpetaOrigenCFD + "\\Timbrados" + DateTime.Now.ToString("yyyyMMdd");
-                        if (!Directory.Exists(fil))
-                            Directory.CreateDirectory(fil);
+                        string carpetaTimbrados = Timbrar._carpetaOrigenCFD + "\\Timbrados" + DateTime.Now.ToString("yyyyMMdd");
+                        if (!Directory.Exists(carpetaTimbrados))
+                            Directory.CreateDirectory(carpetaTimbrados);
 
-                        Timbrar._carpetaDestinoCFD = fil;
+                        Timbrar._carpetaDestinoCFD = carpetaTimbrados;
                     }
                 }
 
@@ -873,25 +873,25 @@ namespace MelraNex
         }
 
         /// <version 1.1.0.0 28/08/2013>
-        private void timbrarEnParalelo(Object i)
+        private void timbrarEnParalelo(Object fila)
         {
-            String filDestino, fil;
-            // A DBNull cell converts to an empty string through ToString, so fil is never null
-            // here. An empty path fails the File.Exists check instead.
+            String rutaDestino, rutaOrigen;
+            // A DBNull cell converts to an empty string through ToString, so rutaOrigen is never
+            // null here. An empty path fails the File.Exists check instead.
             lock (Timbrar._candadoTimbres)
             {
-                fil = Timbrar._dtbTimbres.Rows[(int)i]["cfd"].ToString();
-                filDestino = Timbrar._dtbTimbres.Rows[(int)i]["cfd2"].ToString();
+                rutaOrigen = Timbrar._dtbTimbres.Rows[(int)fila]["cfd"].ToString();
+                rutaDestino = Timbrar._dtbTimbres.Rows[(int)fila]["cfd2"].ToString();
             }
 
             String error = null;
             bool timbrado = false;
 
-            if (fil != null)
+            if (rutaOrigen != null)
             {
-                if (File.Exists(fil))
+                if (File.Exists(rutaOrigen))
                 {
-                    byte[] buf = fileToBuffer(fil);
+                    byte[] buf = fileToBuffer(rutaOrigen);
                     String filebytes = Convert.ToBase64String(buf);
 
                     MelraNex.Timbrar_RV.AuthSoapHd authentication = new MelraNex.Timbrar_RV.AuthSoapHd();
@@ -910,12 +910,12 @@ namespace MelraNex
                         {
                             // With no destination, the stamped CFDI is written over the source
                             // file.
-                            if (filDestino == null || filDestino == "")
+                            if (rutaDestino == null || rutaDestino == "")
                             {
-                                filDestino = fil;
+                                rutaDestino = rutaOrigen;
                             }
                             byte[] codBase64 = Convert.FromBase64String(structTimbrado.Cfdi);
-                            string resArch = bufferToFile(filDestino, codBase64);
+                            string resArch = bufferToFile(rutaDestino, codBase64);
                             if (resArch != null)
                             {
                                 error = resArch;
@@ -954,8 +954,8 @@ namespace MelraNex
             // gets timbrado true and a null error.
             lock (Timbrar._candadoTimbres)
             {
-                Timbrar._dtbTimbres.Rows[(int)i]["timbrado"] = timbrado;
-                Timbrar._dtbTimbres.Rows[(int)i]["error"] = error;
+                Timbrar._dtbTimbres.Rows[(int)fila]["timbrado"] = timbrado;
+                Timbrar._dtbTimbres.Rows[(int)fila]["error"] = error;
             }
 
             GC.Collect();
@@ -1180,18 +1180,18 @@ namespace MelraNex
         /// <version 1.0.0.0 07/12/2012>
         public void crear_Archivo_PFX_Consola(string ruta_ejecutable_MIPFX, string ruta_certificado, string ruta_llave_privada, string contrasena_llave_y_PFX, string ruta_y_nombre_PFX)
         {
-            string MICOMANDO = "";
+            string argumentos = "";
 
-            MICOMANDO = MICOMANDO + " \"" + escaparArgumento(ruta_certificado) + "\"";
-            MICOMANDO = MICOMANDO + " \"" + escaparArgumento(ruta_llave_privada) + "\"";
-            MICOMANDO = MICOMANDO + " \"" + escaparArgumento(contrasena_llave_y_PFX) + "\"";
-            MICOMANDO = MICOMANDO + " \"" + escaparArgumento(ruta_y_nombre_PFX) + "\"";
+            argumentos = argumentos + " \"" + escaparArgumento(ruta_certificado) + "\"";
+            argumentos = argumentos + " \"" + escaparArgumento(ruta_llave_privada) + "\"";
+            argumentos = argumentos + " \"" + escaparArgumento(contrasena_llave_y_PFX) + "\"";
+            argumentos = argumentos + " \"" + escaparArgumento(ruta_y_nombre_PFX) + "\"";
 
             Process consolaPFX = new Process();
             // The executable receives four quoted arguments in this order: certificate, private
             // key, password, and output PFX path.
             consolaPFX.StartInfo.FileName = ruta_ejecutable_MIPFX;
-            consolaPFX.StartInfo.Arguments = MICOMANDO;
+            consolaPFX.StartInfo.Arguments = argumentos;
             consolaPFX.StartInfo.RedirectStandardInput = consolaPFX.StartInfo.RedirectStandardOutput = true;
             consolaPFX.StartInfo.CreateNoWindow = true;
             consolaPFX.StartInfo.UseShellExecute = false;
@@ -1489,7 +1489,7 @@ namespace MelraNex
         private int guardarAcusesCancelacion(String rutaAcuseCancel, String RFCEmisor)
         {
             string err = "";
-            int nErrores = 0;
+            int guardados = 0;
             if (this._dtbFolios.Rows.Count > 0)
             {
                 if (this._dtbFolios.Rows[0]["UUID"] != null)
@@ -1504,17 +1504,17 @@ namespace MelraNex
                                 rutaAcuseCancel + "\\" + this._dtbFolios.Rows[ind]["UUID"].ToString() + ".xml");
 
                             // obtenerAcuseCancelacionUUID returns an empty string on success, so
-                            // nErrores counts the receipts that were saved. Messages from failed
+                            // guardados counts the receipts that were saved. Messages from failed
                             // queries are joined, one per line.
                             if (res == "")
-                                nErrores++;
+                                guardados++;
                             else
                                 err = err + res + "\n";
                         }
                     }
-                    catch (Exception err2)
+                    catch (Exception ex)
                     {
-                        this._error = err2.Message;
+                        this._error = ex.Message;
                     }
                 }
                 else
@@ -1526,11 +1526,11 @@ namespace MelraNex
 
             // MensajeDeError receives the joined messages only when at least one receipt was not
             // saved. The return value is the number saved.
-            if (nErrores < this._dtbFolios.Rows.Count)
+            if (guardados < this._dtbFolios.Rows.Count)
                 this._error = err;
 
             GC.Collect();
-            return nErrores;
+            return guardados;
         }
 
         /// <version 1.1.0.0 28/08/2013>
@@ -1997,7 +1997,7 @@ namespace MelraNex
             {
                 // The file name is relative, so the log lands in the current working directory.
                 // Each entry is appended.
-                using (this.sw = File.AppendText("logMelraNex.txt"))
+                using (this._escritorLog = File.AppendText("logMelraNex.txt"))
                 {
                     try
                     {
@@ -2009,7 +2009,7 @@ namespace MelraNex
                             evento + "\t " +
                             error + "\t " +
                             detalle + ";";
-                        this.sw.WriteLine(errorLog);
+                        this._escritorLog.WriteLine(errorLog);
                     }
                     catch (Exception e)
                     {
@@ -2018,9 +2018,9 @@ namespace MelraNex
                         // reason goes to MensajeDeAdvertencia.
                         this._estaCreandoLog = false;
                     }
-                    this.sw.Flush();
-                    this.sw.Dispose();
-                    this.sw.Close();
+                    this._escritorLog.Flush();
+                    this._escritorLog.Dispose();
+                    this._escritorLog.Close();
                 }
             }
         }
@@ -2035,7 +2035,7 @@ namespace MelraNex
 
         protected virtual void Dispose(bool disposing)
         {
-            if (!this._estaLiberandoMemoria)
+            if (!this._liberado)
             {
                 if (disposing)
                 {
@@ -2046,7 +2046,7 @@ namespace MelraNex
                 }
 
                 if (this._estaAbiertoLog)
-                    this._estaLiberandoMemoria = false;
+                    this._liberado = false;
 
                 // These fields are static, so disposing one instance clears the paths, the
                 // stamping user, the password and the URL for every instance. The query URL and
@@ -2056,10 +2056,10 @@ namespace MelraNex
                 Timbrar._nombreUsuarioTimb = null;
                 Timbrar._contrasenaTimb = null;
                 Timbrar._urlTimb = null;
-                this._estaLiberandoMemoria = false;
+                this._liberado = false;
                 this._error = null;
             }
-            this._estaLiberandoMemoria = true;
+            this._liberado = true;
         }
         #endregion
 

@@ -161,7 +161,7 @@ namespace PAC
         }
 
         /// <summary>Pares nombre, valor de la estructura de respuesta.</summary>
-        static string[] R(params object[] nombresYValores)
+        static string[] Pares(params object[] nombresYValores)
         {
             return nombresYValores.Select(x => x == null ? null : x.ToString()).ToArray();
         }
@@ -178,10 +178,10 @@ namespace PAC
         #endregion
 
         #region Métodos web
-        string[] Atender(string metodo, Func<string, string> v)
+        string[] Atender(string metodo, Func<string, string> campo)
         {
-            bool cabecera = v("strUserName") == _usuario && v("strPassword") == _clave;
-            bool argumentos = v("usuario") == _usuario && v("contrasena") == _clave;
+            bool cabecera = campo("strUserName") == _usuario && campo("strPassword") == _clave;
+            bool argumentos = campo("usuario") == _usuario && campo("contrasena") == _clave;
             int estado;
             string descripcion;
             switch (metodo)
@@ -190,56 +190,56 @@ namespace PAC
                 case "GetTicketCSF":
                 case "TestCfd33":
                     // El modo de prueba timbra sin guardar el timbre.
-                    return StructCfd(cabecera, DeBase64(v("base64Cfd")), metodo != "TestCfd33", null);
+                    return StructCfd(cabecera, DeBase64(campo("base64Cfd")), metodo != "TestCfd33", null);
                 case "GetTicketAU":
                     // Timbra a cuenta de la cuenta de administrador, que debe ser válida.
-                    return StructCfd(cabecera && v("CuentaAdmin") == _usuario && v("ClaveAdmin") == _clave, DeBase64(v("base64Cfd")), true, null);
+                    return StructCfd(cabecera && campo("CuentaAdmin") == _usuario && campo("ClaveAdmin") == _clave, DeBase64(campo("base64Cfd")), true, null);
                 case "Get_Ticket":
-                    return StructCfd(argumentos, DeBase64(v("base64Cfd")), true, v("rfc"));
+                    return StructCfd(argumentos, DeBase64(campo("base64Cfd")), true, campo("rfc"));
                 case "CancelTicket":
                 case "Cancel_Ticket":
                     if (!(metodo == "CancelTicket" ? cabecera : argumentos))
-                        return R("Descripcion", NoAutorizado, "state", 401);
-                    string rfc = CancelarFirmado(DeBase64(v("base64Cfd")), metodo == "Cancel_Ticket" ? v("rfc") : null, out estado, out descripcion);
-                    return R("RfcSolicitante", rfc, "Descripcion", descripcion, "state", estado);
+                        return Pares("Descripcion", NoAutorizado, "state", 401);
+                    string rfc = CancelarFirmado(DeBase64(campo("base64Cfd")), metodo == "Cancel_Ticket" ? campo("rfc") : null, out estado, out descripcion);
+                    return Pares("RfcSolicitante", rfc, "Descripcion", descripcion, "state", estado);
                 case "Consultar_timbres":
                     lock (_timbres)
                     {
-                        int emitidos = _timbres.Count(t => t.Emisor == v("rfc"));
-                        return R("contratados", _contratados, "emitidos", emitidos, "cancelados", _timbres.Count(t => t.Emisor == v("rfc") && t.Acuse != null),
-                            "disponibles", _contratados - emitidos, "rfc", v("rfc"));
+                        int emitidos = _timbres.Count(t => t.Emisor == campo("rfc"));
+                        return Pares("contratados", _contratados, "emitidos", emitidos, "cancelados", _timbres.Count(t => t.Emisor == campo("rfc") && t.Acuse != null),
+                            "disponibles", _contratados - emitidos, "rfc", campo("rfc"));
                     }
                 case "Consultar_cfdi_timbrado_UUID":
-                    return Consulta(argumentos, t => Igual(t.Uuid, v("uuid")) && t.Emisor == v("rfc_emisor"), t => t.Xml);
+                    return Consulta(argumentos, t => Igual(t.Uuid, campo("uuid")) && t.Emisor == campo("rfc_emisor"), t => t.Xml);
                 case "Consultar_cfdi_timbrado_especifico":
-                    return Consulta(argumentos, t => t.Emisor == v("rfc_emisor") && t.Receptor == v("rfc_receptor") && t.Serie == v("serie") && t.Folio == v("folio")
-                        && (v("fecha") == "" || t.Fecha == v("fecha")) && (v("monto") == "" || t.Total == v("monto")), t => t.Xml);
+                    return Consulta(argumentos, t => t.Emisor == campo("rfc_emisor") && t.Receptor == campo("rfc_receptor") && t.Serie == campo("serie") && t.Folio == campo("folio")
+                        && (campo("fecha") == "" || t.Fecha == campo("fecha")) && (campo("monto") == "" || t.Total == campo("monto")), t => t.Xml);
                 case "Consultar_Acuse_cancelado_UUID":
-                    return Consulta(argumentos, t => Igual(t.Uuid, v("uuid")) && t.Emisor == v("rfc_emisor"), t => t.Acuse);
+                    return Consulta(argumentos, t => Igual(t.Uuid, campo("uuid")) && t.Emisor == campo("rfc_emisor"), t => t.Acuse);
                 case "Consultar_Acuse_Cancelado_Fecha_Rfcemisor":
-                    return Consulta(argumentos, t => t.Emisor == v("rfc_emisor") && t.FechaCancelacion != null && t.FechaCancelacion.StartsWith(v("fecha")), t => t.Acuse);
+                    return Consulta(argumentos, t => t.Emisor == campo("rfc_emisor") && t.FechaCancelacion != null && t.FechaCancelacion.StartsWith(campo("fecha")), t => t.Acuse);
                 case "generarCFDI":
                 case "PDFAutofactura":
-                    if (!Configuracion(v("sXmlConfiguracion")))
-                        return R("codigoError", 401, "mensajeError", NoAutorizado);
-                    Timbre timbre = Timbrar(v("sXmlCFDI"), true, null, out estado, out descripcion);
+                    if (!Configuracion(campo("sXmlConfiguracion")))
+                        return Pares("codigoError", 401, "mensajeError", NoAutorizado);
+                    Timbre timbre = Timbrar(campo("sXmlCFDI"), true, null, out estado, out descripcion);
                     if (timbre == null)
-                        return R("codigoError", estado, "mensajeError", descripcion);
+                        return Pares("codigoError", estado, "mensajeError", descripcion);
                     if (metodo == "generarCFDI")
-                        return R("codigoError", estado, "cfdi", timbre.Xml, "cadenaTimbre", timbre.CadenaTimbre, "selloSAT", timbre.SelloSAT,
+                        return Pares("codigoError", estado, "cfdi", timbre.Xml, "cadenaTimbre", timbre.CadenaTimbre, "selloSAT", timbre.SelloSAT,
                             "noCertEmisor", timbre.NoCertificado, "noCertSAT", NoCertificado, "selloEmisor", timbre.Sello, "uuid", timbre.Uuid,
                             "fechaTimbrado", timbre.FechaTimbrado, "mensajeError", descripcion);
-                    return R("codigoError", estado, "mensajeError", descripcion, "PDF", Convert.ToBase64String(Pdf(timbre)), "fechaTimbrado", timbre.FechaTimbrado,
+                    return Pares("codigoError", estado, "mensajeError", descripcion, "PDF", Convert.ToBase64String(Pdf(timbre)), "fechaTimbrado", timbre.FechaTimbrado,
                         "UUID", timbre.Uuid, "selloSAT", timbre.SelloSAT, "noCertificadoSAT", NoCertificado);
                 case "cancelarUUID":
-                    if (v("UsuarioPAC") != _usuario || v("PasswordPAC") != _clave)
-                        return R("codigoError", 401, "mensajeError", NoAutorizado);
+                    if (campo("UsuarioPAC") != _usuario || campo("PasswordPAC") != _clave)
+                        return Pares("codigoError", 401, "mensajeError", NoAutorizado);
                     // El PAC firma la solicitud con el CSD del emisor: el certificado debe ser suyo.
-                    X509Certificate2 csd = Certificado64(v("CerCSD"));
-                    if (csd == null || !csd.Subject.Contains(v("RfcEmisor")) || v("KeyCSD") == "")
-                        return R("codigoError", 303, "mensajeError", "El CSD no corresponde al emisor");
-                    string acuse = Cancelar(v("RfcEmisor"), new[] { v("UUID") }, out estado, out descripcion);
-                    return R("folios", v("UUID"), "acuse", acuse, "codigoError", estado, "mensajeError", descripcion);
+                    X509Certificate2 csd = Certificado64(campo("CerCSD"));
+                    if (csd == null || !csd.Subject.Contains(campo("RfcEmisor")) || campo("KeyCSD") == "")
+                        return Pares("codigoError", 303, "mensajeError", "El CSD no corresponde al emisor");
+                    string acuse = Cancelar(campo("RfcEmisor"), new[] { campo("UUID") }, out estado, out descripcion);
+                    return Pares("folios", campo("UUID"), "acuse", acuse, "codigoError", estado, "mensajeError", descripcion);
                 default:
                     throw new InvalidOperationException("Método desconocido: " + metodo);
             }
@@ -262,22 +262,22 @@ namespace PAC
         string[] StructCfd(bool autorizado, string xml, bool guardar, string rfc)
         {
             if (!autorizado)
-                return R("state", 401, "Descripcion", NoAutorizado);
+                return Pares("state", 401, "Descripcion", NoAutorizado);
             Timbre t = Timbrar(xml, guardar, rfc, out int estado, out string descripcion);
             if (t == null)
-                return R("state", estado, "Descripcion", descripcion);
-            return R("state", estado, "RfcEmisor", t.Emisor, "RfcReceptor", t.Receptor, "Serie", t.Serie, "Folio", t.Folio,
+                return Pares("state", estado, "Descripcion", descripcion);
+            return Pares("state", estado, "RfcEmisor", t.Emisor, "RfcReceptor", t.Receptor, "Serie", t.Serie, "Folio", t.Folio,
                 "FechaExpedicion", t.Fecha, "MontoOperacion", t.Total, "Cfdi", Base64(t.Xml), "Descripcion", descripcion);
         }
 
         string[] Consulta(bool autorizado, Func<Timbre, bool> filtro, Func<Timbre, string> dato)
         {
             if (!autorizado)
-                return R("_ERROR", NoAutorizado);
+                return Pares("_ERROR", NoAutorizado);
             lock (_timbres)
             {
                 string xml = _timbres.Where(filtro).Select(dato).LastOrDefault(x => x != null);
-                return xml == null ? R("_ERROR", "No se encontró lo consultado") : R("xml", xml, "_ERROR", "");
+                return xml == null ? Pares("_ERROR", "No se encontró lo consultado") : Pares("xml", xml, "_ERROR", "");
             }
         }
         #endregion
@@ -331,9 +331,9 @@ namespace PAC
             }
         }
 
-        static BigInteger Numero(byte[] granEndian)
+        static BigInteger Numero(byte[] bigEndian)
         {
-            return new BigInteger(granEndian.Reverse().Concat(new byte[] { 0 }).ToArray());
+            return new BigInteger(bigEndian.Reverse().Concat(new byte[] { 0 }).ToArray());
         }
 
         /// <summary>
@@ -367,9 +367,9 @@ namespace PAC
             XmlDocument doc = Cargar(xml, out estado, out descripcion);
             if (doc == null)
                 return null;
-            XmlElement c = doc.DocumentElement, emisor = Hijo(c, "Emisor");
-            string sello = Atr(c, "Sello");
-            if (!SelladoCon(sello, Atr(c, "Certificado")))
+            XmlElement comprobante = doc.DocumentElement, emisor = Hijo(comprobante, "Emisor");
+            string sello = Atr(comprobante, "Sello");
+            if (!SelladoCon(sello, Atr(comprobante, "Certificado")))
             {
                 estado = 302;
                 descripcion = "Sello mal formado o inválido";
@@ -394,10 +394,10 @@ namespace PAC
                 t = new Timbre
                 {
                     Uuid = Guid.NewGuid().ToString().ToUpper(), FechaTimbrado = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
-                    Sello = sello, NoCertificado = Atr(c, "NoCertificado"), Emisor = Atr(emisor, "Rfc"), Receptor = Atr(Hijo(c, "Receptor"), "Rfc"),
-                    Serie = Atr(c, "Serie"), Folio = Atr(c, "Folio"), Fecha = Atr(c, "Fecha"), Total = Atr(c, "Total")
+                    Sello = sello, NoCertificado = Atr(comprobante, "NoCertificado"), Emisor = Atr(emisor, "Rfc"), Receptor = Atr(Hijo(comprobante, "Receptor"), "Rfc"),
+                    Serie = Atr(comprobante, "Serie"), Folio = Atr(comprobante, "Folio"), Fecha = Atr(comprobante, "Fecha"), Total = Atr(comprobante, "Total")
                 };
-                bool v33 = c.HasAttribute("Version");
+                bool v33 = comprobante.HasAttribute("Version");
                 string[] tfd = v33
                     ? new[] { "Version", "1.1", "UUID", t.Uuid, "FechaTimbrado", t.FechaTimbrado, "RfcProvCertif", RfcPac, "SelloCFD", sello, "NoCertificadoSAT", NoCertificado }
                     : new[] { "version", "1.0", "UUID", t.Uuid, "FechaTimbrado", t.FechaTimbrado, "selloCFD", sello, "noCertificadoSAT", NoCertificado };
@@ -413,11 +413,11 @@ namespace PAC
                 for (int i = 0; i < tfd.Length; i += 2)
                     timbre.SetAttribute(tfd[i], tfd[i + 1]);
                 timbre.SetAttribute(v33 ? "SelloSAT" : "selloSAT", t.SelloSAT);
-                if (Hijo(c, "Addenda") != null)
-                    c.RemoveChild(Hijo(c, "Addenda"));
-                XmlElement complemento = Hijo(c, "Complemento");
+                if (Hijo(comprobante, "Addenda") != null)
+                    comprobante.RemoveChild(Hijo(comprobante, "Addenda"));
+                XmlElement complemento = Hijo(comprobante, "Complemento");
                 if (complemento == null)
-                    complemento = (XmlElement)c.AppendChild(doc.CreateElement(c.Prefix, "Complemento", c.NamespaceURI));
+                    complemento = (XmlElement)comprobante.AppendChild(doc.CreateElement(comprobante.Prefix, "Complemento", comprobante.NamespaceURI));
                 complemento.AppendChild(timbre);
                 t.Xml = doc.OuterXml;
                 if (guardar)
