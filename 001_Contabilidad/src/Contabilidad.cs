@@ -464,7 +464,7 @@ namespace Contabilidad
                         // and starts with the declaration.
                         XmlDocument xdoc = new XmlDocument();
                         xdoc.Load(ms);
-                        string infXML = xdoc.InnerXml.ToString();
+                        string infXML = xdoc.InnerXml;
 
                         respuesta._xml = infXML;
                         respuesta._mensajeInterno = "";
@@ -1076,7 +1076,7 @@ namespace Contabilidad
 
                         XmlDocument xdoc = new XmlDocument();
                         xdoc.Load(ms);
-                        string infXML = xdoc.InnerXml.ToString();
+                        string infXML = xdoc.InnerXml;
 
                         respuesta._xml = infXML;
                         respuesta._mensajeInterno = "";
@@ -1360,7 +1360,7 @@ namespace Contabilidad
 
                         XmlDocument xdoc = new XmlDocument();
                         xdoc.Load(ms);
-                        string infXML = xdoc.InnerXml.ToString();
+                        string infXML = xdoc.InnerXml;
                         // With append set to false, an existing file is overwritten.
                         // UTF8Encoding(false) writes no byte order mark. WriteLine adds a line
                         // break after the document, so the file ends with a newline that the
@@ -1537,7 +1537,7 @@ namespace Contabilidad
                 respuesta._xml = "";
                 return respuesta;
             }
-            poliza._NumUnIdenPol = validaCadena(NumUnIdenPol).ToString();
+            poliza._NumUnIdenPol = validaCadena(NumUnIdenPol);
 
             if ((ValidaFecha(Fecha) == false))
             {
@@ -4183,14 +4183,13 @@ namespace Contabilidad
         /// </summary>
         private string AgregaCeros(double numero, int decimales)
         {
-            string cantidad = "";
             string ceros = "";
 
             for (int i = 0; i < decimales; i++)
             {
                 ceros += "0";
             }
-            cantidad = String.Format("{0:0." + ceros + "}", numero);
+            string cantidad = String.Format("{0:0." + ceros + "}", numero);
             return cantidad;
         }
         /// <summary>
@@ -4211,10 +4210,9 @@ namespace Contabilidad
             campo = campo.Trim();
 
             string[] arreglo;
-            string cadena = campo;
             string cadenaFinal;
             char[] delimitadores = { ' ' };
-            arreglo = cadena.Split(delimitadores);
+            arreglo = campo.Split(delimitadores);
             cadenaFinal = "";
 
             // Splitting on single spaces leaves empty items where spaces were repeated. Skipping

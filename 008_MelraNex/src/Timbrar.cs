@@ -443,9 +443,7 @@ namespace MelraNex
                     servicioTimbrado.Url = Timbrar._urlTimb;
                     servicioTimbrado.AuthSoapHdValue = authentication;
 
-                    Timbrar_RV.StructCfd structTimbrado = new MelraNex.Timbrar_RV.StructCfd();
-
-                    structTimbrado = servicioTimbrado.GetTicket(filebytes);
+                    Timbrar_RV.StructCfd structTimbrado = servicioTimbrado.GetTicket(filebytes);
                     this._structCfdiRV = structTimbrado;
 
                     if(structTimbrado != null)
@@ -568,9 +566,7 @@ namespace MelraNex
                     servicioTimbrado.Url = Timbrar._urlTimb;
                     servicioTimbrado.AuthSoapHdValue = authentication;
 
-                    Timbrar_RV.StructCfd structTimbrado = new MelraNex.Timbrar_RV.StructCfd();
-
-                    structTimbrado = servicioTimbrado.GetTicket(filebytes);
+                    Timbrar_RV.StructCfd structTimbrado = servicioTimbrado.GetTicket(filebytes);
                     this._structCfdiRVL = structTimbrado;
 
                     if(structTimbrado != null)
@@ -683,11 +679,9 @@ namespace MelraNex
                     SellaVio.Service servicioTimbrado = new MelraNex.SellaVio.Service();
                     servicioTimbrado.Url = Timbrar._urlTimb;
 
-                    Timbrar_RV.StructCfd structTimbrado = new MelraNex.Timbrar_RV.StructCfd();
-
                     // This service takes the user, the password and _rfcEmisor as call arguments
                     // instead of the authentication header used by the other two services.
-                    structTimbrado = servicioTimbrado.Get_Ticket(_nombreUsuarioTimb,
+                    Timbrar_RV.StructCfd structTimbrado = servicioTimbrado.Get_Ticket(_nombreUsuarioTimb,
                         _contrasenaTimb,
                         _rfcEmisor,
                         filebytes);
@@ -1786,8 +1780,8 @@ namespace MelraNex
         private String buscar_valor_XML_en_Cadena(string cfd_en_cadena,
             string nombre_atributo, string nodo_atributo)
         {
-            string retorno = null;
-            int ind = 0, fin = 0, nodo = 0;
+            string retorno;
+            int ind, fin, nodo = 0;
             string atributoConLLave = nombre_atributo + "=\"";
 
             if (nodo_atributo != "")
