@@ -80,35 +80,35 @@ namespace Ticket_Termico {
 
         public void AgregarLinea(string cadena_de_texto, TamanoDeLetra tamano_letra = TamanoDeLetra.Predeterminado, FontStyle estilo_texto = FontStyle.Regular)
         {
-            string str = "";
-            int num;
+            string renglon = "";
+            int letrasPorRenglon;
             switch (tamano_letra)
             {
                 case TamanoDeLetra.Predeterminado:
                     // Only Diminuta gets 64 characters per row. Every other size wraps at 40.
-                    num = 40;
+                    letrasPorRenglon = 40;
                     break;
 
                 case TamanoDeLetra.Diminuta:
-                    num = 0x40;
+                    letrasPorRenglon = 0x40;
                     break;
 
                 default:
-                    num = 40;
+                    letrasPorRenglon = 40;
                     break;
             }
             // Text is cut into fixed-size pieces with no word breaks. For example, 90 characters
             // at the default size become rows of 40, 40 and 10. An empty string still adds one
             // empty row.
-            while (cadena_de_texto.Length > num)
+            while (cadena_de_texto.Length > letrasPorRenglon)
             {
-                str = cadena_de_texto.Substring(0, num);
-                this.AgregaRenglon(str, (int) tamano_letra, estilo_texto);
-                cadena_de_texto = cadena_de_texto.Substring(num, cadena_de_texto.Length - num);
+                renglon = cadena_de_texto.Substring(0, letrasPorRenglon);
+                this.AgregaRenglon(renglon, (int) tamano_letra, estilo_texto);
+                cadena_de_texto = cadena_de_texto.Substring(letrasPorRenglon, cadena_de_texto.Length - letrasPorRenglon);
             }
             this.AgregaRenglon(cadena_de_texto, (int) tamano_letra, estilo_texto);
-            str = null;
-            num = 0;
+            renglon = null;
+            letrasPorRenglon = 0;
             GC.Collect();
         }
 
@@ -119,8 +119,8 @@ namespace Ticket_Termico {
 
         private double AlineaTextoCentrado(string texto, ref PrintPageEventArgs gfx)
         {
-            SizeF ef = gfx.Graphics.MeasureString(texto, this._FuenteImpresa);
-            return ((this._WidthPage - ef.Width) / 2.0);
+            SizeF tamanoTexto = gfx.Graphics.MeasureString(texto, this._FuenteImpresa);
+            return ((this._WidthPage - tamanoTexto.Width) / 2.0);
         }
 
         private void DocumentoAImprimir_BeginPrint(object sender, PrintEventArgs e)
@@ -158,7 +158,7 @@ namespace Ticket_Termico {
                 {
                     try
                     {
-                        double num3 = this._MargenIzquierdo;
+                        double margenGuardado = this._MargenIzquierdo;
                         // Centers the logo by turning its pixel width into millimetres (pixels /
                         // dpi * 25.4). For example, 384 px at 203 dpi is about 48 mm, so on a 72
                         // mm page the left margin is 12 mm. The shared margin is saved first and
@@ -170,11 +170,11 @@ namespace Ticket_Termico {
                         // Drawn at its own size (pixels / dpi): given only a point, Mono draws an
                         // image one pixel to a page unit.
                         graphics.DrawImage(headerImage, new RectangleF(point, new SizeF(headerImage.Width / headerImage.HorizontalResolution * 25.4f, headerImage.Height / headerImage.VerticalResolution * 25.4f)));
-                        double num2 = (this.HeaderImage.Height / this.HeaderImage.HorizontalResolution) * 25.4;
+                        double altoLogo = (this.HeaderImage.Height / this.HeaderImage.HorizontalResolution) * 25.4;
                         // The logo height in millimetres is rounded and gets 3 mm of extra space,
                         // so Renglon starts the first text line below the logo.
-                        this._ImageHeight = (int) Math.Round((double) (Math.Round(num2) + 3.0));
-                        this._MargenIzquierdo = num3;
+                        this._ImageHeight = (int) Math.Round((double) (Math.Round(altoLogo) + 3.0));
+                        this._MargenIzquierdo = margenGuardado;
                     }
                     catch (Exception exception)
                     {
@@ -200,9 +200,9 @@ namespace Ticket_Termico {
             // The row count is fixed before the loop. Each printed row is read from index 0 and
             // then removed. A false return leaves the remaining rows in the table, so the next
             // PrintPage call resumes with them.
-            int num4 = this.dtbLineas.Rows.Count - 1;
-            int num5 = 0;
-            while (num5 <= num4)
+            int ultimaFila = this.dtbLineas.Rows.Count - 1;
+            int fila = 0;
+            while (fila <= ultimaFila)
             {
                 DataRow row = this.dtbLineas.Rows[0];
                 if (this._HeightPage == 285.0)
@@ -221,48 +221,48 @@ namespace Ticket_Termico {
                 row = null;
                 this.dtbLineas.Rows.RemoveAt(0);
                 this._Contador++;
-                num5++;
+                fila++;
             }
             if (!Information.IsNothing(this._QRCode))
             {
-                bool flag = true;
+                bool liberarQr = true;
                 if (this.QrCode.Width != 0)
                 {
                     try
                     {
-                        double num6 = this._MargenIzquierdo;
+                        double margenGuardado = this._MargenIzquierdo;
                         // The QR is centered the same way as the logo, and the shared margin is
                         // restored after drawing.
                         this._MargenIzquierdo = (this._WidthPage - ((this.QrCode.Width / this.QrCode.VerticalResolution) * 25.4)) / 2.0;
-                        double num = (this.QrCode.Height / this.QrCode.HorizontalResolution) * 25.4;
+                        double altoQr = (this.QrCode.Height / this.QrCode.HorizontalResolution) * 25.4;
                         // If the QR does not fit in the rest of the page, a new page is requested.
-                        // The flag is set to false so the finally block keeps the image for that
+                        // liberarQr is set to false so the finally block keeps the image for that
                         // page.
-                        if ((this.Renglon(ref e) + num) > this._HeightPage)
+                        if ((this.Renglon(ref e) + altoQr) > this._HeightPage)
                         {
                             e.HasMorePages = true;
-                            this._MargenIzquierdo = num6;
-                            flag = false;
+                            this._MargenIzquierdo = margenGuardado;
+                            liberarQr = false;
                             this._Contador = 0;
                             return;
                         }
-                        Graphics graphics2 = e.Graphics;
+                        Graphics graphics = e.Graphics;
                         Image qrCode = this.QrCode;
                         point = new Point((int) Math.Round(this._MargenIzquierdo), (int) Math.Round(this.Renglon(ref e)));
-                        graphics2.DrawImage(qrCode, new RectangleF(point, new SizeF(qrCode.Width / qrCode.HorizontalResolution * 25.4f, qrCode.Height / qrCode.VerticalResolution * 25.4f)));
+                        graphics.DrawImage(qrCode, new RectangleF(point, new SizeF(qrCode.Width / qrCode.HorizontalResolution * 25.4f, qrCode.Height / qrCode.VerticalResolution * 25.4f)));
                         // This adds to _ImageHeight instead of replacing it, so a later blank line
                         // on the same page is placed below the QR with a 3 mm gap.
-                        this._ImageHeight += (int) Math.Round((double) (Math.Round(num) + 3.0));
-                        this._MargenIzquierdo = num6;
+                        this._ImageHeight += (int) Math.Round((double) (Math.Round(altoQr) + 3.0));
+                        this._MargenIzquierdo = margenGuardado;
                     }
-                    catch (Exception exception2)
+                    catch (Exception exception)
                     {
-                        ProjectData.SetProjectError(exception2);
+                        ProjectData.SetProjectError(exception);
                         ProjectData.ClearProjectError();
                     }
                     finally
                     {
-                        if (flag)
+                        if (liberarQr)
                         {
                             this.QrCode.Dispose();
                             this.QrCode = null;
@@ -304,11 +304,11 @@ namespace Ticket_Termico {
 
         public bool ImprimirLinea(string CadenaPorEscribir, ref PrintPageEventArgs gfx, TamanoDeLetra Tamano_De_Letra, FontStyle Estilo_Texto)
         {
-            double num = this.Renglon(ref gfx);
+            double posicionY = this.Renglon(ref gfx);
             this.ContadorGlobal++;
             // Lines are stopped 15 mm before the bottom of the printable height. Resetting
             // _Contador makes the next page start again at the top.
-            if (num > (this._HeightPage - 15.0))
+            if (posicionY > (this._HeightPage - 15.0))
             {
                 gfx.HasMorePages = true;
                 this._Contador = 0;
@@ -317,7 +317,7 @@ namespace Ticket_Termico {
             // Mono's print Graphics places text in points whatever the page unit, so the row is drawn
             // in points (72 to 25.4 mm) on both runtimes, then the unit goes back to millimetres.
             gfx.Graphics.PageUnit = GraphicsUnit.Point;
-            float x = (float) (this._MargenIzquierdo * 72.0 / 25.4), y = (float) (num * 72.0 / 25.4);
+            float x = (float) (this._MargenIzquierdo * 72.0 / 25.4), y = (float) (posicionY * 72.0 / 25.4);
             // Only a non-default size or style needs a temporary font. The default case uses
             // _FuenteImpresa, which is built in ImprimeTicketTermico.
             if ((Tamano_De_Letra != TamanoDeLetra.Predeterminado) || (Estilo_Texto != FontStyle.Regular))
@@ -337,15 +337,15 @@ namespace Ticket_Termico {
 
         public bool ImprimirLineaAnt(string CadenaPorEscribir, ref PrintPageEventArgs gfx)
         {
-            double num = this.Renglon(ref gfx);
-            if (num > (this._HeightPage - 15.0))
+            double posicionY = this.Renglon(ref gfx);
+            if (posicionY > (this._HeightPage - 15.0))
             {
                 gfx.HasMorePages = true;
                 this._Contador = 0;
                 return false;
             }
             this.ContadorGlobal++;
-            gfx.Graphics.DrawString(CadenaPorEscribir, this._FuenteImpresa, this._ColorDeLaFuente, (float) this._MargenIzquierdo, (float) num, new StringFormat());
+            gfx.Graphics.DrawString(CadenaPorEscribir, this._FuenteImpresa, this._ColorDeLaFuente, (float) this._MargenIzquierdo, (float) posicionY, new StringFormat());
             return true;
         }
 
@@ -387,18 +387,18 @@ namespace Ticket_Termico {
             {
                 // When the document is replaced, the handlers are moved from the old document to
                 // the new one, so only the current document calls back into this instance.
-                PrintPageEventHandler handler = new PrintPageEventHandler(this.DocumentoAImprimir_PrintPage);
-                PrintEventHandler handler2 = new PrintEventHandler(this.DocumentoAImprimir_BeginPrint);
+                PrintPageEventHandler printPageHandler = new PrintPageEventHandler(this.DocumentoAImprimir_PrintPage);
+                PrintEventHandler beginPrintHandler = new PrintEventHandler(this.DocumentoAImprimir_BeginPrint);
                 if (this._DocumentoAImprimir != null)
                 {
-                    this._DocumentoAImprimir.PrintPage -= handler;
-                    this._DocumentoAImprimir.BeginPrint -= handler2;
+                    this._DocumentoAImprimir.PrintPage -= printPageHandler;
+                    this._DocumentoAImprimir.BeginPrint -= beginPrintHandler;
                 }
                 this._DocumentoAImprimir = value;
                 if (this._DocumentoAImprimir != null)
                 {
-                    this._DocumentoAImprimir.PrintPage += handler;
-                    this._DocumentoAImprimir.BeginPrint += handler2;
+                    this._DocumentoAImprimir.PrintPage += printPageHandler;
+                    this._DocumentoAImprimir.BeginPrint += beginPrintHandler;
                 }
             }
         }
@@ -482,12 +482,12 @@ namespace Ticket_Termico {
             // image height. The top margin is added only on page 1. For example, 4 lines of 3.5 mm
             // plus a 23 mm logo plus 5 gives 42 mm. Lines in a larger font still advance by the
             // base font height.
-            double num = (this._Contador * this._FuenteImpresa.GetHeight(gfx.Graphics)) + this._ImageHeight;
+            double posicionY = (this._Contador * this._FuenteImpresa.GetHeight(gfx.Graphics)) + this._ImageHeight;
             if (this._NoPagina == 1)
             {
-                num += this._MargenSuperior;
+                posicionY += this._MargenSuperior;
             }
-            return num;
+            return posicionY;
         }
 
         public int TamanoLetra

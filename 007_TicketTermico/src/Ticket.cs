@@ -50,24 +50,24 @@ namespace Ticket_Termico
         private Image _HeaderImage;
         private Image _QRCode;
         private Ticket_Termico.Ticket.AlineacionLetra _Alineacion;
-        private PrintDocument WithEvents_DocumentoAImprimir = new PrintDocument();
+        private PrintDocument _DocumentoAImprimir = new PrintDocument();
         public PrintDocument DocumentoAImprimir
         {
-            get { return this.WithEvents_DocumentoAImprimir; }
+            get { return this._DocumentoAImprimir; }
             // The handlers move from the old document to the new one, so a replaced document still
             // prints through this class.
             set
             {
-                if (this.WithEvents_DocumentoAImprimir != null)
+                if (this._DocumentoAImprimir != null)
                 {
-                    this.WithEvents_DocumentoAImprimir.BeginPrint -= new System.Drawing.Printing.PrintEventHandler(this.DocumentoAImprimir_BeginPrint);
-                    this.WithEvents_DocumentoAImprimir.PrintPage -= new System.Drawing.Printing.PrintPageEventHandler(this.DocumentoAImprimir_PrintPage);
+                    this._DocumentoAImprimir.BeginPrint -= new System.Drawing.Printing.PrintEventHandler(this.DocumentoAImprimir_BeginPrint);
+                    this._DocumentoAImprimir.PrintPage -= new System.Drawing.Printing.PrintPageEventHandler(this.DocumentoAImprimir_PrintPage);
                 }
-                this.WithEvents_DocumentoAImprimir = value;
-                if (this.WithEvents_DocumentoAImprimir != null)
+                this._DocumentoAImprimir = value;
+                if (this._DocumentoAImprimir != null)
                 {
-                    this.WithEvents_DocumentoAImprimir.BeginPrint += new System.Drawing.Printing.PrintEventHandler(this.DocumentoAImprimir_BeginPrint);
-                    this.WithEvents_DocumentoAImprimir.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.DocumentoAImprimir_PrintPage);
+                    this._DocumentoAImprimir.BeginPrint += new System.Drawing.Printing.PrintEventHandler(this.DocumentoAImprimir_BeginPrint);
+                    this._DocumentoAImprimir.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.DocumentoAImprimir_PrintPage);
                 }
             }
         }
@@ -137,22 +137,22 @@ namespace Ticket_Termico
 
         public void AgregarLinea(string cadena_texto, Ticket_Termico.Ticket.AlineacionLetra alineacion, Ticket_Termico.Ticket.TamanoDeLetra tamano_letra = TamanoDeLetra.Predeterminado, System.Drawing.FontStyle estilo_fuente = System.Drawing.FontStyle.Regular)        
         {
-            String[] temporal;
-            String[] temporal2;
+            String[] parrafos;
+            String[] renglones;
             // The alignment is stored on the instance. The overload without an alignment and
             // AgregarConcepto keep using the last one set.
             Alineacion = alineacion;
             
             // Only '\n' separates paragraphs, so the '\r' of a "\r\n" pair stays in the text.
-            temporal = cadena_texto.Split('\n');
+            parrafos = cadena_texto.Split('\n');
 
-            for (int i = 0; i < temporal.Length; i++)
+            for (int i = 0; i < parrafos.Length; i++)
             {
-                temporal2 = cuentaCaracteres(temporal[i], tamano_letra);
+                renglones = cuentaCaracteres(parrafos[i], tamano_letra);
                     
-                for (int j = 0; j < temporal2.Length; j++) 
+                for (int j = 0; j < renglones.Length; j++) 
                 {
-                    AgregaRenglon(temporal2[j],(int)tamano_letra,estilo_fuente);
+                    AgregaRenglon(renglones[j],(int)tamano_letra,estilo_fuente);
                 }
             }
             GC.Collect();
@@ -177,7 +177,7 @@ namespace Ticket_Termico
             GC.Collect();
         }
 
-        private string alineacion(string cad,int _NLetras)
+        private string Alinear(string texto,int ancho)
         {
             string temp = "";
             string temp_text = "";
@@ -185,42 +185,42 @@ namespace Ticket_Termico
             {
                 // Padding for right alignment is counted after dropping the trailing space that
                 // word packing leaves. Callers always pass at least one character.
-                if (cad[cad.Length - 1] == ' ')
+                if (texto[texto.Length - 1] == ' ')
                 {
-                    cad = cad.Remove(cad.Length - 1);
+                    texto = texto.Remove(texto.Length - 1);
                 }
-                for (int i = 0; i < _NLetras - cad.Length; i++)
+                for (int i = 0; i < ancho - texto.Length; i++)
                 {
                     temp = temp + " ";
                 }
-                temp_text = temp + cad;
+                temp_text = temp + texto;
             }
             else if (_Alineacion == AlineacionLetra.Centrada)
             {
                 // Centring pads only the left side, and the halving rounds down, so (34 - 10) / 2
-                // = 12. Text wider than _NLetras gets no padding.
-                for (int i = 0; i < (_NLetras - cad.Length)/2; i++)
+                // = 12. Text wider than ancho gets no padding.
+                for (int i = 0; i < (ancho - texto.Length)/2; i++)
                 {
                     temp = temp + " ";
                 }
-                temp_text = temp + cad;
+                temp_text = temp + texto;
             }
             else
             {
-                for (int i = 0; i < _NLetras - cad.Length; i++)
+                for (int i = 0; i < ancho - texto.Length; i++)
                 {
                     temp = temp + " ";
                 }
-                temp_text = cad + temp;
+                temp_text = texto + temp;
             }
             return temp_text;
         }
-        private string[] cuentaCaracteres(string var, Ticket_Termico.Ticket.TamanoDeLetra tamano_letra)        
+        private string[] cuentaCaracteres(string parrafo, Ticket_Termico.Ticket.TamanoDeLetra tamano_letra)        
         {
             String[] palabras;
             List<String> lineas = new List<String>();
             char[] delimitador = { ' ' };
-            palabras = var.Split(delimitador);
+            palabras = parrafo.Split(delimitador);
             int i = 0;
             string temp_text = "";
             // Characters per wrapped row shrink as the font grows, with size 11 as the base: 11 *
@@ -237,7 +237,7 @@ namespace Ticket_Termico
                     {
                         // A word longer than a row is cut into full-width pieces. The Substring
                         // for the last, shorter piece throws, and the catch adds that remainder
-                        // padded by alineacion. With a limit of 34, a 40-letter word gives one
+                        // padded by Alinear. With a limit of 34, a 40-letter word gives one
                         // 34-letter piece and then a 6-letter tail. A word whose length is an
                         // exact multiple of the limit ends without the exception and gets no tail.
                         while (j < (palabras[i].Length))
@@ -250,7 +250,7 @@ namespace Ticket_Termico
                     catch
                     {
                         temp_text = palabras[i].Substring(j, palabras[i].Length - j);
-                        lineas.Add(alineacion(temp_text,CaracterPermitido));
+                        lineas.Add(Alinear(temp_text,CaracterPermitido));
                         
                     }
                     i = i + 1;
@@ -271,17 +271,17 @@ namespace Ticket_Termico
                         }
                     }
                     catch { }
-                    lineas.Add(alineacion(temp_text, CaracterPermitido));
+                    lineas.Add(Alinear(temp_text, CaracterPermitido));
                 }
             }
             return lineas.ToArray();
         }
-        private string[] cuentaCaracteresCol(string var, Ticket_Termico.Ticket.TamanoDeLetra tamano_letra,int NoCaracteres)
+        private string[] cuentaCaracteresCol(string parrafo, Ticket_Termico.Ticket.TamanoDeLetra tamano_letra,int NoCaracteres)
         {
             String[] palabras;
             List<String> lineas = new List<String>();
             char[] delimitador = { ' ' };
-            palabras = var.Split(delimitador);
+            palabras = parrafo.Split(delimitador);
             int i = 0;
             string temp_text = "";
             int CaracterPermitido = NoCaracteres;
@@ -303,7 +303,7 @@ namespace Ticket_Termico
                     catch
                     {
                         temp_text = palabras[i].Substring(j, palabras[i].Length - j);
-                        lineas.Add(alineacion(temp_text, CaracterPermitido));
+                        lineas.Add(Alinear(temp_text, CaracterPermitido));
 
                     }
                     i = i + 1;
@@ -319,7 +319,7 @@ namespace Ticket_Termico
                         }
                     }
                     catch { }
-                    lineas.Add(alineacion(temp_text, CaracterPermitido));
+                    lineas.Add(Alinear(temp_text, CaracterPermitido));
                 }
             }
             return lineas.ToArray();
@@ -333,18 +333,18 @@ namespace Ticket_Termico
         {
             if (valorcolumna.Length == anchocolumna.Length)
             {
-                string[][] temporal2 = new string[valorcolumna.Length][];
+                string[][] celdas = new string[valorcolumna.Length][];
                 for (int i = 0; i < valorcolumna.Length; i++)
                 {
-                    temporal2[i] = cuentaCaracteresCol(valorcolumna[i], tamano_letra, anchocolumna[i]);
+                    celdas[i] = cuentaCaracteresCol(valorcolumna[i], tamano_letra, anchocolumna[i]);
                 }
-                int MayorX = temporal2[0].Length;
-                for (int i = 0; i < temporal2.Length; i++)
+                int maxRenglones = celdas[0].Length;
+                for (int i = 0; i < celdas.Length; i++)
                 {
-                    if ( temporal2[i].Length > MayorX)
-                        MayorX = temporal2[i].Length;
+                    if ( celdas[i].Length > maxRenglones)
+                        maxRenglones = celdas[i].Length;
                 }
-                for (int i = 0; i < MayorX; i++)
+                for (int i = 0; i < maxRenglones; i++)
                 {
                     string TextoACapturar = "";
                     for (int j = 0; j < valorcolumna.Length; j++)
@@ -355,7 +355,7 @@ namespace Ticket_Termico
                         // rows give two printed rows, the second blank in the last two columns.
                         try
                         {
-                            TextoACapturar = TextoACapturar + temporal2[j][i] + " ";
+                            TextoACapturar = TextoACapturar + celdas[j][i] + " ";
                         }
                         catch
                         {
@@ -401,33 +401,33 @@ namespace Ticket_Termico
 
         private void AgregaRenglon(string cadena_texto, int tamano_de_letra, System.Drawing.FontStyle estilo_texto)        
         {
-            DataRow NReg = dtbLineas.NewRow();
-            NReg["Texto"] = cadena_texto;
-            NReg["Tamano"] = tamano_de_letra;
-            NReg["Estilo"] = estilo_texto;
-            dtbLineas.Rows.Add(NReg);
+            DataRow fila = dtbLineas.NewRow();
+            fila["Texto"] = cadena_texto;
+            fila["Tamano"] = tamano_de_letra;
+            fila["Estilo"] = estilo_texto;
+            dtbLineas.Rows.Add(fila);
             GC.Collect();
         }
         private double AlineaTextoaLaDerecha(string texto, System.Drawing.Printing.PrintPageEventArgs gfx)
         {
-            SizeF LenPaper;
-            LenPaper = gfx.Graphics.MeasureString(texto, _FuenteImpresa);
-            return _WidthPage - LenPaper.Width;
+            SizeF tamanoTexto;
+            tamanoTexto = gfx.Graphics.MeasureString(texto, _FuenteImpresa);
+            return _WidthPage - tamanoTexto.Width;
         }
         private double AlineaTextoCentrado(string texto, System.Drawing.Printing.PrintPageEventArgs gfx)
         {
-            SizeF LenPaper;
-            LenPaper = gfx.Graphics.MeasureString(texto, _FuenteImpresa);
-            return (_WidthPage - LenPaper.Width) / 2;
+            SizeF tamanoTexto;
+            tamanoTexto = gfx.Graphics.MeasureString(texto, _FuenteImpresa);
+            return (_WidthPage - tamanoTexto.Width) / 2;
         }
         Font _FuenteImpresa;
         private bool ImpresoraExistente(string impresora)
         {
             // The name comparison is exact and case-sensitive. A null or unknown name means
             // nothing prints, and no error is raised.
-            foreach (string a in PrinterSettings.InstalledPrinters)
+            foreach (string instalada in PrinterSettings.InstalledPrinters)
             {
-                if (impresora == a) 
+                if (impresora == instalada) 
                 {
                     return true;
                 }
@@ -520,7 +520,7 @@ namespace Ticket_Termico
             //Image QRCode
             if (QrCode != null)
             {
-                bool Existe = true;
+                bool liberarQr = true;
                 if (QrCode.Width != 0)
                 {
                     try
@@ -528,13 +528,13 @@ namespace Ticket_Termico
                         double MargenTemp = _MargenIzquierdo;
                         _MargenIzquierdo = (_WidthPage - (QrCode.Width / QrCode.VerticalResolution * 25.4)) / 2;
                         double alto = QrCode.Height / QrCode.HorizontalResolution * 25.4;
-                        // A QR image that does not fit is kept undisposed (Existe false) and is
+                        // A QR image that does not fit is kept undisposed (liberarQr false) and is
                         // drawn at the top of the next page.
                         if ((Renglon(e) + alto) > _HeightPage)
                         {
                             e.HasMorePages = true;
                             _MargenIzquierdo = MargenTemp;
-                            Existe = false;
+                            liberarQr = false;
                             _Contador = 0;
                             return;
                         }
@@ -547,7 +547,7 @@ namespace Ticket_Termico
                     catch (Exception ex) { }
                     finally
                     {
-                        if (Existe)
+                        if (liberarQr)
                         {
                             QrCode.Dispose();
                             QrCode = null;
@@ -582,9 +582,9 @@ namespace Ticket_Termico
             // enum value itself as the point size.
             if (Tamano_De_Letra != TamanoDeLetra.Predeterminado || Estilo_Texto != System.Drawing.FontStyle.Regular)
             {
-                Font _FuenteImpresaTemporal = new Font(this.Nombre_Letra, (float)Tamano_De_Letra, Estilo_Texto);
-                gfx.Graphics.DrawString(CadenaPorEscribir, _FuenteImpresaTemporal, this._ColorDeLaFuente, x, y, new System.Drawing.StringFormat());
-                _FuenteImpresaTemporal.Dispose();
+                Font fuenteTemporal = new Font(this.Nombre_Letra, (float)Tamano_De_Letra, Estilo_Texto);
+                gfx.Graphics.DrawString(CadenaPorEscribir, fuenteTemporal, this._ColorDeLaFuente, x, y, new System.Drawing.StringFormat());
+                fuenteTemporal.Dispose();
                 GC.Collect();
             }
             else
@@ -600,12 +600,12 @@ namespace Ticket_Termico
             // Every row advances by the height of _FuenteImpresa, even rows drawn in a larger or
             // bolder temporary font. With _Contador at 3, a line height of 12.5 and a logo offset
             // of 159 on page 1, the result is 3 * 12.5 + 159 + 5 = 201.5.
-            double ObtenerRenglon = _Contador * _FuenteImpresa.GetHeight(gfx.Graphics) + this._ImageHeight;
+            double renglon = _Contador * _FuenteImpresa.GetHeight(gfx.Graphics) + this._ImageHeight;
             if (_NoPagina == 1)
             {
-                ObtenerRenglon += _MargenSuperior;
+                renglon += _MargenSuperior;
             }
-            return ObtenerRenglon;
+            return renglon;
         }
         private bool DibujaEspacio(System.Drawing.Printing.PrintPageEventArgs gfx)
         {
