@@ -57,7 +57,7 @@ namespace Ticket_Termico {
             this._MargenIzquierdo = 0.0;
             this._MargenSuperior = 5.0;
             this._NombreDeLaFuente = "Lucida Console";
-            this._TamanoDeLaFuente = 8;
+            this._TamanoDeLaFuente = (int) TamanoDeLetra.Predeterminado;
             this._ColorDeLaFuente = new SolidBrush(Color.Black);
             // Assigning through the property attaches the BeginPrint and PrintPage handlers.
             this.DocumentoAImprimir = new PrintDocument();
@@ -173,7 +173,7 @@ namespace Ticket_Termico {
                         double altoLogo = (this.HeaderImage.Height / this.HeaderImage.HorizontalResolution) * 25.4;
                         // The logo height in millimetres is rounded and gets 3 mm of extra space,
                         // so Renglon starts the first text line below the logo.
-                        this._ImageHeight = (int) Math.Round((double) (Math.Round(altoLogo) + 3.0));
+                        this._ImageHeight = (int) Math.Round(Math.Round(altoLogo) + 3.0);
                         this._MargenIzquierdo = margenGuardado;
                     }
                     catch (Exception exception)
@@ -252,7 +252,7 @@ namespace Ticket_Termico {
                         graphics.DrawImage(qrCode, new RectangleF(point, new SizeF(qrCode.Width / qrCode.HorizontalResolution * 25.4f, qrCode.Height / qrCode.VerticalResolution * 25.4f)));
                         // This adds to _ImageHeight instead of replacing it, so a later blank line
                         // on the same page is placed below the QR with a 3 mm gap.
-                        this._ImageHeight += (int) Math.Round((double) (Math.Round(altoQr) + 3.0));
+                        this._ImageHeight += (int) Math.Round(Math.Round(altoQr) + 3.0);
                         this._MargenIzquierdo = margenGuardado;
                     }
                     catch (Exception exception)

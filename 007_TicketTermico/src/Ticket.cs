@@ -226,7 +226,7 @@ namespace Ticket_Termico
             // Characters per wrapped row shrink as the font grows, with size 11 as the base: 11 *
             // 25 / 8 = 34 at the default size, 25 at Gigantesco and 68 at SuperChica. Integer
             // division truncates, so the multiplication must come first.
-            int CaracterPermitido = 11 * _Letras_por_Linea / (int)(tamano_letra);
+            int CaracterPermitido = (int)TamanoDeLetra.Gigantesco * _Letras_por_Linea / (int)(tamano_letra);
             while (i < palabras.Length)
             {
                 temp_text = "";
@@ -465,7 +465,7 @@ namespace Ticket_Termico
                     {
                         // Drawn at its own size (pixels / dpi): given only a point, Mono draws an
                         // image one pixel to a page unit.
-                        e.Graphics.DrawImage(Logotipo, new RectangleF((int)Margen_Izq_Logo, (int)Renglon(e), Logotipo.Width / Logotipo.HorizontalResolution * 100, Logotipo.Height / Logotipo.VerticalResolution * 100));
+                        e.Graphics.DrawImage(Logotipo, new RectangleF(Margen_Izq_Logo, (int)Renglon(e), Logotipo.Width / Logotipo.HorizontalResolution * 100, Logotipo.Height / Logotipo.VerticalResolution * 100));
                         // Pixels divided by dots per inch give inches, and multiplying by 100
                         // matches the Display page unit, which is hundredths of an inch on
                         // printers. For example, 150 px at 96 dpi gives 156.25, which rounds to
@@ -609,11 +609,9 @@ namespace Ticket_Termico
         }
         private bool DibujaEspacio(System.Drawing.Printing.PrintPageEventArgs gfx)
         {
-            String a = null;
             if (_Contador > 0)
             {
-                a = " ";
-                if (!ImprimirLinea(a, gfx, TamanoDeLetra.Predeterminado, FontStyle.Regular))
+                if (!ImprimirLinea(" ", gfx, TamanoDeLetra.Predeterminado, FontStyle.Regular))
                 {
                     return false;
                 }
