@@ -136,7 +136,7 @@ namespace CYVEVIK
     private void validaCertificado(string certibase64)
     {
       X509Certificate2 x509;
-      byte[] b;
+      byte[] bytesCertificado;
       string noCertificado = string.Empty;
       DateTime dteFechaEmisionCert;
       DateTime dteFechaExpiracionCert;
@@ -144,8 +144,8 @@ namespace CYVEVIK
       try
       {
         // Bad base64 or bad certificate data both end here with code 503.
-        b = Convert.FromBase64String(certibase64);
-        x509 = new X509Certificate2(b);
+        bytesCertificado = Convert.FromBase64String(certibase64);
+        x509 = new X509Certificate2(bytesCertificado);
       }
       catch (Exception ex)
       {

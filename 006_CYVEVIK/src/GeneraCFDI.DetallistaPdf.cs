@@ -739,7 +739,7 @@ namespace CYVEVIK
                 if (_xmlTimbrado.Contains("Version=\"3.3\""))
                 {
                     string Rfc = LeerValorXML(_xmlTimbrado, "Rfc", "Emisor");
-                    string Rfc2 = LeerValorXML(_xmlTimbrado, "Rfc", "Receptor");
+                    string rfcDelReceptor = LeerValorXML(_xmlTimbrado, "Rfc", "Receptor");
                     double Total = double.Parse(LeerValorXML(_xmlTimbrado, "Total","Comprobante"));
                     string UUID = LeerValorXML(_xmlTimbrado, "UUID", "TimbreFiscalDigital");
 
@@ -752,13 +752,13 @@ namespace CYVEVIK
                     // Six decimals are padded with zeros to 17 characters. For example, 1500.5
                     // becomes "1500.500000", which is then padded to "0000001500.500000".
                     TotalStr = TotalStr.Trim().PadLeft(17, '0');
-                    string cb = "https://verificacfdi.facturaelectronica.sat.gob.mx/default.aspx?id=" + UUID + "&fe=" + fe + "&re=" + Rfc + "&rr=" + Rfc2 + "&tt=" + TotalStr;
-                    return ConvertirQrCode(cb);
+                    string textoQr = "https://verificacfdi.facturaelectronica.sat.gob.mx/default.aspx?id=" + UUID + "&fe=" + fe + "&re=" + Rfc + "&rr=" + rfcDelReceptor + "&tt=" + TotalStr;
+                    return ConvertirQrCode(textoQr);
                 }
                 else
                 {
                     string Rfc = LeerValorXML(_xmlTimbrado, "rfc", "Emisor");
-                    string Rfc2 = LeerValorXML(_xmlTimbrado, "rfc", "Receptor");
+                    string rfcDelReceptor = LeerValorXML(_xmlTimbrado, "rfc", "Receptor");
                     double Total = double.Parse(LeerValorXML(_xmlTimbrado, "total", "Comprobante"));
                     string UUID = LeerValorXML(_xmlTimbrado, "UUID", "TimbreFiscalDigital");
 
@@ -767,8 +767,8 @@ namespace CYVEVIK
                     string fe = _sello.Substring(_sello.Length - 8, 8);
                     string TotalStr = ValidaNumero(Total, 6).Trim();
                     TotalStr = TotalStr.Trim().PadLeft(17, '0');
-                    string cb = "?re=" + Rfc + "&rr=" + Rfc2 + "&tt=" + TotalStr + "&id=" + UUID;
-                    return ConvertirQrCode(cb);
+                    string textoQr = "?re=" + Rfc + "&rr=" + rfcDelReceptor + "&tt=" + TotalStr + "&id=" + UUID;
+                    return ConvertirQrCode(textoQr);
                 }
                 
             }

@@ -545,11 +545,11 @@ namespace CYVEVIK
             if (nodeNomDeducciones == null)
                 return;
 
-            XmlNodeList nodesPercepciones = nodeNomDeducciones.SelectNodes(@"nomina12:Deduccion" + xmlPatternDeduccion, cfdiNS);
+            XmlNodeList nodesDeducciones = nodeNomDeducciones.SelectNodes(@"nomina12:Deduccion" + xmlPatternDeduccion, cfdiNS);
 
-            if (nodesPercepciones.Count > 0)
+            if (nodesDeducciones.Count > 0)
             {
-                decimal TotalXML = nodesPercepciones.Cast<XmlNode>().Sum(per => decimal.Parse(per.Attributes["Importe"].Value, CultureInfo.InvariantCulture));
+                decimal TotalXML = nodesDeducciones.Cast<XmlNode>().Sum(per => decimal.Parse(per.Attributes["Importe"].Value, CultureInfo.InvariantCulture));
 
                 if (nodeNomDeducciones.Attributes["TotalImpuestosRetenidos"] == null)
                     RaiseSampleEvent(121);
@@ -766,17 +766,17 @@ namespace CYVEVIK
         bool VerificarDigitoControlCLABE(string CLABE)
         {
             string DigVer = "";
-            short[] numeros = new short[] { 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7 };
+            short[] ponderaciones = new short[] { 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7, 1, 3, 7 };
 
             string DigVerATT = CLABE.Substring(17, 1);
-            string CLABEsin = CLABE.Substring(0, 17);
+            string clabeSinDigito = CLABE.Substring(0, 17);
             int[] valores = new int[17];
 
             for (int i = 0; i < 17; i++)
             {
                 // Multiplication and % have the same precedence and bind left to right, so this is
                 // (weight * digit) % 10, which keeps one digit per position.
-                valores[i] = numeros[i] * Convert.ToInt16(CLABEsin[i].ToString()) % 10;
+                valores[i] = ponderaciones[i] * Convert.ToInt16(clabeSinDigito[i].ToString()) % 10;
             }
 
             // The outer mod 10 turns a sum ending in 0 into check digit 0 rather than 10. For

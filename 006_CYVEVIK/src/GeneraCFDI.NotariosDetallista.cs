@@ -537,9 +537,9 @@ namespace CYVEVIK
                 // 16 consecutive digits anywhere. For example, a letter followed by 16 digits
                 // passes, while 15 digits alone fail.
                 string patronRegFol = "[0-9]{16}";
-                Regex lab_reg = new Regex(patronRegFol);
+                Regex regexFolio = new Regex(patronRegFol);
 
-                if (!lab_reg.IsMatch(folio))
+                if (!regexFolio.IsMatch(folio))
                 {
                     _codigoError = 252;
                     _mensajeError = "Parámetros incorrectos Nodo CFDIRegistroFiscal: El campo Folio tiene un formato no válido";

@@ -80,7 +80,7 @@ namespace CYVEVIK
 				Miles[2] = " MILLON";
 				Miles[3] = " MIL ";
 				Miles[4] = "";
-				string CantidadBD = null;
+				string textoCentavos = null;
 				string Resultado = null;
 				double CentavosDouble = 0;
 				double valor = 0;
@@ -90,10 +90,10 @@ namespace CYVEVIK
 				int U = 0;
 				int DU = 0;
 				double[] ListaConvertir = new double[5];
-				CantidadBD = string.Format("{0:0.00}", Importe); //Esto se hace para convertir a cadena de texto.
-				CantidadBD = CantidadBD.Substring(CantidadBD.IndexOf(".") + 1, 2);
+				textoCentavos = string.Format("{0:0.00}", Importe); //Esto se hace para convertir a cadena de texto.
+				textoCentavos = textoCentavos.Substring(textoCentavos.IndexOf(".") + 1, 2);
 				//CODIGO PARA CALCULAR LA CANTIDAD CORRESPONDIENTE A LOS CENTAVOS
-				CentavosDouble = double.Parse(CantidadBD);
+				CentavosDouble = double.Parse(textoCentavos);
 				Resultado = "";
 				valor = System.Convert.ToDouble(Importe);
 				if (valor == 0)
@@ -362,8 +362,8 @@ namespace CYVEVIK
 				byte[] byteArray = mem.ToArray(); //De MemoryStream hace un Array de Bytes
 				byte[] nuevoArray = new byte[byteArray.Length - 3]; //El nuevo Array de bytes sin el BOM
 
-				for (int variable = 3, variable2 = 0; variable < byteArray.Length; variable++, variable2++)
-					nuevoArray[variable2] = byteArray[variable];
+				for (int origen = 3, destino = 0; origen < byteArray.Length; origen++, destino++)
+					nuevoArray[destino] = byteArray[origen];
 
 				_cadenaOriginal = Encoding.UTF8.GetString(nuevoArray);
 			}

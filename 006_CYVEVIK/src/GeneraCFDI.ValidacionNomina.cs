@@ -119,16 +119,16 @@ namespace CYVEVIK
             {
                 // A count of 1 is accepted, so a single match such as the node compared with
                 // itself passes; a second complement with the same start or end date raises 135.
-                int count1 = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaInicialPago"].Value == nodeNomina.Attributes["FechaInicialPago"].Value).Count();
-                int count2 = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaFinalPago"].Value == nodeNomina.Attributes["FechaFinalPago"].Value).Count();
+                int mismaFechaInicial = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaInicialPago"].Value == nodeNomina.Attributes["FechaInicialPago"].Value).Count();
+                int mismaFechaFinal = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaFinalPago"].Value == nodeNomina.Attributes["FechaFinalPago"].Value).Count();
 
-                if (count1 > 1 || count2 > 1 ) RaiseSampleEvent(135);
+                if (mismaFechaInicial > 1 || mismaFechaFinal > 1 ) RaiseSampleEvent(135);
 
                 // Every complement has to belong to the same receiver, so all of them must match
                 // this Curp.
-                int count3 = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value == nodeNomina.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value).Count();
+                int mismaCurp = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value == nodeNomina.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value).Count();
 
-                if (count3 != nodesComple.Count)
+                if (mismaCurp != nodesComple.Count)
                 {
                     RaiseSampleEvent(135);
                 }
@@ -393,29 +393,29 @@ namespace CYVEVIK
                 {
                     //filtram cada parte del patron
 
-                    int   Recorrido = 0;
-                    int   RecorridoM = 0;
-                    int   RecorridoY = 0;
-                    string sldia = Regex.Match(strAntiguedad, "([1-9]|[12][0-9]|3[01])D").Value.Replace("D", "");
-                    string slmes = Regex.Match(strAntiguedad, "([1-9]|1[012])M").Value.Replace("M", "");
-                    string slano = Regex.Match(strAntiguedad, "[1-9][0-9]?Y").Value.Replace("Y", "");
+                    int   dias = 0;
+                    int   meses = 0;
+                    int   anios = 0;
+                    string textoDias = Regex.Match(strAntiguedad, "([1-9]|[12][0-9]|3[01])D").Value.Replace("D", "");
+                    string textoMeses = Regex.Match(strAntiguedad, "([1-9]|1[012])M").Value.Replace("M", "");
+                    string textoAnios = Regex.Match(strAntiguedad, "[1-9][0-9]?Y").Value.Replace("Y", "");
 
-                    if (!String.IsNullOrEmpty(sldia))
-                        Recorrido = System.Convert.ToInt16(sldia);
+                    if (!String.IsNullOrEmpty(textoDias))
+                        dias = System.Convert.ToInt16(textoDias);
 
-                    if (!String.IsNullOrEmpty(slmes))
-                        RecorridoM = System.Convert.ToInt16(slmes);
+                    if (!String.IsNullOrEmpty(textoMeses))
+                        meses = System.Convert.ToInt16(textoMeses);
 
-                    if (!String.IsNullOrEmpty(slano))
-                        RecorridoY = System.Convert.ToInt16(slano);
+                    if (!String.IsNullOrEmpty(textoAnios))
+                        anios = System.Convert.ToInt16(textoAnios);
 
                     // Start plus years, then months, then days less one must land exactly on
                     // FechaFinalPago. Example: start 2015-03-10 with P2Y1M5D gives 2017-04-10 plus
                     // 4 days, so the end must be 2017-04-14. A missing part counts as 0, so P1Y
                     // from 2016-01-01 must end on 2016-12-31.
-                    DateTime antiguedad = FechaInicioRelLaboral.AddYears(RecorridoY);
-                    antiguedad = antiguedad.AddMonths(RecorridoM);
-                    DateTime antiguedadDia = antiguedad.AddDays(Recorrido - 1);
+                    DateTime antiguedad = FechaInicioRelLaboral.AddYears(anios);
+                    antiguedad = antiguedad.AddMonths(meses);
+                    DateTime antiguedadDia = antiguedad.AddDays(dias - 1);
 
                     if (antiguedadDia != FechaFinalPago) RaiseSampleEvent(85);
                 }
@@ -539,15 +539,15 @@ namespace CYVEVIK
                 if ((decTotalSueldos + decTotalSeparacionIndemnizacion + decTotalJubilacionPensionRetiro) != (decTotalGravado + decTotalExento)) RaiseSampleEvent(99);
 
                 string tipoPercepcion = "";
-                decimal decTotalGrav, decTotalExen;
+                decimal importeGravado, importeExento;
                 foreach (XmlNode percepcion in nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS))
                 {
                     tipoPercepcion = percepcion.Attributes["TipoPercepcion"].Value;
-                    decTotalGrav = Convert.ToDecimal(percepcion.Attributes["ImporteGravado"].Value);
-                    decTotalExen = Convert.ToDecimal(percepcion.Attributes["ImporteExento"].Value);
+                    importeGravado = Convert.ToDecimal(percepcion.Attributes["ImporteGravado"].Value);
+                    importeExento = Convert.ToDecimal(percepcion.Attributes["ImporteExento"].Value);
                     // Each Percepcion has to carry some amount; gravado and exento both 0 raises
                     // 105.
-                    if ((decTotalGrav + decTotalExen) == 0) RaiseSampleEvent(105);
+                    if ((importeGravado + importeExento) == 0) RaiseSampleEvent(105);
                     if (!catTipoPercepcion(tipoPercepcion)) RaiseSampleEvent(106);
                 }
             }

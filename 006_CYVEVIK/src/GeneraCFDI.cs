@@ -313,56 +313,56 @@ namespace CYVEVIK
         /// </summary>
         private bool catEstado(string valor, string pais)
         {
-            string banco = buscarValorXml(EstadoXml.DocumentElement, "key", valor, "pais", pais);
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(EstadoXml.DocumentElement, "key", valor, "pais", pais);
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoJornada(string valor)
         {
-            string banco = buscarValorXml(TipoJornadaXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoJornadaXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
         
         private bool catTipoPercepcion(string valor)
         {
-            string banco = buscarValorXml(TipoPercepcionXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoPercepcionXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoDeduccion(string valor)
         {
-            string banco = buscarValorXml(TipoDeduccionXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoDeduccionXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catCodigoPostal(string valor)
         {
-            string banco = buscarValorXml(CodigoPostalXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(CodigoPostalXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catOrigenRecurso(string valor)
         {
-            string banco = buscarValorXml(OrigenRecursoXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(OrigenRecursoXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catPeriodicidadPago(string valor)
         {
-            string banco = buscarValorXml(PeriodicidadPagoXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(PeriodicidadPagoXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoRegimen(string valor)
         {
-            string banco = buscarValorXml(TipoRegimenXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoRegimenXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catRegimenFiscal(string valor)
         {
-            string banco = buscarValorXml(RegimenFiscalXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(RegimenFiscalXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         /// <summary>
@@ -370,8 +370,8 @@ namespace CYVEVIK
         /// </summary>
         private bool catRegimenFiscalPerFisica(string valor)
         {
-            string banco = buscarValorXml(RegimenFiscalXml.DocumentElement, "key", valor, "fisica", "si");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(RegimenFiscalXml.DocumentElement, "key", valor, "fisica", "si");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         /// <summary>
@@ -379,44 +379,44 @@ namespace CYVEVIK
         /// </summary>
         private bool catRegimenFiscalPerMoral(string valor)
         {
-            string banco = buscarValorXml(RegimenFiscalXml.DocumentElement, "key", valor, "moral", "si");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(RegimenFiscalXml.DocumentElement, "key", valor, "moral", "si");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catRiesgoPuesto(string valor)
         {
-            string banco = buscarValorXml(RiesgoPuestoXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(RiesgoPuestoXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoContrato(string valor)
         {
-            string banco = buscarValorXml(TipoContratoXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoContratoXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoHoras(string valor)
         {
-            string banco = buscarValorXml(TipoHorasXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoHorasXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoIncapacidad(string valor)
         {
-            string banco = buscarValorXml(TipoIncapacidadXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoIncapacidadXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoNomina(string valor)
         {
-            string banco = buscarValorXml(TipoNominaXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoNominaXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
 
         private bool catTipoOtroPago(string valor)
         {
-            string banco = buscarValorXml(TipoOtroPagoXml.DocumentElement, "key", valor, "", "");
-            if (string.IsNullOrEmpty(banco)) { return false; } else { return true; }
+            string descripcion = buscarValorXml(TipoOtroPagoXml.DocumentElement, "key", valor, "", "");
+            if (string.IsNullOrEmpty(descripcion)) { return false; } else { return true; }
         }
         #endregion
 
