@@ -792,13 +792,10 @@ namespace CYVEVIK
             try
             {
                 QrEncoder qrEncoder = new QrEncoder(ErrorCorrectionLevel.H);
-                QrCode qrCode = new QrCode();
                 // The image is 400 pixels with no quiet zone and uses the highest error-correction
                 // level, H.
                 ISizeCalculation myFixedCodeSize = new FixedCodeSize(400, QuietZoneModules .Zero);
-                System.Drawing.Color myDarkColor = System.Drawing.Color.Black;
-                System.Drawing.Color myLightColor = System.Drawing.Color.White;
-                qrCode = qrEncoder.Encode(strQrCode);
+                QrCode qrCode = qrEncoder.Encode(strQrCode);
                 GraphicsRenderer renderer = new GraphicsRenderer(myFixedCodeSize, System.Drawing.Brushes.Black, System.Drawing.Brushes.White);
                 MemoryStream ms = new MemoryStream();
                 renderer.WriteToStream(qrCode.Matrix, System.Drawing.Imaging.ImageFormat.Jpeg, ms);

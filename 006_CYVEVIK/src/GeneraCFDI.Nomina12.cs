@@ -31,7 +31,6 @@ namespace CYVEVIK
         public GeneraCFDI()
         {
             // The schema loaded here backs every validarValorAtributo call in this class.
-            this.stringNodes = new StringBuilder();
             this.Esquema = new XSDAdmin();
             this.Esquema.AgregarEsquema("http://www.sat.gob.mx/sitio_internet/cfd/nomina/nomina12.xsd", true, null);
         }
@@ -531,8 +530,6 @@ namespace CYVEVIK
         /// </summary>
         private void nom_DeduccionesTotalImpuestosRetenidos()
         {
-            int codigoErrorRelacionado = 58;
-
             // If any deduction of type 002 exists, TotalImpuestosRetenidos must be present and
             // equal the sum of their Importe values (121). For example, 150.00 and 50.25 require
             // 200.25. If no such deduction exists, the attribute must be absent (122).
@@ -571,8 +568,6 @@ namespace CYVEVIK
         /// </summary>
         private void nom_DeduccionesTotalOtrasDeducciones()
         {
-            int codigoErrorRelacionado = 59;
-
             // A node without a TipoDeduccion attribute never matches != in XPath. Only typed
             // deductions other than 002 are summed, and their total must equal
             // TotalOtrasDeducciones; for example, 100.00 and 20.50 require 120.50. With no such
@@ -608,8 +603,6 @@ namespace CYVEVIK
 
         private void nom_PercepcionesIncapacidades()
         {
-            int codigoErrorRelacionado = 57;
-
             // Without a Percepciones node there is nothing to check.
             if (nodeNomPer == null) { return; }
 
@@ -640,8 +633,6 @@ namespace CYVEVIK
 
         private void nom_DeduccionesIncapacidades()
         {
-            int codigoErrorRelacionado = 60;
-
             XmlNodeList nodesDeducciones = this.nodeNomina.SelectNodes(@"nomina12:Deducciones/nomina12:Deduccion", cfdiNS);
 
             // Every deduction must have a type found in the catalog (123) and an Importe greater
@@ -685,8 +676,6 @@ namespace CYVEVIK
 
         private void nom_OtrosPagos()
         {
-            int codigoErrorRelacionado = 1;
-
             XmlNodeList nodesOtroPagos = this.nodeNomina.SelectNodes(@"nomina12:OtrosPagos/nomina12:OtroPago", cfdiNS);
 
             foreach (XmlNode nodeOtroPago in nodesOtroPagos)
@@ -731,8 +720,6 @@ namespace CYVEVIK
 
         private void nom_CompensacionSaldosAFavorAño()
         {
-            int codigoErrorRelacionado = 0;
-
             string AñoXML;
             // CFDI 3.2 spells the date attribute in lower case, while other versions use Fecha.
             // Only the first four characters, the year, are used.

@@ -442,7 +442,7 @@ namespace CYVEVIK
                 // f_Fecha serves only as a parse test, and the original aduanaFecha string is what
                 // gets written. Convert.ToDateTime follows the current culture, so which strings
                 // pass depends on the machine's regional settings.
-                DateTime f_Fecha = new DateTime();
+                DateTime f_Fecha;
                 try
                 {
                     f_Fecha = Convert.ToDateTime(aduanaFecha);

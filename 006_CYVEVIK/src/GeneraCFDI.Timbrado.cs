@@ -95,7 +95,7 @@ namespace CYVEVIK
 				//CODIGO PARA CALCULAR LA CANTIDAD CORRESPONDIENTE A LOS CENTAVOS
 				CentavosDouble = double.Parse(textoCentavos);
 				Resultado = "";
-				valor = System.Convert.ToDouble(Importe);
+				valor = Importe;
 				if (valor == 0)
 					Resultado = "CERO";
 				else
@@ -201,7 +201,7 @@ namespace CYVEVIK
 				if (Esquema.Errores.Mensajes.Count > 0)
 				{
 					_codigoError = 50;
-					_mensajeError = Esquema.Errores.Mensajes[0].ToString();
+					_mensajeError = Esquema.Errores.Mensajes[0];
 					return;
 				}
 				XmlDocumentFragment xfrag = elDoc.CreateDocumentFragment();
@@ -212,7 +212,7 @@ namespace CYVEVIK
 				else
 				{
 					XmlNode newElem = elDoc.CreateNode(XmlNodeType.Element,
-					"cfdi:Complemento", elDoc.DocumentElement.NamespaceURI.ToString());
+					"cfdi:Complemento", elDoc.DocumentElement.NamespaceURI);
 
 					newElem.AppendChild(xfrag);
 
@@ -224,8 +224,7 @@ namespace CYVEVIK
 					_codigoError = 50;
 					foreach (string error in Esquema.Errores.Mensajes)
 					{
-						string cadenaError = error;
-						_mensajeError = _mensajeError + cadenaError + Environment.NewLine;
+						_mensajeError = _mensajeError + error + Environment.NewLine;
 					}
 				}
 			}
@@ -237,8 +236,7 @@ namespace CYVEVIK
 			{
 				foreach (string error in validador.Errores.Mensajes)
 				{
-					string cadenaError = error.ToString();
-					_mensajeError = _mensajeError + cadenaError + "\n";
+					_mensajeError = _mensajeError + error + "\n";
 				}
 			}
 			else
@@ -515,7 +513,7 @@ namespace CYVEVIK
 				string[] campos = registros[conta].Trim().Split('|');
 
 				if (campos[0].Replace("ï»¿", "").Trim() == "") continue;
-				int pos = Convert.ToInt32(campos.Length) - 1;
+				int pos = campos.Length - 1;
 				campos[pos] = campos[pos].Replace("\n", string.Empty);
 				campos[pos] = campos[pos].Replace("\r", string.Empty);
 
@@ -676,11 +674,11 @@ namespace CYVEVIK
 						case "[INE11]":
 							if (!_agregadoIne)
 							{
-								agregarIne11(campos[1].ToString(), campos[2].ToString(), int.Parse(campos[3].ToString()));
+								agregarIne11(campos[1], campos[2], int.Parse(campos[3]));
 							}
 							break;
 						case "[INE11_Entidad]":
-							agregarEntidad(campos[1].ToString(), campos[2].ToString());
+							agregarEntidad(campos[1], campos[2]);
 							if (int.Parse(campos[3]) != 0)
 							{
 								agregarIneContabilidad(System.Convert.ToInt32(campos[3]));
@@ -700,7 +698,7 @@ namespace CYVEVIK
 							agregarComercioExterior11Destinatario(campos[1], campos[2],campos[3],campos[4],campos[5],campos[6],campos[7],campos[8],campos[9],campos[10],campos[11],campos[12]);
 							break;
 						case "[ComercioExt11_Mercancia]":
-							agregarComercioExterior11Mercancia(campos[1], campos[2], double.Parse(campos[3].ToString()), campos[4], double.Parse(campos[5].ToString()), double.Parse(campos[6].ToString()));
+							agregarComercioExterior11Mercancia(campos[1], campos[2], double.Parse(campos[3]), campos[4], double.Parse(campos[5]), double.Parse(campos[6]));
 							break;
 						case "[ComercioExt11_DescripcionesEspcificas]":
 							agregarComercioExterior11MercanciaDescripcionesEspeciales(campos[1], campos[2], campos[3], campos[4]);
@@ -768,7 +766,7 @@ namespace CYVEVIK
 
 			Service ws = new Service();
 			AuthSoapHd Auth = new AuthSoapHd();
-			StructCfd result = new StructCfd();
+			StructCfd result;
 
 			ws.Url = UrlServicio;
 			Auth.strPassword = Clave;

@@ -18,32 +18,27 @@ namespace CYVEVIK
     {
         private void cfdi_33_Moneda()
         {
-            int step = 19;
             if (cfdi.Attributes["Moneda"].Value != "MXN") RaiseSampleEvent(38);
         }
 
         private void cfdi_33_FormaPago()
         {
-            int step = 20;
             if (cfdi.Attributes["FormaPago"].Value != "99") RaiseSampleEvent(39);
         }
 
         private void cfdi_33_TipoDeComprobante()
         {
-            int step = 21;
             if (cfdi.Attributes["TipoDeComprobante"].Value != "N") RaiseSampleEvent(40);
         }
 
         private void cfdi_33_EmisorRFC()
         {
-            int step = 22;
             RfcEmisor = nodeEmi.Attributes["Rfc"].Value;
             leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
         }
 
         private void cfdi_33_ReceptorRFC()
         {
-            int step = 23;
             RfcReceptor = nodeRec.Attributes["Rfc"].Value;
             if (RfcReceptor.Length != 13) RaiseSampleEvent(43);
 
@@ -55,7 +50,6 @@ namespace CYVEVIK
 
         private void cfdi_33_Conceptos()
         {
-            int step = 24;
             XmlNode conceptos = cfdi.SelectSingleNode("cfdi:Conceptos", cfdiNS);
             if (conceptos.ChildNodes.Count > 1) RaiseSampleEvent(45);
             XmlNode concepto = conceptos.FirstChild;
@@ -97,14 +91,12 @@ namespace CYVEVIK
 
         private void cfdi_33_Impuestos()
         {
-            int step = 25;
             // A payroll invoice must not carry the top-level Impuestos node.
             if (cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS) != null) RaiseSampleEvent(55);
         }
 
         private void nom_Nomina()
         {
-            int step = 26;
             // A missing Version and a Version other than 1.2 both raise 135.
             if (nodeNomina.Attributes["Version"] != null)
             {
@@ -137,7 +129,6 @@ namespace CYVEVIK
 
         private void nom_TipoNomina()
         {
-            int step = 27;
             XmlAttribute TipoNomina = nodeNomina.Attributes["TipoNomina"];
             if (!catTipoNomina(TipoNomina.Value)) RaiseSampleEvent(58);
             // Type O needs a periodicity matched by 0[1-9]; type E needs exactly 99.
@@ -147,7 +138,6 @@ namespace CYVEVIK
 
         private void nom_FechaPago()
         {
-            int step = 28;
             // The dates are compared as text, which follows calendar order for the yyyy-MM-dd
             // form, for example 2017-01-15 sorts after 2017-01-01.
             if (string.Compare(nodeNomina.Attributes["FechaInicialPago"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0) RaiseSampleEvent(61);
@@ -155,7 +145,6 @@ namespace CYVEVIK
 
         private void nom_TotalPercepciones()
         {
-            int step = 29;
             XmlNode percepciones = nodeNomina.SelectSingleNode("nomina12:Percepciones", cfdiNS);
             if (percepciones != null)
             {
@@ -183,7 +172,6 @@ namespace CYVEVIK
 
         private void nom_TotalDeducciones()
         {
-            int step = 30;
             XmlNode deducciones = nodeNomina.SelectSingleNode("nomina12:Deducciones", cfdiNS);
             if (deducciones != null)
             {
@@ -208,7 +196,6 @@ namespace CYVEVIK
 
         private void nom_TotalOtrosPagos()
         {
-            int step = 31;
             XmlNode otrosPagos = nodeNomina.SelectSingleNode("nomina12:OtrosPagos", cfdiNS);
             if (otrosPagos != null)
             {
@@ -229,7 +216,6 @@ namespace CYVEVIK
 
         private void nom_EmisorRFC()
         {
-            int step = 32;
             // Si comple.Emisor.RfcPatronOrigen != null, validar ese RFC
             if (nodeNomEmi.Attributes["RfcPatronOrigen"] != null)
             {
@@ -240,7 +226,6 @@ namespace CYVEVIK
 
         private void nom_EmisorCurp()
         {
-            int step = 33;
             // The 3.2 and 3.3 rules are the same check under separate warning numbers: Curp goes
             // with a 13-character RFC and must be absent for a 12-character one.
             if (VersionCFDI == "3.2")
@@ -270,7 +255,6 @@ namespace CYVEVIK
 
         private void nom_EmisorRegistroPatronal()
         {
-            int step = 34;
             // Si existe TipoContrato en rango 01 a 08, RegistroPatronal 	debe existir.
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "0[1-8]"))
             {
@@ -295,7 +279,6 @@ namespace CYVEVIK
 
         private void nom_EmisorEntidadSNCF()
         {
-            int step = 35;
             // Si el emisor es entidad SNCF y no existe el nodo EntidadSNCF se envía el aviso
             if (leyendaRfcEmisor != null && leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS) == null)
                 RaiseSampleEvent(75);
@@ -307,7 +290,6 @@ namespace CYVEVIK
 
         private void nom_EmisorOrigenRecurso()
         {
-            int step = 36;
             // Si comple.Emisor.EntidadSCNF.OrigenRecurso no esta entre el catalogo se envía aviso
             XmlNode entidadSNCF = nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS);
             if (entidadSNCF!=null)
@@ -326,7 +308,6 @@ namespace CYVEVIK
 
         private void nom_EmisorMontoRecursoPropio()
         {
-            int step = 37;
             // Validar que MontoRecursoPropio sea menor al TotalPercepciones+TotalOtrosPagos
             decimal MontoRecursoPropio = 0;
             XmlNode entidadSNCF = nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS);
@@ -344,13 +325,11 @@ namespace CYVEVIK
 
         private void nom_ReceptorTipoContrato()
         {
-            int step = 38;
             if (!catTipoContrato(nodeNomRec.Attributes["TipoContrato"].Value)) RaiseSampleEvent(81);
         }
 
         private void nom_ReceptorTipoJornada()
         {
-            int step = 39;
             if (nodeNomRec.Attributes["TipoJornada"] != null)
             {
                 if (!catTipoJornada(nodeNomRec.Attributes["TipoJornada"].Value)) RaiseSampleEvent(82);
@@ -359,14 +338,12 @@ namespace CYVEVIK
 
         private void nom_ReceptorFechaInicioRelLaboral()
         {
-            int step = 40;
             if (nodeNomRec.Attributes["FechaInicioRelLaboral"] != null)
                 if (string.Compare(nodeNomRec.Attributes["FechaInicioRelLaboral"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0) RaiseSampleEvent(83);
         }
 
         private void nom_ReceptorAntigüedad()
         {
-            int step = 41;
             if (nodeNomRec.Attributes["Antigüedad"] != null)
             {
                 DateTime FechaInicioRelLaboral;
@@ -424,7 +401,6 @@ namespace CYVEVIK
 
         private void nom_ReceptorTipoRegimen()
         {
-            int step = 42;
             //Validar que coincida el valor de Nomina12:Receptor/@TipoContrato con el valor de Nomina12:Receptor/@TipoRegimen
             XmlAttribute TipoRegimen = nodeNomRec.Attributes["TipoRegimen"];
             if (!catTipoRegimen(TipoRegimen.Value)) RaiseSampleEvent(86);
@@ -440,19 +416,16 @@ namespace CYVEVIK
 
         private void nom_ReceptorRiesgoPuesto()
         {
-            int step = 43;
             if (nodeNomRec.Attributes["RiesgoPuesto"] != null && !catRiesgoPuesto(nodeNomRec.Attributes["RiesgoPuesto"].Value)) RaiseSampleEvent(89);
         }
 
         private void nom_ReceptorPeriodicidadPago()
         {
-            int step = 44;
             if (!catPeriodicidadPago(nodeNomRec.Attributes["PeriodicidadPago"].Value)) RaiseSampleEvent(90);
         }
 
         private void nom_ReceptorBanco()
         {
-            int step = 45;
             if (nodeNomRec.Attributes["Banco"] != null)
             {
                 if (!catBanco(nodeNomRec.Attributes["Banco"].Value)) RaiseSampleEvent(91);
@@ -461,7 +434,6 @@ namespace CYVEVIK
 
         private void nom_ReceptorCuentaBancaria()
         {
-            int step = 46;
             XmlAttribute CuentaBancaria = nodeNomRec.Attributes["CuentaBancaria"];
             if (CuentaBancaria != null)
             {
@@ -484,14 +456,12 @@ namespace CYVEVIK
 
         private void nom_ReceptorClaveEntFed()
         {
-            int step = 47;
             // ClaveEntFed is looked up in the state catalog for country MEX only.
             if (!catEstado(nodeNomRec.Attributes["ClaveEntFed"].Value, "MEX")) RaiseSampleEvent(96);
         }
 
         private void nom_ReceptorSubContratacion()
         {
-            int step = 48;
             XmlNodeList subcontratacion = nodeNomRec.SelectNodes("nomina12:SubContratacion", cfdiNS);
             // An emitter whose registry text mentions Subcontratacion must list at least one
             // SubContratacion node.
@@ -525,7 +495,6 @@ namespace CYVEVIK
         /// </summary>
         private void nom_LeerTotalesPercepciones()
         {
-            int step = 49;
             if (nodeNomPer != null)
             {
                 if (nodeNomPer.Attributes["TotalSueldos"] != null) decTotalSueldos = Convert.ToDecimal(nodeNomPer.Attributes["TotalSueldos"].Value);
@@ -556,7 +525,6 @@ namespace CYVEVIK
         //TotalSueldos
         private void nom_PercepcionesTotalSueldos()
         {
-            int step = 50;
             if (nodeNomPer == null) return;
                 //Si existe alguna 'Percepcion' distinta de 022, 023, 025, 039 y 044 debe existir 'TotalSueldos'
             string strWhere = "[@TipoPercepcion != '022' and @TipoPercepcion != '023' and @TipoPercepcion != '025' and @TipoPercepcion != '039' and  @TipoPercepcion != '044']";
@@ -577,7 +545,6 @@ namespace CYVEVIK
         //comple.Percepciones.TotalSeparacionIndemnizacion
         private void nom_PercepcionesTotalSeparacionIndemnizacion()
         {
-            int step = 51;
             if (nodeNomPer == null) return;
             //Si existe alguna 'Percepcion' 022, 023 o 025 debe existir 'TotalSeparacionIndemnizacion'
             string strWhere = "[@TipoPercepcion = '022' or @TipoPercepcion = '023' or @TipoPercepcion = '025']";
@@ -601,7 +568,6 @@ namespace CYVEVIK
         //TotalJubilacionPensionRetiro
         private void nom_PercepcionesTotalJubilacionPensionRetiro()
         {
-            int step = 52;
             //Si existe alguna 'Percepcion' 039 o 044 debe existir 'TotalJubilacionPensionRetiro'
             string strWhere = "[@TipoPercepcion = '039' or @TipoPercepcion = '044']";
             if (nodeNomPer == null) return;
@@ -658,7 +624,6 @@ namespace CYVEVIK
         //TotalGravado
         private void nom_PercepcionesTotalGravado()
         {
-            int step = 53;
             if (nodeNomPer == null) return;
             // Sums ImporteGravado over every Percepcion regardless of type; with no Percepcion
             // elements the sum is 0.
@@ -669,7 +634,6 @@ namespace CYVEVIK
         //TotalExento
         private void nom_PercepcionesTotalExento()
         {
-            int step = 54;
             if(nodeNomPer == null) return;
             decimal Total = nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS).Cast<XmlNode>().Select(per => Decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
             if (decTotalExento != Total) RaiseSampleEvent(104);
@@ -678,7 +642,6 @@ namespace CYVEVIK
         //comple.Percepciones.TipoPercepcion.045.------> AccionesOTitulos
         private void nom_PercepcionesAccionesOTitulos()
         {
-            int step = 55;
             string strWhere = "[@TipoPercepcion = '045']";
 
             if (nodeNomPer == null)
@@ -712,7 +675,6 @@ namespace CYVEVIK
         //comple.Percepciones.TipoPercepcion.019.------> HorasExtras
         private void nom_PercepcionesHorasExtra()
         {
-            int step = 56;
             string strWhere = "[@TipoPercepcion = '019']";
 
             if (nodeNomPer == null)

@@ -126,7 +126,6 @@ namespace CYVEVIK
         private bool _agregadoImpuestosTerceros;
         private bool _agregadoRetencionesTerceros;
         private bool _agregadoTrasladosTerceros;
-        private bool _agregadoREquestPaymentId;
         private bool _agregadoDescInmuebles;
         private bool _agregadoDatosEnajenante;
         private bool _agregadoUnEnajenante;
@@ -676,8 +675,6 @@ namespace CYVEVIK
 
         private void cfdi_32_fecha()
         {
-            int miError = 2;
-
             // Only the form yyyy-MM-ddTHH:mm:ss with a year from 2010 to 2099 is accepted, with no
             // fraction or offset. Day 31 passes for any month, since only the format is checked.
             if (!this.RegexValido(cfdi.Attributes["fecha"].Value, @"(20[1-9][0-9])-(0[1-9]|1[0-2])-(0[1-9]|[12][0-9]|3[01])T(([01][0-9]|2[0-3]):[0-5][0-9]:[0-5][0-9])"))
@@ -686,15 +683,11 @@ namespace CYVEVIK
 
         private void cfdi_32_metodoDePago()
         {
-            int miError = 3;
-
             if (cfdi.Attributes["metodoDePago"].Value != "NA") { this.RaiseSampleEvent(2); }
         }
 
         private void cfdi_32_noCertificado()
         {
-            int miError = 4;
-
             // noCertificado must be exactly 20 digits.
             if (!this.RegexValido(cfdi.Attributes["noCertificado"].Value, "[0-9]{20}"))
                 this.RaiseSampleEvent(3);
@@ -702,8 +695,6 @@ namespace CYVEVIK
 
         private void cfdi_32_Moneda()
         {
-            int miError = 5;
-
             // Moneda must be present and exactly "MXN". A missing value and a different value both
             // raise error 4.
             if (cfdi.Attributes["Moneda"] == null) { this.RaiseSampleEvent(4); }
@@ -712,8 +703,6 @@ namespace CYVEVIK
 
         private void cfdi_32_subTotal()
         {
-            int miError = 6;
-
             // Decimal equality is numeric, so 1200 matches 1200.00. Example: perceptions 1000 plus
             // other payments 200 require a subTotal of 1200.
             if (decSubTotal != (decTotalPercepciones + decTotalOtrosPagos))
@@ -722,7 +711,6 @@ namespace CYVEVIK
 
         private void cfdi_32_descuento()
         {
-            int miError = 7;
             XmlNodeList nodes = nodeComple.SelectNodes("nomina12:Nomina/nomina12:Deducciones/nomina12:Deduccion", cfdiNS);
 
             // When deductions exist, descuento is required and must equal TotalDeducciones. When
@@ -745,8 +733,6 @@ namespace CYVEVIK
 
         private void cfdi_32_total()
         {
-            int miError = 8;
-            
             if (!this.RegexValido(cfdi.Attributes["total"].Value, "[0-9]{1,18}(.[0-9]{1,2})?"))
                 RaiseSampleEvent(8);
 
@@ -758,14 +744,11 @@ namespace CYVEVIK
 
         private void cfdi_32_tipoDeComprobante()
         {
-            int miError = 9;
-
             if (cfdi.Attributes["tipoDeComprobante"].Value != "egreso") { RaiseSampleEvent(10); }
         }
 
         private void cfdi_32_LugarExpedicion()
         {
-            int miError = 10;
             XmlAttribute att = cfdi.Attributes["LugarExpedicion"];
 
             if (!RegexValido(att.Value, "[0-9]{5}")) { RaiseSampleEvent(11); }
@@ -775,8 +758,6 @@ namespace CYVEVIK
 
         private void cfdi_32_AtributosNulos()
         {
-            int miError = 11;
-
             // Each of these attributes must be absent, and each one found raises its own error
             // number.
             if (cfdi.Attributes["motivoDescuento"] != null) { RaiseSampleEvent(12); }
@@ -797,8 +778,6 @@ namespace CYVEVIK
 
         private void cfdi_32_EmisorRFC()
         {
-            int miError = 12;
-
             /*consulta RFC*/
             RfcEmisor = nodeEmi.Attributes["rfc"].Value;
             leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
@@ -806,8 +785,6 @@ namespace CYVEVIK
 
         private void cfdi_32_EmisorDomExpe()
         {
-            int miError = 13;
-
             // A fiscal address and an issuing address must both be absent.
             if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:DomicilioFiscal", cfdiNS) != null) { RaiseSampleEvent(21); }
             if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:ExpedidoEn", cfdiNS) != null) { RaiseSampleEvent(22); }
@@ -815,7 +792,6 @@ namespace CYVEVIK
 
         private void cfdi_32_EmisorRegimen()
         {
-            int miError = 14;
             XmlNodeList nodes = nodeEmi.SelectNodes("cfdi:RegimenFiscal", cfdiNS);
 
             // Exactly one RegimenFiscal is required.
@@ -839,8 +815,6 @@ namespace CYVEVIK
 
         private void cfdi_32_ReceptorRFC()
         {
-            int miError = 15;
-            
             RfcReceptor = nodeRec.Attributes["rfc"].Value;
 
             // The receptor RFC must be 13 characters long.
@@ -856,8 +830,6 @@ namespace CYVEVIK
 
         private void cfdi_32_ReceptorDom()
         {
-            int miError = 16;
-
             // The receptor must carry no address.
             if (nodeRec.SelectSingleNode("cfdi:Domicilio", cfdiNS) != null) { RaiseSampleEvent(29); }
         }
@@ -868,7 +840,6 @@ namespace CYVEVIK
 
         private void cfdi_32_Conceptos()
         {
-            int miError = 17;
             XmlNode nodeConcep = cfdi.SelectSingleNode("cfdi:Conceptos", cfdiNS);
 
             // ChildNodes also counts comment nodes. A comment inside Conceptos or inside the
@@ -901,7 +872,6 @@ namespace CYVEVIK
 
         private void cfdi_32_Impuestos()
         {
-            int miError = 18;
             XmlNode impu = cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS);
 
             // cfdi:Impuestos must be present but empty, with no children and no attributes. Every
