@@ -138,7 +138,7 @@ namespace GeneraPDF
 
                 // InnerXml returns the document without the XML declaration. The UTF-8 round trip
                 // below gives back the same text.
-                string TextoXML = oXMLEnvelope.InnerXml.ToString();
+                string TextoXML = oXMLEnvelope.InnerXml;
                 byte[] buffer = System.Text.Encoding.UTF8.GetBytes(TextoXML);
 
                 strXML = System.Text.Encoding.UTF8.GetString(buffer);

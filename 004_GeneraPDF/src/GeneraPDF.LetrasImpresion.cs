@@ -114,7 +114,7 @@ namespace GeneraPDF
                 lnCentavos = double.Parse(lcCentavos);
 
                 lcADevolver = "";
-                lnValMiles = System.Convert.ToDouble(Importe);
+                lnValMiles = Importe;
 
                 // This zero word is replaced by "CERO" in the else branch below, so for a zero
                 // amount the result is always "CERO".
@@ -316,7 +316,7 @@ namespace GeneraPDF
             lnCentavos = double.Parse(lcCentavos);
 
             lcADevolver = "";
-            lnValMiles = System.Convert.ToDouble(Importe);
+            lnValMiles = Importe;
 
             if (lnValMiles == 0)
             {
@@ -500,7 +500,7 @@ namespace GeneraPDF
                 // lost.
                 DataSet dtsTmp = dtsCFD.Copy();
                 dtsCFD.Clear();
-                DataSet dtsTmpRPT = new DataSet();
+                DataSet dtsTmpRPT;
 
                 Leer_XML(ruta_xml);
                 AgregarXML(ruta_xml);
@@ -618,7 +618,7 @@ namespace GeneraPDF
                 DataSet _dtsRespaldo = dtsCFD.Copy();
                 DataSet _dtsCFD = dtsCFD.Copy();
 
-                DataSet dts = new DataSet();
+                DataSet dts;
                 dtsCFD.Clear();
 
                 dts = XMLtoDataset(ruta_xml);
@@ -734,7 +734,7 @@ namespace GeneraPDF
                 for (int i = 0; i < aux.Tables["Impuestos"].Rows.Count; i++)
                 {
                     DataRow rw = aux.Tables["Impuestos"].Rows[i];
-                    if (rw["tipo"].ToString() == "1" && rw["impuesto"].ToString().ToLower() == "iva")
+                    if (rw["tipo"].ToString() == ((int)tipo_impuesto.trasladado).ToString() && rw["impuesto"].ToString().ToLower() == "iva")
                     {
                         if (rw["importeImpuesto"].ToString() != "")
                         {
@@ -742,7 +742,7 @@ namespace GeneraPDF
                             aux.Tables["TimbreFiscal"].Rows[0]["tasaIVATrasladado"] = rw["tasa"].ToString();
                         }
                     }
-                    if (rw["tipo"].ToString() == "1" && rw["impuesto"].ToString().ToLower() == "ieps")
+                    if (rw["tipo"].ToString() == ((int)tipo_impuesto.trasladado).ToString() && rw["impuesto"].ToString().ToLower() == "ieps")
                     {
                         if (rw["importeImpuesto"].ToString() != "")
                         {
@@ -750,7 +750,7 @@ namespace GeneraPDF
                             aux.Tables["TimbreFiscal"].Rows[0]["tasaIEPSTraslado"] = rw["tasa"].ToString();
                         }
                     }
-                    if (rw["tipo"].ToString() == "2" && rw["impuesto"].ToString().ToLower() == "iva")
+                    if (rw["tipo"].ToString() == ((int)tipo_impuesto.retenido).ToString() && rw["impuesto"].ToString().ToLower() == "iva")
                     {
                         if (rw["importeImpuesto"].ToString() != "")
                         {
@@ -758,7 +758,7 @@ namespace GeneraPDF
                             aux.Tables["TimbreFiscal"].Rows[0]["IVARetenido"] = rw["tasa"].ToString();
                         }
                     }
-                    if (rw["tipo"].ToString() == "2" && rw["impuesto"].ToString().ToLower() == "isr")
+                    if (rw["tipo"].ToString() == ((int)tipo_impuesto.retenido).ToString() && rw["impuesto"].ToString().ToLower() == "isr")
                     {
                         if (rw["importeImpuesto"].ToString() != "")
                         {

@@ -41,7 +41,7 @@ namespace GeneraPDF
 
                     if (System.IO.Directory.Exists(destino))
                     {
-                        DataSet dts = new DataSet();
+                        DataSet dts;
 
 
                         Leer_XML(ruta_xml);
@@ -233,7 +233,7 @@ namespace GeneraPDF
         /// <returns></returns>
         public DataSet configurar_dataset_maestro()
         {
-            DataSet responsedts = new DataSet();
+            DataSet responsedts;
             // responsedts refers to dtsCFD itself, so every change below also stays in dtsCFD.
             // Only the copy returned at the end is detached.
             responsedts = dtsCFD;
@@ -288,7 +288,7 @@ namespace GeneraPDF
                 // rate keeps the highest value seen. For IVA rows of 160 at rate 16 and 40 at rate
                 // 8, the result is 200 and 16. A stored value that is empty or not numeric parses
                 // as 0.
-                if (dr1["tipo"].ToString() == "1" && dr1["impuesto"].ToString().ToLower() == "iva")
+                if (dr1["tipo"].ToString() == ((int)tipo_impuesto.trasladado).ToString() && dr1["impuesto"].ToString().ToLower() == "iva")
                 {
                     if (dr1["importeImpuesto"].ToString() != "")
                     {
@@ -306,7 +306,7 @@ namespace GeneraPDF
 
                     }
                 }
-                if (dr1["tipo"].ToString() == "1" && dr1["impuesto"].ToString().ToLower() == "ieps")
+                if (dr1["tipo"].ToString() == ((int)tipo_impuesto.trasladado).ToString() && dr1["impuesto"].ToString().ToLower() == "ieps")
                 {
                     if (dr1["importeImpuesto"].ToString() != "")
                     {
@@ -325,7 +325,7 @@ namespace GeneraPDF
 
                     }
                 }
-                if (dr1["tipo"].ToString() == "2" && dr1["impuesto"].ToString().ToLower() == "iva")
+                if (dr1["tipo"].ToString() == ((int)tipo_impuesto.retenido).ToString() && dr1["impuesto"].ToString().ToLower() == "iva")
                 {
                     if (dr1["importeImpuesto"].ToString() != "")
                     {
@@ -355,7 +355,7 @@ namespace GeneraPDF
 
                 // ISR is not summed. Each matching row overwrites the amount and rate, so the last
                 // row wins.
-                if (dr1["tipo"].ToString() == "2" && dr1["impuesto"].ToString().ToLower() == "isr")
+                if (dr1["tipo"].ToString() == ((int)tipo_impuesto.retenido).ToString() && dr1["impuesto"].ToString().ToLower() == "isr")
                 {
                     if (dr1["importeImpuesto"].ToString() != "")
                     {
@@ -457,8 +457,7 @@ namespace GeneraPDF
             }
 
             // The report gets a detached copy, while dtsCFD keeps the changes made above.
-            DataSet hola = responsedts.Copy();
-            return hola;
+            return responsedts.Copy();
         }
 
 
@@ -534,7 +533,7 @@ namespace GeneraPDF
             }
             catch (Exception e)
             {
-                strMensajeDeError = e.Message.ToString();
+                strMensajeDeError = e.Message;
                 return strMensajeDeError;
             }
         }
@@ -604,7 +603,7 @@ namespace GeneraPDF
             }
             catch (Exception e)
             {
-                strMensajeDeError = e.Message.ToString();
+                strMensajeDeError = e.Message;
                 return "";
             }
         }
@@ -633,7 +632,7 @@ namespace GeneraPDF
                 // that cannot be parsed, gives "".
                 DateTime fechaMinima = DateTime.Now.AddDays(-4);
 
-                if (timefecha <= Convert.ToDateTime(DateTime.Now) && timefecha >= Convert.ToDateTime(fechaMinima))
+                if (timefecha <= DateTime.Now && timefecha >= fechaMinima)
                 {
                     string time = timefecha.ToString(string.Format("{0:yyyy-MM-ddTHH:mm:ss}", timefecha));
                     return time;

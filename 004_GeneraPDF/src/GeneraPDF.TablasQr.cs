@@ -455,13 +455,9 @@ namespace GeneraPDF
                 // percent of the symbol is damaged, at the cost of a denser code for the same
                 // text.
                 var qrEncoder = new QrEncoder(Gma.QrCodeNet.Encoding.ErrorCorrectionLevel.H);
-                var qrCode = new Gma.QrCodeNet.Encoding.QrCode();
                 ISizeCalculation size;
 
-                System.Drawing.Color forecolor = System.Drawing.Color.Black;
-                System.Drawing.Color backcolor = System.Drawing.Color.White;
-
-                qrCode = qrEncoder.Encode(strQrCode);
+                var qrCode = qrEncoder.Encode(strQrCode);
 
                 // With a fixed size of 400 pixels and a zero quiet zone, the image is the bare
                 // symbol with no white border. Any margin a scanner needs must come from the
@@ -530,13 +526,9 @@ namespace GeneraPDF
             try
             {
                 var qrEncoder = new QrEncoder(Gma.QrCodeNet.Encoding.ErrorCorrectionLevel.H);
-                var qrCode = new Gma.QrCodeNet.Encoding.QrCode();
                 ISizeCalculation size;
 
-                System.Drawing.Color forecolor = System.Drawing.Color.Black;
-                System.Drawing.Color backcolor = System.Drawing.Color.White;
-
-                qrCode = qrEncoder.Encode(sTextoCodigoQr);
+                var qrCode = qrEncoder.Encode(sTextoCodigoQr);
 
                 size = new FixedCodeSize(400, QuietZoneModules.Zero);
                 var renderer = new GraphicsRenderer(size, System.Drawing.Brushes.Black, System.Drawing.Brushes.White);

@@ -30,13 +30,13 @@ namespace GeneraPDF
             // and Observaciones tables filled earlier survive and can be merged back in after the
             // XML is reloaded.
             dtsRespaldo = dtsCFD.Copy();
-            DataSet ds0 = new DataSet();
+            DataSet ds0;
             // dtsCFD is cleared before the reload so rows from a previously processed file do not
             // mix with the rows of this one.
             dtsCFD.Clear();
             ds0 = XMLtoDataset(ruta_xml);
             ds0.Dispose();
-            DataSet ds = new DataSet();
+            DataSet ds;
             // Leer_XML and AgregarXML both take the same path; the QR call, the timbre block and
             // the tax lookups below rely on the fields and tables they fill, so they have to run
             // before any of those.
@@ -213,7 +213,7 @@ namespace GeneraPDF
             //Apartir de la 3.3 agregar los campos al timbrado
             #region
             //Impuestos
-            valorImpuesto = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = 1");
+            valorImpuesto = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = " + (int)tipo_impuesto.trasladado);
             // IVATrasladado sums importeImpuesto over the rows with tipo = 1. If no row matches,
             // Compute returns DBNull, so the column gets DBNull.
             ds.Tables["TimbreFiscal"].Rows[0]["IVATrasladado"] = valorImpuesto;
@@ -236,7 +236,7 @@ namespace GeneraPDF
             }
             else { ds.Tables["TimbreFiscal"].Rows[0]["importeIVATrasladado"] = 0; }
             //-----------------------------------------------------------
-            valorImpuesto = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = 2");
+            valorImpuesto = dtsCFD.Tables["Impuestos"].Compute("Sum(importeImpuesto)", "tipo = " + (int)tipo_impuesto.retenido);
             // Rows with tipo = 2 are summed as IVARetenido. DBNull from an empty match prints as
             // "", and that case stores 0 instead.
             if (valorImpuesto.ToString() != "")
@@ -728,7 +728,7 @@ namespace GeneraPDF
             }
             Ticket.AgregarLinea("*Este documento es una representación impresa de un CFDI\n", Ticket.AlineacionLetra.Izquierda, Ticket.TamanoDeLetra.Pequeño, FontStyle.Regular);
             //---------------------------------------------------------------
-            Ticket.QrCode = new Bitmap(Bitmap.FromStream(new MemoryStream(codigoQr)), new Size(Convert.ToInt32(150), Convert.ToInt32(150)));
+            Ticket.QrCode = new Bitmap(Bitmap.FromStream(new MemoryStream(codigoQr)), new Size(150, 150));
         }
     }
 }

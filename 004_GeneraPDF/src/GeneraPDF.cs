@@ -440,7 +440,7 @@ namespace GeneraPDF
                 XmlTextWriter textWritter = new XmlTextWriter(stream, Encoding.UTF8);
                 XmlDocument doc = new XmlDocument();
                 doc.Load(RutaArchivoXML);
-                String str = doc.InnerXml.ToString();
+                String str = doc.InnerXml;
                 Byte[] encodedBytes = Encoding.UTF8.GetBytes(str);
                 XML = Encoding.UTF8.GetString(encodedBytes);
                 int inicia = -1;
