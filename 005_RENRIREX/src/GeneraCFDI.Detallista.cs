@@ -545,7 +545,7 @@ namespace RENRIREX
           }
           else
           {
-            DateTime dtReferenceData = new DateTime();
+            DateTime dtReferenceDate = new DateTime();
             if (numeroCompra == "")
             {
               _codigoError = 256;
@@ -570,7 +570,7 @@ namespace RENRIREX
               {
                 try
                 {
-                  dtReferenceData = DateTime.Parse(referenceDate);
+                  dtReferenceDate = DateTime.Parse(referenceDate);
                 }
                 catch
                 {
@@ -594,7 +594,7 @@ namespace RENRIREX
                 _xmlWrite.WriteStartElement("detallista:ReferenceDate");
                 // The "K" specifier adds an offset only when the parsed text carried zone
                 // information. A plain date yields just yyyy-MM-dd.
-                _xmlWrite.WriteNmToken(dtReferenceData.ToString("yyyy-MM-ddK"));
+                _xmlWrite.WriteNmToken(dtReferenceDate.ToString("yyyy-MM-ddK"));
                 _xmlWrite.WriteEndElement();
               }
               _xmlWrite.WriteEndElement();

@@ -21,34 +21,34 @@ namespace RENRIREX
 			
 			    double totalImpuestosTrasladados = 0;
 			    double totalImpuestosRetenidos = 0;
-			    double totalImpTrasl = 0;
-			    double totalImpRetenidios = 0;
-			    double totalPercepciones = 0;
-			    double totalPerexen = 0;
-			    double totalDeducciones = 0;
-			    double totalDedexen = 0;
-			    DataTable impuestosTraslado = new DataTable();
-			    impuestosTraslado.Columns.Add("Tipo");
-			    impuestosTraslado.Columns.Add("Impuesto");
-			    impuestosTraslado.Columns.Add("Tasa");
-			    impuestosTraslado.Columns.Add("Importe");
+			    double totalTrasladosLocales = 0;
+			    double totalRetencionesLocales = 0;
+			    double totalPercepcionesGravado = 0;
+			    double totalPercepcionesExento = 0;
+			    double totalDeduccionesGravado = 0;
+			    double totalDeduccionesExento = 0;
+			    DataTable impuestosFederales = new DataTable();
+			    impuestosFederales.Columns.Add("Tipo");
+			    impuestosFederales.Columns.Add("Impuesto");
+			    impuestosFederales.Columns.Add("Tasa");
+			    impuestosFederales.Columns.Add("Importe");
 			    DataTable impuestosLocales = new DataTable();
 			    impuestosLocales.Columns.Add("Tipo");
 			    impuestosLocales.Columns.Add("Impuesto");
 			    impuestosLocales.Columns.Add("Tasa");
 			    impuestosLocales.Columns.Add("Importe");
-			    DataTable percepcioness = new DataTable();
-			    percepcioness.Columns.Add("Tipo");
-			    percepcioness.Columns.Add("Clave");
-			    percepcioness.Columns.Add("Concepto");
-			    percepcioness.Columns.Add("ImporteGravado");
-			    percepcioness.Columns.Add("ImporteExento");
-			    DataTable deduccioness = new DataTable();
-			    deduccioness.Columns.Add("Tipo");
-			    deduccioness.Columns.Add("Clave");
-			    deduccioness.Columns.Add("Concepto");
-			    deduccioness.Columns.Add("ImporteGravado");
-			    deduccioness.Columns.Add("ImporteExento");
+			    DataTable tablaPercepciones = new DataTable();
+			    tablaPercepciones.Columns.Add("Tipo");
+			    tablaPercepciones.Columns.Add("Clave");
+			    tablaPercepciones.Columns.Add("Concepto");
+			    tablaPercepciones.Columns.Add("ImporteGravado");
+			    tablaPercepciones.Columns.Add("ImporteExento");
+			    DataTable tablaDeducciones = new DataTable();
+			    tablaDeducciones.Columns.Add("Tipo");
+			    tablaDeducciones.Columns.Add("Clave");
+			    tablaDeducciones.Columns.Add("Concepto");
+			    tablaDeducciones.Columns.Add("ImporteGravado");
+			    tablaDeducciones.Columns.Add("ImporteExento");
 
 
 			    //AGREGAR EL CERTIFICADO
@@ -67,8 +67,8 @@ namespace RENRIREX
 			    byte[] data = System.Text.Encoding.UTF8.GetBytes(TextoLayout);
 			    MemoryStream memorystream = new MemoryStream(data);
 			    StreamReader reader = new StreamReader(memorystream);
-			    string numEntidFed = "";
-			    string numEntidPMora = "";
+			    string ultimaClaveEntidad = "";
+			    string ultimoAmbito = "";
 			    for(var x=0;x<lineas.Length;x++)
 			    {
 				    if (_mensajeError != "") return;
@@ -143,9 +143,9 @@ namespace RENRIREX
 							    break;
                             case "[Concepto]":
 							    if(parametros.Length == 7) {
-								    string unidad = parametros[4]; 
+								    string descripcion = parametros[4]; 
 								    agregarConcepto(System.Convert.ToDouble(parametros[1]), parametros[2],
-								    parametros[3], unidad, System.Convert.ToDouble(parametros[5]),
+								    parametros[3], descripcion, System.Convert.ToDouble(parametros[5]),
 								    System.Convert.ToDouble(parametros[6]),"");
 								    }
 							    if(parametros.Length == 8) 
@@ -160,21 +160,21 @@ namespace RENRIREX
                                     break;
             
                             case "[Impuestos]":
-								    DataRow rowTraslado = impuestosTraslado.NewRow();
+								    DataRow filaImpuesto = impuestosFederales.NewRow();
 								    if (parametros[1] == "retenido" || parametros[1] == "Retenido") {
-									    rowTraslado["Tipo"] = parametros[1];
-									    rowTraslado["Impuesto"] = parametros[2];
-									    rowTraslado["Importe"] = System.Convert.ToDouble(parametros[4]);
+									    filaImpuesto["Tipo"] = parametros[1];
+									    filaImpuesto["Impuesto"] = parametros[2];
+									    filaImpuesto["Importe"] = System.Convert.ToDouble(parametros[4]);
 									    totalImpuestosRetenidos = totalImpuestosRetenidos + System.Convert.ToDouble(parametros[4]);
-									    impuestosTraslado.Rows.Add(rowTraslado);
+									    impuestosFederales.Rows.Add(filaImpuesto);
 								    }
 								    else if(parametros[1] == "trasladado" || parametros[1] == "Trasladado" || parametros[1] == "traslado") {
-									    rowTraslado["Tipo"] = parametros[1];
-									    rowTraslado["Impuesto"] = parametros[2];
-									    rowTraslado["Tasa"] = parametros[3];
-									    rowTraslado["Importe"] = System.Convert.ToDouble(parametros[4]);
+									    filaImpuesto["Tipo"] = parametros[1];
+									    filaImpuesto["Impuesto"] = parametros[2];
+									    filaImpuesto["Tasa"] = parametros[3];
+									    filaImpuesto["Importe"] = System.Convert.ToDouble(parametros[4]);
 									    totalImpuestosTrasladados = totalImpuestosTrasladados + System.Convert.ToDouble(parametros[4]);
-									    impuestosTraslado.Rows.Add(rowTraslado);
+									    impuestosFederales.Rows.Add(filaImpuesto);
 								    }
 								    else {
 									    _codigoError = 506;
@@ -189,7 +189,7 @@ namespace RENRIREX
 								    rowTrasladoLocal["Impuesto"] = parametros[1];
 								    rowTrasladoLocal["Tasa"] = parametros[2];
 								    rowTrasladoLocal["Importe"] = parametros[3];
-								    totalImpTrasl = totalImpTrasl + System.Convert.ToDouble(parametros[3]);
+								    totalTrasladosLocales = totalTrasladosLocales + System.Convert.ToDouble(parametros[3]);
 								    impuestosLocales.Rows.Add(rowTrasladoLocal);
 							    break;
                             case "[Retencion local]":
@@ -198,7 +198,7 @@ namespace RENRIREX
 								    rowRetencionLocal["Impuesto"] = parametros[1];
 								    rowRetencionLocal["Tasa"] = parametros[2];
 								    rowRetencionLocal["Importe"] = parametros[3];
-								    totalImpRetenidios = totalImpRetenidios + System.Convert.ToDouble(parametros[3]);
+								    totalRetencionesLocales = totalRetencionesLocales + System.Convert.ToDouble(parametros[3]);
 								    impuestosLocales.Rows.Add(rowRetencionLocal);
 							    break;
 	
@@ -214,16 +214,16 @@ namespace RENRIREX
 								    }
 								    else {
 									    agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
-									    for(var y =0;y <impuestosTraslado.Rows.Count;y++) {
-									        if (impuestosTraslado.Rows[y]["Tipo"].ToString() == "retenido" || impuestosTraslado.Rows[y]["Tipo"].ToString() == "Retenido") {
-											    agregarRetencion(impuestosTraslado.Rows[y]["Impuesto"].ToString(),
-											    System.Convert.ToDouble(impuestosTraslado.Rows[y]["Importe"]));
+									    for(var y =0;y <impuestosFederales.Rows.Count;y++) {
+									        if (impuestosFederales.Rows[y]["Tipo"].ToString() == "retenido" || impuestosFederales.Rows[y]["Tipo"].ToString() == "Retenido") {
+											    agregarRetencion(impuestosFederales.Rows[y]["Impuesto"].ToString(),
+											    System.Convert.ToDouble(impuestosFederales.Rows[y]["Importe"]));
 									        }
-									        else if (impuestosTraslado.Rows[y]["Tipo"].ToString() == "trasladado" ||
-										        impuestosTraslado.Rows[y]["Tipo"].ToString() == "Trasladado") {
-											    agregarTraslado(impuestosTraslado.Rows[y]["Impuesto"].ToString(),
-											    System.Convert.ToDouble(impuestosTraslado.Rows[y]["Tasa"]),
-											    System.Convert.ToDouble(impuestosTraslado.Rows[y]["Importe"]));
+									        else if (impuestosFederales.Rows[y]["Tipo"].ToString() == "trasladado" ||
+										        impuestosFederales.Rows[y]["Tipo"].ToString() == "Trasladado") {
+											    agregarTraslado(impuestosFederales.Rows[y]["Impuesto"].ToString(),
+											    System.Convert.ToDouble(impuestosFederales.Rows[y]["Tasa"]),
+											    System.Convert.ToDouble(impuestosFederales.Rows[y]["Importe"]));
 									        }
 								        }
 								    }
@@ -238,17 +238,17 @@ namespace RENRIREX
 								    }
 							    	else {
 								    	agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
-									    for(int y =0; y < impuestosTraslado.Rows.Count;y++) {
-									        if (impuestosTraslado.Rows[y]["Tipo"].ToString() == "retenido" ||
-										    impuestosTraslado.Rows[y]["Tipo"].ToString() == "Retenido") {
-										        agregarRetencion(impuestosTraslado.Rows[y]["Impuesto"].ToString(),
-										        System.Convert.ToDouble(impuestosTraslado.Rows[y]["Importe"]));
+									    for(int y =0; y < impuestosFederales.Rows.Count;y++) {
+									        if (impuestosFederales.Rows[y]["Tipo"].ToString() == "retenido" ||
+										    impuestosFederales.Rows[y]["Tipo"].ToString() == "Retenido") {
+										        agregarRetencion(impuestosFederales.Rows[y]["Impuesto"].ToString(),
+										        System.Convert.ToDouble(impuestosFederales.Rows[y]["Importe"]));
 									        }
-									        else if (impuestosTraslado.Rows[y]["Tipo"].ToString() == "trasladado" ||
-										    impuestosTraslado.Rows[y]["Tipo"].ToString() == "Trasladado") {
-										        agregarTraslado(impuestosTraslado.Rows[y]["Impuesto"].ToString(),
-										        System.Convert.ToDouble(impuestosTraslado.Rows[y]["Tasa"]),
-										        System.Convert.ToDouble(impuestosTraslado.Rows[y]["Importe"]));
+									        else if (impuestosFederales.Rows[y]["Tipo"].ToString() == "trasladado" ||
+										    impuestosFederales.Rows[y]["Tipo"].ToString() == "Trasladado") {
+										        agregarTraslado(impuestosFederales.Rows[y]["Impuesto"].ToString(),
+										        System.Convert.ToDouble(impuestosFederales.Rows[y]["Tasa"]),
+										        System.Convert.ToDouble(impuestosFederales.Rows[y]["Importe"]));
 									        }
 								        }
 							        }
@@ -264,80 +264,80 @@ namespace RENRIREX
                                     parametros[20], System.Convert.ToDouble(parametros[21]));
 							    break;
                             case "[Percepcion]":
-									    DataRow percepciones = percepcioness.NewRow();
+									    DataRow percepciones = tablaPercepciones.NewRow();
 									    percepciones["Tipo"] = parametros[1];
 									    percepciones["Clave"] = parametros[2];
 									    percepciones["Concepto"] = parametros[3];
 									    percepciones["ImporteGravado"] = parametros[4];
 									    percepciones["ImporteExento"] = parametros[5];
-									    totalPercepciones = totalPercepciones + System.Convert.ToDouble(parametros[4]);
-									    totalPerexen = totalPerexen + System.Convert.ToDouble(parametros[5]);
-								    percepcioness.Rows.Add(percepciones);
+									    totalPercepcionesGravado = totalPercepcionesGravado + System.Convert.ToDouble(parametros[4]);
+									    totalPercepcionesExento = totalPercepcionesExento + System.Convert.ToDouble(parametros[5]);
+								    tablaPercepciones.Rows.Add(percepciones);
 								    break;
                             case "[Deduccion]":
-									    DataRow deducciones = deduccioness.NewRow();
+									    DataRow deducciones = tablaDeducciones.NewRow();
 									    deducciones["Tipo"] = parametros[1];
 									    deducciones["Clave"] = parametros[2];
 									    deducciones["Concepto"] = parametros[3];
 									    deducciones["ImporteGravado"] = parametros[4];
 									    deducciones["ImporteExento"] = parametros[5];
-									    totalDeducciones = totalDeducciones + System.Convert.ToDouble(parametros[4]);
-									    totalDedexen = totalDedexen + System.Convert.ToDouble(parametros[5]);
-									    deduccioness.Rows.Add(deducciones);
+									    totalDeduccionesGravado = totalDeduccionesGravado + System.Convert.ToDouble(parametros[4]);
+									    totalDeduccionesExento = totalDeduccionesExento + System.Convert.ToDouble(parametros[5]);
+									    tablaDeducciones.Rows.Add(deducciones);
                                     break;
 							
                             case "[Nomina_HoraExtra]":
-                                if (totalPercepciones != 0 || totalPerexen != 0) {
-									    agregarPercepciones(totalPercepciones, totalPerexen);
-									    for(int y2 =0; y2 < percepcioness.Rows.Count; y2++) {
-										    agregarPercepcion(System.Convert.ToInt32(percepcioness.Rows[y2]["Tipo"]),
-										    percepcioness.Rows[y2]["Clave"].ToString(),
-										    percepcioness.Rows[y2]["Concepto"].ToString(),
-										    System.Convert.ToDouble(percepcioness.Rows[y2]["ImporteGravado"]),
-										    System.Convert.ToDouble(percepcioness.Rows[y2]["ImporteExento"]));
+                                if (totalPercepcionesGravado != 0 || totalPercepcionesExento != 0) {
+									    agregarPercepciones(totalPercepcionesGravado, totalPercepcionesExento);
+									    for(int y2 =0; y2 < tablaPercepciones.Rows.Count; y2++) {
+										    agregarPercepcion(System.Convert.ToInt32(tablaPercepciones.Rows[y2]["Tipo"]),
+										    tablaPercepciones.Rows[y2]["Clave"].ToString(),
+										    tablaPercepciones.Rows[y2]["Concepto"].ToString(),
+										    System.Convert.ToDouble(tablaPercepciones.Rows[y2]["ImporteGravado"]),
+										    System.Convert.ToDouble(tablaPercepciones.Rows[y2]["ImporteExento"]));
 									    }
-									    totalPercepciones = 0;
-									    totalPerexen = 0;
+									    totalPercepcionesGravado = 0;
+									    totalPercepcionesExento = 0;
 								    }
-								    if (totalDeducciones != 0 || totalDedexen != 0) {
-									    agregarDeducciones(totalDeducciones, totalDedexen);
-									    for(int y3=0;y3 <deduccioness.Rows.Count;y3++) {
-										    agregarDeduccion(System.Convert.ToInt32(deduccioness.Rows[y3]["Tipo"]),
-											deduccioness.Rows[y3]["Clave"].ToString(),
-											deduccioness.Rows[y3]["Concepto"].ToString(),
-											System.Convert.ToDouble(deduccioness.Rows[y3]["ImporteGravado"]),
-											System.Convert.ToDouble(deduccioness.Rows[y3]["ImporteExento"]));
+								    if (totalDeduccionesGravado != 0 || totalDeduccionesExento != 0) {
+									    agregarDeducciones(totalDeduccionesGravado, totalDeduccionesExento);
+									    for(int y3=0;y3 <tablaDeducciones.Rows.Count;y3++) {
+										    agregarDeduccion(System.Convert.ToInt32(tablaDeducciones.Rows[y3]["Tipo"]),
+											tablaDeducciones.Rows[y3]["Clave"].ToString(),
+											tablaDeducciones.Rows[y3]["Concepto"].ToString(),
+											System.Convert.ToDouble(tablaDeducciones.Rows[y3]["ImporteGravado"]),
+											System.Convert.ToDouble(tablaDeducciones.Rows[y3]["ImporteExento"]));
 									    }
-									    totalDeducciones = 0;
-									    totalDedexen = 0;
+									    totalDeduccionesGravado = 0;
+									    totalDeduccionesExento = 0;
                                     }
 								    agregarHorasExtra(System.Convert.ToInt32(parametros[1]), parametros[2].ToString(),
                                     System.Convert.ToInt32(parametros[3]), System.Convert.ToDouble(parametros[4]));
 							    break;
                             case "[Nomina_Incapacidad]":
-								    if (totalPercepciones != 0 || totalPerexen != 0) {
-									    agregarPercepciones(totalPercepciones, totalPerexen);
-									    for(int y4=0;y4<percepcioness.Rows.Count;y4++) {
-										    agregarPercepcion( System.Convert.ToInt32(percepcioness.Rows[y4]["Tipo"]),
-                                            percepcioness.Rows[y4]["Clave"].ToString(),
-											percepcioness.Rows[y4]["Concepto"].ToString(),
-											System.Convert.ToDouble(percepcioness.Rows[y4]["ImporteGravado"]),
-											System.Convert.ToDouble(percepcioness.Rows[y4]["ImporteExento"]));
+								    if (totalPercepcionesGravado != 0 || totalPercepcionesExento != 0) {
+									    agregarPercepciones(totalPercepcionesGravado, totalPercepcionesExento);
+									    for(int y4=0;y4<tablaPercepciones.Rows.Count;y4++) {
+										    agregarPercepcion( System.Convert.ToInt32(tablaPercepciones.Rows[y4]["Tipo"]),
+                                            tablaPercepciones.Rows[y4]["Clave"].ToString(),
+											tablaPercepciones.Rows[y4]["Concepto"].ToString(),
+											System.Convert.ToDouble(tablaPercepciones.Rows[y4]["ImporteGravado"]),
+											System.Convert.ToDouble(tablaPercepciones.Rows[y4]["ImporteExento"]));
 									    }
-									    totalPercepciones = 0;
-									    totalPerexen = 0;
+									    totalPercepcionesGravado = 0;
+									    totalPercepcionesExento = 0;
 								    }
-								    if (totalDeducciones != 0 || totalDedexen != 0) {
-									    agregarDeducciones(totalDeducciones, totalDedexen);
-									    for(int y5=0; y5<deduccioness.Rows.Count;y5++) {
-										    agregarDeduccion(System.Convert.ToInt32(deduccioness.Rows[y5]["Tipo"]),
-											deduccioness.Rows[y5]["Clave"].ToString(),
-											deduccioness.Rows[y5]["Concepto"].ToString(),
-											System.Convert.ToDouble(deduccioness.Rows[y5]["ImporteGravado"]),
-											System.Convert.ToDouble(deduccioness.Rows[y5]["ImporteExento"]));
+								    if (totalDeduccionesGravado != 0 || totalDeduccionesExento != 0) {
+									    agregarDeducciones(totalDeduccionesGravado, totalDeduccionesExento);
+									    for(int y5=0; y5<tablaDeducciones.Rows.Count;y5++) {
+										    agregarDeduccion(System.Convert.ToInt32(tablaDeducciones.Rows[y5]["Tipo"]),
+											tablaDeducciones.Rows[y5]["Clave"].ToString(),
+											tablaDeducciones.Rows[y5]["Concepto"].ToString(),
+											System.Convert.ToDouble(tablaDeducciones.Rows[y5]["ImporteGravado"]),
+											System.Convert.ToDouble(tablaDeducciones.Rows[y5]["ImporteExento"]));
 									    }
-									    totalDeducciones = 0;
-									    totalDedexen = 0;
+									    totalDeduccionesGravado = 0;
+									    totalDeduccionesExento = 0;
 								    }
 								    agregarIncapacidad(System.Convert.ToInt32(parametros[1]),
                                     System.Convert.ToInt32(parametros[2]), System.Convert.ToDouble(parametros[3]));
@@ -420,17 +420,17 @@ namespace RENRIREX
 								    }
 								    else if (!_agregadoIne) {
 									    agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
-									    for(int y6 =0; y6 < impuestosTraslado.Rows.Count;y6++) {
-										    if (impuestosTraslado.Rows[y6]["Tipo"].ToString() == "retenido" ||
-										    impuestosTraslado.Rows[y6]["Tipo"].ToString() == "Retenido") {
-											    agregarRetencion(impuestosTraslado.Rows[y6]["Impuesto"].ToString(),
-											    System.Convert.ToDouble(impuestosTraslado.Rows[y6]["Importe"]));
+									    for(int y6 =0; y6 < impuestosFederales.Rows.Count;y6++) {
+										    if (impuestosFederales.Rows[y6]["Tipo"].ToString() == "retenido" ||
+										    impuestosFederales.Rows[y6]["Tipo"].ToString() == "Retenido") {
+											    agregarRetencion(impuestosFederales.Rows[y6]["Impuesto"].ToString(),
+											    System.Convert.ToDouble(impuestosFederales.Rows[y6]["Importe"]));
 										    }
-										    else if (impuestosTraslado.Rows[y6]["Tipo"].ToString() == "trasladado" ||
-										    impuestosTraslado.Rows[y6]["Tipo"].ToString() == "Trasladado") {
-											    agregarTraslado(impuestosTraslado.Rows[y6]["Impuesto"].ToString(),
-											    System.Convert.ToDouble(impuestosTraslado.Rows[y6]["Tasa"]),
-											    System.Convert.ToDouble(impuestosTraslado.Rows[y6]["Importe"]));
+										    else if (impuestosFederales.Rows[y6]["Tipo"].ToString() == "trasladado" ||
+										    impuestosFederales.Rows[y6]["Tipo"].ToString() == "Trasladado") {
+											    agregarTraslado(impuestosFederales.Rows[y6]["Impuesto"].ToString(),
+											    System.Convert.ToDouble(impuestosFederales.Rows[y6]["Tasa"]),
+											    System.Convert.ToDouble(impuestosFederales.Rows[y6]["Importe"]));
 										    }
 									    }
 									    totalImpuestosTrasladados = 0;
@@ -445,9 +445,9 @@ namespace RENRIREX
 								    parametros[2].ToString() == "Ejecutivo Estatal") {
 									    if (_agregadoIne == false) { agregarIne("1.0", parametros[1].ToString(),
 									    parametros[2].ToString(), 0); }
-									    if (parametros[4].ToString() != numEntidFed) {
+									    if (parametros[4].ToString() != ultimaClaveEntidad) {
 										    agregarEntidad(parametros[4].ToString(), "");
-										    numEntidFed = parametros[4].ToString();
+										    ultimaClaveEntidad = parametros[4].ToString();
 									    }
 									    if(System.Convert.ToInt32(parametros[3]) != 0) {
 										    agregarIneContabilidad(System.Convert.ToInt32(parametros[3]));
@@ -455,10 +455,10 @@ namespace RENRIREX
 								    }
 								    else if (parametros[1].ToString() == "Precampaña" || parametros[1].ToString() == "Campaña") {
 									    if(_agregadoIne == false ) { agregarIne("1.0", parametros[1].ToString(), "", 0); }
-									    if(parametros[4].ToString() != numEntidFed || parametros[5].ToString() != numEntidPMora) {
+									    if(parametros[4].ToString() != ultimaClaveEntidad || parametros[5].ToString() != ultimoAmbito) {
 										    agregarEntidad(parametros[4].ToString(), parametros[5].ToString());
-										    numEntidFed = parametros[4].ToString();
-										    numEntidPMora = parametros[5].ToString();
+										    ultimaClaveEntidad = parametros[4].ToString();
+										    ultimoAmbito = parametros[5].ToString();
 									    }
 									    if(System.Convert.ToInt32(parametros[3]) != 0) {
 										    agregarIneContabilidad(System.Convert.ToInt32(parametros[3]));
@@ -472,17 +472,17 @@ namespace RENRIREX
 								    }
 								    else {
 									    agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
-									    for(int y7 =0; y7 < impuestosTraslado.Rows.Count;y7++) {
-										    if (impuestosTraslado.Rows[y7]["Tipo"].ToString() == "retenido" ||
-										    impuestosTraslado.Rows[y7]["Tipo"].ToString() == "Retenido") {
-											    agregarRetencion(impuestosTraslado.Rows[y7]["Impuesto"].ToString(), 
-                                                System.Convert.ToDouble(impuestosTraslado.Rows[y7]["Importe"]));
+									    for(int y7 =0; y7 < impuestosFederales.Rows.Count;y7++) {
+										    if (impuestosFederales.Rows[y7]["Tipo"].ToString() == "retenido" ||
+										    impuestosFederales.Rows[y7]["Tipo"].ToString() == "Retenido") {
+											    agregarRetencion(impuestosFederales.Rows[y7]["Impuesto"].ToString(), 
+                                                System.Convert.ToDouble(impuestosFederales.Rows[y7]["Importe"]));
 										    }
-										    else if (impuestosTraslado.Rows[y7]["Tipo"].ToString() == "trasladado" ||
-										    impuestosTraslado.Rows[y7]["Tipo"].ToString() == "Trasladado") {
-											    agregarTraslado(impuestosTraslado.Rows[y7]["Impuesto"].ToString(), 
-												System.Convert.ToDouble(impuestosTraslado.Rows[y7]["Tasa"]),
-												System.Convert.ToDouble(impuestosTraslado.Rows[y7]["Importe"]));
+										    else if (impuestosFederales.Rows[y7]["Tipo"].ToString() == "trasladado" ||
+										    impuestosFederales.Rows[y7]["Tipo"].ToString() == "Trasladado") {
+											    agregarTraslado(impuestosFederales.Rows[y7]["Impuesto"].ToString(), 
+												System.Convert.ToDouble(impuestosFederales.Rows[y7]["Tasa"]),
+												System.Convert.ToDouble(impuestosFederales.Rows[y7]["Importe"]));
 										    }
 									    }
 									    totalImpuestosTrasladados = 0;
@@ -500,22 +500,22 @@ namespace RENRIREX
                             case "[ComercioExt]":
 								    if (totalImpuestosTrasladados != 0 || totalImpuestosRetenidos != 0) {
 									    agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
-									    for(int y8 =0; y8 < impuestosTraslado.Rows.Count;y8++) {
-										    if (impuestosTraslado.Rows[y8]["Tipo"].ToString() == "retenido" ||
-										    impuestosTraslado.Rows[y8]["Tipo"].ToString() == "Retenido") {
-											    agregarRetencion(impuestosTraslado.Rows[y8]["Impuesto"].ToString(), 
-                                                System.Convert.ToDouble(impuestosTraslado.Rows[y8]["Importe"]));
+									    for(int y8 =0; y8 < impuestosFederales.Rows.Count;y8++) {
+										    if (impuestosFederales.Rows[y8]["Tipo"].ToString() == "retenido" ||
+										    impuestosFederales.Rows[y8]["Tipo"].ToString() == "Retenido") {
+											    agregarRetencion(impuestosFederales.Rows[y8]["Impuesto"].ToString(), 
+                                                System.Convert.ToDouble(impuestosFederales.Rows[y8]["Importe"]));
 										    }
-										    else if (impuestosTraslado.Rows[y8]["Tipo"].ToString() == "trasladado" ||
-										    impuestosTraslado.Rows[y8]["Tipo"].ToString() == "Trasladado" ||
-										    impuestosTraslado.Rows[y8]["Tipo"].ToString() == "traslado") {
-											    agregarTraslado(impuestosTraslado.Rows[y8]["Impuesto"].ToString(), 
-                                                System.Convert.ToDouble(impuestosTraslado.Rows[y8]["Tasa"]),
-                                                System.Convert.ToDouble(impuestosTraslado.Rows[y8]["Importe"]));
+										    else if (impuestosFederales.Rows[y8]["Tipo"].ToString() == "trasladado" ||
+										    impuestosFederales.Rows[y8]["Tipo"].ToString() == "Trasladado" ||
+										    impuestosFederales.Rows[y8]["Tipo"].ToString() == "traslado") {
+											    agregarTraslado(impuestosFederales.Rows[y8]["Impuesto"].ToString(), 
+                                                System.Convert.ToDouble(impuestosFederales.Rows[y8]["Tasa"]),
+                                                System.Convert.ToDouble(impuestosFederales.Rows[y8]["Importe"]));
 										    } else {
 											    _codigoError = 500;
 											    _mensajeError = "No se identificó la etiqueta: " +
-												impuestosTraslado.Rows[y8]["Tipo"].ToString();
+												impuestosFederales.Rows[y8]["Tipo"].ToString();
 										    }
 									    }
 									    totalImpuestosTrasladados = 0;
@@ -576,43 +576,43 @@ namespace RENRIREX
 			
 		        if (_agregadoComplemento == false && _agregadoImpuestos == false) {
 				    agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
-				    for(int x2=0;x2 < impuestosTraslado.Rows.Count;x2++) {
-					    if (impuestosTraslado.Rows[x2]["Tipo"].ToString() == "retenido" ||
-					    impuestosTraslado.Rows[x2]["Tipo"].ToString() == "Retenido") {
-						    agregarRetencion(impuestosTraslado.Rows[x2]["Impuesto"].ToString(),
-						    System.Convert.ToDouble(impuestosTraslado.Rows[x2]["Importe"]));
+				    for(int x2=0;x2 < impuestosFederales.Rows.Count;x2++) {
+					    if (impuestosFederales.Rows[x2]["Tipo"].ToString() == "retenido" ||
+					    impuestosFederales.Rows[x2]["Tipo"].ToString() == "Retenido") {
+						    agregarRetencion(impuestosFederales.Rows[x2]["Impuesto"].ToString(),
+						    System.Convert.ToDouble(impuestosFederales.Rows[x2]["Importe"]));
 					    }
-					    else if (impuestosTraslado.Rows[x2]["Tipo"].ToString() == "trasladado" ||
-					    impuestosTraslado.Rows[x2]["Tipo"].ToString() == "Trasladado") {
-						    agregarTraslado(impuestosTraslado.Rows[x2]["Impuesto"].ToString(),
-						    System.Convert.ToDouble(impuestosTraslado.Rows[x2]["Tasa"]),
-						    System.Convert.ToDouble(impuestosTraslado.Rows[x2]["Importe"]));
+					    else if (impuestosFederales.Rows[x2]["Tipo"].ToString() == "trasladado" ||
+					    impuestosFederales.Rows[x2]["Tipo"].ToString() == "Trasladado") {
+						    agregarTraslado(impuestosFederales.Rows[x2]["Impuesto"].ToString(),
+						    System.Convert.ToDouble(impuestosFederales.Rows[x2]["Tasa"]),
+						    System.Convert.ToDouble(impuestosFederales.Rows[x2]["Importe"]));
 					    }
 				    }
 			    }
-			    if (totalPercepciones != 0 || totalPerexen != 0) {
-				    agregarPercepciones(totalPercepciones, totalPerexen);
-				    for(int x3 =0; x3 < percepcioness.Rows.Count; x3++) {
-					    agregarPercepcion(System.Convert.ToInt32(percepcioness.Rows[x3]["Tipo"]),
-					    percepcioness.Rows[x3]["Clave"].ToString(),
-					    percepcioness.Rows[x3]["Concepto"].ToString(),
-					    System.Convert.ToDouble(percepcioness.Rows[x3]["ImporteGravado"]),
-					    System.Convert.ToDouble(percepcioness.Rows[x3]["ImporteExento"]));
+			    if (totalPercepcionesGravado != 0 || totalPercepcionesExento != 0) {
+				    agregarPercepciones(totalPercepcionesGravado, totalPercepcionesExento);
+				    for(int x3 =0; x3 < tablaPercepciones.Rows.Count; x3++) {
+					    agregarPercepcion(System.Convert.ToInt32(tablaPercepciones.Rows[x3]["Tipo"]),
+					    tablaPercepciones.Rows[x3]["Clave"].ToString(),
+					    tablaPercepciones.Rows[x3]["Concepto"].ToString(),
+					    System.Convert.ToDouble(tablaPercepciones.Rows[x3]["ImporteGravado"]),
+					    System.Convert.ToDouble(tablaPercepciones.Rows[x3]["ImporteExento"]));
 				    }
 			    }
         
-			    if (totalDeducciones != 0 || totalDedexen != 0) {
-				    agregarDeducciones(totalDeducciones, totalDedexen);
-				    for(int x4=0;x4<deduccioness.Rows.Count;x4++) {
-					    agregarDeduccion(System.Convert.ToInt32(deduccioness.Rows[x4]["Tipo"]),
-						deduccioness.Rows[x4]["Clave"].ToString(),
-						deduccioness.Rows[x4]["Concepto"].ToString(),
-						System.Convert.ToDouble(deduccioness.Rows[x4]["ImporteGravado"]),
-						System.Convert.ToDouble(deduccioness.Rows[x4]["ImporteExento"]));
+			    if (totalDeduccionesGravado != 0 || totalDeduccionesExento != 0) {
+				    agregarDeducciones(totalDeduccionesGravado, totalDeduccionesExento);
+				    for(int x4=0;x4<tablaDeducciones.Rows.Count;x4++) {
+					    agregarDeduccion(System.Convert.ToInt32(tablaDeducciones.Rows[x4]["Tipo"]),
+						tablaDeducciones.Rows[x4]["Clave"].ToString(),
+						tablaDeducciones.Rows[x4]["Concepto"].ToString(),
+						System.Convert.ToDouble(tablaDeducciones.Rows[x4]["ImporteGravado"]),
+						System.Convert.ToDouble(tablaDeducciones.Rows[x4]["ImporteExento"]));
 				    }
 			    }
-			    if (totalImpTrasl != 0 || totalImpRetenidios != 0) {
-				    agregarImpuestosLocales("1.0", totalImpRetenidios, totalImpTrasl);
+			    if (totalTrasladosLocales != 0 || totalRetencionesLocales != 0) {
+				    agregarImpuestosLocales("1.0", totalRetencionesLocales, totalTrasladosLocales);
 			        for(int x5=0;x5<impuestosLocales.Rows.Count;x5++) {
 				        if(impuestosLocales.Rows[x5]["Tipo"].ToString() == "retenido") {
 					        agregarRetencionesLocales(impuestosLocales.Rows[x5]["Impuesto"].ToString(),
@@ -630,16 +630,16 @@ namespace RENRIREX
 		    #region "PAC"
 		    public void timbrar(string usuario, string password, string urlTimbrar, string rutaGuardarXml, string nombreXml) {
 			    if (_mensajeError != "") return;
-			    WSGeneraCFDI.Service WSgenerarXML = new WSGeneraCFDI.Service();
+			    WSGeneraCFDI.Service servicio = new WSGeneraCFDI.Service();
 			    WSGeneraCFDI.AuthSoapHd Authenticacion = new WSGeneraCFDI.AuthSoapHd();
 			    WSGeneraCFDI.StructCfd Recibo = new WSGeneraCFDI.StructCfd();
-                var _with1 = WSgenerarXML;
+                var _with1 = servicio;
 
 			    _with1.Url = urlTimbrar;
 			    Authenticacion.strPassword = password;
 			    Authenticacion.strUserName = usuario;
-			    WSgenerarXML.AuthSoapHdValue = Authenticacion;
-			    Recibo = WSgenerarXML.GetTicket(CodificarABase64(_xml));
+			    servicio.AuthSoapHdValue = Authenticacion;
+			    Recibo = servicio.GetTicket(CodificarABase64(_xml));
 			    if (Recibo.state == 0) {
 				    _xml = DecodificarBase64ACadena(Recibo.Cfdi);
 				    _selloSat = leerValorXML(_xml, "selloSAT", "");
@@ -655,7 +655,7 @@ namespace RENRIREX
                     _mensajeError = "Se timbró incorrectamente: " + Recibo.state + "-" +  Recibo.Descripcion;
                     return;
                 }
-			    WSgenerarXML.Dispose();
+			    servicio.Dispose();
 			    Recibo = null;
 			    Authenticacion = null;
 			    System.GC.Collect();

@@ -116,10 +116,10 @@ namespace RENRIREX
             // The namespace list fixes the prefixes written to the output. Elements come out as
             // nomina12: and the schemaLocation attribute as xsi:, instead of prefixes chosen by
             // the serializer.
-            System.Xml.Serialization.XmlSerializer xsSubmit = new System.Xml.Serialization.XmlSerializer(typeof(CFDI_GenCodigo.Nomina));
-            System.Xml.Serialization.XmlSerializerNamespaces xmlnsEmpty = new System.Xml.Serialization.XmlSerializerNamespaces();
-            xmlnsEmpty.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
-            xmlnsEmpty.Add("nomina12", "http://www.sat.gob.mx/nomina12");
+            System.Xml.Serialization.XmlSerializer serializador = new System.Xml.Serialization.XmlSerializer(typeof(CFDI_GenCodigo.Nomina));
+            System.Xml.Serialization.XmlSerializerNamespaces prefijos = new System.Xml.Serialization.XmlSerializerNamespaces();
+            prefijos.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
+            prefijos.Add("nomina12", "http://www.sat.gob.mx/nomina12");
 
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             // Serializing through a navigator on an empty XmlDocument writes the complement
@@ -130,13 +130,13 @@ namespace RENRIREX
             // The writer has to be closed before the document is used. Until it is disposed, the
             // appended content may not yet be in the DOM, and DocumentElement could still be null.
             using (System.Xml.XmlWriter writer = nav.AppendChild())
-                xsSubmit.Serialize(writer, Nomina, xmlnsEmpty);
+                serializador.Serialize(writer, Nomina, prefijos);
 
             // schemaLocation holds namespace–location pairs separated by a space. It is added
             // after serialization because the serialized object carries no such attribute.
-            System.Xml.XmlAttribute XSI = doc.CreateAttribute("xsi", "schemaLocation", "http://www.w3.org/2001/XMLSchema-instance");
-            XSI.Value = "http://www.sat.gob.mx/nomina12 http://www.sat.gob.mx/sitio_internet/cfd/nomina/nomina12.xsd";
-            doc.DocumentElement.Attributes.Append(XSI);
+            System.Xml.XmlAttribute atributoSchemaLocation = doc.CreateAttribute("xsi", "schemaLocation", "http://www.w3.org/2001/XMLSchema-instance");
+            atributoSchemaLocation.Value = "http://www.sat.gob.mx/nomina12 http://www.sat.gob.mx/sitio_internet/cfd/nomina/nomina12.xsd";
+            doc.DocumentElement.Attributes.Append(atributoSchemaLocation);
 
             return doc.DocumentElement;
         }

@@ -134,10 +134,10 @@ namespace RENRIREX
             XmlNode nodeDeducciones = nodeNomina.SelectSingleNode("nomina12:Deducciones", cfdiNS);
             if (nodeDeducciones == null)
                 return;
-            XmlNodeList nodeNomDeduccionesISR = nodeDeducciones.SelectNodes("nomina12:Deduccion" + xp, cfdiNS);
-            if (nodeNomDeduccionesISR.Count > 0)
+            XmlNodeList nodesOtrasDeducciones = nodeDeducciones.SelectNodes("nomina12:Deduccion" + xp, cfdiNS);
+            if (nodesOtrasDeducciones.Count > 0)
             {
-                decimal sumaDeducciones = nodeNomDeduccionesISR.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["Importe"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
+                decimal sumaDeducciones = nodesOtrasDeducciones.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["Importe"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
                 // When the attribute is missing, sDeducciones stays 0, so a non-zero sum raises
                 // code 0 a second time.
                 decimal sDeducciones = 0;
@@ -235,16 +235,16 @@ namespace RENRIREX
 
         private void nom_CompensacionSaldosAFavorAño()
         {
-            string anioR;
+            string anioComprobante;
             // Version 3.2 documents name the date attribute in lowercase. Both forms take the year
             // from the first four characters of the date.
             if (VersionCFDI == "3.2")
-                anioR = cfdi.Attributes["fecha"].Value.Substring(0,4);
+                anioComprobante = cfdi.Attributes["fecha"].Value.Substring(0,4);
             else
-                anioR = cfdi.Attributes["Fecha"].Value.Substring(0,4);
+                anioComprobante = cfdi.Attributes["Fecha"].Value.Substring(0,4);
             // The year is spliced into the XPath without quotes, so @Año is compared as a number.
             // Any compensation whose year is equal to or later than the invoice year raises 133.
-            XmlNodeList nodeSaldoAFavor = nodeNomina.SelectNodes("nomina12:OtrosPagos/nomina12:OtroPago/nomina12:CompensacionSaldosAFavor[@Año>=" + anioR + "]", cfdiNS);
+            XmlNodeList nodeSaldoAFavor = nodeNomina.SelectNodes("nomina12:OtrosPagos/nomina12:OtroPago/nomina12:CompensacionSaldosAFavor[@Año>=" + anioComprobante + "]", cfdiNS);
             if (nodeSaldoAFavor.Count > 0)
                 RaiseSampleEvent(133);
         }
@@ -266,15 +266,15 @@ namespace RENRIREX
             // so the method never returns false for these.
             string DigitoControl = CLABE.Substring(17, 1);
             string CLABESinDigito = CLABE.Substring(0, 17);
-            int[] dcResults = new int[17];
+            int[] productosPonderados = new int[17];
             for (int i = 0; i < 17; i++)
             {
-                dcResults[i] = ( PesoParaDigito[i] * Convert.ToInt16(CLABESinDigito[i].ToString()) ) % 10;
+                productosPonderados[i] = ( PesoParaDigito[i] * Convert.ToInt16(CLABESinDigito[i].ToString()) ) % 10;
             }
             // Each weighted digit is reduced mod 10 before summing, and the outer % 10 turns a sum
             // ending in 0 into check digit 0 instead of 10. For example, a sum of 43 gives (10 -
             // 3) % 10 = 7, and a sum of 40 gives (10 - 0) % 10 = 0.
-            DigitoVerificar = ((10 - (dcResults.Sum() % 10)) % 10).ToString();
+            DigitoVerificar = ((10 - (productosPonderados.Sum() % 10)) % 10).ToString();
             return DigitoVerificar == DigitoControl;
         }
     

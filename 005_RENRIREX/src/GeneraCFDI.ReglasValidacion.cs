@@ -303,22 +303,22 @@ namespace RENRIREX
 			if (nodePer != null)
 			{
 				decimal decTotSueldos = 0;
-				decimal decSI = 0;
-				decimal decJPR = 0;
+				decimal totalSeparacionIndemnizacion = 0;
+				decimal totalJubilacionPensionRetiro = 0;
 				decimal decTotalPercXML = 0;
 				if (nodePer.Attributes["TotalSueldos"] != null)
 					decTotSueldos = Convert.ToDecimal(nodePer.Attributes["TotalSueldos"].Value);
 				if (nodePer.Attributes["TotalSeparacionIndemnizacion"] != null)
-					decSI = Convert.ToDecimal(nodePer.Attributes["TotalSeparacionIndemnizacion"].Value);
+					totalSeparacionIndemnizacion = Convert.ToDecimal(nodePer.Attributes["TotalSeparacionIndemnizacion"].Value);
 				if (nodePer.Attributes["TotalJubilacionPensionRetiro"] != null)
-					decJPR = Convert.ToDecimal(nodePer.Attributes["TotalJubilacionPensionRetiro"].Value);
+					totalJubilacionPensionRetiro = Convert.ToDecimal(nodePer.Attributes["TotalJubilacionPensionRetiro"].Value);
 				if (nodeNomina.Attributes["TotalPercepciones"] != null)
 					decTotalPercXML = Convert.ToDecimal(nodeNomina.Attributes["TotalPercepciones"].Value);
 				else
 					RaiseSampleEvent(63);
 				// Each missing subtotal counts as 0. Example: TotalSueldos 1000 and no other
 				// subtotals means TotalPercepciones must be exactly 1000.
-				if (decTotalPercXML != (decTotSueldos + decSI + decJPR))
+				if (decTotalPercXML != (decTotSueldos + totalSeparacionIndemnizacion + totalJubilacionPensionRetiro))
 					RaiseSampleEvent(63);
 
 			}
@@ -336,20 +336,20 @@ namespace RENRIREX
 			XmlNode NodeDed = nodeNomina.SelectSingleNode("nomina12:Deducciones", cfdiNS);
 			if (NodeDed != null)
 			{
-				decimal decTotalOD = 0;
-				decimal decTotalIR = 0;
+				decimal totalOtrasDeducciones = 0;
+				decimal totalImpuestosRetenidos = 0;
 				decimal decTotalDedXML = 0;
 				if (NodeDed.Attributes["TotalOtrasDeducciones"] != null)
-					decTotalOD = Convert.ToDecimal(NodeDed.Attributes["TotalOtrasDeducciones"].Value);
+					totalOtrasDeducciones = Convert.ToDecimal(NodeDed.Attributes["TotalOtrasDeducciones"].Value);
 				if (NodeDed.Attributes["TotalImpuestosRetenidos"] != null)
-					decTotalIR = Convert.ToDecimal(NodeDed.Attributes["TotalImpuestosRetenidos"].Value);
+					totalImpuestosRetenidos = Convert.ToDecimal(NodeDed.Attributes["TotalImpuestosRetenidos"].Value);
 				if (nodeNomina.Attributes["TotalDeducciones"] != null)
 					decTotalDedXML = Convert.ToDecimal(nodeNomina.Attributes["TotalDeducciones"].Value);
 				else
 					RaiseSampleEvent(65);
 				// The same scheme as rule 29: TotalDeducciones must equal TotalOtrasDeducciones
 				// plus TotalImpuestosRetenidos, with a missing part counted as 0.
-				if (decTotalDedXML != (decTotalOD + decTotalIR))
+				if (decTotalDedXML != (totalOtrasDeducciones + totalImpuestosRetenidos))
 					RaiseSampleEvent(65);
 
 			}
@@ -706,14 +706,14 @@ namespace RENRIREX
 					RaiseSampleEvent(99);
 				string strTipoPercep = "";
 				decimal decImporteGravado;
-				decimal decImporteExcento;
+				decimal decImporteExento;
 				foreach (XmlNode nodePer in nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS))
 				{
 					strTipoPercep = nodePer.Attributes["TipoPercepcion"].Value;
 					decImporteGravado = Convert.ToDecimal(nodePer.Attributes["ImporteGravado"].Value);
-					decImporteExcento = Convert.ToDecimal(nodePer.Attributes["ImporteExento"].Value);
+					decImporteExento = Convert.ToDecimal(nodePer.Attributes["ImporteExento"].Value);
 					// Each perception must carry a nonzero amount, taxed or exempt.
-					if ((decImporteGravado + decImporteExcento) == 0)
+					if ((decImporteGravado + decImporteExento) == 0)
 						RaiseSampleEvent(105);
 					if (!catTipoPercepcion(strTipoPercep))
 						RaiseSampleEvent(106);
@@ -728,14 +728,14 @@ namespace RENRIREX
 			if (nodeNomPer == null) return;
 			// Everything not classed as severance (022, 023, 025) or retirement (039, 044) counts
 			// as salary. These lists must stay in step with rules 51 and 52.
-			string strNodosJub = "[@TipoPercepcion != '022' and @TipoPercepcion != '023' and @TipoPercepcion != '025' and @TipoPercepcion != '039' and  @TipoPercepcion != '044']";
-			XmlNodeList nodesSI = nodeNomPer.SelectNodes("nomina12:Percepcion" + strNodosJub, cfdiNS);
-			if (nodesSI.Count > 0)
+			string filtroSueldos = "[@TipoPercepcion != '022' and @TipoPercepcion != '023' and @TipoPercepcion != '025' and @TipoPercepcion != '039' and  @TipoPercepcion != '044']";
+			XmlNodeList nodesSueldos = nodeNomPer.SelectNodes("nomina12:Percepcion" + filtroSueldos, cfdiNS);
+			if (nodesSueldos.Count > 0)
 			{
 				// The amounts are parsed with the invariant culture, while rule 49 uses
 				// Convert.ToDecimal with the current culture. The two agree only when the current
 				// culture reads "." as the decimal point.
-				decimal totalsueldos = nodesSI.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, CultureInfo.InvariantCulture)
+				decimal totalsueldos = nodesSueldos.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, CultureInfo.InvariantCulture)
 				+ decimal.Parse(per.Attributes["ImporteExento"].Value, CultureInfo.InvariantCulture)).Sum();
 
 				// This compares against decTotalSueldos, the field set by rule 49, so rule 49 must
@@ -832,8 +832,8 @@ namespace RENRIREX
 				return;
 
 			// Every Percepcion's ImporteGravado must sum to TotalGravado, which rule 49 reads.
-			decimal totalgrabado = nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS).Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, CultureInfo.InvariantCulture)).Sum();
-			if (decTotalGravado != totalgrabado)
+			decimal sumaGravado = nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS).Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, CultureInfo.InvariantCulture)).Sum();
+			if (decTotalGravado != sumaGravado)
 				RaiseSampleEvent(103);
 		}
 		#endregion

@@ -453,19 +453,19 @@ namespace RENRIREX
                 }
 
                 //Extraer nodo recien añadido
-                XmlNode nNodo = xDoc.ImportNode(GenerarXMLNode(), true);
+                XmlNode nodoNomina12 = xDoc.ImportNode(GenerarXMLNode(), true);
 
                 if (_agregadoComplemento)
                 {
-                    xDoc.DocumentElement["cfdi:Complemento"].AppendChild(nNodo);
+                    xDoc.DocumentElement["cfdi:Complemento"].AppendChild(nodoNomina12);
                 }
                 else
                 {
-                    XmlNode ncNodo = xDoc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", xDoc.DocumentElement.NamespaceURI.ToString());
-                    ncNodo.AppendChild(nNodo);
-                    XmlNode imp = xDoc.GetElementsByTagName("cfdi:Impuestos")[0];
+                    XmlNode nodoComplemento = xDoc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", xDoc.DocumentElement.NamespaceURI.ToString());
+                    nodoComplemento.AppendChild(nodoNomina12);
+                    XmlNode nodoImpuestos = xDoc.GetElementsByTagName("cfdi:Impuestos")[0];
 
-                    xDoc.DocumentElement.InsertAfter(ncNodo, imp);
+                    xDoc.DocumentElement.InsertAfter(nodoComplemento, nodoImpuestos);
                 }
 
                 ValidacionesAdicionales(xDoc.DocumentElement);
@@ -473,8 +473,8 @@ namespace RENRIREX
                 if (Esquema.Errores.Mensajes.Count > 0)
                 {
                     _codigoError = 50;
-                    foreach (string mensjaes in Esquema.Errores.Mensajes)
-                        _mensajeError += mensjaes + Environment.NewLine;
+                    foreach (string mensaje in Esquema.Errores.Mensajes)
+                        _mensajeError += mensaje + Environment.NewLine;
                 }
             }
 
@@ -596,23 +596,23 @@ namespace RENRIREX
         public void GenerarCO(Stream xml, string rutaEsquema)
         {
             XmlReader read = XmlReader.Create(xml);
-            generarCO(read, rutaEsquema);
+            generarCadenaOriginal(read, rutaEsquema);
         }
 
         //Wrapper para generar la cadena original
         void GenerarCO(XmlNode xml, string rutaEsquema)
         {
             XmlReader read = new XmlNodeReader(xml);
-            generarCO(read, rutaEsquema);
+            generarCadenaOriginal(read, rutaEsquema);
         }
 
-        void generarCO(XmlReader read, string rutaEsquema)
+        void generarCadenaOriginal(XmlReader read, string rutaEsquema)
         {
             if (_mensajeError != "") return;
-            _rutaEsquema = rutaEsquema;
+            _rutaXslt = rutaEsquema;
             if (rutaEsquema != "")
             {
-                if (!File.Exists(_rutaEsquema))
+                if (!File.Exists(_rutaXslt))
                 {
                     _codigoError = 501;
                     _mensajeError = "Error al generar la cadena original: El archivo del esquema no existe";
@@ -621,26 +621,26 @@ namespace RENRIREX
 
             MemoryStream output = new MemoryStream();
             output.Seek(0, SeekOrigin.Begin);
-            XslCompiledTransform cl = new XslCompiledTransform();
+            XslCompiledTransform xslt = new XslCompiledTransform();
             XsltArgumentList args = new XsltArgumentList();
 
             try
             {
                 if (rutaEsquema != "")
-                    cl.Load(_rutaEsquema);
+                    xslt.Load(_rutaXslt);
                 else
                 {
-                    StringReader ReadSchema = new StringReader(Resources.cadenaoriginal_3_2);
-                    XmlReader readSchema = XmlReader.Create(ReadSchema);
-                    cl.Load(readSchema);
+                    StringReader lectorTextoXslt = new StringReader(Resources.cadenaoriginal_3_2);
+                    XmlReader readSchema = XmlReader.Create(lectorTextoXslt);
+                    xslt.Load(readSchema);
                 }
 
-                cl.Transform(read, args, output);
-                byte[] dtBytes = output.ToArray();
-                byte[] data = new byte[dtBytes.Length - 3]; //achicamos el arreglo para que no se lleve los primeros 3 bytes de la cadena
-                for (int fCont = 3, i = 0; fCont < dtBytes.Length; fCont++, i++)
+                xslt.Transform(read, args, output);
+                byte[] bytesSalida = output.ToArray();
+                byte[] data = new byte[bytesSalida.Length - 3]; //achicamos el arreglo para que no se lleve los primeros 3 bytes de la cadena
+                for (int origen = 3, i = 0; origen < bytesSalida.Length; origen++, i++)
                 {
-                    data[i] = dtBytes[fCont];
+                    data[i] = bytesSalida[origen];
                 }             
                 _cadenaOriginal = Encoding.UTF8.GetString(data);
             }
@@ -652,7 +652,7 @@ namespace RENRIREX
 
             output.Dispose();
             read = null;
-            cl = null;
+            xslt = null;
             args = null;
             GC.Collect();
         }
@@ -706,36 +706,36 @@ namespace RENRIREX
 
         string remplazaValorXML(string xml, string atributo, string nodo, string nuevoValor)
         {
-            int l = 0;
-            int l1 = 0;
-            int location = 0;
+            int inicioValor = 0;
+            int finValor = 0;
+            int posicionNodo = 0;
 
             atributo = " " + atributo + "=\"";
 
             //Se buscar el nodo (si aplica)
             if (!string.IsNullOrEmpty(nodo))
             {
-                location = xml.IndexOf(":" + nodo);
+                posicionNodo = xml.IndexOf(":" + nodo);
             }
             //Está inalterable
-            if (location < 0) return xml;
+            if (posicionNodo < 0) return xml;
 
             //Se obtiene la ubicación inicial del atributo
-            l = xml.IndexOf(atributo, location) + atributo.Length;
+            inicioValor = xml.IndexOf(atributo, posicionNodo) + atributo.Length;
 
             //Si no existe es un error
-            if (l < atributo.Length)
+            if (inicioValor < atributo.Length)
             {
                 _codigoError = 502;
                 _mensajeError = "No se encontro el atributo: " + atributo + "\n";
                 return xml;
             }
 
-            l1 = xml.IndexOf("\"", l);
+            finValor = xml.IndexOf("\"", inicioValor);
 
             // primero se borra el valor anterior y luego se inserta el nuevo, para evitar que se acumulen los valores
-            xml = xml.Remove(l, l1 - l);
-            xml = xml.Insert(l, nuevoValor);
+            xml = xml.Remove(inicioValor, finValor - inicioValor);
+            xml = xml.Insert(inicioValor, nuevoValor);
 
             return xml;
         }
@@ -750,25 +750,25 @@ namespace RENRIREX
         string leerValorXML(string xml, string atributo, string nodo)
         {
             string valor;
-            int l = 0;
-            int l1 = 0;
-            int location = 0;
+            int inicioValor = 0;
+            int finValor = 0;
+            int posicionNodo = 0;
 
             atributo = " " + atributo + "=\"";
 
             //Se buscar el nodo (si aplica)
             if (!string.IsNullOrEmpty(nodo))
             {
-                location = xml.IndexOf(nodo);
+                posicionNodo = xml.IndexOf(nodo);
             }
             //Está inalterable
-            if (location < 0) return "";
+            if (posicionNodo < 0) return "";
 
             //Se obtiene la ubicación inicial del atributo
-            l = xml.IndexOf(atributo, location) + atributo.Length;
+            inicioValor = xml.IndexOf(atributo, posicionNodo) + atributo.Length;
 
             //Si no existe es un error
-            if (l < atributo.Length)
+            if (inicioValor < atributo.Length)
             {
                 _codigoError = 502;
                 _mensajeError = "No se encontro el atributo: " + atributo + "\n";
@@ -776,39 +776,39 @@ namespace RENRIREX
             }
 
             //Se lee el valor hasta la siguiente markup
-            l1 = xml.IndexOf("\"", l);
-            valor = xml.Substring(l, l1 - l);
+            finValor = xml.IndexOf("\"", inicioValor);
+            valor = xml.Substring(inicioValor, finValor - inicioValor);
             return valor;
         }
 
         string leerValorXML(string xml, string atributo, string nodo, string valorPredeterminado)
         {
             string valor;
-            int l = 0;
-            int l1 = 0;
-            int location = 0;
+            int inicioValor = 0;
+            int finValor = 0;
+            int posicionNodo = 0;
 
             atributo = " " + atributo + "=\"";
 
             //Se buscar el nodo (si aplica)
             if (!string.IsNullOrEmpty(nodo))
             {
-                location = xml.IndexOf(nodo);
+                posicionNodo = xml.IndexOf(nodo);
             }
             //Está inalterable
-            if (location < 0) return valorPredeterminado;
+            if (posicionNodo < 0) return valorPredeterminado;
 
             //Se obtiene la ubicación inicial del atributo
-            l = xml.IndexOf(atributo, location) + atributo.Length;
+            inicioValor = xml.IndexOf(atributo, posicionNodo) + atributo.Length;
             //Si no existe es un error
-            if (l < atributo.Length)
+            if (inicioValor < atributo.Length)
             {
                 return valorPredeterminado;
             }
 
             //Se lee el valor hasta la siguiente markup
-            l1 = xml.IndexOf("\"", l);
-            valor = xml.Substring(l, l1 - l);
+            finValor = xml.IndexOf("\"", inicioValor);
+            valor = xml.Substring(inicioValor, finValor - inicioValor);
             return valor;
         }
 

@@ -208,8 +208,8 @@ namespace RENRIREX
             //'El formato de DomicilioFiscal es el siguiente:
             //'"Domicilio|calle|noExterior|noInterior|colonia|localidad|referencia|municipio|estado|pais|codigoPostal|"
             string DomicilioFiscalCalle = leerValorXML(Cfdi_22, "calle", "Emisor", "");
-            string DomicilioFiscalNoInterior = leerValorXML(Cfdi_22, "noExterior", "Emisor", "");
-            string DomicilioFiscalNoExterior = leerValorXML(Cfdi_22, "noInterior", "Emisor", "");
+            string DomicilioFiscalNoExterior = leerValorXML(Cfdi_22, "noExterior", "Emisor", "");
+            string DomicilioFiscalNoInterior = leerValorXML(Cfdi_22, "noInterior", "Emisor", "");
             string DomicilioFiscalColonia = leerValorXML(Cfdi_22, "colonia", "Emisor", "");
             string DomicilioFiscalLocalidad = leerValorXML(Cfdi_22, "localidad", "Emisor", "");
             string DomicilioFiscalReferencia = leerValorXML(Cfdi_22, "referencia", "Emisor", "");
@@ -220,8 +220,8 @@ namespace RENRIREX
 
             agregarDomicilioFiscal(
                 DomicilioFiscalCalle,
-                DomicilioFiscalNoInterior,
                 DomicilioFiscalNoExterior,
+                DomicilioFiscalNoInterior,
                 DomicilioFiscalColonia,
                 DomicilioFiscalLocalidad,
                 DomicilioFiscalReferencia,
@@ -235,8 +235,8 @@ namespace RENRIREX
             //'El formato de ExpedidoEn es el siguiente:
             //'"ExpedidoEn|calle|noExterior|noInterior|colonia|localidad|referencia|municipio|estado|pais|codigoPostal|"
             string ExpedidoEnCalle = leerValorXML(Cfdi_22, "calle", "ExpedidoEn", "");
-            string ExpedidoEnNoInterior = leerValorXML(Cfdi_22, "noExterior", "ExpedidoEn", "");
-            string ExpedidoEnNoExterior = leerValorXML(Cfdi_22, "noInterior", "ExpedidoEn", "");
+            string ExpedidoEnNoExterior = leerValorXML(Cfdi_22, "noExterior", "ExpedidoEn", "");
+            string ExpedidoEnNoInterior = leerValorXML(Cfdi_22, "noInterior", "ExpedidoEn", "");
             string ExpedidoEnColonia = leerValorXML(Cfdi_22, "colonia", "ExpedidoEn", "");
             string ExpedidoEnLocalidad = leerValorXML(Cfdi_22, "localidad", "ExpedidoEn", "");
             string ExpedidoEnReferencia = leerValorXML(Cfdi_22, "referencia", "ExpedidoEn", "");
@@ -247,8 +247,8 @@ namespace RENRIREX
 
             agregarExpedidoEn(
                 ExpedidoEnCalle,
-                ExpedidoEnNoInterior,
                 ExpedidoEnNoExterior,
+                ExpedidoEnNoInterior,
                 ExpedidoEnColonia,
                 ExpedidoEnLocalidad,
                 ExpedidoEnReferencia,
@@ -276,8 +276,8 @@ namespace RENRIREX
             //'El formato de DomicilioReceptor es el siguiente:
             //'"DomicilioReceptor|calle|noExterior|noInterior|colonia|localidad|referencia|municipio|estado|pais|codigoPostal|"
             string DomicilioReceptorCalle = leerValorXML(Cfdi_22, "calle", "Receptor", "");
-            string DomicilioReceptorNoInterior = leerValorXML(Cfdi_22, "noExterior", "Receptor", "");
-            string DomicilioReceptorNoExterior = leerValorXML(Cfdi_22, "noInterior", "Receptor", "");
+            string DomicilioReceptorNoExterior = leerValorXML(Cfdi_22, "noExterior", "Receptor", "");
+            string DomicilioReceptorNoInterior = leerValorXML(Cfdi_22, "noInterior", "Receptor", "");
             string DomicilioReceptorColonia = leerValorXML(Cfdi_22, "colonia", "Receptor", "");
             string DomicilioReceptorLocalidad = leerValorXML(Cfdi_22, "localidad", "Receptor", "");
             string DomicilioReceptorReferencia = leerValorXML(Cfdi_22, "referencia", "Receptor", "");
@@ -287,8 +287,8 @@ namespace RENRIREX
             string DomicilioReceptorCodigoPostal = leerValorXML(Cfdi_22, "codigoPostal", "Receptor", "");
             agregarDomicilioReceptor(
                 DomicilioReceptorCalle,
-                DomicilioReceptorNoInterior,
                 DomicilioReceptorNoExterior,
+                DomicilioReceptorNoInterior,
                 DomicilioReceptorColonia,
                 DomicilioReceptorLocalidad,
                 DomicilioReceptorReferencia,
@@ -306,33 +306,33 @@ namespace RENRIREX
            // Substring throws.
            int fin = Cfdi_22.IndexOf("</Conceptos>") + 12;
            string ConceptosStr = Cfdi_22.Substring(ini, fin - ini);
-            byte[] encoding = System.Text.Encoding.UTF8.GetBytes(ConceptosStr);
-           DataSet ConceptosTable = new DataSet();
-           MemoryStream mStream = new MemoryStream(encoding);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(ConceptosStr);
+           DataSet conceptosDataSet = new DataSet();
+           MemoryStream mStream = new MemoryStream(bytes);
            // DTD processing is prohibited and no resolver is set, so the fragment cannot pull in
            // external entities or files.
            XmlReaderSettings lecturaSegura = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
            // The DataSet infers one table per repeated element name. Tables["Concepto"] and
            // Tables["Traslado"] are null when no such element exists, and the loops below then
            // throw NullReferenceException.
-           ConceptosTable.ReadXml(XmlReader.Create(mStream, lecturaSegura));
-           int itemCount = 0;
+           conceptosDataSet.ReadXml(XmlReader.Create(mStream, lecturaSegura));
+           int indice = 0;
            // Rows are visited in document order, so the concepts are added in the same order as in
            // the source XML.
-           while(itemCount <= ConceptosTable.Tables["Concepto"].Rows.Count - 1)
+           while(indice <= conceptosDataSet.Tables["Concepto"].Rows.Count - 1)
            {
             //Concepto
             //"Concepto|cantidad|unidad|noIdentificacion|descripcion|valorUnitario|importe|InformacionAduanera|"
-                double cantidad = Double.Parse(ConceptosTable.Tables["Concepto"].Rows[itemCount]["cantidad"].ToString());
+                double cantidad = Double.Parse(conceptosDataSet.Tables["Concepto"].Rows[indice]["cantidad"].ToString());
                 string noIdentificacion = "";
 
-                if (ConceptosTable.Tables["Concepto"].Columns.Contains("noIdentificacion"))
-                    noIdentificacion = ConceptosTable.Tables["Concepto"].Rows[itemCount]["noIdentificacion"].ToString();
+                if (conceptosDataSet.Tables["Concepto"].Columns.Contains("noIdentificacion"))
+                    noIdentificacion = conceptosDataSet.Tables["Concepto"].Rows[indice]["noIdentificacion"].ToString();
                 //unidad
-                string unidad = ConceptosTable.Tables["Concepto"].Rows[itemCount]["unidad"].ToString();
-                string descripcion = ConceptosTable.Tables["Concepto"].Rows[itemCount]["descripcion"].ToString();
-                double valorUnitario = Double.Parse(ConceptosTable.Tables["Concepto"].Rows[itemCount]["valorUnitario"].ToString());
-                double importe = Double.Parse(ConceptosTable.Tables["Concepto"].Rows[itemCount]["importe"].ToString());
+                string unidad = conceptosDataSet.Tables["Concepto"].Rows[indice]["unidad"].ToString();
+                string descripcion = conceptosDataSet.Tables["Concepto"].Rows[indice]["descripcion"].ToString();
+                double valorUnitario = Double.Parse(conceptosDataSet.Tables["Concepto"].Rows[indice]["valorUnitario"].ToString());
+                double importe = Double.Parse(conceptosDataSet.Tables["Concepto"].Rows[indice]["importe"].ToString());
 
                 agregarConcepto(
                     cantidad,
@@ -343,7 +343,7 @@ namespace RENRIREX
                     importe,
                     "" //Informacion Aduanera
                 );
-                itemCount += 1;
+                indice += 1;
            }
 
             //Aqui se pone el Agregar Impuesto
@@ -362,23 +362,23 @@ namespace RENRIREX
            // Adding 12, the length of "</Impuestos>", includes the closing tag in the cut.
            fin = Cfdi_22.IndexOf("</Impuestos>") + 12;
            string ImpuestosStr = Cfdi_22.Substring(ini, fin - ini);
-            encoding = System.Text.Encoding.UTF8.GetBytes(ImpuestosStr);
-           DataSet ImpuestosTable = new DataSet();
-           mStream = new MemoryStream(encoding);
-           ImpuestosTable.ReadXml(XmlReader.Create(mStream, lecturaSegura));
-           itemCount = 0;
+            bytes = System.Text.Encoding.UTF8.GetBytes(ImpuestosStr);
+           DataSet impuestosDataSet = new DataSet();
+           mStream = new MemoryStream(bytes);
+           impuestosDataSet.ReadXml(XmlReader.Create(mStream, lecturaSegura));
+           indice = 0;
            // Only transferred taxes are rebuilt from this fragment. Retentions appear here only as
            // the total passed to agregarImpuestos.
-           while(itemCount <= ImpuestosTable.Tables["Traslado"].Rows.Count - 1)
+           while(indice <= impuestosDataSet.Tables["Traslado"].Rows.Count - 1)
            {
             //Traslado
             //"Traslado|impuesto|tasa|importe"
                 agregarTraslado(
-                    ImpuestosTable.Tables["Traslado"].Rows[itemCount]["impuesto"].ToString(),
-                    Double.Parse(ImpuestosTable.Tables["Traslado"].Rows[itemCount]["tasa"].ToString()),
-                    Double.Parse(ImpuestosTable.Tables["Traslado"].Rows[itemCount]["importe"].ToString())
+                    impuestosDataSet.Tables["Traslado"].Rows[indice]["impuesto"].ToString(),
+                    Double.Parse(impuestosDataSet.Tables["Traslado"].Rows[indice]["tasa"].ToString()),
+                    Double.Parse(impuestosDataSet.Tables["Traslado"].Rows[indice]["importe"].ToString())
                 );
-                itemCount += 1;
+                indice += 1;
            }
         }      
 
@@ -427,8 +427,8 @@ namespace RENRIREX
         /// </summary>
         private string CodificarABase64(string strXML)
         {
-            byte[] encoding = Encoding.UTF8.GetBytes(strXML);
-            return Convert.ToBase64String(encoding);
+            byte[] bytes = Encoding.UTF8.GetBytes(strXML);
+            return Convert.ToBase64String(bytes);
         }
 
         /// <summary>
@@ -438,8 +438,8 @@ namespace RENRIREX
         {
             try
             {
-                byte[] decoding = Convert.FromBase64String(strXMLCodificado);
-                return Encoding.UTF8.GetString(decoding);
+                byte[] bytes = Convert.FromBase64String(strXMLCodificado);
+                return Encoding.UTF8.GetString(bytes);
             }
             catch
             {
@@ -1126,8 +1126,8 @@ namespace RENRIREX
         {
             // The stamping service returns the stamped document as Base64. Invalid Base64 throws
             // FormatException here, and the callers do not catch it.
-            byte[] b = Convert.FromBase64String(b64);
-            string xml = System.Text.Encoding.UTF8.GetString(b);
+            byte[] bytes = Convert.FromBase64String(b64);
+            string xml = System.Text.Encoding.UTF8.GetString(bytes);
 
             // When an addenda was stored by QuitarAddenda or AgregarAddenda, it replaces the root
             // closing tag. The stored text must therefore carry its own "</cfdi:Comprobante>"

@@ -335,26 +335,26 @@ namespace RENRIREX
             var assembly = Assembly.GetExecutingAssembly();
             // Resource names are the assembly's simple name plus ".Xmls.", followed by the file
             // name. Renaming the assembly or the folder breaks every Load.
-            var archivo = assembly.FullName.Split(',')[0] + ".Xmls";
+            var prefijoRecurso = assembly.FullName.Split(',')[0] + ".Xmls";
 
-            MensajesErrorXml.Load(assembly.GetManifestResourceStream(archivo + ".MensajesErrorNom12.xml"));
-            BancoXml.Load(assembly.GetManifestResourceStream(archivo + ".c_Banco.xml"));
-            CodigoPostalXml.Load(assembly.GetManifestResourceStream(archivo + ".c_CodigoPostal.xml"));
-            EstadoXml.Load(assembly.GetManifestResourceStream(archivo + ".c_Estado.xml"));
-            OrigenRecursoXml.Load(assembly.GetManifestResourceStream(archivo + ".c_OrigenRecurso.xml"));
-            PaisXml.Load(assembly.GetManifestResourceStream(archivo + ".c_Pais.xml"));
-            PeriodicidadPagoXml.Load(assembly.GetManifestResourceStream(archivo + ".c_PeriodicidadPago.xml"));
-            RegimenFiscalXml.Load(assembly.GetManifestResourceStream(archivo + ".c_RegimenFiscal.xml"));
-            RiesgoPuestoXml.Load(assembly.GetManifestResourceStream(archivo + ".c_RiesgoPuesto.xml"));
-            TipoContratoXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoContrato.xml"));
-            TipoDeduccionXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoDeduccion.xml"));
-            TipoHorasXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoHoras.xml"));
-            TipoIncapacidadXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoIncapacidad.xml"));
-            TipoJornadaXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoJornada.xml"));
-            TipoNominaXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoNomina.xml"));
-            TipoOtroPagoXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoOtroPago.xml"));
-            TipoPercepcionXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoPercepcion.xml"));
-            TipoRegimenXml.Load(assembly.GetManifestResourceStream(archivo + ".c_TipoRegimen.xml"));
+            MensajesErrorXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".MensajesErrorNom12.xml"));
+            BancoXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_Banco.xml"));
+            CodigoPostalXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_CodigoPostal.xml"));
+            EstadoXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_Estado.xml"));
+            OrigenRecursoXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_OrigenRecurso.xml"));
+            PaisXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_Pais.xml"));
+            PeriodicidadPagoXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_PeriodicidadPago.xml"));
+            RegimenFiscalXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_RegimenFiscal.xml"));
+            RiesgoPuestoXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_RiesgoPuesto.xml"));
+            TipoContratoXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoContrato.xml"));
+            TipoDeduccionXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoDeduccion.xml"));
+            TipoHorasXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoHoras.xml"));
+            TipoIncapacidadXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoIncapacidad.xml"));
+            TipoJornadaXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoJornada.xml"));
+            TipoNominaXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoNomina.xml"));
+            TipoOtroPagoXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoOtroPago.xml"));
+            TipoPercepcionXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoPercepcion.xml"));
+            TipoRegimenXml.Load(assembly.GetManifestResourceStream(prefijoRecurso + ".c_TipoRegimen.xml"));
             
             ListaCatalogos.Add("c_Banco", BancoXml);
             ListaCatalogos.Add("c_CodigoPostal", CodigoPostalXml);
@@ -635,10 +635,10 @@ namespace RENRIREX
 			#region "Subcomplementos"
 			// A receipt may hold several Nomina complements. Each one is checked on its own, while
 			// the receipt-level totals were summed across all of them.
-			for (var nc = 0; nc < nodesComple.Count; nc ++) 
+			for (var indiceNomina = 0; indiceNomina < nodesComple.Count; indiceNomina ++) 
 			{
 				//Subnodos Complemento
-				nodeNomina = nodesComple.Item(nc);
+				nodeNomina = nodesComple.Item(indiceNomina);
 				nodeNomEmi = nodeNomina.SelectSingleNode("nomina12:Emisor", cfdiNS);
 				nodeNomRec = nodeNomina.SelectSingleNode("nomina12:Receptor", cfdiNS);
 				nodeNomPer = nodeNomina.SelectSingleNode("nomina12:Percepciones", cfdiNS);
@@ -713,16 +713,16 @@ namespace RENRIREX
 				if (cfdi.Attributes["version"] != null){
 					VersionCFDI = cfdi.Attributes["version"].Value;
 					if (VersionCFDI != "3.2") {
-						var versionNoVali = 135;
-						RaiseSampleEvent(versionNoVali);
+						var errorVersionNoValida = 135;
+						RaiseSampleEvent(errorVersionNoValida);
 					}
 				}
 				
 				if (cfdi.Attributes["Version"] != null) {
 					VersionCFDI = cfdi.Attributes["Version"].Value;
 					if (VersionCFDI != "3.3") {
-						var versionNoVali = 135;
-						RaiseSampleEvent(versionNoVali);
+						var errorVersionNoValida = 135;
+						RaiseSampleEvent(errorVersionNoValida);
 					}
 				}
 			}

@@ -136,7 +136,7 @@ namespace RENRIREX
         private string _numEmpleado;
         private string _nombreEmpleado;
         private bool _agregadoISR;
-        private string _rutaEsquema;
+        private string _rutaXslt;
         private string _ineTipoProceso;
         private string _ineTipoComite;
         private bool _agregadoEntidad;

@@ -559,11 +559,11 @@ namespace XSDTraductor
                     //Obtiene elemento dentro
                     if (chldNode.LocalName == "element")
                     {
-                        TipoNodo nsNodo = new TipoNodo();
-                        nsNodo.Prefijo = nodo.Prefijo;
-                        nsNodo.Padre = nodo;
-                        LeerXmlElement(chldNode, ref nsNodo);
-                        nodo.NodosHijo.Add(nsNodo);
+                        TipoNodo nodoHijo = new TipoNodo();
+                        nodoHijo.Prefijo = nodo.Prefijo;
+                        nodoHijo.Padre = nodo;
+                        LeerXmlElement(chldNode, ref nodoHijo);
+                        nodo.NodosHijo.Add(nodoHijo);
                     }
 
                     //Obtiene sequencia dentro de una sequencia
@@ -590,12 +590,12 @@ namespace XSDTraductor
                     //Obtiene elemento dentro
                     if (chldNode.LocalName == "element")
                     {
-                        TipoNodo nsNodo = new TipoNodo();
-                        nsNodo.Condicional = true;
-                        nsNodo.Prefijo = nodo.Prefijo;
-                        nsNodo.Padre = nodo;
-                        LeerXmlElement(chldNode, ref nsNodo);
-                        nodo.NodosHijo.Add(nsNodo);
+                        TipoNodo nodoHijo = new TipoNodo();
+                        nodoHijo.Condicional = true;
+                        nodoHijo.Prefijo = nodo.Prefijo;
+                        nodoHijo.Padre = nodo;
+                        LeerXmlElement(chldNode, ref nodoHijo);
+                        nodo.NodosHijo.Add(nodoHijo);
                     }
                 }
 
@@ -842,17 +842,17 @@ namespace XSDTraductor
                         TipoEsquema tipoEsq = BuscarEsquema(node.Prefix);
 
                         //Busca entre los atributos del nodo la ruta del esquema al que pertenece
-                        string locSchm = null;
+                        string schemaLocation = null;
                         if (node.Attributes != null)
                         {
-                            locSchm = node.Attributes.Cast<System.Xml.XmlAttribute>().Where(att => att != null && att.Value != null && att.Name == "xsi:schemaLocation")
+                            schemaLocation = node.Attributes.Cast<System.Xml.XmlAttribute>().Where(att => att != null && att.Value != null && att.Name == "xsi:schemaLocation")
                                                                                       .Select(att => att.Value)
                                                                                       .FirstOrDefault();
                         }
 
-                        if (tipoEsq == null && !string.IsNullOrEmpty(locSchm))
+                        if (tipoEsq == null && !string.IsNullOrEmpty(schemaLocation))
                         {
-                            importarEsquemasTarjetNamespace(node, locSchm);
+                            importarEsquemasDeSchemaLocation(node, schemaLocation);
                         }
                         //Si no hay esquema y el nodo no es de comentarios ni de texto entonces envía el error en el que no se identificó un esquema
                         else if (tipoEsq == null && node.NodeType != System.Xml.XmlNodeType.Text && node.Name != "xml" && node.Name != "#comment")
@@ -896,32 +896,32 @@ namespace XSDTraductor
             /// en la información del XML
             /// </summary>
             /// <param name="node"></param>
-            /// <param name="tarjet"></param>
-            private void importarEsquemasTarjetNamespace(System.Xml.XmlNode node, string tarjet)
+            /// <param name="schemaLocation"></param>
+            private void importarEsquemasDeSchemaLocation(System.Xml.XmlNode node, string schemaLocation)
             {
-                System.Collections.Generic.IEnumerable<System.Xml.XmlAttribute> nsNames;
-                string[] TnsXSD;
+                System.Collections.Generic.IEnumerable<System.Xml.XmlAttribute> atributosXmlns;
+                string[] partesSchemaLocation;
                 //Si no es posible obtener el esquema por el Namespace entonces realiza una manipulación de los datos
-                nsNames = node.Attributes.Cast<System.Xml.XmlAttribute>().Where(att => att.Name.StartsWith("xmlns:"));
+                atributosXmlns = node.Attributes.Cast<System.Xml.XmlAttribute>().Where(att => att.Name.StartsWith("xmlns:"));
 
                 //Obtiene los datos del esquema ya sea del URL externo o local
-                TnsXSD = System.Text.RegularExpressions.Regex.Replace(tarjet, @"\s+", " ").Trim().Split(' ');
+                partesSchemaLocation = System.Text.RegularExpressions.Regex.Replace(schemaLocation, @"\s+", " ").Trim().Split(' ');
 
-                string schmId = "";
-                string schmPath = "";
+                string espacioNombres = "";
+                string rutaEsquema = "";
                 string prefix = "";
 
-                for (int i = 0; i < TnsXSD.Length; i += 2)
+                for (int i = 0; i < partesSchemaLocation.Length; i += 2)
                 {
-                    schmId = TnsXSD[i];
-                    schmPath = TnsXSD[i + 1];
+                    espacioNombres = partesSchemaLocation[i];
+                    rutaEsquema = partesSchemaLocation[i + 1];
                     //Busca el esquema por la referencia para obtener el prefijo del nodo (Si aún no existe)
-                    prefix = nsNames.Cast<System.Xml.XmlAttribute>()
-                                    .Where(att => att.Value == schmId)
+                    prefix = atributosXmlns.Cast<System.Xml.XmlAttribute>()
+                                    .Where(att => att.Value == espacioNombres)
                                     .Select(att => att.Name.Replace("xmlns:", ""))
                                     .FirstOrDefault();
 
-                    AgregarEsquema(schmPath, true, prefix);
+                    AgregarEsquema(rutaEsquema, true, prefix);
                 }
 
             }
@@ -1542,10 +1542,10 @@ namespace XSDTraductor
                 System.Reflection.Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
 
                 //obtiene el Namespace del ensamblado para anexar la ruta de la carpeta en la que está contenido
-                string rscsPath = asm.FullName.Split(',')[0];
-                rscsPath += ".Xmls";
+                string prefijoRecursos = asm.FullName.Split(',')[0];
+                prefijoRecursos += ".Xmls";
                 //se usa el nombre del ensamblado mas el namespace para poder obtener el xml de los mensajes
-                xmlMessages.Load(asm.GetManifestResourceStream(rscsPath + ".MensajesError.xml"));
+                xmlMessages.Load(asm.GetManifestResourceStream(prefijoRecursos + ".MensajesError.xml"));
             }
             /// <summary>
             /// Agrega a la lista de errores un nuevo mensaje
