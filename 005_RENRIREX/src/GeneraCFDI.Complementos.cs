@@ -671,7 +671,7 @@ namespace RENRIREX
                 _agregadoDescInmuebles = true;
             }
             _xmlWrite.WriteStartElement("notariospublicos:DescInmueble");
-            _xmlWrite.WriteAttributeString("TipoInmueble", tipoInmueble.ToString());
+            _xmlWrite.WriteAttributeString("TipoInmueble", tipoInmueble);
             _xmlWrite.WriteAttributeString("Calle", calle);
             if (noExterior.Trim() != "") _xmlWrite.WriteAttributeString("NoExterior", noExterior);
             if (noInterior.Trim() != "") _xmlWrite.WriteAttributeString("NoInterior", noInterior);

@@ -278,7 +278,7 @@ namespace RENRIREX
                               else
                               {
                                 //Valida que el formato de la fecha sea correcto
-                                DateTime dtFechaAduanaFecha = new DateTime();
+                                DateTime dtFechaAduanaFecha;
                                 try
                                 {
 

@@ -64,9 +64,6 @@ namespace RENRIREX
 			    string[] lineas = buffer.Split('[');
 
 			    //LEE EL TEXTO Y LO RECORRE
-			    byte[] data = System.Text.Encoding.UTF8.GetBytes(TextoLayout);
-			    MemoryStream memorystream = new MemoryStream(data);
-			    StreamReader reader = new StreamReader(memorystream);
 			    string ultimaClaveEntidad = "";
 			    string ultimoAmbito = "";
 			    for(var x=0;x<lineas.Length;x++)
@@ -76,7 +73,7 @@ namespace RENRIREX
 				    string[] parametros = linea.Split('|');
 				    if (parametros[0].Replace("ï»¿", "").Trim() != "")
 				    {
-					    int lastElementIndex = System.Convert.ToInt32(parametros.Length) - 1;
+					    int lastElementIndex = parametros.Length - 1;
 					    parametros[lastElementIndex] = parametros[lastElementIndex].Replace("\n", string.Empty);
 					    parametros[lastElementIndex] = parametros[lastElementIndex].Replace("\r", string.Empty);
 
@@ -252,9 +249,9 @@ namespace RENRIREX
 									        }
 								        }
 							        }
-								    if(parametros[14].ToString() == "") parametros[14] = "0";
-								    if(parametros[19].ToString() == "") parametros[19] = "0";
-								    if(parametros[21].ToString() == "") parametros[21] = "0";
+								    if(parametros[14] == "") parametros[14] = "0";
+								    if(parametros[19] == "") parametros[19] = "0";
+								    if(parametros[21] == "") parametros[21] = "0";
 								    agregarNomina("1.1", parametros[1], parametros[2], parametros[3],
 								    System.Convert.ToInt32(parametros[4]), parametros[5], parametros[6],
                                     parametros[7], parametros[8], System.Convert.ToInt32(parametros[9]),
@@ -311,7 +308,7 @@ namespace RENRIREX
 									    totalDeduccionesGravado = 0;
 									    totalDeduccionesExento = 0;
                                     }
-								    agregarHorasExtra(System.Convert.ToInt32(parametros[1]), parametros[2].ToString(),
+								    agregarHorasExtra(System.Convert.ToInt32(parametros[1]), parametros[2],
                                     System.Convert.ToInt32(parametros[3]), System.Convert.ToDouble(parametros[4]));
 							    break;
                             case "[Nomina_Incapacidad]":
@@ -436,29 +433,29 @@ namespace RENRIREX
 									    totalImpuestosTrasladados = 0;
 									    totalImpuestosRetenidos = 0;
 								    }
-								    if (parametros[1].ToString() == "Ordinario" &&
-								    parametros[2].ToString() == "Ejecutivo Nacional") {
-									    agregarIne("1.0", parametros[1].ToString(), parametros[2].ToString(),
+								    if (parametros[1] == "Ordinario" &&
+								    parametros[2] == "Ejecutivo Nacional") {
+									    agregarIne("1.0", parametros[1], parametros[2],
 									    System.Convert.ToInt32(parametros[3]));
 								    }
-								    else if (parametros[1].ToString() == "Ordinario" && 
-								    parametros[2].ToString() == "Ejecutivo Estatal") {
-									    if (_agregadoIne == false) { agregarIne("1.0", parametros[1].ToString(),
-									    parametros[2].ToString(), 0); }
-									    if (parametros[4].ToString() != ultimaClaveEntidad) {
-										    agregarEntidad(parametros[4].ToString(), "");
-										    ultimaClaveEntidad = parametros[4].ToString();
+								    else if (parametros[1] == "Ordinario" && 
+								    parametros[2] == "Ejecutivo Estatal") {
+									    if (_agregadoIne == false) { agregarIne("1.0", parametros[1],
+									    parametros[2], 0); }
+									    if (parametros[4] != ultimaClaveEntidad) {
+										    agregarEntidad(parametros[4], "");
+										    ultimaClaveEntidad = parametros[4];
 									    }
 									    if(System.Convert.ToInt32(parametros[3]) != 0) {
 										    agregarIneContabilidad(System.Convert.ToInt32(parametros[3]));
 									    }
 								    }
-								    else if (parametros[1].ToString() == "Precampaña" || parametros[1].ToString() == "Campaña") {
-									    if(_agregadoIne == false ) { agregarIne("1.0", parametros[1].ToString(), "", 0); }
-									    if(parametros[4].ToString() != ultimaClaveEntidad || parametros[5].ToString() != ultimoAmbito) {
-										    agregarEntidad(parametros[4].ToString(), parametros[5].ToString());
-										    ultimaClaveEntidad = parametros[4].ToString();
-										    ultimoAmbito = parametros[5].ToString();
+								    else if (parametros[1] == "Precampaña" || parametros[1] == "Campaña") {
+									    if(_agregadoIne == false ) { agregarIne("1.0", parametros[1], "", 0); }
+									    if(parametros[4] != ultimaClaveEntidad || parametros[5] != ultimoAmbito) {
+										    agregarEntidad(parametros[4], parametros[5]);
+										    ultimaClaveEntidad = parametros[4];
+										    ultimoAmbito = parametros[5];
 									    }
 									    if(System.Convert.ToInt32(parametros[3]) != 0) {
 										    agregarIneContabilidad(System.Convert.ToInt32(parametros[3]));
@@ -489,11 +486,11 @@ namespace RENRIREX
 									    totalImpuestosRetenidos = 0;
 								    }
 								    if (!_agregadoIne) {
-							        	agregarIne11(parametros[1].ToString(), parametros[2].ToString(), (int.Parse(parametros[3].ToString())));
+							        	agregarIne11(parametros[1], parametros[2], (int.Parse(parametros[3])));
 							        }
 							    break;
                             case "[INE_Entidad]":
-                                        agregarEntidad(parametros[1].ToString(), parametros[2].ToString());
+                                        agregarEntidad(parametros[1], parametros[2]);
                                         if ((int.Parse(parametros[3])) != 0) { agregarIneContabilidad(Convert.ToInt32(parametros[3])); }
                             
                                 break;
@@ -548,9 +545,9 @@ namespace RENRIREX
 							    break;
                             case "[ComercioExt_Mercancia]":
 								    agregarComercioExteriorMercancia(parametros[1],
-									parametros[2], double.Parse(parametros[3].ToString()), 
-                                    parametros[4], double.Parse(parametros[5].ToString()), 
-                                    double.Parse(parametros[6].ToString()));
+									parametros[2], double.Parse(parametros[3]), 
+                                    parametros[4], double.Parse(parametros[5]), 
+                                    double.Parse(parametros[6]));
 							    break;
                             case "[ComercioExt_DescripcionesEspcificas]":
 								    agregarComercioExteriorMercanciaDescripcionesEspeciales(
@@ -571,8 +568,6 @@ namespace RENRIREX
 				    }
 			    }
 	        
-			    //CIERRA EL READER
-			    reader.Close();
 			
 		        if (_agregadoComplemento == false && _agregadoImpuestos == false) {
 				    agregarImpuestos(totalImpuestosRetenidos, totalImpuestosTrasladados);
@@ -632,7 +627,7 @@ namespace RENRIREX
 			    if (_mensajeError != "") return;
 			    WSGeneraCFDI.Service servicio = new WSGeneraCFDI.Service();
 			    WSGeneraCFDI.AuthSoapHd Authenticacion = new WSGeneraCFDI.AuthSoapHd();
-			    WSGeneraCFDI.StructCfd Recibo = new WSGeneraCFDI.StructCfd();
+			    WSGeneraCFDI.StructCfd Recibo;
                 var _with1 = servicio;
 
 			    _with1.Url = urlTimbrar;

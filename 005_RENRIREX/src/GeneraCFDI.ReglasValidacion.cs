@@ -18,7 +18,6 @@ namespace RENRIREX
 		//Regla 10
 		private void cfdi_32_LugarExpedicion()
 		{
-			int i_regla = 10;
 			XmlAttribute atribExp = cfdi.Attributes["LugarExpedicion"];
 			if (!RegexValido(atribExp.Value, @"[0-9]{5}"))
 				RaiseSampleEvent(11);
@@ -28,7 +27,6 @@ namespace RENRIREX
 		//Regla 11
 		private void cfdi_32_AtributosNulos()
 		{
-			int i_regla = 11;
 
 			if (cfdi.Attributes["motivoDescuento"] != null)
 				RaiseSampleEvent(12);
@@ -49,7 +47,6 @@ namespace RENRIREX
 		//Regla 12
 		private void cfdi_32_EmisorRFC()
 		{
-			int i_regla = 12;
 			RfcEmisor = nodeEmi.Attributes["rfc"].Value;
 			leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
 
@@ -57,7 +54,6 @@ namespace RENRIREX
 		//Regla 13
 		private void cfdi_32_EmisorDomExpe()
 		{
-			int i_regla = 13;
 			if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:DomicilioFiscal", cfdiNS) != null)
 				RaiseSampleEvent(21);
 			if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:ExpedidoEn", cfdiNS) != null)
@@ -67,7 +63,6 @@ namespace RENRIREX
 		//Regla 14
 		private void cfdi_32_EmisorRegimen()
 		{
-			int i_regla = 14;
 			XmlNodeList nodesRegimen = nodeEmi.SelectNodes("cfdi:RegimenFiscal", cfdiNS);
 			if (nodesRegimen.Count != 1)
 				RaiseSampleEvent(23);
@@ -85,7 +80,6 @@ namespace RENRIREX
 		//Regla 15
 		private void cfdi_32_ReceptorRFC()
 		{
-			int i_regla = 15;
 			RfcReceptor = nodeRec.Attributes["rfc"].Value;
 			if (RfcReceptor.Length != 13)
 				RaiseSampleEvent(27);
@@ -96,14 +90,12 @@ namespace RENRIREX
 		//Regla 16
 		private void cfdi_32_ReceptorDom()
 		{
-			int i_regla = 16;
 			if (nodeRec.SelectSingleNode("cfdi:Domicilio", cfdiNS) != null)
 				RaiseSampleEvent(29);
 		}
 		//Regla 17
 		private void cfdi_32_Conceptos()
 		{
-			int i_regla = 17;
 			XmlNode nodeConceptos = cfdi.SelectSingleNode("cfdi:Conceptos", cfdiNS);
 			// Version 3.2 requires exactly one line item. Version 3.3, at rule 24, only rejects
 			// more than one.
@@ -131,7 +123,6 @@ namespace RENRIREX
 		//Regla 18
 		private void cfdi_32_Impuestos()
 		{
-			int i_regla = 18;
 			XmlNode nodeImp = cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS);
 			if (nodeImp == null)
 				RaiseSampleEvent(37);
@@ -152,35 +143,30 @@ namespace RENRIREX
 		//Regla 19
 		private void cfdi_33_Moneda()
 		{
-			int i_regla = 19;
 			if (cfdi.Attributes["Moneda"].Value != "MXN")
 				RaiseSampleEvent(38);
 		}
 		//Regla 20
 		private void cfdi_33_FormaPago()
 		{
-			int i_regla = 20;
 			if (cfdi.Attributes["FormaPago"].Value != "99")
 				RaiseSampleEvent(39);
 		}
 		//Regla 21
 		private void cfdi_33_TipoDeComprobante()
 		{
-			int i_regla = 21;
 			if (cfdi.Attributes["TipoDeComprobante"].Value != "N")
 				RaiseSampleEvent(40);
 		}
 		//Regla 22
 		private void cfdi_33_EmisorRFC()
 		{
-			int i_regla = 22;
 			RfcEmisor = nodeEmi.Attributes["Rfc"].Value;
 			leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
 		}
 		//Regla 23
 		private void cfdi_33_ReceptorRFC()
 		{
-			int i_regla = 23;
 			RfcReceptor = nodeRec.Attributes["Rfc"].Value;
 			if (RfcReceptor.Length != 13)
 				RaiseSampleEvent(43);
@@ -191,7 +177,6 @@ namespace RENRIREX
 		//Regla 24
 		private void cfdi_33_Conceptos()
 		{
-			int i_regla = 24;
 			XmlNode nodeConceptos = cfdi.SelectSingleNode("cfdi:Conceptos", cfdiNS);
 			if (nodeConceptos.ChildNodes.Count > 1)
 				RaiseSampleEvent(45);
@@ -230,7 +215,6 @@ namespace RENRIREX
 		//Regla 25
 		private void cfdi_33_Impuestos()
 		{
-			int i_regla = 25;
 
 			if (cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS) != null)
 				RaiseSampleEvent(55);
@@ -241,7 +225,6 @@ namespace RENRIREX
 		//Regla 26
 		private void nom_Nomina()
 		{
-			int i_regla = 26;
 			if (nodeNomina.Attributes["Version"] != null)
 			{
 				if (nodeNomina.Attributes["Version"].Value != "1.2")
@@ -275,7 +258,6 @@ namespace RENRIREX
 		//Regla 27
 		private void nom_TipoNomina()
 		{
-			int i_regla = 27;
 			XmlAttribute nodeTipo = nodeNomina.Attributes["TipoNomina"];
 			if (!catTipoNomina(nodeTipo.Value))
 				RaiseSampleEvent(58);
@@ -289,7 +271,6 @@ namespace RENRIREX
 		//Regla 28
 		private void nom_FechaPago()
 		{
-			int i_regla = 28;
 			// The dates are compared as strings. This ordering is only correct because both values
 			// use the fixed-width yyyy-MM-dd form.
 			if (string.Compare(nodeNomina.Attributes["FechaInicialPago"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
@@ -298,7 +279,6 @@ namespace RENRIREX
 		//Regla 29
 		private void nom_TotalPercepciones()
 		{
-			int i_regla = 29;
 			XmlNode nodePer = nodeNomina.SelectSingleNode("nomina12:Percepciones", cfdiNS);
 			if (nodePer != null)
 			{
@@ -332,7 +312,6 @@ namespace RENRIREX
 		//Regla 30
 		private void nom_TotalDeducciones()
 		{
-			int i_regla = 30;
 			XmlNode NodeDed = nodeNomina.SelectSingleNode("nomina12:Deducciones", cfdiNS);
 			if (NodeDed != null)
 			{
@@ -362,7 +341,6 @@ namespace RENRIREX
 		//Regla 31
 		private void nom_TotalOtrosPagos()
 		{
-			int i_regla = 31;
 			XmlNode nodeOtrPag = nodeNomina.SelectSingleNode("nomina12:OtrosPagos", cfdiNS);
 			if (nodeOtrPag != null)
 			{
@@ -384,7 +362,6 @@ namespace RENRIREX
 		//Regla 32
 		private void nom_EmisorRFC()
 		{
-			int i_regla = 32;
 			if (nodeNomEmi.Attributes["RfcPatronOrigen"] != null)
 			{
 				string leyendaRfcPatron = ConsulstaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
@@ -395,7 +372,6 @@ namespace RENRIREX
 		//Regla 33
 		private void nom_EmisorCurp()
 		{
-			int i_regla = 33;
 			if (VersionCFDI == "3.2")
 			{
 				if (nodeNomEmi.Attributes["Curp"] != null)
@@ -429,7 +405,6 @@ namespace RENRIREX
 		//Regla 34
 		private void nom_EmisorRegistroPatronal()
 		{
-			int i_regla = 34;
 			// Contract types 01 through 08 require RegistroPatronal, and every other type forbids
 			// it. When RegistroPatronal is present, the social-security fields below become
 			// mandatory.
@@ -460,7 +435,6 @@ namespace RENRIREX
 		//Regla 35
 		private void nom_EmisorEntidadSNCF()
 		{
-			int i_regla = 35;
 			if (leyendaRfcEmisor != null && leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS) == null)
 				RaiseSampleEvent(75);
 			// Unlike the line above, this check has no null guard on leyendaRfcEmisor. The emitter
@@ -471,7 +445,6 @@ namespace RENRIREX
 		//Regla 36
 		private void nom_EmisorOrigenRecurso()
 		{
-			int i_regla = 36;
 			XmlNode nodeEntSNCF = nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS);
 			if (nodeEntSNCF != null)
 			{
@@ -487,7 +460,6 @@ namespace RENRIREX
 		//Regla 37
 		private void nom_EmisorMontoRecursoPropio()
 		{
-			int i_regla = 37;
 			decimal decMontoRecursoPropio = 0;
 			XmlNode nodeEntSNCF = nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS);
 			if (nodeEntSNCF != null)
@@ -506,14 +478,12 @@ namespace RENRIREX
 		//Regla 38
 		private void nom_ReceptorTipoContrato()
 		{
-			int i_regla = 38;
 			if (!catTipoContrato(nodeNomRec.Attributes["TipoContrato"].Value))
 				RaiseSampleEvent(81);
 		}
 		//Regla 39
 		private void nom_ReceptorTipoJornada()
 		{
-			int i_regla = 39;
 			if (nodeNomRec.Attributes["TipoJornada"] != null)
 			{
 				if (!catTipoJornada(nodeNomRec.Attributes["TipoJornada"].Value))
@@ -523,7 +493,6 @@ namespace RENRIREX
 		//Regla 40
 		private void nom_ReceptorFechaInicioRelLaboral()
 		{
-			int i_regla = 40;
 			if (nodeNomRec.Attributes["FechaInicioRelLaboral"] != null)
 				if (string.Compare(nodeNomRec.Attributes["FechaInicioRelLaboral"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
 					RaiseSampleEvent(83);
@@ -531,7 +500,6 @@ namespace RENRIREX
 		//Regla 41
 		private void nom_ReceptorAntigüedad()
 		{
-			int i_regla = 41;
 			if (nodeNomRec.Attributes["Antigüedad"] != null)
 			{
 				DateTime dtStart;
@@ -589,7 +557,6 @@ namespace RENRIREX
 		//Regla 42
 		private void nom_ReceptorTipoRegimen()
 		{
-			int i_regla = 42;
 			XmlAttribute atribTipoRegimen = nodeNomRec.Attributes["TipoRegimen"];
 			if (!catTipoRegimen(atribTipoRegimen.Value))
 				RaiseSampleEvent(86);
@@ -604,21 +571,18 @@ namespace RENRIREX
 		//Regla 43
 		private void nom_ReceptorRiesgoPuesto()
 		{
-			int i_regla = 43;
 			if (nodeNomRec.Attributes["RiesgoPuesto"] != null && !catRiesgoPuesto(nodeNomRec.Attributes["RiesgoPuesto"].Value))
 				RaiseSampleEvent(89);
 		}
 		//Regla 44
 		private void nom_ReceptorPeriodicidadPago()
 		{
-			int i_regla = 44;
 			if (!catPeriodicidadPago(nodeNomRec.Attributes["PeriodicidadPago"].Value))
 				RaiseSampleEvent(90);
 		}
 		//Regla 45
 		private void nom_ReceptorBanco()
 		{
-			int i_regla = 45;
 			if (nodeNomRec.Attributes["Banco"] != null)
 			{
 				if (!catBanco(nodeNomRec.Attributes["Banco"].Value))
@@ -628,7 +592,6 @@ namespace RENRIREX
 		//Regla 46
 		private void nom_ReceptorCuentaBancaria()
 		{
-			int i_regla = 46;
 			XmlAttribute atribCuenta = nodeNomRec.Attributes["CuentaBancaria"];
 			if (atribCuenta != null)
 			{
@@ -654,14 +617,12 @@ namespace RENRIREX
 		//Regla 47
 		private void nom_ReceptorClaveEntFed()
 		{
-			int i_regla = 47;
 			if (!catEstado(nodeNomRec.Attributes["ClaveEntFed"].Value, "MEX"))
 				RaiseSampleEvent(96);
 		}
 		//Regla 48
 		private void nom_ReceptorSubContratacion()
 		{
-			int i_regla = 48;
 			//Obtenemos los nodes SubContratacion, si los hay
 			XmlNodeList nodeSucont = nodeNomRec.SelectNodes("nomina12:SubContratacion", cfdiNS);
 			// leyendaRfcEmisor comes from the emitter RFC rule (12 or 22). That rule must run
@@ -689,7 +650,6 @@ namespace RENRIREX
 		//Regla 49
 		private void nom_LeerTotalesPercepciones()
 		{
-			int i_regla = 49;
 			if (nodeNomPer != null)
 			{
 				if (nodeNomPer.Attributes["TotalSueldos"] != null)
@@ -724,7 +684,6 @@ namespace RENRIREX
 		//Regla 50
 		private void nom_PercepcionesTotalSueldos()
 		{
-			int i_regla = 50;
 			if (nodeNomPer == null) return;
 			// Everything not classed as severance (022, 023, 025) or retirement (039, 044) counts
 			// as salary. These lists must stay in step with rules 51 and 52.
@@ -749,7 +708,6 @@ namespace RENRIREX
 		//Regla 51
 		private void nom_PercepcionesTotalSeparacionIndemnizacion()
 		{
-			int i_regla = 51;
 			String strNodosSI;
 			if (nodeNomPer == null) return;
 			strNodosSI = "[@TipoPercepcion = '022' or @TipoPercepcion = '023' or @TipoPercepcion = '025']";
@@ -773,7 +731,6 @@ namespace RENRIREX
 		//Regla 52
 		private void nom_PercepcionesTotalJubilacionPensionRetiro()
 		{
-			int i_regla = 52;
 			String strNodosJub = "[@TipoPercepcion = '039' or @TipoPercepcion = '044']";
 			if (nodeNomPer == null) return;
 			XmlNodeList nodesJub = nodeNomPer.SelectNodes("nomina12:Percepcion" + strNodosJub, cfdiNS);
@@ -827,7 +784,6 @@ namespace RENRIREX
 		//Regla 53
 		private void nom_PercepcionesTotalGravado()
 		{
-			int i_regla = 53;
 			if (nodeNomPer == null)
 				return;
 

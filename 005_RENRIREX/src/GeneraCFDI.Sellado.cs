@@ -191,9 +191,8 @@ namespace RENRIREX
             try
             {
                 QrEncoder qrEncoder = new QrEncoder(ErrorCorrectionLevel.H);
-                QrCode qrCode = new QrCode();
                 ISizeCalculation sizeCalculation = new FixedCodeSize(400, QuietZoneModules.Zero);
-                qrCode = qrEncoder.Encode(strQrCode);
+                QrCode qrCode = qrEncoder.Encode(strQrCode);
                 var renderer = new GraphicsRenderer(sizeCalculation, Brushes.Black, Brushes.White);
                 MemoryStream ms = new MemoryStream();
                 renderer.WriteToStream(qrCode.Matrix, System.Drawing.Imaging.ImageFormat.Png, ms);
@@ -255,7 +254,7 @@ namespace RENRIREX
                 Cen = System.Convert.ToDouble(centavos);
 
                 strEntero = "";
-                Ent = System.Convert.ToDouble(Importe);
+                Ent = Importe;
                 if (Ent == 0)
                 {
                     strEntero = "Cero";
@@ -277,8 +276,8 @@ namespace RENRIREX
                         {
                             C = (int)(EnterosP[i] / 100);
                             d = (int)(EnterosP[i] - (C * 100));
-                            U = d - ((int)(d / 10) * 10);
-                            Dec = (int)(d / 10);
+                            U = d - (d / 10 * 10);
+                            Dec = d / 10;
 
                             if (C > 0)
                             {
@@ -448,7 +447,7 @@ namespace RENRIREX
                 if (Esquema.Errores.Mensajes.Count > 0)
                 {
                     _codigoError = 50;
-                    _mensajeError = Esquema.Errores.Mensajes[0].ToString();
+                    _mensajeError = Esquema.Errores.Mensajes[0];
                     return;
                 }
 
@@ -461,7 +460,7 @@ namespace RENRIREX
                 }
                 else
                 {
-                    XmlNode nodoComplemento = xDoc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", xDoc.DocumentElement.NamespaceURI.ToString());
+                    XmlNode nodoComplemento = xDoc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", xDoc.DocumentElement.NamespaceURI);
                     nodoComplemento.AppendChild(nodoNomina12);
                     XmlNode nodoImpuestos = xDoc.GetElementsByTagName("cfdi:Impuestos")[0];
 

@@ -19,7 +19,7 @@ namespace RENRIREX
         {
             Service servicio = new Service();
             AuthSoapHd Auth = new AuthSoapHd();
-            StructCfd structCfd = new StructCfd();
+            StructCfd structCfd;
 
             servicio.Url = UrlServicio;
             Auth.strPassword = Clave;
@@ -93,7 +93,7 @@ namespace RENRIREX
         {
             Service servicio = new Service();
             AuthSoapHd Auth = new AuthSoapHd();
-            StructCfd structCfd = new StructCfd();
+            StructCfd structCfd;
 
             servicio.Url = UrlServicio;
             Auth.strPassword = Clave;
@@ -394,7 +394,7 @@ namespace RENRIREX
 
             Service servicio = new Service();
             AuthSoapHd Auth = new AuthSoapHd();
-            StructCancel Cancelacion = new StructCancel();
+            StructCancel Cancelacion;
             
             servicio.Url = urlServicio;
 

@@ -335,10 +335,9 @@ namespace RENRIREX
         /// </summary>
         public void agregarCertificado(String rutaCer)
         {
-            String rutaCertificado = rutaCer;
             // I/O failures, such as a missing file or a denied path, surface as exceptions to the
             // COM caller. They do not become an error code.
-            Byte[] bytes = File.ReadAllBytes(rutaCertificado);
+            Byte[] bytes = File.ReadAllBytes(rutaCer);
             String encoded = Convert.ToBase64String(bytes);
             this._archivoCertificado = encoded;
 
@@ -473,7 +472,7 @@ namespace RENRIREX
                     //Moneda
                     if (moneda != "")
                     {
-                        string stringOfMonedas = RENRIREX.Properties.Resources.c_Moneda.ToString();
+                        string stringOfMonedas = RENRIREX.Properties.Resources.c_Moneda;
                         string[] stringSeparatorMoneda = stringOfMonedas.Split(this._separadores, System.StringSplitOptions.RemoveEmptyEntries);
                         if (!stringSeparatorMoneda.Contains(moneda))
                         {

@@ -583,8 +583,6 @@ namespace XSDTraductor
             {
                 if (node.LocalName != "choice") return;
 
-                System.Collections.Generic.List<TipoNodo> nodos = new System.Collections.Generic.List<TipoNodo>();
-
                 foreach (System.Xml.XmlNode chldNode in node.ChildNodes)
                 {
                     //Obtiene elemento dentro
@@ -802,9 +800,6 @@ namespace XSDTraductor
             {
                 if (xmlDoc == null) return;
 
-                //En milisegundos mide el tiempo transcurrido
-                int Tick1 = System.Environment.TickCount;
-
                 //Define el administrador de nodos del nuevo XML
                 System.Xml.XmlNamespaceManager nsAnterior = nsMan;
                 nsMan = new System.Xml.XmlNamespaceManager(xmlDoc.NameTable);
@@ -816,9 +811,6 @@ namespace XSDTraductor
 
                 //Inicia por el nodo raíz la validación
                 ValidarNodoDescendente(xmlDoc);
-
-                int TickFinal = System.Environment.TickCount;
-                int tiempo = TickFinal - Tick1;
             }
 
             /// <summary>
@@ -1331,7 +1323,7 @@ namespace XSDTraductor
                 //Por cada esquema
                 foreach (var esq in archivosEsquema)
                 {
-                    System.Xml.Schema.XmlSchema schm = new System.Xml.Schema.XmlSchema();
+                    System.Xml.Schema.XmlSchema schm;
                     //Getting the complete xml schema
                     using (System.Xml.XmlTextReader schemaReader = new System.Xml.XmlTextReader(esq))
                     {
