@@ -28,7 +28,7 @@ namespace RENRIREX
         System.Xml.XmlNode nodeNomRec = null;
         System.Xml.XmlNode nodeNomPer = null;
 
-        System.Xml.XmlNodeList nodesComple = null;
+        System.Xml.XmlNodeList nodesNomina = null;
         private System.Xml.XmlDocument MensajesErrorXml = new System.Xml.XmlDocument();
         private System.Xml.XmlDocument BancoXml = new System.Xml.XmlDocument();
         private System.Xml.XmlDocument CodigoPostalXml = new System.Xml.XmlDocument();

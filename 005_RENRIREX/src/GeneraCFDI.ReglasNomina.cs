@@ -14,7 +14,7 @@ namespace RENRIREX
             decimal decSumExento = nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS).Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
             // Exact decimal equality is used, so a difference of even 0.01 raises 104.
             if (decTotalExento != decSumExento)
-                RaiseSampleEvent(104);
+                AgregarError(104);
         }
 
         private void nom_PercepcionesAccionesOTitulos()
@@ -25,23 +25,23 @@ namespace RENRIREX
             XmlNodeList nodePerAccionesOtitulos = nodeNomPer.SelectNodes("nomina12:Percepcion/nomina12:AccionesOTitulos", cfdiNS);
             XmlNodeList nodePerTipo45 = nodeNomPer.SelectNodes("nomina12:Percepcion" + xpath, cfdiNS);
             if (nodePerAccionesOtitulos.Count == 0 && nodePerTipo45.Count > 0)
-                RaiseSampleEvent(112);
+                AgregarError(112);
             if (nodePerAccionesOtitulos.Count > 0 && nodePerTipo45.Count == 0)
-                RaiseSampleEvent(113);
+                AgregarError(113);
             foreach (XmlNode nodePerTipo45i in nodePerTipo45)
             {
                     // The per-line check is needed because some 045 lines may carry the detail
                     // while others lack it. In that case neither count check fires, and the same
                     // code 112 may be raised again for each line.
                     if (nodePerTipo45i.SelectSingleNode("nomina12:AccionesOTitulos", cfdiNS) == null)
-                        RaiseSampleEvent(112);
+                        AgregarError(112);
             }
             foreach (XmlNode nodePerAccOTit in nodePerAccionesOtitulos)
             {
                     // This covers AccionesOTitulos nodes whose own Percepcion is not type 045. The
                     // count checks above only catch the case where no 045 line exists at all.
                     if (nodePerAccOTit.ParentNode.Attributes["TipoPercepcion"].Value != "045")
-                        RaiseSampleEvent(113);
+                        AgregarError(113);
             }
         }
 
@@ -53,22 +53,22 @@ namespace RENRIREX
             XmlNodeList nodePerHorasExtra = nodeNomPer.SelectNodes("nomina12:Percepcion/nomina12:HorasExtra", cfdiNS);
             XmlNodeList nodePerTipo19 = nodeNomPer.SelectNodes("nomina12:Percepcion" + xpath, cfdiNS);
             if (nodePerHorasExtra.Count == 0 && nodePerTipo19.Count > 0)
-                RaiseSampleEvent(114);
+                AgregarError(114);
             if (nodePerHorasExtra.Count > 0 && nodePerTipo19.Count == 0)
-                RaiseSampleEvent(115);
+                AgregarError(115);
             foreach (XmlNode nodePerTipo19i in nodePerTipo19)
             {
                 if (nodePerTipo19i.SelectSingleNode("nomina12:HorasExtra", cfdiNS) == null)
-                    RaiseSampleEvent(114);
+                    AgregarError(114);
             }
             foreach (XmlNode nodePerHraExtra in nodePerHorasExtra)
             {
                 // Code 115 can repeat here alongside the count-level 115, once for each misplaced
                 // HorasExtra.
                 if (nodePerHraExtra.ParentNode.Attributes["TipoPercepcion"].Value != "019")
-                    RaiseSampleEvent(115);
+                    AgregarError(115);
                 if (!catTipoHoras(nodePerHraExtra.Attributes["TipoHoras"].Value))
-                    RaiseSampleEvent(118);
+                    AgregarError(118);
             }
         }
 
@@ -84,7 +84,7 @@ namespace RENRIREX
             if (nodePerIncapacidades.Count > 0)
             {
                 if (nodeIncapacidades.Count == 0)
-                    RaiseSampleEvent(116);
+                    AgregarError(116);
                 else
                 {
                     // A disability income line counts both its taxed and exempt amounts, and that
@@ -93,7 +93,7 @@ namespace RENRIREX
                     decimal sumImportesPerInc = nodePerIncapacidades.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, System.Globalization.CultureInfo.InvariantCulture) + decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
                     decimal sumImportesIncan = nodeIncapacidades.Cast<XmlNode>().Where(inca => inca.Attributes["ImporteMonetario"] != null).Select(inca => decimal.Parse(inca.Attributes["ImporteMonetario"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
                     if (sumImportesPerInc != sumImportesIncan)
-                        RaiseSampleEvent(117);
+                        AgregarError(117);
                 }
             }
         }
@@ -110,11 +110,11 @@ namespace RENRIREX
                 decimal sumaImpRetenidos = nodeNomDeduccionesISR.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["Importe"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
                 // A missing TotalImpuestosRetenidos and a mismatched one raise the same code 121.
                 if (nodeDeducciones.Attributes["TotalImpuestosRetenidos"] == null)
-                    RaiseSampleEvent(121);
+                    AgregarError(121);
                 else
                 {
                     if (Convert.ToDecimal(nodeDeducciones.Attributes["TotalImpuestosRetenidos"].Value) != sumaImpRetenidos)
-                        RaiseSampleEvent(121);
+                        AgregarError(121);
                 }
             }
             else
@@ -122,7 +122,7 @@ namespace RENRIREX
                 // When there are no 002 deductions, the total must be absent entirely; an explicit
                 // zero still raises 122.
                 if (nodeDeducciones.Attributes["TotalImpuestosRetenidos"] != null)
-                    RaiseSampleEvent(122);
+                    AgregarError(122);
             }
         }
 
@@ -144,14 +144,14 @@ namespace RENRIREX
                 if (nodeDeducciones.Attributes["TotalOtrasDeducciones"] != null)
                     sDeducciones = Convert.ToDecimal(nodeDeducciones.Attributes["TotalOtrasDeducciones"].Value);
                 else
-                    RaiseSampleEvent(0);
+                    AgregarError(0);
                 if (sDeducciones != sumaDeducciones)
-                    RaiseSampleEvent(0);
+                    AgregarError(0);
             }
             else
             {
                 if (nodeDeducciones.Attributes["TotalOtrasDeducciones"] != null)
-                    RaiseSampleEvent(0);
+                    AgregarError(0);
             }
         }
 
@@ -161,9 +161,9 @@ namespace RENRIREX
             foreach (XmlNode nomDeduccion in nodeDeducciones)
             {
                 if (!catTipoDeduccion(nomDeduccion.Attributes["TipoDeduccion"].Value))
-                    RaiseSampleEvent(123);
+                    AgregarError(123);
                 if (Convert.ToDecimal(nomDeduccion.Attributes["Importe"].Value) <= 0)
-                    RaiseSampleEvent(126);
+                    AgregarError(126);
             }
             XmlNodeList nodeIncapacidades = nodeNomina.SelectNodes("nomina12:Incapacidades/nomina12:Incapacidad", cfdiNS);
             // The same variable is reused, now holding only 006 deductions. The catalogue and
@@ -172,7 +172,7 @@ namespace RENRIREX
             if (nodeDeducciones.Count > 0)
             {
                 if (nodeIncapacidades.Count == 0)
-                    RaiseSampleEvent(124);
+                    AgregarError(124);
                 else
                 {
                     decimal sumImportesInc = 0;
@@ -181,13 +181,13 @@ namespace RENRIREX
                         // The catalogue is only checked here, when a 006 deduction exists and
                         // disabilities are present.
                         if (!catTipoIncapacidad(nodeIncapacidad.Attributes["TipoIncapacidad"].Value))
-                            RaiseSampleEvent(134);
+                            AgregarError(134);
                         if (nodeIncapacidad.Attributes["ImporteMonetario"] != null)
                             sumImportesInc += Convert.ToDecimal(nodeIncapacidad.Attributes["ImporteMonetario"].Value);
                     }
                     decimal sumImportesDeducciones = nodeDeducciones.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["Importe"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
                     if (sumImportesInc != sumImportesDeducciones)
-                        RaiseSampleEvent(125);
+                        AgregarError(125);
                 }
             }
         }
@@ -198,11 +198,11 @@ namespace RENRIREX
             foreach (XmlNode nodeUnOP in nodeOtrosPagosOP)
             {
                 if (!catTipoOtroPago(nodeUnOP.Attributes["TipoOtroPago"].Value))
-                    RaiseSampleEvent(127);
+                    AgregarError(127);
                 if (nodeUnOP.Attributes["TipoOtroPago"].Value == "004")
                 {
                     if (nodeUnOP.SelectSingleNode("nomina12:CompensacionSaldosAFavor", cfdiNS) == null)
-                        RaiseSampleEvent(128);
+                        AgregarError(128);
                     else
                     {
                         // RemanenteSalFav must not exceed SaldoAFavor. If the node lacks either
@@ -210,26 +210,26 @@ namespace RENRIREX
                         decimal decRemanenteSalFav = Convert.ToDecimal(nodeUnOP.SelectSingleNode("nomina12:CompensacionSaldosAFavor", cfdiNS).Attributes["RemanenteSalFav"].Value);
                         decimal decSaldoAFavor = Convert.ToDecimal(nodeUnOP.SelectSingleNode("nomina12:CompensacionSaldosAFavor", cfdiNS).Attributes["SaldoAFavor"].Value);
                         if (decSaldoAFavor < decRemanenteSalFav)
-                            RaiseSampleEvent(132);
+                            AgregarError(132);
                     }
                 }
                 if (nodeUnOP.Attributes["TipoOtroPago"].Value == "002")
                 {
                     if (nodeUnOP.SelectSingleNode("nomina12:SubsidioAlEmpleo", cfdiNS) == null)
-                        RaiseSampleEvent(129);
+                        AgregarError(129);
                     else
                     {
                         decimal decSubCausado = Convert.ToDecimal(nodeUnOP.SelectSingleNode("nomina12:SubsidioAlEmpleo", cfdiNS).Attributes["SubsidioCausado"].Value);
                         decimal decImporteOP = Convert.ToDecimal(nodeUnOP.Attributes["Importe"].Value);
                         // The subsidy paid as Importe must not exceed SubsidioCausado.
                         if (decSubCausado < decImporteOP)
-                            RaiseSampleEvent(131);
+                            AgregarError(131);
                     }
                 }
                 // This applies to every other-payment type, including 002 and 004, after their
                 // specific checks.
                 if (Convert.ToDecimal(nodeUnOP.Attributes["Importe"].Value) <= 0)
-                    RaiseSampleEvent(130);
+                    AgregarError(130);
             }
         }
 
@@ -246,10 +246,10 @@ namespace RENRIREX
             // Any compensation whose year is equal to or later than the invoice year raises 133.
             XmlNodeList nodeSaldoAFavor = nodeNomina.SelectNodes("nomina12:OtrosPagos/nomina12:OtroPago/nomina12:CompensacionSaldosAFavor[@Año>=" + anioComprobante + "]", cfdiNS);
             if (nodeSaldoAFavor.Count > 0)
-                RaiseSampleEvent(133);
+                AgregarError(133);
         }
 
-        private string ConsulstaRFCInscrito(string rfc)
+        private string ConsultaRFCInscrito(string rfc)
         {
             return "Inscrito";
 

@@ -20,44 +20,44 @@ namespace RENRIREX
 		{
 			XmlAttribute atribExp = cfdi.Attributes["LugarExpedicion"];
 			if (!RegexValido(atribExp.Value, @"[0-9]{5}"))
-				RaiseSampleEvent(11);
+				AgregarError(11);
 			if (!catCodigoPostal(atribExp.Value))
-				RaiseSampleEvent(11);
+				AgregarError(11);
 		}
 		//Regla 11
 		private void cfdi_32_AtributosNulos()
 		{
 
 			if (cfdi.Attributes["motivoDescuento"] != null)
-				RaiseSampleEvent(12);
+				AgregarError(12);
 			if (cfdi.Attributes["TipoCambio"] != null && cfdi.Attributes["TipoCambio"].Value != "1")
-				RaiseSampleEvent(5);
+				AgregarError(5);
 			if (cfdi.Attributes["NumCtaPago"] != null)
-				RaiseSampleEvent(13);
+				AgregarError(13);
 			if (cfdi.Attributes["condicionesDePago"] != null)
-				RaiseSampleEvent(14);
+				AgregarError(14);
 			if (cfdi.Attributes["SerieFolioFiscalOrig"] != null)
-				RaiseSampleEvent(15);
+				AgregarError(15);
 			if (cfdi.Attributes["FechaFolioFiscalOrig"] != null)
-				RaiseSampleEvent(16);
+				AgregarError(16);
 			if (cfdi.Attributes["MontoFolioFiscalOrig"] != null)
-				RaiseSampleEvent(17);
+				AgregarError(17);
 
 		}
 		//Regla 12
 		private void cfdi_32_EmisorRFC()
 		{
 			RfcEmisor = nodeEmi.Attributes["rfc"].Value;
-			leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
+			leyendaRfcEmisor = ConsultaRFCInscrito(RfcEmisor);
 
 		}
 		//Regla 13
 		private void cfdi_32_EmisorDomExpe()
 		{
 			if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:DomicilioFiscal", cfdiNS) != null)
-				RaiseSampleEvent(21);
+				AgregarError(21);
 			if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:ExpedidoEn", cfdiNS) != null)
-				RaiseSampleEvent(22);
+				AgregarError(22);
 
 		}
 		//Regla 14
@@ -65,33 +65,33 @@ namespace RENRIREX
 		{
 			XmlNodeList nodesRegimen = nodeEmi.SelectNodes("cfdi:RegimenFiscal", cfdiNS);
 			if (nodesRegimen.Count != 1)
-				RaiseSampleEvent(23);
+				AgregarError(23);
 			// This reads the first RegimenFiscal even when the count check above has failed. With
 			// none present, it throws instead of raising an event.
 			if (!catRegimenFiscal(nodesRegimen[0].Attributes["Regimen"].Value))
-				RaiseSampleEvent(24);
+				AgregarError(24);
 			// RFC length tells the two cases apart: 12 characters is a legal entity and 13 is an
 			// individual. Each must use a regime from its own catalog.
 			if (RfcEmisor.Length == 12 && !catRegimenFiscalPerMoral(nodesRegimen[0].Attributes["Regimen"].Value))
-				RaiseSampleEvent(25);
+				AgregarError(25);
 			if (RfcEmisor.Length == 13 && !catRegimenFiscalPerFisica(nodesRegimen[0].Attributes["Regimen"].Value))
-				RaiseSampleEvent(26);
+				AgregarError(26);
 		}
 		//Regla 15
 		private void cfdi_32_ReceptorRFC()
 		{
 			RfcReceptor = nodeRec.Attributes["rfc"].Value;
 			if (RfcReceptor.Length != 13)
-				RaiseSampleEvent(27);
-			leyendaRfcReceptor = ConsulstaRFCInscrito(RfcReceptor);
+				AgregarError(27);
+			leyendaRfcReceptor = ConsultaRFCInscrito(RfcReceptor);
 			if (!leyendaRfcReceptor.Contains("Inscrito"))
-				RaiseSampleEvent(28);
+				AgregarError(28);
 		}
 		//Regla 16
 		private void cfdi_32_ReceptorDom()
 		{
 			if (nodeRec.SelectSingleNode("cfdi:Domicilio", cfdiNS) != null)
-				RaiseSampleEvent(29);
+				AgregarError(29);
 		}
 		//Regla 17
 		private void cfdi_32_Conceptos()
@@ -100,41 +100,41 @@ namespace RENRIREX
 			// Version 3.2 requires exactly one line item. Version 3.3, at rule 24, only rejects
 			// more than one.
 			if (nodeConceptos.ChildNodes.Count != 1)
-				RaiseSampleEvent(30);
+				AgregarError(30);
 			XmlNode nodeConc = nodeConceptos.FirstChild;
 			if (nodeConc.ChildNodes.Count > 0)
-				RaiseSampleEvent(30);
+				AgregarError(30);
 			if (nodeConc.Attributes["noIdentificacion"] != null)
-				RaiseSampleEvent(31);
+				AgregarError(31);
 			if (nodeConc.Attributes["cantidad"].Value != "1")
-				RaiseSampleEvent(32);
+				AgregarError(32);
 			if (nodeConc.Attributes["unidad"].Value != "ACT")
-				RaiseSampleEvent(33);
+				AgregarError(33);
 			if (nodeConc.Attributes["descripcion"].Value != "Pago de nómina")
-				RaiseSampleEvent(34);
+				AgregarError(34);
 			// The single line item carries the gross pay: perceptions plus other payments.
 			// Deductions are not netted out here. decTotalPercepciones and decTotalOtrosPagos must
 			// be filled in before this runs.
 			if (Convert.ToDecimal(nodeConc.Attributes["valorUnitario"].Value) != (decTotalPercepciones + decTotalOtrosPagos))
-				RaiseSampleEvent(35);
+				AgregarError(35);
 			if (Convert.ToDecimal(nodeConc.Attributes["importe"].Value) != (decTotalPercepciones + decTotalOtrosPagos))
-				RaiseSampleEvent(36);
+				AgregarError(36);
 		}
 		//Regla 18
 		private void cfdi_32_Impuestos()
 		{
 			XmlNode nodeImp = cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS);
 			if (nodeImp == null)
-				RaiseSampleEvent(37);
+				AgregarError(37);
 			else
 			{
 				if (nodeImp.ChildNodes.Count > 0)
-					RaiseSampleEvent(37);
+					AgregarError(37);
 			}
 			// Impuestos must be present but empty, with no children and no attributes. A missing
 			// node raises 37.
 			if (nodeImp != null && nodeImp.Attributes.Count > 0)
-				RaiseSampleEvent(37);
+				AgregarError(37);
 
 		}
 		#endregion
@@ -144,72 +144,72 @@ namespace RENRIREX
 		private void cfdi_33_Moneda()
 		{
 			if (cfdi.Attributes["Moneda"].Value != "MXN")
-				RaiseSampleEvent(38);
+				AgregarError(38);
 		}
 		//Regla 20
 		private void cfdi_33_FormaPago()
 		{
 			if (cfdi.Attributes["FormaPago"].Value != "99")
-				RaiseSampleEvent(39);
+				AgregarError(39);
 		}
 		//Regla 21
 		private void cfdi_33_TipoDeComprobante()
 		{
 			if (cfdi.Attributes["TipoDeComprobante"].Value != "N")
-				RaiseSampleEvent(40);
+				AgregarError(40);
 		}
 		//Regla 22
 		private void cfdi_33_EmisorRFC()
 		{
 			RfcEmisor = nodeEmi.Attributes["Rfc"].Value;
-			leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
+			leyendaRfcEmisor = ConsultaRFCInscrito(RfcEmisor);
 		}
 		//Regla 23
 		private void cfdi_33_ReceptorRFC()
 		{
 			RfcReceptor = nodeRec.Attributes["Rfc"].Value;
 			if (RfcReceptor.Length != 13)
-				RaiseSampleEvent(43);
-			leyendaRfcReceptor = ConsulstaRFCInscrito(RfcReceptor);
+				AgregarError(43);
+			leyendaRfcReceptor = ConsultaRFCInscrito(RfcReceptor);
 			if (!leyendaRfcReceptor.Contains("Inscrito"))
-				RaiseSampleEvent(44);
+				AgregarError(44);
 		}
 		//Regla 24
 		private void cfdi_33_Conceptos()
 		{
 			XmlNode nodeConceptos = cfdi.SelectSingleNode("cfdi:Conceptos", cfdiNS);
 			if (nodeConceptos.ChildNodes.Count > 1)
-				RaiseSampleEvent(45);
+				AgregarError(45);
 			XmlNode nodeConc = nodeConceptos.FirstChild;
 			if (nodeConc.ChildNodes.Count > 0)
-				RaiseSampleEvent(45);
+				AgregarError(45);
 			if (nodeConc.Attributes["ClaveProdServ"] == null || nodeConc.Attributes["ClaveProdServ"].Value != "84111505")
-				RaiseSampleEvent(46);
+				AgregarError(46);
 			if (nodeConc.Attributes["NoIdentificacion"] != null)
-				RaiseSampleEvent(47);
+				AgregarError(47);
 			if (nodeConc.Attributes["Cantidad"].Value != "1")
-				RaiseSampleEvent(48);
+				AgregarError(48);
 			if (nodeConc.Attributes["ClaveUnidad"] == null || nodeConc.Attributes["ClaveUnidad"].Value != "ACT")
-				RaiseSampleEvent(49);
+				AgregarError(49);
 			if (nodeConc.Attributes["Unidad"] != null)
-				RaiseSampleEvent(50);
+				AgregarError(50);
 			if (nodeConc.Attributes["Descripcion"].Value != "Pago de nómina")
-				RaiseSampleEvent(51);
+				AgregarError(51);
 			if (Convert.ToDecimal(nodeConc.Attributes["ValorUnitario"].Value) != (decTotalPercepciones + decTotalOtrosPagos))
-				RaiseSampleEvent(52);
+				AgregarError(52);
 			if (Convert.ToDecimal(nodeConc.Attributes["Importe"].Value) != (decTotalPercepciones + decTotalOtrosPagos))
-				RaiseSampleEvent(53);
+				AgregarError(53);
 			// Descuento must equal the total deductions. If it is absent, any deductions greater
 			// than zero raise 54.
 			if (nodeConc.Attributes["Descuento"] != null)
 			{
 				if (Convert.ToDecimal(nodeConc.Attributes["Descuento"].Value) != decTotalDeducciones)
-					RaiseSampleEvent(54);
+					AgregarError(54);
 			}
 			else
 			{
 				if (decTotalDeducciones > 0)
-					RaiseSampleEvent(54);
+					AgregarError(54);
 			}
 		}
 		//Regla 25
@@ -217,7 +217,7 @@ namespace RENRIREX
 		{
 
 			if (cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS) != null)
-				RaiseSampleEvent(55);
+				AgregarError(55);
 		}
 		#endregion
 
@@ -228,30 +228,30 @@ namespace RENRIREX
 			if (nodeNomina.Attributes["Version"] != null)
 			{
 				if (nodeNomina.Attributes["Version"].Value != "1.2")
-					RaiseSampleEvent(135);
+					AgregarError(135);
 			}
 			else
-				RaiseSampleEvent(135);
+				AgregarError(135);
 			if (nodeNomina.Attributes["TotalPercepciones"] == null && nodeNomina.Attributes["TotalOtrosPagos"] == null)
-				RaiseSampleEvent(57);
+				AgregarError(57);
 
-			if (nodesComple.Count > 1)
+			if (nodesNomina.Count > 1)
 			{
 				// When several payroll supplements are present, no two may share this supplement's
 				// start or end date. All of them must carry the same receptor CURP. Each count
 				// includes nodeNomina itself, so a count above 1 means a duplicate.
-				int iPagoInicial = nodesComple.Cast<XmlNode>().Where(nod => (nod != null && nod.Attributes["FechaInicialPago"].Value == nodeNomina.Attributes["FechaInicialPago"].Value)).Count();
-				int iPagoFinal = nodesComple.Cast<XmlNode>().Where(nod => (nod != null && nod.Attributes["FechaFinalPago"].Value == nodeNomina.Attributes["FechaFinalPago"].Value)).Count();
+				int iPagoInicial = nodesNomina.Cast<XmlNode>().Where(nod => (nod != null && nod.Attributes["FechaInicialPago"].Value == nodeNomina.Attributes["FechaInicialPago"].Value)).Count();
+				int iPagoFinal = nodesNomina.Cast<XmlNode>().Where(nod => (nod != null && nod.Attributes["FechaFinalPago"].Value == nodeNomina.Attributes["FechaFinalPago"].Value)).Count();
 
-				if (iPagoInicial > 1 || iPagoFinal > 1) { RaiseSampleEvent(135); }
+				if (iPagoInicial > 1 || iPagoFinal > 1) { AgregarError(135); }
 
-				int iClaveCurp = nodesComple.Cast<XmlNode>().Where(nod => (nod != null && nod.SelectSingleNode(@"nomina12:Receptor", cfdiNS).Attributes["Curp"].Value == nodeNomina.SelectSingleNode(@"nomina12:Receptor", cfdiNS).Attributes["Curp"].Value)).Count();
+				int iClaveCurp = nodesNomina.Cast<XmlNode>().Where(nod => (nod != null && nod.SelectSingleNode(@"nomina12:Receptor", cfdiNS).Attributes["Curp"].Value == nodeNomina.SelectSingleNode(@"nomina12:Receptor", cfdiNS).Attributes["Curp"].Value)).Count();
 
-				// Every supplement must match this CURP. Any count short of nodesComple.Count
+				// Every supplement must match this CURP. Any count short of nodesNomina.Count
 				// raises 135.
-				if (iClaveCurp != nodesComple.Count)
+				if (iClaveCurp != nodesNomina.Count)
 				{
-					RaiseSampleEvent(135);
+					AgregarError(135);
 				}
 			}
 		}
@@ -260,13 +260,13 @@ namespace RENRIREX
 		{
 			XmlAttribute nodeTipo = nodeNomina.Attributes["TipoNomina"];
 			if (!catTipoNomina(nodeTipo.Value))
-				RaiseSampleEvent(58);
+				AgregarError(58);
 			// Ordinary payroll (O) needs a frequency from 01 to 09. Extraordinary payroll (E)
 			// needs exactly 99.
 			if (nodeTipo.Value == "O" && !RegexValido(nodeNomRec.Attributes["PeriodicidadPago"].Value, @"0[1-9]"))
-				RaiseSampleEvent(59);
+				AgregarError(59);
 			if (nodeTipo.Value == "E" && nodeNomRec.Attributes["PeriodicidadPago"].Value != "99")
-				RaiseSampleEvent(60);
+				AgregarError(60);
 		}
 		//Regla 28
 		private void nom_FechaPago()
@@ -274,7 +274,7 @@ namespace RENRIREX
 			// The dates are compared as strings. This ordering is only correct because both values
 			// use the fixed-width yyyy-MM-dd form.
 			if (string.Compare(nodeNomina.Attributes["FechaInicialPago"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
-				RaiseSampleEvent(61);
+				AgregarError(61);
 		}
 		//Regla 29
 		private void nom_TotalPercepciones()
@@ -295,17 +295,17 @@ namespace RENRIREX
 				if (nodeNomina.Attributes["TotalPercepciones"] != null)
 					decTotalPercXML = Convert.ToDecimal(nodeNomina.Attributes["TotalPercepciones"].Value);
 				else
-					RaiseSampleEvent(63);
+					AgregarError(63);
 				// Each missing subtotal counts as 0. Example: TotalSueldos 1000 and no other
 				// subtotals means TotalPercepciones must be exactly 1000.
 				if (decTotalPercXML != (decTotSueldos + totalSeparacionIndemnizacion + totalJubilacionPensionRetiro))
-					RaiseSampleEvent(63);
+					AgregarError(63);
 
 			}
 			else
 			{
 				if (nodeNomina.Attributes["TotalPercepciones"] != null)
-					RaiseSampleEvent(62);
+					AgregarError(62);
 			}
 
 		}
@@ -325,17 +325,17 @@ namespace RENRIREX
 				if (nodeNomina.Attributes["TotalDeducciones"] != null)
 					decTotalDedXML = Convert.ToDecimal(nodeNomina.Attributes["TotalDeducciones"].Value);
 				else
-					RaiseSampleEvent(65);
+					AgregarError(65);
 				// The same scheme as rule 29: TotalDeducciones must equal TotalOtrasDeducciones
 				// plus TotalImpuestosRetenidos, with a missing part counted as 0.
 				if (decTotalDedXML != (totalOtrasDeducciones + totalImpuestosRetenidos))
-					RaiseSampleEvent(65);
+					AgregarError(65);
 
 			}
 			else
 			{
 				if (nodeNomina.Attributes["TotalDeducciones"] != null)
-					RaiseSampleEvent(64);
+					AgregarError(64);
 			}
 		}
 		//Regla 31
@@ -356,7 +356,7 @@ namespace RENRIREX
 				if (nodeNomina.Attributes["TotalOtrosPagos"] != null)
 					decTotalOtrPagosXML = Convert.ToDecimal(nodeNomina.Attributes["TotalOtrosPagos"].Value);
 				if (decTotalOtrPagosXML != decTotalOP)
-					RaiseSampleEvent(66);
+					AgregarError(66);
 			}
 		}
 		//Regla 32
@@ -364,9 +364,9 @@ namespace RENRIREX
 		{
 			if (nodeNomEmi.Attributes["RfcPatronOrigen"] != null)
 			{
-				string leyendaRfcPatron = ConsulstaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
+				string leyendaRfcPatron = ConsultaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
 				if (!leyendaRfcPatron.Contains("Inscrito"))
-					RaiseSampleEvent(67);
+					AgregarError(67);
 			}
 		}
 		//Regla 33
@@ -380,12 +380,12 @@ namespace RENRIREX
 					// forbidden for 12-character RFCs and required for 13-character ones. The
 					// event numbers differ by CFDI version.
 					if (RfcEmisor.Length == 12)
-						RaiseSampleEvent(18);
+						AgregarError(18);
 				}
 				else
 				{
 					if (RfcEmisor.Length == 13)
-						RaiseSampleEvent(19);
+						AgregarError(19);
 				}
 			}
 			if (VersionCFDI == "3.3")
@@ -393,12 +393,12 @@ namespace RENRIREX
 				if (nodeNomEmi.Attributes["Curp"] != null)
 				{
 					if (RfcEmisor.Length == 12)
-						RaiseSampleEvent(41);
+						AgregarError(41);
 				}
 				else
 				{
 					if (RfcEmisor.Length == 13)
-						RaiseSampleEvent(42);
+						AgregarError(42);
 				}
 			}
 		}
@@ -411,36 +411,36 @@ namespace RENRIREX
 			if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, @"0[1-8]"))
 			{
 				if (nodeNomEmi.Attributes["RegistroPatronal"] == null)
-					RaiseSampleEvent(68);
+					AgregarError(68);
 			}
 			else
 			{
 				if (nodeNomEmi.Attributes["RegistroPatronal"] != null)
-					RaiseSampleEvent(69);
+					AgregarError(69);
 			}
 			if (nodeNomEmi.Attributes["RegistroPatronal"] != null)
 			{
 				if (nodeNomRec.Attributes["NumSeguridadSocial"] == null)
-					RaiseSampleEvent(70);
+					AgregarError(70);
 				if (nodeNomRec.Attributes["FechaInicioRelLaboral"] == null)
-					RaiseSampleEvent(71);
+					AgregarError(71);
 				if (nodeNomRec.Attributes["Antigüedad"] == null)
-					RaiseSampleEvent(72);
+					AgregarError(72);
 				if (nodeNomRec.Attributes["RiesgoPuesto"] == null)
-					RaiseSampleEvent(73);
+					AgregarError(73);
 				if (nodeNomRec.Attributes["SalarioDiarioIntegrado"] == null)
-					RaiseSampleEvent(74);
+					AgregarError(74);
 			}
 		}
 		//Regla 35
 		private void nom_EmisorEntidadSNCF()
 		{
 			if (leyendaRfcEmisor != null && leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS) == null)
-				RaiseSampleEvent(75);
+				AgregarError(75);
 			// Unlike the line above, this check has no null guard on leyendaRfcEmisor. The emitter
 			// RFC rule must already have set it.
 			if (!leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS) != null)
-				RaiseSampleEvent(76);
+				AgregarError(76);
 		}
 		//Regla 36
 		private void nom_EmisorOrigenRecurso()
@@ -450,11 +450,11 @@ namespace RENRIREX
 			{
 				XmlAttribute atribOrigen = nodeEntSNCF.Attributes["OrigenRecurso"];
 				if (!catOrigenRecurso(atribOrigen.Value))
-					RaiseSampleEvent(77);
+					AgregarError(77);
 				if (atribOrigen.Value == "IM" && nodeEntSNCF.Attributes["MontoRecursoPropio"] == null)
-					RaiseSampleEvent(78);
+					AgregarError(78);
 				if (atribOrigen.Value != "IM" && nodeEntSNCF.Attributes["MontoRecursoPropio"] != null)
-					RaiseSampleEvent(79);
+					AgregarError(79);
 			}
 		}
 		//Regla 37
@@ -471,7 +471,7 @@ namespace RENRIREX
 					// The emitter's own funds must be strictly less than gross pay, that is
 					// perceptions plus other payments. An amount equal to gross pay also fails.
 					if (decMontoRecursoPropio >= (decTotalOtrosPagos + decTotalPercepciones))
-						RaiseSampleEvent(80);
+						AgregarError(80);
 				}
 			}
 		}
@@ -479,7 +479,7 @@ namespace RENRIREX
 		private void nom_ReceptorTipoContrato()
 		{
 			if (!catTipoContrato(nodeNomRec.Attributes["TipoContrato"].Value))
-				RaiseSampleEvent(81);
+				AgregarError(81);
 		}
 		//Regla 39
 		private void nom_ReceptorTipoJornada()
@@ -487,7 +487,7 @@ namespace RENRIREX
 			if (nodeNomRec.Attributes["TipoJornada"] != null)
 			{
 				if (!catTipoJornada(nodeNomRec.Attributes["TipoJornada"].Value))
-					RaiseSampleEvent(82);
+					AgregarError(82);
 			}
 		}
 		//Regla 40
@@ -495,7 +495,7 @@ namespace RENRIREX
 		{
 			if (nodeNomRec.Attributes["FechaInicioRelLaboral"] != null)
 				if (string.Compare(nodeNomRec.Attributes["FechaInicioRelLaboral"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
-					RaiseSampleEvent(83);
+					AgregarError(83);
 		}
 		//Regla 41
 		private void nom_ReceptorAntigüedad()
@@ -524,7 +524,7 @@ namespace RENRIREX
 					// of this.
 					double semanas = ((dtEnd - dtStart).TotalDays + 1) / 7;
 					if (Convert.ToDouble(isoAntiguedad.Replace("W", "")) > Math.Floor(semanas))
-						RaiseSampleEvent(84);
+						AgregarError(84);
 				}
 				else
 				{
@@ -550,7 +550,7 @@ namespace RENRIREX
 					fechaCalculada = fechaCalculada.AddMonths(meses);
 					fechaCalculada = fechaCalculada.AddDays(dias - 1);
 					if (fechaCalculada != dtEnd)
-						RaiseSampleEvent(85);
+						AgregarError(85);
 				}
 			}
 		}
@@ -559,26 +559,26 @@ namespace RENRIREX
 		{
 			XmlAttribute atribTipoRegimen = nodeNomRec.Attributes["TipoRegimen"];
 			if (!catTipoRegimen(atribTipoRegimen.Value))
-				RaiseSampleEvent(86);
+				AgregarError(86);
 			// Contract types 01 through 08 need regime 02 to 04. Type 09 and above need regime 05
 			// or higher. The regex match is unanchored, so RegexValido decides whether a partial
 			// match counts.
 			if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, @"0[1-8]") && !RegexValido(atribTipoRegimen.Value, @"0[2-4]"))
-				RaiseSampleEvent(87);
+				AgregarError(87);
 			if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, @"09|[1-9][0-9]") && !RegexValido(atribTipoRegimen.Value, @"0[5-9]|[1-9][0-9]"))
-				RaiseSampleEvent(88);
+				AgregarError(88);
 		}
 		//Regla 43
 		private void nom_ReceptorRiesgoPuesto()
 		{
 			if (nodeNomRec.Attributes["RiesgoPuesto"] != null && !catRiesgoPuesto(nodeNomRec.Attributes["RiesgoPuesto"].Value))
-				RaiseSampleEvent(89);
+				AgregarError(89);
 		}
 		//Regla 44
 		private void nom_ReceptorPeriodicidadPago()
 		{
 			if (!catPeriodicidadPago(nodeNomRec.Attributes["PeriodicidadPago"].Value))
-				RaiseSampleEvent(90);
+				AgregarError(90);
 		}
 		//Regla 45
 		private void nom_ReceptorBanco()
@@ -586,7 +586,7 @@ namespace RENRIREX
 			if (nodeNomRec.Attributes["Banco"] != null)
 			{
 				if (!catBanco(nodeNomRec.Attributes["Banco"].Value))
-					RaiseSampleEvent(91);
+					AgregarError(91);
 			}
 		}
 		//Regla 46
@@ -599,18 +599,18 @@ namespace RENRIREX
 				// bank itself, so Banco must be absent and the control digit must verify. Every
 				// shorter form requires Banco.
 				if (!(atribCuenta.Value.Length == 10 || atribCuenta.Value.Length == 11 || atribCuenta.Value.Length == 16 || atribCuenta.Value.Length == 18))
-					RaiseSampleEvent(92);
+					AgregarError(92);
 				else
 				{
 					if (atribCuenta.Value.Length == 18)
 					{
 						if (nodeNomRec.Attributes["Banco"] != null)
-							RaiseSampleEvent(93);
+							AgregarError(93);
 						if (!VerificarDigitoControlCLABE(atribCuenta.Value))
-							RaiseSampleEvent(94);
+							AgregarError(94);
 					}
 					else if (nodeNomRec.Attributes["Banco"] == null)
-						RaiseSampleEvent(95);
+						AgregarError(95);
 				}
 			}
 		}
@@ -618,7 +618,7 @@ namespace RENRIREX
 		private void nom_ReceptorClaveEntFed()
 		{
 			if (!catEstado(nodeNomRec.Attributes["ClaveEntFed"].Value, "MEX"))
-				RaiseSampleEvent(96);
+				AgregarError(96);
 		}
 		//Regla 48
 		private void nom_ReceptorSubContratacion()
@@ -630,21 +630,21 @@ namespace RENRIREX
 			if (leyendaRfcEmisor.Contains("Subcontratacion"))
 			{
 				if (nodeSucont.Count == 0)
-					RaiseSampleEvent(20);
+					AgregarError(20);
 			}
 			if (nodeSucont.Count > 0)
 			{
 				decimal decPT = 0;
 				foreach (XmlNode nodo in nodeSucont)
 				{
-					if (!ConsulstaRFCInscrito(nodo.Attributes["RfcLabora"].Value).Contains("Inscrito"))
-						RaiseSampleEvent(97);
+					if (!ConsultaRFCInscrito(nodo.Attributes["RfcLabora"].Value).Contains("Inscrito"))
+						AgregarError(97);
 					decPT += Convert.ToDecimal(nodo.Attributes["PorcentajeTiempo"].Value);
 				}
 				// The PorcentajeTiempo values across all SubContratacion nodes must add up to
 				// exactly 100.
 				if (decPT != 100)
-					RaiseSampleEvent(98);
+					AgregarError(98);
 			}
 		}
 		//Regla 49
@@ -663,7 +663,7 @@ namespace RENRIREX
 				// The three perception subtotals must add up to the taxed total plus the exempt
 				// total. Example: 800 + 200 + 0 must equal TotalGravado 700 plus TotalExento 300.
 				if ((decTotalSueldos + decTotalSeparacionIndemnizacion + decTotalJubilacionPensionRetiro) != (decTotalGravado + decTotalExento))
-					RaiseSampleEvent(99);
+					AgregarError(99);
 				string strTipoPercep = "";
 				decimal decImporteGravado;
 				decimal decImporteExento;
@@ -674,9 +674,9 @@ namespace RENRIREX
 					decImporteExento = Convert.ToDecimal(nodePer.Attributes["ImporteExento"].Value);
 					// Each perception must carry a nonzero amount, taxed or exempt.
 					if ((decImporteGravado + decImporteExento) == 0)
-						RaiseSampleEvent(105);
+						AgregarError(105);
 					if (!catTipoPercepcion(strTipoPercep))
-						RaiseSampleEvent(106);
+						AgregarError(106);
 				}
 			}
 
@@ -700,9 +700,9 @@ namespace RENRIREX
 				// This compares against decTotalSueldos, the field set by rule 49, so rule 49 must
 				// run first.
 				if (decTotalSueldos != totalsueldos)
-					RaiseSampleEvent(100);
+					AgregarError(100);
 				if (nodeNomPer.Attributes["TotalSueldos"] == null)
-					RaiseSampleEvent(107);
+					AgregarError(107);
 			}
 		}
 		//Regla 51
@@ -719,13 +719,13 @@ namespace RENRIREX
 				+ decimal.Parse(per.Attributes["ImporteExento"].Value, CultureInfo.InvariantCulture)).Sum();
 
 				if (decTotalSeparacionIndemnizacion != totalSI)
-					RaiseSampleEvent(101);
+					AgregarError(101);
 
 				if (nodeNomPer.Attributes["TotalSeparacionIndemnizacion"] == null)
-					RaiseSampleEvent(108);
+					AgregarError(108);
 
 				if (nodeSeparacionI == null)
-					RaiseSampleEvent(108);
+					AgregarError(108);
 			}
 		}
 		//Regla 52
@@ -742,20 +742,20 @@ namespace RENRIREX
 
 
 				if (decTotalJubilacionPensionRetiro != totalJPR)
-					RaiseSampleEvent(102);
+					AgregarError(102);
 
 				if (nodeNomPer.Attributes["TotalJubilacionPensionRetiro"] == null)
-					RaiseSampleEvent(109);
+					AgregarError(109);
 
 				if (nodeJub == null)
-					RaiseSampleEvent(109);
+					AgregarError(109);
 
 				XmlNodeList nodesJubPago = nodeNomPer.SelectNodes("nomina12:Percepcion[@TipoPercepcion = '039']", cfdiNS);
 				XmlNodeList nodesPensRet = nodeNomPer.SelectNodes("nomina12:Percepcion[@TipoPercepcion = '044']", cfdiNS);
 				// A single receipt may not mix a one-time retirement payment (039) with
 				// installment payments (044).
 				if (nodesJubPago.Count > 0 && nodesPensRet.Count > 0)
-					RaiseSampleEvent(135);
+					AgregarError(135);
 
 				if (nodeJub != null)
 				{
@@ -766,16 +766,16 @@ namespace RENRIREX
 						// events.
 						if (nodeJub.Attributes["TotalUnaExhibicion"] == null || nodeJub.Attributes["TotalParcialidad"] != null || nodeJub.Attributes["MontoDiario"] != null)
 						{
-							RaiseSampleEvent(110);
-							RaiseSampleEvent(119);
+							AgregarError(110);
+							AgregarError(119);
 						}
 					}
 					if (nodesPensRet.Count > 0)
 					{
 						if (nodeJub.Attributes["TotalUnaExhibicion"] != null || nodeJub.Attributes["TotalParcialidad"] == null || nodeJub.Attributes["MontoDiario"] == null)
 						{
-							RaiseSampleEvent(111);
-							RaiseSampleEvent(120);
+							AgregarError(111);
+							AgregarError(120);
 						}
 					}
 				}
@@ -790,7 +790,7 @@ namespace RENRIREX
 			// Every Percepcion's ImporteGravado must sum to TotalGravado, which rule 49 reads.
 			decimal sumaGravado = nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS).Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, CultureInfo.InvariantCulture)).Sum();
 			if (decTotalGravado != sumaGravado)
-				RaiseSampleEvent(103);
+				AgregarError(103);
 		}
 		#endregion
 	}

@@ -656,14 +656,14 @@ namespace RENRIREX
             GC.Collect();
         }
 
-        void generaCadenaTimbre(string xmlTmbrado)
+        void generaCadenaTimbre(string xmlTimbrado)
         {
 
-            _cadenaTimbre = "||" + leerValorXML(xmlTmbrado, "version", "TimbreFiscalDigital");
-            _cadenaTimbre += "|" + leerValorXML(xmlTmbrado, "UUID", "");
-            _cadenaTimbre += "|" + leerValorXML(xmlTmbrado, "FechaTimbrado", "");
-            _cadenaTimbre += "|" + leerValorXML(xmlTmbrado, "selloCFD", "");
-            _cadenaTimbre += "|" + leerValorXML(xmlTmbrado, "noCertificadoSAT", "") + "||";
+            _cadenaTimbre = "||" + leerValorXML(xmlTimbrado, "version", "TimbreFiscalDigital");
+            _cadenaTimbre += "|" + leerValorXML(xmlTimbrado, "UUID", "");
+            _cadenaTimbre += "|" + leerValorXML(xmlTimbrado, "FechaTimbrado", "");
+            _cadenaTimbre += "|" + leerValorXML(xmlTimbrado, "selloCFD", "");
+            _cadenaTimbre += "|" + leerValorXML(xmlTimbrado, "noCertificadoSAT", "") + "||";
         }
 
         /// <summary>

@@ -311,7 +311,7 @@ namespace RENRIREX
 	
 	#region "Eventos"
 
-		private void RaiseSampleEvent(int id)
+		private void AgregarError(int id)
 		{
 			Esquema.Errores.Agregar(id, null);
 		}
@@ -585,12 +585,12 @@ namespace RENRIREX
 			// Without a Complemento node, error 56 is recorded and no further checks run.
 			if (nodeComple == null){
 				var ComplementoNomina = 56;
-				RaiseSampleEvent(ComplementoNomina );
+				AgregarError(ComplementoNomina );
 				return false;
 			}
 			
 			
-			nodesComple = nodeComple.SelectNodes("nomina12:Nomina", cfdiNS);
+			nodesNomina = nodeComple.SelectNodes("nomina12:Nomina", cfdiNS);
 			// The version must be read before the totals, because leer_TotalesCFDI only reads
 			// total, subTotal and descuento for 3.2.
 			leer_VersionCFDI();
@@ -635,10 +635,10 @@ namespace RENRIREX
 			#region "Subcomplementos"
 			// A receipt may hold several Nomina complements. Each one is checked on its own, while
 			// the receipt-level totals were summed across all of them.
-			for (var indiceNomina = 0; indiceNomina < nodesComple.Count; indiceNomina ++) 
+			for (var indiceNomina = 0; indiceNomina < nodesNomina.Count; indiceNomina ++) 
 			{
 				//Subnodos Complemento
-				nodeNomina = nodesComple.Item(indiceNomina);
+				nodeNomina = nodesNomina.Item(indiceNomina);
 				nodeNomEmi = nodeNomina.SelectSingleNode("nomina12:Emisor", cfdiNS);
 				nodeNomRec = nodeNomina.SelectSingleNode("nomina12:Receptor", cfdiNS);
 				nodeNomPer = nodeNomina.SelectSingleNode("nomina12:Percepciones", cfdiNS);
@@ -714,7 +714,7 @@ namespace RENRIREX
 					VersionCFDI = cfdi.Attributes["version"].Value;
 					if (VersionCFDI != "3.2") {
 						var errorVersionNoValida = 135;
-						RaiseSampleEvent(errorVersionNoValida);
+						AgregarError(errorVersionNoValida);
 					}
 				}
 				
@@ -722,7 +722,7 @@ namespace RENRIREX
 					VersionCFDI = cfdi.Attributes["Version"].Value;
 					if (VersionCFDI != "3.3") {
 						var errorVersionNoValida = 135;
-						RaiseSampleEvent(errorVersionNoValida);
+						AgregarError(errorVersionNoValida);
 					}
 				}
 			}
@@ -740,9 +740,9 @@ namespace RENRIREX
 				
 				// These sum across all Nomina complements. A missing attribute adds nothing, and a
 				// value that is not a number makes Convert throw.
-				decTotalPercepciones = nodesComple.Cast<XmlNode>().Where(nom => nom.Attributes["TotalPercepciones"] != null ).Select(nom => Convert.ToDecimal(nom.Attributes["TotalPercepciones"].Value)).Sum();
-				decTotalOtrosPagos = nodesComple.Cast<XmlNode>().Where(nom => nom.Attributes["TotalOtrosPagos"] != null ).Select(nom => Convert.ToDecimal(nom.Attributes["TotalOtrosPagos"].Value)).Sum();
-				decTotalDeducciones = nodesComple.Cast<XmlNode>().Where(nom => nom.Attributes["TotalDeducciones"] != null ).Select(nom => Convert.ToDecimal(nom.Attributes["TotalDeducciones"].Value)).Sum();
+				decTotalPercepciones = nodesNomina.Cast<XmlNode>().Where(nom => nom.Attributes["TotalPercepciones"] != null ).Select(nom => Convert.ToDecimal(nom.Attributes["TotalPercepciones"].Value)).Sum();
+				decTotalOtrosPagos = nodesNomina.Cast<XmlNode>().Where(nom => nom.Attributes["TotalOtrosPagos"] != null ).Select(nom => Convert.ToDecimal(nom.Attributes["TotalOtrosPagos"].Value)).Sum();
+				decTotalDeducciones = nodesNomina.Cast<XmlNode>().Where(nom => nom.Attributes["TotalDeducciones"] != null ).Select(nom => Convert.ToDecimal(nom.Attributes["TotalDeducciones"].Value)).Sum();
 				// Only for 3.2 are the receipt totals read. Under 3.3 decTotal and decSubTotal
 				// stay 0.
 				if (VersionCFDI == "3.2") {
@@ -765,28 +765,28 @@ namespace RENRIREX
 				var ErrorAtributoFechaInvalido = 1; //'        Error 13302, Validación 13302 'Valor inválido en el campo fecha.,  Revisar el atributo 'fecha' de la Factura.
 				// The date must be in years 2010 through 2099 with a time part in T hh:mm:ss form.
 				// The day check does not look at the month, so 02-31 passes.
-				if (!RegexValido(cfdi.Attributes["fecha"].Value, "(20[1-9][0-9])-(0[1-9]|1[0-2])-(0[1-9]|[12][0-9]|3[01])T(([01][0-9]|2[0-3]):[0-5][0-9]:[0-5][0-9])")) RaiseSampleEvent(ErrorAtributoFechaInvalido);
+				if (!RegexValido(cfdi.Attributes["fecha"].Value, "(20[1-9][0-9])-(0[1-9]|1[0-2])-(0[1-9]|[12][0-9]|3[01])T(([01][0-9]|2[0-3]):[0-5][0-9]:[0-5][0-9])")) AgregarError(ErrorAtributoFechaInvalido);
 			}
 			
 			private void cfdi_32_metodoDePago()
 			{
 				var ErrorMetodoDePagoInvalido= 2; //'        Error 13311, Validación 13311 'El valor del campo metodoDePago no corresponde con el valor registrado en el certificado del emisor., Revisar el atributo metodoDePago de comprobante'
 				// For payroll under 3.2 the payment method must be exactly "NA".
-				if(cfdi.Attributes["metodoDePago"].Value != "NA") RaiseSampleEvent(ErrorMetodoDePagoInvalido);
+				if(cfdi.Attributes["metodoDePago"].Value != "NA") AgregarError(ErrorMetodoDePagoInvalido);
 			}
 			
 			private void cfdi_32_noCertificado()
 			{
 				var ErrorAtributoNoCertificadoInvalido= 3; //'        Error 13326 Validación 13326 'El valor del atributo noCertificado no cumple con las especificaciones., Revisar el atributo noCertificado del cfdi:Comprobante.'
 				// The certificate number must be exactly 20 digits.
-				if (!RegexValido(cfdi.Attributes["noCertificado"].Value, "[0-9]{20}")) RaiseSampleEvent(ErrorAtributoNoCertificadoInvalido);
+				if (!RegexValido(cfdi.Attributes["noCertificado"].Value, "[0-9]{20}")) AgregarError(ErrorAtributoNoCertificadoInvalido);
 			}
 
 			private void cfdi_32_Moneda()
 			{
 				var ErrorMonedaInvalidaNomina = 4; //'Error 69003,Validación 69003 'El atributo Moneda no es el esperado',Revisar el atributo Moneda del cfdi".Este atributo debe ser MXN
-				if (cfdi.Attributes["Moneda"] == null) RaiseSampleEvent(ErrorMonedaInvalidaNomina);
-				else if (cfdi.Attributes["Moneda"].Value != "MXN") RaiseSampleEvent(ErrorMonedaInvalidaNomina);
+				if (cfdi.Attributes["Moneda"] == null) AgregarError(ErrorMonedaInvalidaNomina);
+				else if (cfdi.Attributes["Moneda"].Value != "MXN") AgregarError(ErrorMonedaInvalidaNomina);
 			}
 
 			private void cfdi_32_subTotal()
@@ -794,7 +794,7 @@ namespace RENRIREX
 				var ErrorSubTotalInvalidoNomina= 6; //'        Error 69006, Validación 69006 'El atributo subTotal del CFDI no es igual a la suma de las percepciones y otras percepciones',Revisar los atributos relacionados con el subTotal"
 				// Example: percepciones 1000.00 plus otros pagos 50.00 requires subTotal 1050.00.
 				// The comparison is exact, with no rounding.
-				if (decSubTotal != decTotalPercepciones + decTotalOtrosPagos) RaiseSampleEvent(ErrorSubTotalInvalidoNomina);
+				if (decSubTotal != decTotalPercepciones + decTotalOtrosPagos) AgregarError(ErrorSubTotalInvalidoNomina);
 			}
 
 			private void cfdi_32_descuento()
@@ -804,12 +804,12 @@ namespace RENRIREX
 				// Deducciones in every Nomina complement.
 				var deducciones = nodeComple.SelectNodes("nomina12:Nomina/nomina12:Deducciones/nomina12:Deduccion",cfdiNS);
 				if (deducciones.Count > 0) {
-					if (cfdi.Attributes["descuento"] == null) RaiseSampleEvent(ErrorAtributoDescuentoInvalidoNomina);
-					if (decDescuento != decTotalDeducciones) RaiseSampleEvent(ErrorAtributoDescuentoInvalidoNomina);
+					if (cfdi.Attributes["descuento"] == null) AgregarError(ErrorAtributoDescuentoInvalidoNomina);
+					if (decDescuento != decTotalDeducciones) AgregarError(ErrorAtributoDescuentoInvalidoNomina);
 				} else {
 					// With no Deduccion elements, descuento may be left out. If it is present, it
 					// must still equal the total deductions.
-					if (cfdi.Attributes["descuento"] != null && decDescuento != decTotalDeducciones) RaiseSampleEvent(ErrorAtributoDescuentoInvalidoNomina);
+					if (cfdi.Attributes["descuento"] != null && decDescuento != decTotalDeducciones) AgregarError(ErrorAtributoDescuentoInvalidoNomina);
 				}
 			}
 
@@ -817,18 +817,18 @@ namespace RENRIREX
 			{
 				var ErrorAtributoTotalInvalido = 8; //'        Error 13329 Validacion 13329'El campo total no cumple con el patrón: [0-9]{1,18}(.[0-9]{1,2})?', Corregir el campo total.
 				// The "." in the pattern matches any character, so "10x50" also passes.
-				if (!RegexValido(cfdi.Attributes["total"].Value, "[0-9]{1,18}(.[0-9]{1,2})?")) RaiseSampleEvent(ErrorAtributoTotalInvalido);
+				if (!RegexValido(cfdi.Attributes["total"].Value, "[0-9]{1,18}(.[0-9]{1,2})?")) AgregarError(ErrorAtributoTotalInvalido);
 				   
 				var ErrorTotalNoCorrespondeNomina = 9; //'        Error 69007, Validación 69007  'El atributo total no es igual a la suma de percepciones, otras percepciones y el descuento del cfdi:Comprobante'
 				// Example: 1000.00 + 50.00 - 200.00 requires a total of 850.00.
-				if (decTotal != decTotalPercepciones + decTotalOtrosPagos - decTotalDeducciones) RaiseSampleEvent(ErrorTotalNoCorrespondeNomina);
+				if (decTotal != decTotalPercepciones + decTotalOtrosPagos - decTotalDeducciones) AgregarError(ErrorTotalNoCorrespondeNomina);
 			}
 
 			private void cfdi_32_tipoDeComprobante()
 			{
 				var ErrorTipoDeComprobanteIncorrecto = 10; //'        Error 69002: Validación 69002 'El atributo tipoDeComprobante no es el esperado',  Revisar el atributo tipoDeComprobante del cfdi. Este atributo debe ser egreso'
 				// Under 3.2, payroll receipts must carry tipoDeComprobante "egreso".
-				if (cfdi.Attributes["tipoDeComprobante"].Value != "egreso") RaiseSampleEvent(ErrorTipoDeComprobanteIncorrecto);
+				if (cfdi.Attributes["tipoDeComprobante"].Value != "egreso") AgregarError(ErrorTipoDeComprobanteIncorrecto);
 			}
 			#endregion
 			

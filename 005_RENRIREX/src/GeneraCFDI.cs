@@ -104,7 +104,6 @@ namespace RENRIREX
         private bool _agregadoImpuestosTerceros;
         private bool _agregadoRetencionesTerceros;
         private bool _agregadoTrasladosTerceros;
-        private bool _agregadoREquestPaymentId;
         private bool _agregadoDescInmuebles;
         private bool _agregadoDatosEnajenante;
         private bool _agregadoUnEnajenante;
@@ -134,7 +133,7 @@ namespace RENRIREX
         private bool _saltarValidacion;
         private string _correo;
         private string _numEmpleado;
-        private string _nombreEmpleado;
+        private string _nombreReceptor;
         private bool _agregadoISR;
         private string _rutaXslt;
         private string _ineTipoProceso;
@@ -296,7 +295,7 @@ namespace RENRIREX
         /// </summary>
         public String NombreReceptor
         {
-            get { return this._nombreEmpleado; }
+            get { return this._nombreReceptor; }
         }
 
         #endregion
@@ -825,7 +824,7 @@ namespace RENRIREX
             {
                 // Stored before the element is written, so NombreReceptor reflects the receptor
                 // name even when it is blank and the attribute is omitted.
-                this._nombreEmpleado = nombre;
+                this._nombreReceptor = nombre;
                 // Receptor is left open so that agregarDomicilioReceptor can nest inside it. The
                 // first concept closes it.
                 this._xmlWrite.WriteStartElement("cfdi:Receptor");

@@ -67,9 +67,9 @@ namespace CYVEVIK
                 _mensajeError = "Error de secuencia: El nodo Receptor sólo va debajo del nodo Emisor";
                 return;
             }
-            // The recipient name is kept in _nombreEmpleado, even when it is blank and not
+            // The recipient name is kept in _nombreReceptor, even when it is blank and not
             // written.
-            _nombreEmpleado = Nombre;
+            _nombreReceptor = Nombre;
 
             _xmlWrite.WriteStartElement("cfdi:Receptor");
 

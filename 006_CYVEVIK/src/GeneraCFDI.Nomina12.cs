@@ -47,7 +47,7 @@ namespace CYVEVIK
         XmlNode nodeNomEmi = null;
         XmlNode nodeNomRec = null;
         XmlNode nodeNomPer = null;
-        XmlNodeList nodesComple = null;
+        XmlNodeList nodesNomina = null;
 
         // - Add Nomina12 -
 
@@ -549,17 +549,17 @@ namespace CYVEVIK
                 decimal TotalXML = nodesDeducciones.Cast<XmlNode>().Sum(per => decimal.Parse(per.Attributes["Importe"].Value, CultureInfo.InvariantCulture));
 
                 if (nodeNomDeducciones.Attributes["TotalImpuestosRetenidos"] == null)
-                    RaiseSampleEvent(121);
+                    AgregarError(121);
                 else
                 {
                     if (Convert.ToDecimal(nodeNomDeducciones.Attributes["TotalImpuestosRetenidos"].Value) != TotalXML)
-                        RaiseSampleEvent(121);
+                        AgregarError(121);
                 }
             }
             else
             {
                 if (nodeNomDeducciones.Attributes["TotalImpuestosRetenidos"] != null)
-                    RaiseSampleEvent(122);
+                    AgregarError(122);
             }
         }
 
@@ -589,15 +589,15 @@ namespace CYVEVIK
                 if(nodeNomDeducciones.Attributes["TotalOtrasDeducciones"] !=null)
                     TotalAtributo = Convert.ToDecimal(nodeNomDeducciones.Attributes["TotalOtrasDeducciones"].Value);
                 else
-                    RaiseSampleEvent(0);
+                    AgregarError(0);
 
                 if (TotalAtributo != TotalXML)
-                    RaiseSampleEvent(0);
+                    AgregarError(0);
             }
             else
             {
                 if (nodeNomDeducciones.Attributes["TotalOtrasDeducciones"] != null)
-                    RaiseSampleEvent(0);
+                    AgregarError(0);
             }
         }
 
@@ -619,14 +619,14 @@ namespace CYVEVIK
             if (nodesPercepciones.Count > 0)
             {
                 if (nodesIncapacidad.Count == 0)
-                    RaiseSampleEvent(116);
+                    AgregarError(116);
                 else
                 {
                     decimal TotalXML = nodesPercepciones.Cast<XmlNode>().Sum(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, CultureInfo.InvariantCulture) + decimal.Parse(per.Attributes["ImporteExento"].Value, CultureInfo.InvariantCulture));
                     decimal TotalInca = nodesIncapacidad.Cast<XmlNode>().Where(inca => inca.Attributes["ImporteMonetario"] != null).Sum(inca => decimal.Parse(inca.Attributes["ImporteMonetario"].Value, CultureInfo.InvariantCulture));
                     
                     if (TotalXML != TotalInca) 
-                        RaiseSampleEvent(117);
+                        AgregarError(117);
                 }
             }            
         }
@@ -640,9 +640,9 @@ namespace CYVEVIK
             foreach (XmlNode nodeDeduccion in nodesDeducciones)
             {
                 if (!catTipoDeduccion(nodeDeduccion.Attributes["TipoDeduccion"].Value))
-                    RaiseSampleEvent(123);
+                    AgregarError(123);
                 if (Convert.ToDecimal(nodeDeduccion.Attributes["Importe"].Value) <= 0)
-                    RaiseSampleEvent(126);
+                    AgregarError(126);
             }
 
             XmlNodeList nodesIncapacidad = this.nodeNomina.SelectNodes(@"nomina12:Incapacidades/nomina12:Incapacidad", cfdiNS);
@@ -655,21 +655,21 @@ namespace CYVEVIK
             if (nodesDeducciones.Count > 0)
             {
                 if (nodesIncapacidad.Count == 0)
-                    RaiseSampleEvent(124);
+                    AgregarError(124);
                 else
                 {
                     decimal TotalMonetario = 0;
                     foreach (XmlNode incapacidad in nodesIncapacidad)
                     {
                         if (!catTipoIncapacidad(incapacidad.Attributes["TipoIncapacidad"].Value))
-                            RaiseSampleEvent(134);
+                            AgregarError(134);
                         if (incapacidad.Attributes["ImporteMonetario"] != null)
                             TotalMonetario = TotalMonetario + Convert.ToDecimal(incapacidad.Attributes["ImporteMonetario"].Value);
                     }
                     decimal TotalDeducciones = nodesDeducciones.Cast<XmlNode>().Sum(per => decimal.Parse(per.Attributes["Importe"].Value, CultureInfo.InvariantCulture));
 
                     if (TotalMonetario != TotalDeducciones)
-                        RaiseSampleEvent(125);
+                        AgregarError(125);
                 }
             }
         }
@@ -681,20 +681,20 @@ namespace CYVEVIK
             foreach (XmlNode nodeOtroPago in nodesOtroPagos)
             {
                 if (!catTipoOtroPago(nodeOtroPago.Attributes["TipoOtroPago"].Value))
-                    RaiseSampleEvent(127);
+                    AgregarError(127);
 
                 // Type 004 needs a CompensacionSaldosAFavor child (128), and its RemanenteSalFav
                 // must not exceed SaldoAFavor (132).
                 if (nodeOtroPago.Attributes["TipoOtroPago"].Value == "004")
                 {
                     if (nodeOtroPago.SelectSingleNode(@"nomina12:CompensacionSaldosAFavor", cfdiNS) == null)
-                        RaiseSampleEvent(128);
+                        AgregarError(128);
                     else
                     {
                         decimal RemanenteSalFavXML = Convert.ToDecimal(nodeOtroPago.SelectSingleNode(@"nomina12:CompensacionSaldosAFavor", cfdiNS).Attributes["RemanenteSalFav"].Value);
                         decimal SaldoFavorXML = Convert.ToDecimal(nodeOtroPago.SelectSingleNode(@"nomina12:CompensacionSaldosAFavor", cfdiNS).Attributes["SaldoAFavor"].Value);
                         if (SaldoFavorXML < RemanenteSalFavXML)
-                            RaiseSampleEvent(132);
+                            AgregarError(132);
                     }
                 }
 
@@ -703,18 +703,18 @@ namespace CYVEVIK
                 if (nodeOtroPago.Attributes["TipoOtroPago"].Value == "002")
                 {
                     if (nodeOtroPago.SelectSingleNode(@"nomina12:SubsidioAlEmpleo", cfdiNS) == null)
-                        RaiseSampleEvent(129);
+                        AgregarError(129);
                     else
                     {
                         if (Convert.ToDecimal(nodeOtroPago.SelectSingleNode(@"nomina12:SubsidioAlEmpleo", cfdiNS).Attributes["SubsidioCausado"].Value) < Convert.ToDecimal(nodeOtroPago.Attributes["Importe"].Value))
-                            RaiseSampleEvent(131);
+                            AgregarError(131);
                     }
                 }
 
                 // Applies to every other payment whatever its type: Importe must be greater than
                 // zero (130).
                 if (Convert.ToDecimal(nodeOtroPago.Attributes["Importe"].Value) <= 0)
-                    RaiseSampleEvent(130);
+                    AgregarError(130);
             }
         }
 
@@ -734,10 +734,10 @@ namespace CYVEVIK
             XmlNodeList nodesAño = this.nodeNomina.SelectNodes(@"nomina12:OtrosPagos/nomina12:OtroPago/nomina12:CompensacionSaldosAFavor[@Año>=" + AñoXML + "]", cfdiNS);
 
             if (nodesAño.Count > 0)
-                RaiseSampleEvent(133);
+                AgregarError(133);
         }
 
-        string ConsulstaRFCInscrito(string rfc)
+        string ConsultaRFCInscrito(string rfc)
         {
             return "Inscrito";
         }

@@ -717,7 +717,7 @@ namespace CYVEVIK
         /// </summary>
         public string NombreReceptor
         {
-            get { return _nombreEmpleado; }
+            get { return _nombreReceptor; }
         }
         /// <summary>
         /// Obtiene o establece el usuario de PayPal en donde se envían los datos ZIP del comprobante.

@@ -377,22 +377,22 @@ namespace CYVEVIK
 			GC.Collect();
 		}
 
-		private void generaCadenaTimbre33(string xmlTmbrado)
+		private void generaCadenaTimbre33(string xmlTimbrado)
 		{
-			_cadenaTimbre = "||" + LeerValorXML(xmlTmbrado, "Version", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "UUID", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "FechaTimbrado", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "RfcProvCertif", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "SelloCFD", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "NoCertificadoSAT", "TimbreFiscalDigital") + "||";
+			_cadenaTimbre = "||" + LeerValorXML(xmlTimbrado, "Version", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "UUID", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "FechaTimbrado", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "RfcProvCertif", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "SelloCFD", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "NoCertificadoSAT", "TimbreFiscalDigital") + "||";
 		}
-		private void generaCadenaTimbre(string xmlTmbrado)
+		private void generaCadenaTimbre(string xmlTimbrado)
 		{
-			_cadenaTimbre = "||" + LeerValorXML(xmlTmbrado, "version", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "UUID", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "FechaTimbrado", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "selloCFD", "TimbreFiscalDigital");
-			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTmbrado, "noCertificadoSAT", "TimbreFiscalDigital") + "||";
+			_cadenaTimbre = "||" + LeerValorXML(xmlTimbrado, "version", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "UUID", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "FechaTimbrado", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "selloCFD", "TimbreFiscalDigital");
+			_cadenaTimbre = _cadenaTimbre + "|" + LeerValorXML(xmlTimbrado, "noCertificadoSAT", "TimbreFiscalDigital") + "||";
 		}
 
 		/// <summary>Genera el sello digital de un CFDI o documento que requiera sello del SAT</summary>

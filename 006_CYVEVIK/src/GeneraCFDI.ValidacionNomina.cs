@@ -18,81 +18,81 @@ namespace CYVEVIK
     {
         private void cfdi_33_Moneda()
         {
-            if (cfdi.Attributes["Moneda"].Value != "MXN") RaiseSampleEvent(38);
+            if (cfdi.Attributes["Moneda"].Value != "MXN") AgregarError(38);
         }
 
         private void cfdi_33_FormaPago()
         {
-            if (cfdi.Attributes["FormaPago"].Value != "99") RaiseSampleEvent(39);
+            if (cfdi.Attributes["FormaPago"].Value != "99") AgregarError(39);
         }
 
         private void cfdi_33_TipoDeComprobante()
         {
-            if (cfdi.Attributes["TipoDeComprobante"].Value != "N") RaiseSampleEvent(40);
+            if (cfdi.Attributes["TipoDeComprobante"].Value != "N") AgregarError(40);
         }
 
         private void cfdi_33_EmisorRFC()
         {
             RfcEmisor = nodeEmi.Attributes["Rfc"].Value;
-            leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
+            leyendaRfcEmisor = ConsultaRFCInscrito(RfcEmisor);
         }
 
         private void cfdi_33_ReceptorRFC()
         {
             RfcReceptor = nodeRec.Attributes["Rfc"].Value;
-            if (RfcReceptor.Length != 13) RaiseSampleEvent(43);
+            if (RfcReceptor.Length != 13) AgregarError(43);
 
-            leyendaRfcReceptor = ConsulstaRFCInscrito(RfcReceptor);
+            leyendaRfcReceptor = ConsultaRFCInscrito(RfcReceptor);
             // The receiver RFC has to be 13 characters and its registry text has to contain
             // Inscrito.
-            if (!leyendaRfcReceptor.Contains("Inscrito")) RaiseSampleEvent(44);
+            if (!leyendaRfcReceptor.Contains("Inscrito")) AgregarError(44);
         }
 
         private void cfdi_33_Conceptos()
         {
             XmlNode conceptos = cfdi.SelectSingleNode("cfdi:Conceptos", cfdiNS);
-            if (conceptos.ChildNodes.Count > 1) RaiseSampleEvent(45);
+            if (conceptos.ChildNodes.Count > 1) AgregarError(45);
             XmlNode concepto = conceptos.FirstChild;
-            if (concepto.ChildNodes.Count > 0) RaiseSampleEvent(45);
+            if (concepto.ChildNodes.Count > 0) AgregarError(45);
 
             // The null test comes first because a missing attribute would otherwise throw when
             // Value is read.
-            if (concepto.Attributes["ClaveProdServ"] == null || concepto.Attributes["ClaveProdServ"].Value != "84111505") RaiseSampleEvent(46);
+            if (concepto.Attributes["ClaveProdServ"] == null || concepto.Attributes["ClaveProdServ"].Value != "84111505") AgregarError(46);
 
-            if (concepto.Attributes["NoIdentificacion"] != null) RaiseSampleEvent(47);
+            if (concepto.Attributes["NoIdentificacion"] != null) AgregarError(47);
 
             // The comparison is on text, so a value such as 1.00 raises 48 even though it is
             // numerically 1.
-            if (concepto.Attributes["Cantidad"].Value != "1") RaiseSampleEvent(48);
+            if (concepto.Attributes["Cantidad"].Value != "1") AgregarError(48);
 
-            if (concepto.Attributes["ClaveUnidad"] == null || concepto.Attributes["ClaveUnidad"].Value != "ACT") RaiseSampleEvent(49);
+            if (concepto.Attributes["ClaveUnidad"] == null || concepto.Attributes["ClaveUnidad"].Value != "ACT") AgregarError(49);
 
-            if (concepto.Attributes["Unidad"] != null) RaiseSampleEvent(50);
+            if (concepto.Attributes["Unidad"] != null) AgregarError(50);
 
-            if (concepto.Attributes["Descripcion"].Value != "Pago de nómina") RaiseSampleEvent(51);
+            if (concepto.Attributes["Descripcion"].Value != "Pago de nómina") AgregarError(51);
 
             // Uses the class-level totals, so they must already hold this invoice's values.
             // Example: perceptions 8000 plus other payments 500 require ValorUnitario 8500.
-            if (Convert.ToDecimal(concepto.Attributes["ValorUnitario"].Value) != decTotalPercepciones + decTotalOtrosPagos) RaiseSampleEvent(52);
+            if (Convert.ToDecimal(concepto.Attributes["ValorUnitario"].Value) != decTotalPercepciones + decTotalOtrosPagos) AgregarError(52);
 
-            if (Convert.ToDecimal(concepto.Attributes["Importe"].Value) != decTotalPercepciones + decTotalOtrosPagos) RaiseSampleEvent(53);
+            if (Convert.ToDecimal(concepto.Attributes["Importe"].Value) != decTotalPercepciones + decTotalOtrosPagos) AgregarError(53);
 
             // Descuento is optional only when there are no deductions; when present it must equal
             // TotalDeducciones, for example 1200 for 1200 in deductions.
             if (concepto.Attributes["Descuento"] != null)
             {
-                if (Convert.ToDecimal(concepto.Attributes["Descuento"].Value) != decTotalDeducciones) RaiseSampleEvent(54);
+                if (Convert.ToDecimal(concepto.Attributes["Descuento"].Value) != decTotalDeducciones) AgregarError(54);
             }
             else
             {
-                if (decTotalDeducciones > 0) RaiseSampleEvent(54);
+                if (decTotalDeducciones > 0) AgregarError(54);
             }
         }
 
         private void cfdi_33_Impuestos()
         {
             // A payroll invoice must not carry the top-level Impuestos node.
-            if (cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS) != null) RaiseSampleEvent(55);
+            if (cfdi.SelectSingleNode("cfdi:Impuestos", cfdiNS) != null) AgregarError(55);
         }
 
         private void nom_Nomina()
@@ -100,29 +100,29 @@ namespace CYVEVIK
             // A missing Version and a Version other than 1.2 both raise 135.
             if (nodeNomina.Attributes["Version"] != null)
             {
-                if (nodeNomina.Attributes["Version"].Value != "1.2") RaiseSampleEvent(135);
+                if (nodeNomina.Attributes["Version"].Value != "1.2") AgregarError(135);
             }
-            else RaiseSampleEvent(135);
+            else AgregarError(135);
             // At least one of TotalPercepciones or TotalOtrosPagos is required.
-            if (nodeNomina.Attributes["TotalPercepciones"] == null && nodeNomina.Attributes["TotalOtrosPagos"] == null) RaiseSampleEvent(57);
+            if (nodeNomina.Attributes["TotalPercepciones"] == null && nodeNomina.Attributes["TotalOtrosPagos"] == null) AgregarError(57);
 
             //Validar que todos nodos nomina tengan atributos similares
-            if (nodesComple.Count > 1)
+            if (nodesNomina.Count > 1)
             {
                 // A count of 1 is accepted, so a single match such as the node compared with
                 // itself passes; a second complement with the same start or end date raises 135.
-                int mismaFechaInicial = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaInicialPago"].Value == nodeNomina.Attributes["FechaInicialPago"].Value).Count();
-                int mismaFechaFinal = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaFinalPago"].Value == nodeNomina.Attributes["FechaFinalPago"].Value).Count();
+                int mismaFechaInicial = nodesNomina.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaInicialPago"].Value == nodeNomina.Attributes["FechaInicialPago"].Value).Count();
+                int mismaFechaFinal = nodesNomina.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaFinalPago"].Value == nodeNomina.Attributes["FechaFinalPago"].Value).Count();
 
-                if (mismaFechaInicial > 1 || mismaFechaFinal > 1 ) RaiseSampleEvent(135);
+                if (mismaFechaInicial > 1 || mismaFechaFinal > 1 ) AgregarError(135);
 
                 // Every complement has to belong to the same receiver, so all of them must match
                 // this Curp.
-                int mismaCurp = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value == nodeNomina.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value).Count();
+                int mismaCurp = nodesNomina.Cast<XmlNode>().Where(nod => nod != null && nod.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value == nodeNomina.SelectSingleNode("nomina12:Receptor", cfdiNS).Attributes["Curp"].Value).Count();
 
-                if (mismaCurp != nodesComple.Count)
+                if (mismaCurp != nodesNomina.Count)
                 {
-                    RaiseSampleEvent(135);
+                    AgregarError(135);
                 }
             }
         }
@@ -130,17 +130,17 @@ namespace CYVEVIK
         private void nom_TipoNomina()
         {
             XmlAttribute TipoNomina = nodeNomina.Attributes["TipoNomina"];
-            if (!catTipoNomina(TipoNomina.Value)) RaiseSampleEvent(58);
+            if (!catTipoNomina(TipoNomina.Value)) AgregarError(58);
             // Type O needs a periodicity matched by 0[1-9]; type E needs exactly 99.
-            if (TipoNomina.Value == "O" && !RegexValido(nodeNomRec.Attributes["PeriodicidadPago"].Value, "0[1-9]")) RaiseSampleEvent(59);
-            if (TipoNomina.Value == "E" && nodeNomRec.Attributes["PeriodicidadPago"].Value != "99") RaiseSampleEvent(60);
+            if (TipoNomina.Value == "O" && !RegexValido(nodeNomRec.Attributes["PeriodicidadPago"].Value, "0[1-9]")) AgregarError(59);
+            if (TipoNomina.Value == "E" && nodeNomRec.Attributes["PeriodicidadPago"].Value != "99") AgregarError(60);
         }
 
         private void nom_FechaPago()
         {
             // The dates are compared as text, which follows calendar order for the yyyy-MM-dd
             // form, for example 2017-01-15 sorts after 2017-01-01.
-            if (string.Compare(nodeNomina.Attributes["FechaInicialPago"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0) RaiseSampleEvent(61);
+            if (string.Compare(nodeNomina.Attributes["FechaInicialPago"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0) AgregarError(61);
         }
 
         private void nom_TotalPercepciones()
@@ -159,14 +159,14 @@ namespace CYVEVIK
                 if (percepciones.Attributes["TotalSeparacionIndemnizacion"] != null) decTotalSeparacionIndemnizacion = Convert.ToDecimal(percepciones.Attributes["TotalSeparacionIndemnizacion"].Value);
                 if (percepciones.Attributes["TotalJubilacionPensionRetiro"] != null) decTotalJubilacionPensionRetiro = Convert.ToDecimal(percepciones.Attributes["TotalJubilacionPensionRetiro"].Value);
                 if (nodeNomina.Attributes["TotalPercepciones"] != null) decTotalPercepciones = Convert.ToDecimal(nodeNomina.Attributes["TotalPercepciones"].Value);
-                else RaiseSampleEvent(63);
+                else AgregarError(63);
                 // Example: TotalSueldos 7000 plus TotalSeparacionIndemnizacion 2000 plus
                 // TotalJubilacionPensionRetiro 0 requires TotalPercepciones 9000.
-                if (decTotalPercepciones != (decTotalSueldos + decTotalSeparacionIndemnizacion + decTotalJubilacionPensionRetiro)) RaiseSampleEvent(63);
+                if (decTotalPercepciones != (decTotalSueldos + decTotalSeparacionIndemnizacion + decTotalJubilacionPensionRetiro)) AgregarError(63);
             }
             else
             {
-                if (nodeNomina.Attributes["TotalPercepciones"] != null)  RaiseSampleEvent(62);
+                if (nodeNomina.Attributes["TotalPercepciones"] != null)  AgregarError(62);
             }
         }
 
@@ -184,13 +184,13 @@ namespace CYVEVIK
                 if (deducciones.Attributes["TotalOtrasDeducciones"] != null) decTotalOtrasDeducciones = Convert.ToDecimal(deducciones.Attributes["TotalOtrasDeducciones"].Value);
                 if (deducciones.Attributes["TotalImpuestosRetenidos"] != null) decTotalImpuestosRetenidos = Convert.ToDecimal(deducciones.Attributes["TotalImpuestosRetenidos"].Value);
                 if (nodeNomina.Attributes["TotalDeducciones"] != null) decTotalDeducciones = Convert.ToDecimal(nodeNomina.Attributes["TotalDeducciones"].Value);
-                else RaiseSampleEvent(65);
-                if (decTotalDeducciones != (decTotalOtrasDeducciones + decTotalImpuestosRetenidos)) RaiseSampleEvent(65);
+                else AgregarError(65);
+                if (decTotalDeducciones != (decTotalOtrasDeducciones + decTotalImpuestosRetenidos)) AgregarError(65);
             }
             else
             {
                 // With no Deducciones node, TotalDeducciones must not appear either.
-                if (nodeNomina.Attributes["TotalDeducciones"] != null) RaiseSampleEvent(64);
+                if (nodeNomina.Attributes["TotalDeducciones"] != null) AgregarError(64);
             }
         }
 
@@ -210,7 +210,7 @@ namespace CYVEVIK
                 }
 
                 if (nodeNomina.Attributes["TotalOtrosPagos"] != null) decTotalOtrosPagos = Convert.ToDecimal(nodeNomina.Attributes["TotalOtrosPagos"].Value);
-                if (decTotalOtrosPagos != decTotalImporteOtrosPagos) RaiseSampleEvent(66);
+                if (decTotalOtrosPagos != decTotalImporteOtrosPagos) AgregarError(66);
             }
         }
 
@@ -219,8 +219,8 @@ namespace CYVEVIK
             // Si comple.Emisor.RfcPatronOrigen != null, validar ese RFC
             if (nodeNomEmi.Attributes["RfcPatronOrigen"] != null)
             {
-                string retorno = ConsulstaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
-                if (!retorno.Contains("Inscrito")) RaiseSampleEvent(67);
+                string retorno = ConsultaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
+                if (!retorno.Contains("Inscrito")) AgregarError(67);
             }
         }
 
@@ -232,11 +232,11 @@ namespace CYVEVIK
             {
                 if (nodeNomEmi.Attributes["Curp"] != null)
                 {
-                    if (RfcEmisor.Length == 12) RaiseSampleEvent(18);
+                    if (RfcEmisor.Length == 12) AgregarError(18);
                 }
                 else
                 {
-                    if (RfcEmisor.Length == 13) RaiseSampleEvent(19);
+                    if (RfcEmisor.Length == 13) AgregarError(19);
                 }
             }
 
@@ -244,11 +244,11 @@ namespace CYVEVIK
             {
                 if (nodeNomEmi.Attributes["Curp"] != null)
                 {
-                    if (RfcEmisor.Length == 12) RaiseSampleEvent(41);
+                    if (RfcEmisor.Length == 12) AgregarError(41);
                 }
                 else
                 {
-                    if (RfcEmisor.Length == 13) RaiseSampleEvent(42);
+                    if (RfcEmisor.Length == 13) AgregarError(42);
                 }
             }
         }
@@ -258,22 +258,22 @@ namespace CYVEVIK
             // Si existe TipoContrato en rango 01 a 08, RegistroPatronal 	debe existir.
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "0[1-8]"))
             {
-                if (nodeNomEmi.Attributes["RegistroPatronal"] == null) RaiseSampleEvent(68);
+                if (nodeNomEmi.Attributes["RegistroPatronal"] == null) AgregarError(68);
             }
             else
             {
-                if (nodeNomEmi.Attributes["RegistroPatronal"] != null) RaiseSampleEvent(69);
+                if (nodeNomEmi.Attributes["RegistroPatronal"] != null) AgregarError(69);
             }
 
             // Si existe RegistroPatronal, validados completos los nodos  NumSeguridadSocial, FechaInicioRelLaboral, Antigüedad, RiesgoPuesto, SalarioDiarioIntegrado
             if (nodeNomEmi.Attributes["RegistroPatronal"] != null)
             {
-                if (nodeNomRec.Attributes["NumSeguridadSocial"] == null) RaiseSampleEvent(70);
-                if (nodeNomRec.Attributes["FechaInicioRelLaboral"] == null) RaiseSampleEvent(71);
+                if (nodeNomRec.Attributes["NumSeguridadSocial"] == null) AgregarError(70);
+                if (nodeNomRec.Attributes["FechaInicioRelLaboral"] == null) AgregarError(71);
                 // The attribute name must be spelled with the ü, exactly as in the XML.
-                if (nodeNomRec.Attributes["Antigüedad"] == null) RaiseSampleEvent(72);
-                if (nodeNomRec.Attributes["RiesgoPuesto"] == null) RaiseSampleEvent(73);
-                if (nodeNomRec.Attributes["SalarioDiarioIntegrado"] == null) RaiseSampleEvent(74);
+                if (nodeNomRec.Attributes["Antigüedad"] == null) AgregarError(72);
+                if (nodeNomRec.Attributes["RiesgoPuesto"] == null) AgregarError(73);
+                if (nodeNomRec.Attributes["SalarioDiarioIntegrado"] == null) AgregarError(74);
             }
         }
 
@@ -281,11 +281,11 @@ namespace CYVEVIK
         {
             // Si el emisor es entidad SNCF y no existe el nodo EntidadSNCF se envía el aviso
             if (leyendaRfcEmisor != null && leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS) == null)
-                RaiseSampleEvent(75);
+                AgregarError(75);
 
             // Si el emisor no es entidad SNCF y existe el nodo EntidadSNCF se envía el aviso
             if (!leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", cfdiNS) != null)
-                RaiseSampleEvent(76);
+                AgregarError(76);
         }
 
         private void nom_EmisorOrigenRecurso()
@@ -296,13 +296,13 @@ namespace CYVEVIK
             {
                 XmlAttribute OrigenRecurso = entidadSNCF.Attributes["OrigenRecurso"];
                 // IM requires MontoRecursoPropio; any other catalog value forbids it.
-                if (!catOrigenRecurso(OrigenRecurso.Value)) RaiseSampleEvent(77);
+                if (!catOrigenRecurso(OrigenRecurso.Value)) AgregarError(77);
 
                 // Si comple.Emisor.EntidadSCNF.OrigenRecurso es igual a IM y MontoRecursoPropio es nulo, se envía el aviso
-                if (OrigenRecurso.Value == "IM" && entidadSNCF.Attributes["MontoRecursoPropio"] == null) RaiseSampleEvent(78);
+                if (OrigenRecurso.Value == "IM" && entidadSNCF.Attributes["MontoRecursoPropio"] == null) AgregarError(78);
 
                 // Si OrigenRecurso no es IM no debe de existir el atributo MontoRecursoPropio
-                if (OrigenRecurso.Value != "IM" && entidadSNCF.Attributes["MontoRecursoPropio"] != null) RaiseSampleEvent(79);
+                if (OrigenRecurso.Value != "IM" && entidadSNCF.Attributes["MontoRecursoPropio"] != null) AgregarError(79);
             }
         }
 
@@ -318,28 +318,28 @@ namespace CYVEVIK
                     MontoRecursoPropio = Convert.ToDecimal(nomMontoRecursoPropio.Value);
                     // The amount must be strictly below the total. Example: with totals of 10000,
                     // a MontoRecursoPropio of 10000 raises 80 and 9999.99 passes.
-                    if (MontoRecursoPropio >= (decTotalOtrosPagos + decTotalPercepciones)) RaiseSampleEvent(80);
+                    if (MontoRecursoPropio >= (decTotalOtrosPagos + decTotalPercepciones)) AgregarError(80);
                 }
             }
         }
 
         private void nom_ReceptorTipoContrato()
         {
-            if (!catTipoContrato(nodeNomRec.Attributes["TipoContrato"].Value)) RaiseSampleEvent(81);
+            if (!catTipoContrato(nodeNomRec.Attributes["TipoContrato"].Value)) AgregarError(81);
         }
 
         private void nom_ReceptorTipoJornada()
         {
             if (nodeNomRec.Attributes["TipoJornada"] != null)
             {
-                if (!catTipoJornada(nodeNomRec.Attributes["TipoJornada"].Value)) RaiseSampleEvent(82);
+                if (!catTipoJornada(nodeNomRec.Attributes["TipoJornada"].Value)) AgregarError(82);
             }
         }
 
         private void nom_ReceptorFechaInicioRelLaboral()
         {
             if (nodeNomRec.Attributes["FechaInicioRelLaboral"] != null)
-                if (string.Compare(nodeNomRec.Attributes["FechaInicioRelLaboral"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0) RaiseSampleEvent(83);
+                if (string.Compare(nodeNomRec.Attributes["FechaInicioRelLaboral"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0) AgregarError(83);
         }
 
         private void nom_ReceptorAntigüedad()
@@ -364,7 +364,7 @@ namespace CYVEVIK
                     // the end day. Example: 2017-01-01 to 2017-01-14 is 13 days plus 1, so 14 days
                     // and 2 weeks; P2W passes and P3W raises 84. Without FechaInicioRelLaboral the
                     // start is DateTime.MinValue.
-                    if (Convert.ToDouble(strAntiguedad.Replace("W", "")) > (Math.Floor(diasTranscurridos / 7))) RaiseSampleEvent(84);
+                    if (Convert.ToDouble(strAntiguedad.Replace("W", "")) > (Math.Floor(diasTranscurridos / 7))) AgregarError(84);
                 }
                 else
                 {
@@ -394,7 +394,7 @@ namespace CYVEVIK
                     antiguedad = antiguedad.AddMonths(meses);
                     DateTime antiguedadDia = antiguedad.AddDays(dias - 1);
 
-                    if (antiguedadDia != FechaFinalPago) RaiseSampleEvent(85);
+                    if (antiguedadDia != FechaFinalPago) AgregarError(85);
                 }
             }
         }
@@ -403,32 +403,32 @@ namespace CYVEVIK
         {
             //Validar que coincida el valor de Nomina12:Receptor/@TipoContrato con el valor de Nomina12:Receptor/@TipoRegimen
             XmlAttribute TipoRegimen = nodeNomRec.Attributes["TipoRegimen"];
-            if (!catTipoRegimen(TipoRegimen.Value)) RaiseSampleEvent(86);
+            if (!catTipoRegimen(TipoRegimen.Value)) AgregarError(86);
 
             //  Si Nomina12:Receptor/@TipoContrato (01-08) Entonces Nomina12:Receptor/@TipoRegimen (02 a 04)
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "0[1-8]") && !RegexValido(TipoRegimen.Value, "0[2-4]"))
-                RaiseSampleEvent(87);
+                AgregarError(87);
 
             //  Si Nomina12:Receptor/@TipoContrato (09 o 99) Entonces Nomina12:Receptor/@TipoRegimen (05 a 08)
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "09|[1-9][0-9]") && !RegexValido(TipoRegimen.Value, "0[5-9]|[1-9][0-9]"))
-                RaiseSampleEvent(88);
+                AgregarError(88);
         }
 
         private void nom_ReceptorRiesgoPuesto()
         {
-            if (nodeNomRec.Attributes["RiesgoPuesto"] != null && !catRiesgoPuesto(nodeNomRec.Attributes["RiesgoPuesto"].Value)) RaiseSampleEvent(89);
+            if (nodeNomRec.Attributes["RiesgoPuesto"] != null && !catRiesgoPuesto(nodeNomRec.Attributes["RiesgoPuesto"].Value)) AgregarError(89);
         }
 
         private void nom_ReceptorPeriodicidadPago()
         {
-            if (!catPeriodicidadPago(nodeNomRec.Attributes["PeriodicidadPago"].Value)) RaiseSampleEvent(90);
+            if (!catPeriodicidadPago(nodeNomRec.Attributes["PeriodicidadPago"].Value)) AgregarError(90);
         }
 
         private void nom_ReceptorBanco()
         {
             if (nodeNomRec.Attributes["Banco"] != null)
             {
-                if (!catBanco(nodeNomRec.Attributes["Banco"].Value)) RaiseSampleEvent(91);
+                if (!catBanco(nodeNomRec.Attributes["Banco"].Value)) AgregarError(91);
             }
         }
 
@@ -440,15 +440,15 @@ namespace CYVEVIK
                 int lngCuenta = CuentaBancaria.Value.Length;
                 // Only lengths 10, 11, 16 and 18 are accepted. An 18-character CLABE must pass its
                 // control digit and carry no Banco; the shorter forms need Banco.
-                if (lngCuenta != 10 && lngCuenta != 11 && lngCuenta != 16 && lngCuenta != 18) RaiseSampleEvent(92);
+                if (lngCuenta != 10 && lngCuenta != 11 && lngCuenta != 16 && lngCuenta != 18) AgregarError(92);
                 else
                 {
                     if (lngCuenta == 18)
                     {
-                        if (nodeNomRec.Attributes["Banco"] != null) RaiseSampleEvent(93);
-                        if (!VerificarDigitoControlCLABE(CuentaBancaria.Value)) RaiseSampleEvent(94);
+                        if (nodeNomRec.Attributes["Banco"] != null) AgregarError(93);
+                        if (!VerificarDigitoControlCLABE(CuentaBancaria.Value)) AgregarError(94);
                     }
-                    else if (nodeNomRec.Attributes["Banco"] == null) RaiseSampleEvent(95);
+                    else if (nodeNomRec.Attributes["Banco"] == null) AgregarError(95);
 
                 }
             }
@@ -457,7 +457,7 @@ namespace CYVEVIK
         private void nom_ReceptorClaveEntFed()
         {
             // ClaveEntFed is looked up in the state catalog for country MEX only.
-            if (!catEstado(nodeNomRec.Attributes["ClaveEntFed"].Value, "MEX")) RaiseSampleEvent(96);
+            if (!catEstado(nodeNomRec.Attributes["ClaveEntFed"].Value, "MEX")) AgregarError(96);
         }
 
         private void nom_ReceptorSubContratacion()
@@ -467,7 +467,7 @@ namespace CYVEVIK
             // SubContratacion node.
             if (leyendaRfcEmisor.Contains("Subcontratacion"))
             {
-                if (subcontratacion.Count == 0) RaiseSampleEvent(20);
+                if (subcontratacion.Count == 0) AgregarError(20);
             }
 
             if (subcontratacion.Count > 0)
@@ -477,13 +477,13 @@ namespace CYVEVIK
 
                 foreach (XmlNode subContratacion in subcontratacion)
                 {
-                    if (!ConsulstaRFCInscrito(subContratacion.Attributes["RfcLabora"].Value).Contains("Inscrito")) RaiseSampleEvent(97);
+                    if (!ConsultaRFCInscrito(subContratacion.Attributes["RfcLabora"].Value).Contains("Inscrito")) AgregarError(97);
 
                     totalSubcontrata += Convert.ToDecimal(subContratacion.Attributes["PorcentajeTiempo"].Value);
                 }
 
                 // validación de la suma de porcentajes de tiempo
-                if (totalSubcontrata != 100) RaiseSampleEvent(98);
+                if (totalSubcontrata != 100) AgregarError(98);
             }
         }
 
@@ -505,7 +505,7 @@ namespace CYVEVIK
                 decTotalExento = Convert.ToDecimal(nodeNomPer.Attributes["TotalExento"].Value);
                 // Example: subtotals 7000 and 2000 must match TotalGravado 6500 plus TotalExento
                 // 2500.
-                if ((decTotalSueldos + decTotalSeparacionIndemnizacion + decTotalJubilacionPensionRetiro) != (decTotalGravado + decTotalExento)) RaiseSampleEvent(99);
+                if ((decTotalSueldos + decTotalSeparacionIndemnizacion + decTotalJubilacionPensionRetiro) != (decTotalGravado + decTotalExento)) AgregarError(99);
 
                 string tipoPercepcion = "";
                 decimal importeGravado, importeExento;
@@ -516,8 +516,8 @@ namespace CYVEVIK
                     importeExento = Convert.ToDecimal(percepcion.Attributes["ImporteExento"].Value);
                     // Each Percepcion has to carry some amount; gravado and exento both 0 raises
                     // 105.
-                    if ((importeGravado + importeExento) == 0) RaiseSampleEvent(105);
-                    if (!catTipoPercepcion(tipoPercepcion)) RaiseSampleEvent(106);
+                    if ((importeGravado + importeExento) == 0) AgregarError(105);
+                    if (!catTipoPercepcion(tipoPercepcion)) AgregarError(106);
                 }
             }
         }
@@ -536,9 +536,9 @@ namespace CYVEVIK
                 decimal Total = Percepciones.Cast<XmlNode>().Select(per => Decimal.Parse(per.Attributes["ImporteGravado"].Value, System.Globalization.CultureInfo.InvariantCulture) + Decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
 
                 //Si existe "nomina12_NominaPercepcionesPercepcion" Validar suma con Percepciones.ImporteGravado & Percepciones.ImporteExento
-                if (decTotalSueldos != Total) RaiseSampleEvent(100);
+                if (decTotalSueldos != Total) AgregarError(100);
 
-                if (nodeNomPer.Attributes["TotalSueldos"] == null) RaiseSampleEvent(107);
+                if (nodeNomPer.Attributes["TotalSueldos"] == null) AgregarError(107);
             }
         }
 
@@ -555,13 +555,13 @@ namespace CYVEVIK
                 decimal Total = Percepciones.Cast<XmlNode>().Select(per => Decimal.Parse(per.Attributes["ImporteGravado"].Value, System.Globalization.CultureInfo.InvariantCulture) + Decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
 
                 //Si existe "nomina12_NominaPercepcionesPercepcion" Validar suma con Percepciones.ImporteGravado & Percepciones.ImporteExento
-                if (decTotalSeparacionIndemnizacion != Total) RaiseSampleEvent(101);
+                if (decTotalSeparacionIndemnizacion != Total) AgregarError(101);
 
                 //Si existe 'nomina12_NominaPercepcionesPercepcion' deben existir TotalSeparacionIndemnizacion y el nodo "nomina12_NominaPercepcionesSeparacionIndemnizacion"
-                if (nodeNomPer.Attributes["TotalSeparacionIndemnizacion"] == null) RaiseSampleEvent(108);
+                if (nodeNomPer.Attributes["TotalSeparacionIndemnizacion"] == null) AgregarError(108);
                 // The attribute and the node are checked separately, so both missing raises 108
                 // twice.
-                if (SeparacionIndemnizacion == null) RaiseSampleEvent(108);
+                if (SeparacionIndemnizacion == null) AgregarError(108);
             }
         }
 
@@ -578,17 +578,17 @@ namespace CYVEVIK
                 decimal Total = Percepciones.Cast<XmlNode>().Select(per => Decimal.Parse(per.Attributes["ImporteGravado"].Value, System.Globalization.CultureInfo.InvariantCulture) + Decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
 
                 //Si existe 'nomina12_NominaPercepcionesPercepcion' Validar suma con Percepciones.ImporteGravado & Percepciones.ImporteExento
-                if (decTotalJubilacionPensionRetiro != Total) RaiseSampleEvent(102);
+                if (decTotalJubilacionPensionRetiro != Total) AgregarError(102);
 
                 //Si existe 'nomina12_NominaPercepcionesPercepcion' deben existir TotalJubilacionPensionRetiro y el nodo "nomina12_NominaPercepcionesJubilacionPensionRetiro"
-                if (nodeNomPer.Attributes["TotalJubilacionPensionRetiro"] == null) RaiseSampleEvent(109);
-                if (JubilacionPensionRetiro == null) RaiseSampleEvent(109);
+                if (nodeNomPer.Attributes["TotalJubilacionPensionRetiro"] == null) AgregarError(109);
+                if (JubilacionPensionRetiro == null) AgregarError(109);
 
                 XmlNodeList itemsJubilacionPensionRetiro = nodeNomPer.SelectNodes("nomina12:Percepcion[@TipoPercepcion = '039']", cfdiNS);
                 XmlNodeList itemsJubilacionPensionRetiroCompleta = nodeNomPer.SelectNodes("nomina12:Percepcion[@TipoPercepcion = '044']", cfdiNS);
 
                 // Types 039 and 044 may not appear together in one complement.
-                if (itemsJubilacionPensionRetiro.Count > 0 && itemsJubilacionPensionRetiroCompleta.Count > 0) RaiseSampleEvent(135);
+                if (itemsJubilacionPensionRetiro.Count > 0 && itemsJubilacionPensionRetiroCompleta.Count > 0) AgregarError(135);
 
                 if (JubilacionPensionRetiro != null)
                 {
@@ -600,8 +600,8 @@ namespace CYVEVIK
                             JubilacionPensionRetiro.Attributes["TotalParcialidad"] != null ||
                             JubilacionPensionRetiro.Attributes["MontoDiario"] != null)
                         {
-                            RaiseSampleEvent(110);
-                            RaiseSampleEvent(119);
+                            AgregarError(110);
+                            AgregarError(119);
                         }
                     }
 
@@ -613,8 +613,8 @@ namespace CYVEVIK
                             JubilacionPensionRetiro.Attributes["TotalParcialidad"] == null ||
                             JubilacionPensionRetiro.Attributes["MontoDiario"] == null)
                         {
-                            RaiseSampleEvent(111);
-                            RaiseSampleEvent(120);
+                            AgregarError(111);
+                            AgregarError(120);
                         }
                     }
                 }
@@ -628,7 +628,7 @@ namespace CYVEVIK
             // Sums ImporteGravado over every Percepcion regardless of type; with no Percepcion
             // elements the sum is 0.
             decimal Total= nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS).Cast<XmlNode>().Select(per => Decimal.Parse(per.Attributes["ImporteGravado"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
-            if(decTotalGravado != Total) RaiseSampleEvent(103);
+            if(decTotalGravado != Total) AgregarError(103);
         }
 
         //TotalExento
@@ -636,7 +636,7 @@ namespace CYVEVIK
         {
             if(nodeNomPer == null) return;
             decimal Total = nodeNomPer.SelectNodes("nomina12:Percepcion", cfdiNS).Cast<XmlNode>().Select(per => Decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture)).Sum();
-            if (decTotalExento != Total) RaiseSampleEvent(104);
+            if (decTotalExento != Total) AgregarError(104);
         }
 
         //comple.Percepciones.TipoPercepcion.045.------> AccionesOTitulos
@@ -654,21 +654,21 @@ namespace CYVEVIK
             // 113 when the child sits under another type. The per-item loops can raise the same
             // number more than once.
             if (itemsAccionesOTitulos.Count == 0 && itemsPercepcionAccionesOTitulos.Count > 0)
-                RaiseSampleEvent(112);
+                AgregarError(112);
 
             if (itemsAccionesOTitulos.Count > 0 && itemsPercepcionAccionesOTitulos.Count == 0)
-                RaiseSampleEvent(113);
+                AgregarError(113);
 
             foreach (XmlNode itemPercepcionAccionesOTitulos in itemsPercepcionAccionesOTitulos)
             {
                 if (itemPercepcionAccionesOTitulos.SelectSingleNode("nomina12:AccionesOTitulos", cfdiNS) == null)
-                    RaiseSampleEvent(112);
+                    AgregarError(112);
             }
 
             foreach (XmlNode itemAccionesOTitulos in itemsAccionesOTitulos)
             {
                 if (itemAccionesOTitulos.ParentNode.Attributes["TipoPercepcion"].Value != "045")
-                    RaiseSampleEvent(113);
+                    AgregarError(113);
             }
         }
 
@@ -686,23 +686,23 @@ namespace CYVEVIK
             // HorasExtra pairs with type 019 the same way, with 114 and 115; each HorasExtra also
             // has its TipoHoras checked against the catalog.
             if (itemsHorasExtras.Count == 0 && itemsPercepcionHorasExtras.Count > 0)
-                RaiseSampleEvent(114);
+                AgregarError(114);
 
             if (itemsHorasExtras.Count > 0 && itemsPercepcionHorasExtras.Count == 0)
-                RaiseSampleEvent(115);
+                AgregarError(115);
 
             foreach (XmlNode itemPercepcionHorasExtras in itemsPercepcionHorasExtras)
             {
                 if (itemPercepcionHorasExtras.SelectSingleNode("nomina12:HorasExtra", cfdiNS) == null)
-                    RaiseSampleEvent(114);
+                    AgregarError(114);
             }
 
             foreach (XmlNode itemHorasExtras in itemsHorasExtras)
             {
                 if (itemHorasExtras.ParentNode.Attributes["TipoPercepcion"].Value != "019")
-                    RaiseSampleEvent(115);
+                    AgregarError(115);
                 if (!catTipoHoras(itemHorasExtras.Attributes["TipoHoras"].Value))
-                    RaiseSampleEvent(118);
+                    AgregarError(118);
             }
         }
     }

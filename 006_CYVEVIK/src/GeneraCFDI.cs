@@ -65,7 +65,7 @@ namespace CYVEVIK
         private string _noCertificadoPac;
         private string _selloSat;
         private string _correo;
-        private string _nombreEmpleado;
+        private string _nombreReceptor;
         private string _usuarioPayPal;
         private string _cadenaOriginal;
         private string _sello;
@@ -151,7 +151,7 @@ namespace CYVEVIK
         private string _moneda;
         private string _tipoCambio;
 
-        private void RaiseSampleEvent(int id)
+        private void AgregarError(int id)
         {
             // The error is recorded by its number alone. Esquema starts out null and must be
             // assigned before any validation runs.
@@ -453,14 +453,14 @@ namespace CYVEVIK
 
             if (nodeComple == null)
             {
-                RaiseSampleEvent(56);
+                AgregarError(56);
                 return false;
             }
 
-            // nodesComple must be set before leer_TotalesCFDI, because the sums iterate it. The
+            // nodesNomina must be set before leer_TotalesCFDI, because the sums iterate it. The
             // version must be read before the totals, because total and subTotal are read only for
             // 3.2. Catalogs must be loaded before the checks below that call the cat* lookups.
-            nodesComple = nodeComple.SelectNodes("nomina12:Nomina", cfdiNS);
+            nodesNomina = nodeComple.SelectNodes("nomina12:Nomina", cfdiNS);
             leer_VersionCFDI();
             leer_TotalesCFDI();
             CargarCatalogos();
@@ -513,9 +513,9 @@ namespace CYVEVIK
             
             // Each Nomina complement is checked on its own. The per-node fields are reassigned on
             // every pass, and the Emisor, Receptor and Percepciones nodes may be null.
-            for (int i = 0; i < nodesComple.Count; i++)
+            for (int i = 0; i < nodesNomina.Count; i++)
             {
-                nodeNomina = nodesComple.Item(i);
+                nodeNomina = nodesNomina.Item(i);
                 nodeNomEmi = nodeNomina.SelectSingleNode("nomina12:Emisor", cfdiNS);
                 nodeNomRec = nodeNomina.SelectSingleNode("nomina12:Receptor", cfdiNS);
                 nodeNomPer = nodeNomina.SelectSingleNode("nomina12:Percepciones", cfdiNS);
@@ -615,13 +615,13 @@ namespace CYVEVIK
             if (cfdi.Attributes["version"] != null)
             {
                 this.VersionCFDI = cfdi.Attributes["version"].Value;
-                if (VersionCFDI != "3.2") { this.RaiseSampleEvent(135); }
+                if (VersionCFDI != "3.2") { this.AgregarError(135); }
             }
 
             if (cfdi.Attributes["Version"] != null)
             {
                 this.VersionCFDI = cfdi.Attributes["Version"].Value;
-                if (VersionCFDI != "3.3") { this.RaiseSampleEvent(135); }
+                if (VersionCFDI != "3.3") { this.AgregarError(135); }
             }
 
         }
@@ -641,17 +641,17 @@ namespace CYVEVIK
             // Each total is summed across every Nomina node, and a node without the attribute adds
             // nothing. Example: TotalPercepciones 1000.00 and 500.50 give 1500.50. A value that is
             // not a number makes Convert.ToDecimal throw, which ends the whole validation.
-            decTotalPercepciones = nodesComple.Cast<XmlNode>()
+            decTotalPercepciones = nodesNomina.Cast<XmlNode>()
                                               .Where(nom => nom.Attributes["TotalPercepciones"] != null)
                                               .Select(nom => Convert.ToDecimal(nom.Attributes["TotalPercepciones"].Value))
                                               .Sum();
 
-            decTotalOtrosPagos = nodesComple.Cast<XmlNode>()
+            decTotalOtrosPagos = nodesNomina.Cast<XmlNode>()
                                             .Where(nom => nom.Attributes["TotalOtrosPagos"] != null)
                                             .Select(nom => Convert.ToDecimal(nom.Attributes["TotalOtrosPagos"].Value))
                                             .Sum();
 
-            decTotalDeducciones = nodesComple.Cast<XmlNode>()
+            decTotalDeducciones = nodesNomina.Cast<XmlNode>()
                                              .Where(nom => nom.Attributes["TotalDeducciones"] != null)
                                              .Select(nom => Convert.ToDecimal(nom.Attributes["TotalDeducciones"].Value))
                                              .Sum();
@@ -678,27 +678,27 @@ namespace CYVEVIK
             // Only the form yyyy-MM-ddTHH:mm:ss with a year from 2010 to 2099 is accepted, with no
             // fraction or offset. Day 31 passes for any month, since only the format is checked.
             if (!this.RegexValido(cfdi.Attributes["fecha"].Value, @"(20[1-9][0-9])-(0[1-9]|1[0-2])-(0[1-9]|[12][0-9]|3[01])T(([01][0-9]|2[0-3]):[0-5][0-9]:[0-5][0-9])"))
-                this.RaiseSampleEvent(1);
+                this.AgregarError(1);
         }
 
         private void cfdi_32_metodoDePago()
         {
-            if (cfdi.Attributes["metodoDePago"].Value != "NA") { this.RaiseSampleEvent(2); }
+            if (cfdi.Attributes["metodoDePago"].Value != "NA") { this.AgregarError(2); }
         }
 
         private void cfdi_32_noCertificado()
         {
             // noCertificado must be exactly 20 digits.
             if (!this.RegexValido(cfdi.Attributes["noCertificado"].Value, "[0-9]{20}"))
-                this.RaiseSampleEvent(3);
+                this.AgregarError(3);
         }
 
         private void cfdi_32_Moneda()
         {
             // Moneda must be present and exactly "MXN". A missing value and a different value both
             // raise error 4.
-            if (cfdi.Attributes["Moneda"] == null) { this.RaiseSampleEvent(4); }
-            else if (cfdi.Attributes["Moneda"].Value != "MXN") { RaiseSampleEvent(4); }
+            if (cfdi.Attributes["Moneda"] == null) { this.AgregarError(4); }
+            else if (cfdi.Attributes["Moneda"].Value != "MXN") { AgregarError(4); }
         }
 
         private void cfdi_32_subTotal()
@@ -706,7 +706,7 @@ namespace CYVEVIK
             // Decimal equality is numeric, so 1200 matches 1200.00. Example: perceptions 1000 plus
             // other payments 200 require a subTotal of 1200.
             if (decSubTotal != (decTotalPercepciones + decTotalOtrosPagos))
-                RaiseSampleEvent(6);
+                AgregarError(6);
         }
 
         private void cfdi_32_descuento()
@@ -719,56 +719,56 @@ namespace CYVEVIK
             if (nodes.Count > 0)
             {
                 if (cfdi.Attributes["descuento"] == null)
-                    RaiseSampleEvent(7);
+                    AgregarError(7);
 
                 if (decDescuento != decTotalDeducciones)
-                    RaiseSampleEvent(7);
+                    AgregarError(7);
             }
             else
             {
                 if (cfdi.Attributes["descuento"] != null && decDescuento != decTotalDeducciones)
-                    RaiseSampleEvent(7);
+                    AgregarError(7);
             }
         }
 
         private void cfdi_32_total()
         {
             if (!this.RegexValido(cfdi.Attributes["total"].Value, "[0-9]{1,18}(.[0-9]{1,2})?"))
-                RaiseSampleEvent(8);
+                AgregarError(8);
 
             // The expected total is perceptions plus other payments minus deductions. Example:
             // 1000 + 200 - 150 = 1050.
             if (decTotal != (decTotalPercepciones + decTotalOtrosPagos) - decTotalDeducciones)
-                RaiseSampleEvent(9);
+                AgregarError(9);
         }
 
         private void cfdi_32_tipoDeComprobante()
         {
-            if (cfdi.Attributes["tipoDeComprobante"].Value != "egreso") { RaiseSampleEvent(10); }
+            if (cfdi.Attributes["tipoDeComprobante"].Value != "egreso") { AgregarError(10); }
         }
 
         private void cfdi_32_LugarExpedicion()
         {
             XmlAttribute att = cfdi.Attributes["LugarExpedicion"];
 
-            if (!RegexValido(att.Value, "[0-9]{5}")) { RaiseSampleEvent(11); }
+            if (!RegexValido(att.Value, "[0-9]{5}")) { AgregarError(11); }
 
-            if (!catCodigoPostal(att.Value)) { RaiseSampleEvent(11); }
+            if (!catCodigoPostal(att.Value)) { AgregarError(11); }
         }
 
         private void cfdi_32_AtributosNulos()
         {
             // Each of these attributes must be absent, and each one found raises its own error
             // number.
-            if (cfdi.Attributes["motivoDescuento"] != null) { RaiseSampleEvent(12); }
+            if (cfdi.Attributes["motivoDescuento"] != null) { AgregarError(12); }
             // TipoCambio is optional, but when present only the exact text "1" passes. Because
             // this is a string comparison, "1.00" still raises error 5.
-            if (cfdi.Attributes["TipoCambio"] != null && cfdi.Attributes["TipoCambio"].Value != "1") { RaiseSampleEvent(5); }
-            if (cfdi.Attributes["NumCtaPago"] != null) { RaiseSampleEvent(13); }
-            if (cfdi.Attributes["condicionesDePago"] != null) { RaiseSampleEvent(14); }
-            if (cfdi.Attributes["SerieFolioFiscalOrig"] != null) { RaiseSampleEvent(15); }
-            if (cfdi.Attributes["FechaFolioFiscalOrig"] != null) { RaiseSampleEvent(16); }
-            if (cfdi.Attributes["MontoFolioFiscalOrig"] != null) { RaiseSampleEvent(17); }
+            if (cfdi.Attributes["TipoCambio"] != null && cfdi.Attributes["TipoCambio"].Value != "1") { AgregarError(5); }
+            if (cfdi.Attributes["NumCtaPago"] != null) { AgregarError(13); }
+            if (cfdi.Attributes["condicionesDePago"] != null) { AgregarError(14); }
+            if (cfdi.Attributes["SerieFolioFiscalOrig"] != null) { AgregarError(15); }
+            if (cfdi.Attributes["FechaFolioFiscalOrig"] != null) { AgregarError(16); }
+            if (cfdi.Attributes["MontoFolioFiscalOrig"] != null) { AgregarError(17); }
         }
 
 
@@ -780,14 +780,14 @@ namespace CYVEVIK
         {
             /*consulta RFC*/
             RfcEmisor = nodeEmi.Attributes["rfc"].Value;
-            leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
+            leyendaRfcEmisor = ConsultaRFCInscrito(RfcEmisor);
         }
 
         private void cfdi_32_EmisorDomExpe()
         {
             // A fiscal address and an issuing address must both be absent.
-            if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:DomicilioFiscal", cfdiNS) != null) { RaiseSampleEvent(21); }
-            if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:ExpedidoEn", cfdiNS) != null) { RaiseSampleEvent(22); }
+            if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:DomicilioFiscal", cfdiNS) != null) { AgregarError(21); }
+            if (cfdi.SelectSingleNode("cfdi:Emisor/cfdi:ExpedidoEn", cfdiNS) != null) { AgregarError(22); }
         }
 
         private void cfdi_32_EmisorRegimen()
@@ -795,21 +795,21 @@ namespace CYVEVIK
             XmlNodeList nodes = nodeEmi.SelectNodes("cfdi:RegimenFiscal", cfdiNS);
 
             // Exactly one RegimenFiscal is required.
-            if (nodes.Count != 1) { RaiseSampleEvent(23); }
+            if (nodes.Count != 1) { AgregarError(23); }
 
-            if (!catRegimenFiscal(nodes[0].Attributes["Regimen"].Value)) { RaiseSampleEvent(24);}
+            if (!catRegimenFiscal(nodes[0].Attributes["Regimen"].Value)) { AgregarError(24);}
 
             // RfcEmisor is set by cfdi_32_EmisorRFC, so this check must run after it. Length 12
             // selects the moral-person regimes and length 13 the natural-person ones. Any other
             // length skips both checks.
             if (RfcEmisor.Length == 12)
             {
-                if (!catRegimenFiscalPerMoral(nodes[0].Attributes["Regimen"].Value)) { RaiseSampleEvent(25); }
+                if (!catRegimenFiscalPerMoral(nodes[0].Attributes["Regimen"].Value)) { AgregarError(25); }
             }
 
             if (RfcEmisor.Length == 13)
             {
-                if (!catRegimenFiscalPerFisica(nodes[0].Attributes["Regimen"].Value)) { RaiseSampleEvent(26); }
+                if (!catRegimenFiscalPerFisica(nodes[0].Attributes["Regimen"].Value)) { AgregarError(26); }
             }
         }
 
@@ -818,20 +818,20 @@ namespace CYVEVIK
             RfcReceptor = nodeRec.Attributes["rfc"].Value;
 
             // The receptor RFC must be 13 characters long.
-            if (RfcReceptor.Length != 13) { RaiseSampleEvent(27); }
+            if (RfcReceptor.Length != 13) { AgregarError(27); }
 
             /*consulta RFC*/
-            leyendaRfcReceptor = ConsulstaRFCInscrito(RfcReceptor);
+            leyendaRfcReceptor = ConsultaRFCInscrito(RfcReceptor);
 
             // Contains is case-sensitive, so the registry text must include "Inscrito" with
             // exactly that casing.
-            if (!leyendaRfcReceptor.Contains("Inscrito")) { RaiseSampleEvent(28); }
+            if (!leyendaRfcReceptor.Contains("Inscrito")) { AgregarError(28); }
         }
 
         private void cfdi_32_ReceptorDom()
         {
             // The receptor must carry no address.
-            if (nodeRec.SelectSingleNode("cfdi:Domicilio", cfdiNS) != null) { RaiseSampleEvent(29); }
+            if (nodeRec.SelectSingleNode("cfdi:Domicilio", cfdiNS) != null) { AgregarError(29); }
         }
 
         #endregion
@@ -844,26 +844,26 @@ namespace CYVEVIK
 
             // ChildNodes also counts comment nodes. A comment inside Conceptos or inside the
             // single Concepto therefore raises error 30 just as an extra element does.
-            if (nodeConcep.ChildNodes.Count != 1) { RaiseSampleEvent(30); }
+            if (nodeConcep.ChildNodes.Count != 1) { AgregarError(30); }
 
             XmlNode nodeConce = nodeConcep.FirstChild;
 
-            if (nodeConce.ChildNodes.Count > 0) { RaiseSampleEvent(30); }
+            if (nodeConce.ChildNodes.Count > 0) { AgregarError(30); }
 
-            if (nodeConce.Attributes["noIdentificacion"] != null) { RaiseSampleEvent(31); }
+            if (nodeConce.Attributes["noIdentificacion"] != null) { AgregarError(31); }
 
             // These are exact string comparisons. "1.0" fails for cantidad, and descripcion must
             // match including the accent and the letter case.
-            if (nodeConce.Attributes["cantidad"].Value != "1") { RaiseSampleEvent(32); }
+            if (nodeConce.Attributes["cantidad"].Value != "1") { AgregarError(32); }
 
-            if (nodeConce.Attributes["unidad"].Value != "ACT") { RaiseSampleEvent(33); }
+            if (nodeConce.Attributes["unidad"].Value != "ACT") { AgregarError(33); }
 
-            if (nodeConce.Attributes["descripcion"].Value != "Pago de nómina") { RaiseSampleEvent(34); }
+            if (nodeConce.Attributes["descripcion"].Value != "Pago de nómina") { AgregarError(34); }
 
             // Both valorUnitario and importe must equal perceptions plus other payments.
-            if (Convert.ToDecimal(nodeConce.Attributes["valorUnitario"].Value) != (decTotalPercepciones + decTotalOtrosPagos)) { RaiseSampleEvent(35); }
+            if (Convert.ToDecimal(nodeConce.Attributes["valorUnitario"].Value) != (decTotalPercepciones + decTotalOtrosPagos)) { AgregarError(35); }
 
-            if (Convert.ToDecimal(nodeConce.Attributes["importe"].Value) != (decTotalPercepciones + decTotalOtrosPagos)) { RaiseSampleEvent(36); }
+            if (Convert.ToDecimal(nodeConce.Attributes["importe"].Value) != (decTotalPercepciones + decTotalOtrosPagos)) { AgregarError(36); }
         }
 
         #endregion
@@ -876,10 +876,10 @@ namespace CYVEVIK
 
             // cfdi:Impuestos must be present but empty, with no children and no attributes. Every
             // breach raises error 37.
-            if (impu == null) { RaiseSampleEvent(37); }
-            else { if (impu.ChildNodes.Count > 0) { RaiseSampleEvent(37); } }
+            if (impu == null) { AgregarError(37); }
+            else { if (impu.ChildNodes.Count > 0) { AgregarError(37); } }
 
-            if (impu != null && impu.Attributes.Count > 0) { RaiseSampleEvent(37); }
+            if (impu != null && impu.Attributes.Count > 0) { AgregarError(37); }
         }
         
 
