@@ -97,7 +97,7 @@ namespace RENRIREX
                     }
                 }
 
-                #region ddd
+                #region Columnas opcionales del receptor de nómina
                 if (!crDataSet.Tables["ReceptorN"].Columns.Contains("TipoJornada"))
                 {
                     crDataSet.Tables["ReceptorN"].Columns.Add("TipoJornada", Type.GetType("System.String"));
@@ -113,7 +113,7 @@ namespace RENRIREX
                     crDataSet.Tables["ReceptorN"].Columns.Add("Banco", Type.GetType("System.String"));
                     crDataSet.Tables["ReceptorN"].Rows[0]["Banco"] = "";
                 }
-                #endregion ddd
+                #endregion
 
 
 

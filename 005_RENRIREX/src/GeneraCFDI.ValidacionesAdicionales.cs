@@ -309,7 +309,7 @@ namespace RENRIREX
 	
 	#endregion "Agregar elementos"
 	
-	#region "Eventos"
+	#region "Errores"
 
 		private void AgregarError(int id)
 		{
@@ -322,7 +322,7 @@ namespace RENRIREX
 			// carry its own ^ or $ anchors.
 			return Regex.IsMatch(valor, "^" + patron + "$");
 		}
-	#endregion "Eventos"
+	#endregion "Errores"
 	
 	
         #region 'Catalogos

@@ -150,7 +150,7 @@ namespace RENRIREX
         private string _tipoCambio;
         #endregion
 
-        #region Propiedadaes
+        #region Propiedades
 
         public XSDAdmin Esquema;
         private Nomina Nomina;
