@@ -76,10 +76,10 @@ namespace Enterprise.Tests
             // GenerarCO + GenerarSello on the saved XML give the same original string and seal.
             string carpeta = Path.Combine(Path.GetTempPath(), "cyvevik");
             Directory.CreateDirectory(carpeta);
-            g.EscribirXML(g.Xml, carpeta, "Y10");
+            g.EscribirXML(g.Xml, carpeta, "guardado");
             var s = new CYVEVIK.GeneraCFDI();
             s.agregarCertificado(Archivo("csd.cer"));
-            using (var xml = File.OpenRead(Path.Combine(carpeta, "Y10.xml"))) s.GenerarCO(xml);
+            using (var xml = File.OpenRead(Path.Combine(carpeta, "guardado.xml"))) s.GenerarCO(xml);
             s.GenerarSello(B64("csd.key"), Clave);
             Assert.Equal(g.CadenaOriginal, s.CadenaOriginal);
             Assert.Equal(new XmlDocument { InnerXml = g.Xml }.DocumentElement.GetAttribute("Sello"), s.SelloEmisor);
@@ -154,7 +154,7 @@ namespace Enterprise.Tests
                 "SelloCFD=\"" + sello + "\" NoCertificadoSAT=\"30001000000500003416\" SelloSAT=\"QUJD\" /></cfdi:Complemento></cfdi:Comprobante>");
             string carpeta = Path.Combine(Path.GetTempPath(), "cyvevik");
             Directory.CreateDirectory(carpeta);
-            string xml = Path.Combine(carpeta, "timbrado.xml"), reporte = Path.Combine(carpeta, "Factura33.rpt"), pdf = Path.Combine(carpeta, "Y7.pdf");
+            string xml = Path.Combine(carpeta, "timbrado.xml"), reporte = Path.Combine(carpeta, "Factura33.rpt"), pdf = Path.Combine(carpeta, "reporte.pdf");
             File.WriteAllText(xml, timbrado);
             File.WriteAllText(reporte, "");
 
@@ -174,8 +174,8 @@ namespace Enterprise.Tests
             Assert.Equal(Convert.ToBase64String(qr), comprobante["QrCode"]);
 
             Assert.NotEmpty(v.GenerarPdfCadena(timbrado, new byte[0], true, "", "", "", reporte));
-            v.GenerarQrCodeArchivo(Path.Combine(carpeta, "Y8.jpg"));
-            Assert.Equal(qr, File.ReadAllBytes(Path.Combine(carpeta, "Y8.jpg")));
+            v.GenerarQrCodeArchivo(Path.Combine(carpeta, "qr.jpg"));
+            Assert.Equal(qr, File.ReadAllBytes(Path.Combine(carpeta, "qr.jpg")));
             Assert.Equal("AD662D33-6934-459C-A128-BDF0393E0F44", v.LeerValorXML(timbrado, "UUID", "TimbreFiscalDigital"));
             Assert.Equal("(UN MIL DOSCIENTOS TREINTA Y CUATRO DOLARES AMERICANOS 56/100 USD.)", v.NumeroALetras(1234.56, 2));
         }
