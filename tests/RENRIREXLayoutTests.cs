@@ -17,7 +17,6 @@ namespace Enterprise.Tests
     {
         static readonly string Cer = B64("csd.cer");
         static readonly string Key = B64("csd.key");
-        static readonly string Fecha = DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-ddTHH:mm:ss");
 
         /// <summary>
         /// The licence gate (saltarValidacion) stays closed for tests: they open it for themselves

@@ -22,7 +22,7 @@ namespace Enterprise.Tests
         {
             var g = new RENRIREX.GeneraCFDI();
             g.agregarCertificado(Archivo(certificado));
-            g.agregarComprobante("3.2", "A", "17", "2026-12-13T10:00:00", "PAGO EN UNA SOLA EXHIBICION", "", 1000, 0, "", "1", "MXN", 1160,
+            g.agregarComprobante("3.2", "A", "17", Fecha, "PAGO EN UNA SOLA EXHIBICION", "", 1000, 0, "", "1", "MXN", 1160,
                 tipo, "01", "64000", "");
             g.agregarEmisor("EKU9003173C9", "ESCUELA KEMPER URGATE");
             g.agregarDomicilioFiscal("Av. Juárez", "10", "", "Centro", "", "", "Monterrey", "Nuevo León", "México", "64000");
@@ -51,7 +51,7 @@ namespace Enterprise.Tests
             Impuestos(g);
             g.generaXML(Archivo("csd.key"), Clave);
             Assert.Equal("", g.MensajeError);
-            Assert.Equal("||3.2|2026-12-13T10:00:00|ingreso|PAGO EN UNA SOLA EXHIBICION|1000|1|MXN|1160|01|64000|EKU9003173C9|ESCUELA KEMPER URGATE|Av. Juárez|10|Centro|Monterrey|Nuevo León|México|64000|601|XAXX010101000|PUBLICO EN GENERAL|2|PIEZA|ART-1|Artículo|500|1000|IVA|16|160|160||", g.CadenaOriginal);
+            Assert.Equal("||3.2|" + Fecha + "|ingreso|PAGO EN UNA SOLA EXHIBICION|1000|1|MXN|1160|01|64000|EKU9003173C9|ESCUELA KEMPER URGATE|Av. Juárez|10|Centro|Monterrey|Nuevo León|México|64000|601|XAXX010101000|PUBLICO EN GENERAL|2|PIEZA|ART-1|Artículo|500|1000|IVA|16|160|160||", g.CadenaOriginal);
             SelloValido(g.Xml, g.CadenaOriginal);
 
             // Base64 forms: certificate and key given as Base64; the same original string comes back.
@@ -116,7 +116,7 @@ namespace Enterprise.Tests
 
             // A CFDI with Nómina 1.2 (read from its layout) is a payroll one too.
             var n = new RENRIREX.GeneraCFDI();
-            n.leerLayout(File.ReadAllText(Archivo("renrirex_layout/nomina12.txt")).Replace("{FECHA}", "2026-12-13T10:00:00"), B64("csd.cer"));
+            n.leerLayout(File.ReadAllText(Archivo("renrirex_layout/nomina12.txt")).Replace("{FECHA}", Fecha), B64("csd.cer"));
             Assert.True(Sellar(n).EsNomina);
         }
 
@@ -190,7 +190,7 @@ namespace Enterprise.Tests
         public void Cfdi22_reconstruido_como_32_y_guardado()
         {
             string cer = Convert.ToBase64String(File.ReadAllBytes(Archivo("csd.cer")));
-            string cfdi22 = "<Comprobante version=\"2.2\" serie=\"B\" folio=\"5\" fecha=\"2026-12-13T09:00:00\" formaDePago=\"PAGO EN UNA SOLA EXHIBICION\" certificado=\"" + cer +
+            string cfdi22 = "<Comprobante version=\"2.2\" serie=\"B\" folio=\"5\" fecha=\"" + Fecha + "\" formaDePago=\"PAGO EN UNA SOLA EXHIBICION\" certificado=\"" + cer +
                 "\" subTotal=\"100\" total=\"116\" tipoDeComprobante=\"ingreso\" metodoDePago=\"01\" LugarExpedicion=\"64000\">" +
                 "<Emisor rfc=\"EKU9003173C9\" nombre=\"EMISOR\"><DomicilioFiscal calle=\"Juárez\" municipio=\"Monterrey\" estado=\"NL\" pais=\"México\" codigoPostal=\"64000\"/><ExpedidoEn pais=\"México\"/><RegimenFiscal Regimen=\"601\"/></Emisor>" +
                 "<Receptor rfc=\"XAXX010101000\" nombre=\"RECEPTOR\"><Domicilio pais=\"México\"/></Receptor>" +
@@ -296,13 +296,13 @@ namespace Enterprise.Tests
 
             var sinRfc = new RENRIREX.GeneraCFDI();
             sinRfc.agregarCertificado(Archivo("csd.cer"));
-            sinRfc.agregarComprobante("3.2", "A", "1", "2026-12-13T10:00:00", "PAGO", "", 10, 0, "", "", "MXN", 10, "ingreso", "01", "64000", "");
+            sinRfc.agregarComprobante("3.2", "A", "1", Fecha, "PAGO", "", 10, 0, "", "", "MXN", 10, "ingreso", "01", "64000", "");
             sinRfc.agregarEmisor("", "EMISOR");
             Assert.Equal(102, sinRfc.CodigoError);
 
             var moneda = new RENRIREX.GeneraCFDI();
             moneda.agregarCertificado(Archivo("csd.cer"));
-            moneda.agregarComprobante("3.2", "A", "1", "2026-12-13T10:00:00", "PAGO", "", 10, 0, "", "", "PESOS", 10, "ingreso", "01", "64000", "");
+            moneda.agregarComprobante("3.2", "A", "1", Fecha, "PAGO", "", 10, 0, "", "", "PESOS", 10, "ingreso", "01", "64000", "");
             Assert.Equal("Parámetro incorrecto en el Nodo Comprobante: El campo Moneda no se encuentra en el catálogo del SAT.", moneda.MensajeError);
         }
     }

@@ -36,7 +36,7 @@ namespace Enterprise.Tests
             var g = new RENRIREX.GeneraCFDI();
             g.AgregarAddenda(Addenda);
             g.agregarCertificado(Archivo("csd.cer"));
-            g.agregarComprobante("3.2", "T", folio, "2026-12-13T10:00:00", "PAGO EN UNA SOLA EXHIBICION", "", 100, 0, "", "1", "MXN", 100, "ingreso", "01", "64000", "");
+            g.agregarComprobante("3.2", "T", folio, Fecha, "PAGO EN UNA SOLA EXHIBICION", "", 100, 0, "", "1", "MXN", 100, "ingreso", "01", "64000", "");
             g.agregarEmisor(Rfc, "ESCUELA KEMPER URGATE");
             g.agregarRegimenFiscal("601");
             g.agregarReceptor("XAXX010101000", "PUBLICO EN GENERAL");
