@@ -22,9 +22,9 @@ namespace Enterprise.Tests
         [Fact]
         public void ClsTicket_imprime_lineas_logo_y_qr_en_una_pagina()
         {
+            var ticket = new clsTicket();
             string pdf = ImpresoraPDF.Imprimir(() =>
             {
-                var ticket = new clsTicket();
                 ticket.HeaderImage = Imagen(60);
                 ticket.AgregarLinea("TIENDA DE PRUEBA");
                 ticket.AgregarLinea("Total: 123.45", clsTicket.TamanoDeLetra.Grande, FontStyle.Bold);
@@ -35,6 +35,16 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "TIENDA DE PRUEBA", "Total: 123.45" }, ImpresoraPDF.Renglones(pdf, 8));
             Assert.Equal(1, ImpresoraPDF.Paginas(pdf));
             Assert.Equal(2, ImpresoraPDF.Imagenes(pdf, 96)); // each at its own size
+
+            // The same instance prints its next ticket from the top of the page (5 mm, 14 points).
+            string otro = ImpresoraPDF.Imprimir(() =>
+            {
+                ticket.AgregarLinea("SEGUNDO");
+                ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
+            });
+            var palabra = ImpresoraPDF.Palabras(otro).Single();
+            Assert.Equal(("SEGUNDO", 1), (palabra.Texto, palabra.Pagina));
+            Assert.InRange(palabra.Arriba, 10, 25);
         }
 
         [Fact]
@@ -74,6 +84,16 @@ namespace Enterprise.Tests
             });
 
             Assert.Equal(Enumerable.Range(1, 100).Select(i => "Renglon " + i), ImpresoraPDF.Renglones(pdf, 8));
+
+            // A QR that fits under some inches of text stays on their page.
+            string conQr = ImpresoraPDF.Imprimir(() =>
+            {
+                var ticket = new Ticket();
+                for (int i = 1; i <= 20; i++) { ticket.AgregarLinea("Renglon " + i, Ticket.AlineacionLetra.Izquierda); }
+                ticket.QrCode = Imagen(80);
+                ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
+            });
+            Assert.Equal((1, 1), (ImpresoraPDF.Paginas(conQr), ImpresoraPDF.Imagenes(conQr, 96)));
         }
 
         [Fact]

@@ -129,6 +129,8 @@ namespace Ticket_Termico {
             // Page state is reset at the start of every print job, so the same instance can print
             // more than once.
             this._NoPagina = 0;
+            this._Contador = 0;
+            this._ImageHeight = 0;
             // Mono reports an empty PrintableArea: the page's own bounds stand in for it then.
             RectangleF area = this.DocumentoAImprimir.DefaultPageSettings.PrintableArea;
             if (area.IsEmpty) { area = this.DocumentoAImprimir.DefaultPageSettings.Bounds; }

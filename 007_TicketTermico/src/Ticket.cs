@@ -527,10 +527,11 @@ namespace Ticket_Termico
                     {
                         double MargenTemp = _MargenIzquierdo;
                         _MargenIzquierdo = (_WidthPage - (QrCode.Width / QrCode.VerticalResolution * 25.4)) / 2;
-                        double alto = QrCode.Height / QrCode.HorizontalResolution * 25.4;
+                        // In hundredths of an inch, as Renglon and the logo's height.
+                        double alto = QrCode.Height / QrCode.HorizontalResolution * 100;
                         // A QR image that does not fit is kept undisposed (liberarQr false) and is
                         // drawn at the top of the next page.
-                        if ((Renglon(e) + alto) > _HeightPage)
+                        if ((Renglon(e) + alto) > _HeightPage * 100 / 25.4)
                         {
                             e.HasMorePages = true;
                             _MargenIzquierdo = MargenTemp;
