@@ -104,6 +104,16 @@ namespace Enterprise.Tests
             string archivo = Path.GetTempFileName();
             c.GenearXmlPolizas(archivo);
             Assert.Equal(r._xml + Environment.NewLine, File.ReadAllText(archivo));
+
+            // Typed calls after the layout text go on its last poliza and transaction.
+            var l = Abierto();
+            Ok(l.Agregar_Polizas(File.ReadAllText(Path.Combine(Datos, "contabilidad", "polizas.txt"))));
+            Ok(l.Agregar_Transaccion("2001", "Bancos", "Deposito", 116, 0));
+            Ok(l.Agregar_CompNal("6F1C2B3A-1111-2222-3333-777788889999", "XAXX010101000", 116, "MXN", "1"));
+            Ok(l.SellarXmlPolizas(Cer, Key, "12345678a"));
+            var x = l.GenearXmlPolizas();
+            Ok(x);
+            Assert.EndsWith("</PLZ:Transaccion><PLZ:Transaccion NumCta=\"2001\" DesCta=\"Bancos\" Concepto=\"Deposito\" Debe=\"116.00\" Haber=\"0.00\"><PLZ:CompNal UUID_CFDI=\"6F1C2B3A-1111-2222-3333-777788889999\" RFC=\"XAXX010101000\" MontoTotal=\"116.00\" Moneda=\"MXN\" TipCamb=\"1\" /></PLZ:Transaccion></PLZ:Poliza></PLZ:Polizas>", x._xml);
         }
 
         [Fact]

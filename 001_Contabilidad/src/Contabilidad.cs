@@ -3398,8 +3398,8 @@ namespace Contabilidad
                 int posPoliza = 0;
                 // posPoliza counts the [POLIZA] lines read so far, and posTransaccion counts the
                 // [TRANSACCION] lines since the last [POLIZA]. The current transaction is
-                // _poliza[posPoliza - 1]._transaccion[posTransaccion - 1]. These are local to the
-                // loader, which leaves _intpoliza and _intTransaccion as they were.
+                // _poliza[posPoliza - 1]._transaccion[posTransaccion - 1]. They become _intpoliza and
+                // _intTransaccion once the whole text has passed.
                 int posTransaccion = 0;
 
                 for (int i = 0; i < datos.Count; i++)
@@ -4135,8 +4135,11 @@ namespace Contabilidad
                         }
                     }
                 }
-                // Replaces the journal entries only after the whole text has passed.
+                // Replaces the journal entries only after the whole text has passed, and points the
+                // counters at its last poliza and transaction.
                 _polizas = polizas;
+                _intpoliza = posPoliza;
+                _intTransaccion = posTransaccion;
                 return respuesta;
             }
             catch (Exception ex)
