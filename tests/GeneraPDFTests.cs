@@ -142,6 +142,9 @@ namespace Enterprise.Tests
                 datos.Tables["Conceptos"].Rows.Cast<DataRow>().Select(c => (string)c["descripcion"]));
         }
 
+        static string Predial(string n) => "<cfdi:Concepto cantidad=\"1\" unidad=\"mes\" descripcion=\"Renta " + n +
+            "\" valorUnitario=\"50.00\" importe=\"50.00\"><cfdi:CuentaPredial numero=\"P-" + n + "\"/></cfdi:Concepto>";
+
         [Fact]
         public void Leer_XML_LeerString_y_Carga_xml_dejan_el_CFDI_listo()
         {
@@ -166,6 +169,13 @@ namespace Enterprise.Tests
                 Assert.Equal("Nuevo Laredo", pdf._Archivo_dataset.Tables["CinfoAduanera"].Rows[0]["aduana"]);
                 Assert.Equal(1, pdf._Archivo_dataset.Tables["Impuestos"].Rows[0]["tipo"]); // trasladado
             }
+
+            // Each later concept that carries a cuenta predial moves, with it, out of Conceptos.
+            var carga = new GeneraPDF.GeneraPDF();
+            carga.Carga_xml(xml.Replace("</cfdi:Conceptos>", Predial("1") + Predial("2") + "</cfdi:Conceptos>"));
+            DataSet datos = carga._Archivo_dataset;
+            Assert.Equal(new[] { "Renta 1 P-1", "Renta 2 P-2" }, datos.Tables["CcuentaPredial"].Rows.Cast<DataRow>().Select(f => f["descripcion"] + " " + f["numero"]));
+            Assert.Contains("Cafe americano", datos.Tables["Conceptos"].Rows.Cast<DataRow>().Select(f => f["descripcion"]));
         }
 
         [Fact]

@@ -807,15 +807,17 @@ namespace GeneraPDF
                                 else
                                     dtsCFD.Tables["Conceptos"].Rows[indice].Delete();
                             }
-                            // The concept row is written into CcuentaPredial row 0, the seeded
-                            // row, so each cuenta predial replaces the one before it in that row.
+                            // The last concept row moves into CcuentaPredial: into the seeded row
+                            // for the first cuenta predial, into a row of its own for each later one.
                             if (nodo == "CcuentaPredial")
                             {
                                 nodo = "CcuentaPredial";
+                                if (!dtsCFD.Tables[nodo].Rows[0].IsNull("numero"))
+                                    Filas(dtsCFD, nodo);
                                 indice = dtsCFD.Tables[nodo].Rows.Count - 1;
-                                int inds = indice;
+                                int inds = dtsCFD.Tables["Conceptos"].Rows.Count - 1;
                                 for (int ix = 0; ix < dtsCFD.Tables["Conceptos"].Columns.Count; ix++)
-                                    dtsCFD.Tables["CcuentaPredial"].Rows[0][ix] = dtsCFD.Tables["Conceptos"].Rows[inds][ix];
+                                    dtsCFD.Tables["CcuentaPredial"].Rows[indice][ix] = dtsCFD.Tables["Conceptos"].Rows[inds][ix];
                                 dtsCFD.Tables["Conceptos"].Rows[inds].Delete();
                             }
                             //recursión de seccion
