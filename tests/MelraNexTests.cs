@@ -132,6 +132,15 @@ namespace Enterprise.Tests
             Assert.Equal(-82, otra.EstructuraTimbradoCFDI.state);
             Assert.Contains("Se recuperó", otra.MensajeDeAdvertencia);
             Assert.Equal(uuidRV, LeerTimbre(Archivo("recuperado")));
+
+            // With no destination each CFDI is stamped in its own file, also the next one on the same instance.
+            var enSuLugar = Nuevo(TiposDeServicio.Timbrar_RV, Archivo("A", Cfdi("A")));
+            enSuLugar.consumirServicio();
+            string uuidA = LeerTimbre(Archivo("A"));
+            enSuLugar.RutaCFDOrigen = Archivo("B", Cfdi("B"));
+            enSuLugar.consumirServicio();
+            Assert.NotEqual(uuidA, LeerTimbre(Archivo("B")));
+            Assert.Equal(uuidA, LeerTimbre(Archivo("A")));
         }
 
         [Fact]

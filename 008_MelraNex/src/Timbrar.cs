@@ -449,10 +449,7 @@ namespace MelraNex
                     if(structTimbrado != null)
                     {
                         //parche para guardar timbre
-                        if(Timbrar._dirArchivoCFDdestino == null)
-                        {
-                            Timbrar._dirArchivoCFDdestino = Timbrar._dirArchivoCFDorigen;
-                        }
+                        string destino = Timbrar._dirArchivoCFDdestino ?? Timbrar._dirArchivoCFDorigen;
 
                         //si se quiere recuperar un CFD ya Timbrado previamente
                         if(structTimbrado.state == -82 && this._autoConsultarTimbrePrevio)
@@ -471,7 +468,7 @@ namespace MelraNex
                                                                             rfc_receptor,
                                                                             serie_cfdi,
                                                                             folio_cfdi,
-                                                                            Timbrar._dirArchivoCFDdestino);
+                                                                            destino);
                             // An empty result means the query service found the CFDI and it was
                             // saved.
                             if (resConsultaTim != "")
@@ -493,7 +490,7 @@ namespace MelraNex
                             byte[] codBase64 = Convert.FromBase64String(structTimbrado.Cfdi);
                             // The service returns the stamped CFDI in Base64. FileMode.Create in
                             // bufferToFile overwrites any existing file.
-                            string resArch =  bufferToFile(Timbrar._dirArchivoCFDdestino, codBase64);
+                            string resArch =  bufferToFile(destino, codBase64);
                             if (resArch != null)
                             {
                                 this._error = "No se pudo guardar archivo XML.";
@@ -572,10 +569,7 @@ namespace MelraNex
                     if(structTimbrado != null)
                     {
                         //parche para guardar timbre
-                        if(Timbrar._dirArchivoCFDdestino == null)
-                        {
-                            Timbrar._dirArchivoCFDdestino = Timbrar._dirArchivoCFDorigen;
-                        }
+                        string destino = Timbrar._dirArchivoCFDdestino ?? Timbrar._dirArchivoCFDorigen;
 
                         //si se quiere recuperar un CFD ya Timbrado previamente
                         if(structTimbrado.state == -82 && this._autoConsultarTimbrePrevio)
@@ -594,7 +588,7 @@ namespace MelraNex
                                                                             rfc_receptor,
                                                                             serie_cfdi,
                                                                             folio_cfdi,
-                                                                            Timbrar._dirArchivoCFDdestino);
+                                                                            destino);
                             if (resConsultaTim != "")
                             {
                                 this._error = "Folio y serie previamente timbrados. Se intento recuperar el CFDI y no se pudo.";
@@ -612,7 +606,7 @@ namespace MelraNex
                         {
                             // el archivo ya esta timbrado, solo lo guardamos
                             byte[] codBase64 = Convert.FromBase64String(structTimbrado.Cfdi);
-                            string resArch = bufferToFile(Timbrar._dirArchivoCFDdestino, codBase64);
+                            string resArch = bufferToFile(destino, codBase64);
                             if (resArch != null)
                             {
                                 this._error = "No se pudo guardar archivo XML.";
@@ -691,10 +685,7 @@ namespace MelraNex
                     if (structTimbrado != null)
                     {
                         //parche para guardar timbre
-                        if(Timbrar._dirArchivoCFDdestino == null)
-                        {
-                            Timbrar._dirArchivoCFDdestino = Timbrar._dirArchivoCFDorigen;
-                        }
+                        string destino = Timbrar._dirArchivoCFDdestino ?? Timbrar._dirArchivoCFDorigen;
 
                         //si se quiere recuperar un CFD ya Timbrado previamente
                         if(structTimbrado.state == -82 && this._autoConsultarTimbrePrevio)
@@ -713,7 +704,7 @@ namespace MelraNex
                                                                             rfc_receptor,
                                                                             serie_cfdi,
                                                                             folio_cfdi,
-                                                                            Timbrar._dirArchivoCFDdestino);
+                                                                            destino);
                             if (resConsultaTim != "")                            
                             {
                                 this._error = "Folio y serie previamente timbrados. Se intento recuperar el CFDI y no se pudo.";
@@ -731,7 +722,7 @@ namespace MelraNex
                         {
                             // el archivo ya esta timbrado, solo lo guardamos
                             byte[] codBase64 = Convert.FromBase64String(structTimbrado.Cfdi);
-                            string resArch = bufferToFile(Timbrar._dirArchivoCFDdestino, codBase64);
+                            string resArch = bufferToFile(destino, codBase64);
                             if (resArch != null)
                             {
                                 this._error = "No se pudo guardar archivo XML.";
