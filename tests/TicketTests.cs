@@ -50,9 +50,9 @@ namespace Enterprise.Tests
         [Fact]
         public void Ticket_imprime_alineado_y_en_columnas_con_celdas_cortas()
         {
+            var ticket = new Ticket();
             string pdf = ImpresoraPDF.Imprimir(() =>
             {
-                var ticket = new Ticket();
                 ticket.Logotipo = Imagen(60);
                 ticket.QrCode = Imagen(80);
                 ticket.Margen_Izquierdo = 2;
@@ -71,6 +71,14 @@ namespace Enterprise.Tests
             Assert.Equal(palabras.Single(p => p.Texto == "7").Izquierda, palabras.Single(p => p.Texto == "1").Izquierda, 1); // a monospace font lines the columns up
             Assert.Equal(1, ImpresoraPDF.Paginas(pdf));
             Assert.Equal(2, ImpresoraPDF.Imagenes(pdf, 96));
+
+            // The same instance prints its next ticket from the top of the page.
+            string otro = ImpresoraPDF.Imprimir(() =>
+            {
+                ticket.AgregarLinea("SEGUNDO", Ticket.AlineacionLetra.Izquierda);
+                ticket.ImprimeTicketTermico(ImpresoraPDF.Nombre);
+            });
+            Assert.InRange(ImpresoraPDF.Palabras(otro).Single().Arriba, 0, 25);
         }
 
         [Fact]

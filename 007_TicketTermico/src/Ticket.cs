@@ -439,7 +439,10 @@ namespace Ticket_Termico
             // Mono takes the controller after BeginPrint: the preview's own one must stay.
             if (!this.DocumentoAImprimir.PrintController.IsPreview)
                 this.DocumentoAImprimir.PrintController = new StandardPrintController();
+            // Each job starts at the top of its first page.
             _NoPagina = 0;
+            _Contador = 0;
+            _ImageHeight = 0;
             // PrintableArea is in hundredths of an inch, and this converts it to millimetres, so
             // 283 becomes 71.88.
             // Mono reports an empty PrintableArea: the page's own bounds stand in for it then.
